@@ -1,0 +1,10 @@
+using System.Net.Http.Formatting;
+
+namespace Gallerel.WebApi.Attributes.Formatting.Formatters
+{
+    //Configure Formatter
+    internal interface IIMFormatterApplier
+    {
+        void Apply(JsonMediaTypeFormatter formatter);
+    }
+}

@@ -1,0 +1,9 @@
+using VALRITO.Libraries.Model.Api.v1_0;
+
+namespace Gallerel.WebApi.Extensions
+{
+    internal interface IExternalInstanceInterface
+    {
+        Settings GetSettings();
+    }
+}

@@ -1,0 +1,36 @@
+using System;
+using System.IO;
+using System.Net.Http.Formatting;
+using System.Text;
+using System.Threading.Tasks;
+
+public class StringInputFormatter : MediaTypeFormatter
+{
+    public StringInputFormatter()
+    {
+        this.SupportedMediaTypes.Add(new System.Net.Http.Headers.MediaTypeHeaderValue("text/plain"));
+        this.SupportedEncodings.Add(Encoding.UTF8);
+    }
+
+    public override bool CanReadType(Type type)
+    {
+        return type == typeof(string);
+    }
+
+    public override bool CanWriteType(Type type)
+    {
+        return false;
+    }
+
+    public override Task<object> ReadFromStreamAsync(
+        Type type,
+        Stream stream,
+        System.Net.Http.HttpContent content,
+        IFormatterLogger formatterLogger)
+    {
+        using (var streamReader = new StreamReader(stream, Encoding.UTF8))
+        {
+            return streamReader.ReadToEndAsync().ContinueWith(x => (object)x.Result);
+        }
+    }
+}

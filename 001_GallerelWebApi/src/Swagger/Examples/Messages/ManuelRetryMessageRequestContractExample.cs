@@ -1,0 +1,31 @@
+/*
+ * Builds the sample ManuelRetryMessageRequestContract that Swagger.Net shows for manual retry
+ * requests: pending status, not removed.
+ */
+using IBSS.Libraries.Contracts.Log.Requests;
+using IBSS.Libraries.Model.Enums;
+
+using Swagger.Net.Examples;
+using IBSS.Libraries.Model.Generic;
+using IBSS.Libraries.Utils.Extensions;
+
+
+namespace Gallerel.WebApi.Swagger.Examples.Messages
+{
+    [ExcludeGeneration]
+	public class ManuelRetryMessageRequestContractExample : IExampleProvider<ManuelRetryMessageRequestContract>
+    {
+        public ManuelRetryMessageRequestContract GetExample()
+        {
+            // StatusID holds an int, so the enum value is cast; Removed is nullable but set
+            // explicitly to false.
+            var example = new ManuelRetryMessageRequestContract()
+            {
+				StatusID = (int)IBSS.Libraries.Model.Enums.ReceivedMessageRetryStatus.Pending, /* int */
+				Removed = false, /* bool? */
+
+            };
+            return example;
+        }
+    }
+}

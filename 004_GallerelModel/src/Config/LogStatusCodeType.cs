@@ -1,0 +1,13 @@
+namespace Gallerel.Model.Config;
+
+/// <summary>
+/// Log severity, rising from None at 0 to Error at 4.
+/// </summary>
+public enum LogStatusCodeType
+{
+    None = 0,
+    Information = 1,
+    Success = 2,
+    Warning = 3,
+    Error = 4
+}

@@ -1,0 +1,16 @@
+using System.IO.Compression;
+using IM.Libraries.Common;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+using System.Web;
+using System.Web.Http;
+using System.Net.Http;
+using Gallerel.WebClient.Attributes;
+
+
+namespace Gallerel.WebClient.ApiControllers {
+    public class ImportController : ClientBaseApiController {
+
+        public ImportController() { }
+    }
+}

@@ -1,0 +1,18 @@
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+using IM.Libraries.Model.ProductSecurity.IntegrationManager;
+
+
+namespace Gallerel.WebClient.Models.Cards {
+    public class IntegrationEditCard : Gallerel.WebClient.Models.Cards.Contracts.EditCard {
+        public string QuickEditManager { get; set; }
+
+        public bool HasArtifactRenaming { get; set; }
+
+        public bool VisibleInSearch { get; set; }
+
+        public bool ShowQickEdit() {
+            return string.IsNullOrEmpty(this.QuickEditManager) == false;
+        }
+    }
+}

@@ -1,0 +1,7 @@
+namespace Gallerel.WebClient.Models
+{
+    public class FlowSearchResultVisualizationViewModel
+    {
+        public int Id { get; set; }
+    }
+}

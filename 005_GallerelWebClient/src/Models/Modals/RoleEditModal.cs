@@ -1,0 +1,16 @@
+using System.Web.Mvc;
+using IBSS.Libraries.Model.Api.v4.FlowSearch;
+using IBSS.Libraries.Model.Config;
+
+namespace Gallerel.WebClient.Models.Modals
+{
+    /// <summary>
+    /// Edit modal for roles, with optional permissions and a view type.
+    /// </summary>
+    public class RoleEditModal : StandardEditModal
+    {
+        public bool ShowPermissions { get; set; }
+
+        public MessageViewType ViewType { get; set; }
+    }
+}

@@ -1,0 +1,14 @@
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+using IM.Libraries.Model.ProductSecurity.IntegrationManager;
+
+
+
+namespace Gallerel.WebClient.Models.Panels {
+    public class CategoriesPanel : Gallerel.WebClient.Models.Panels.Contracts.EditWithArtifactRenaming {
+
+
+        public string CategoriesModalId { get; set; }
+        public string Categories { get; set; }
+    }
+}

@@ -1,0 +1,16 @@
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+using IM.Libraries.Model.ProductSecurity.IntegrationManager;
+
+namespace Gallerel.WebClient.Models.Panels {
+    public class CustomFieldsPanel {
+
+        public string PanelNgShow { get; set; }
+
+        public PanelPosition Position { get; set; }
+
+        public string CustomFields { get; set; }
+
+        public string JSManager { get; set; }
+    }
+}

@@ -1,0 +1,19 @@
+using System.Web;
+using DotLiquid;
+using Gallerel.WebClient.Models.Parts.Filters.Base;
+
+namespace Gallerel.WebClient.Models.Parts.Filters
+{
+    /// <summary>
+    /// Select filter with no singular or plural name set; IconHelper is optional.
+    /// </summary>
+    public class CustomMetaDataTypePart : SelectDirectorPart
+    {
+        public CustomMetaDataTypePart()
+        {
+
+        }
+
+        public string IconHelper { get; set; }
+    }
+}

@@ -1,0 +1,17 @@
+namespace Gallerel.WebClient.Models
+{
+    using IBSS.Libraries.Model.Api.v1_0;
+    using IBSS.Libraries.Model.Api.v2;
+    using Gallerel.WebClient.Models.Modals.Contracts;
+
+    /// <summary>
+    /// Form view model.
+    /// </summary>
+    public class ResendMessageModal : EditModal
+    {
+        /// <summary>
+        /// Gets or sets a value indicating whether Repair permission exists.
+        /// </summary>
+        public bool RepairPermission { get; set; }
+    }
+}

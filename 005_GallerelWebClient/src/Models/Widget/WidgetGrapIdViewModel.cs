@@ -1,0 +1,9 @@
+using System.Web;
+
+namespace Gallerel.WebClient.Models.Widget
+{
+    public class WidgetGrapIdViewModel
+    {
+        public string ChartId { get; set; }
+    }
+}
