@@ -12,7 +12,7 @@ namespace Gallerel.WebApi
         public void Apply(Schema schema, SchemaRegistry schemaRegistry, Type type)
 
         {
-            if (schema.properties != null && type != typeof(VALRITO.Libraries.Model.Log.LogAudit))
+            if (schema.properties != null && type != typeof(Gallerel.Model.Log.LogAudit))
             {
                 var keysToRemove = new string[] { "CreatedBy", "Created", "Changed", "ChangedBy", "Timestamp", "TimeStamp" };
 

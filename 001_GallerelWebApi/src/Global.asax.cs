@@ -20,7 +20,7 @@ using Gallerel.WebClient.Models;
 using System.Web.Configuration;
 using Newtonsoft.Json;
 using Audit.Core;
-using VALRITO.Libraries.Common.Cache;
+using IBSS.Libraries.Common.Cache;
 
 namespace Gallerel.WebApi
 {

@@ -1,7 +1,7 @@
 using Microsoft.AspNetCore.Http;
 using Microsoft.Extensions.Configuration;
 
-using Gallerel.DAL.Dapper;
+using Dapper;
 
 using System.Data.SqlClient;
 

@@ -10,7 +10,7 @@
 using IBSS.Libraries.Api;
 using IBSS.Libraries.Common.Generic;
 using IBSS.Libraries.Core;
-using IBSS.Libraries.Model.Config;
+using Gallerel.Model.Config;
 using IBSS.Libraries.Models.Generic.Api.Collection_Json;
 using Gallerel.WebApi.Attributes;
 using Swagger.Net.Annotations;

@@ -1,10 +1,10 @@
 using IBSS.Libraries.Api;
 using IBSS.Libraries.Common.Generic;
 using IBSS.Libraries.Core;
-using IBSS.Libraries.Model.Api.v1_0;
-using IBSS.Libraries.Model.Config;
-using IBSS.Libraries.Model.Config.Interfaces;
-using IBSS.Libraries.Model.Core;
+using Gallerel.Model.Api.v1_0;
+using Gallerel.Model.Config;
+using Gallerel.Model.Config.Interfaces;
+using Gallerel.Model.Core;
 using IBSS.Libraries.Models.Generic.Api.Collection_Json;
 using IBSS.Libraries.Models.Generic.Artifacts.Extensions;
 using Newtonsoft.Json;
@@ -76,7 +76,7 @@ namespace Gallerel.WebApi.ApiControllers
             {
                 // Starts empty so an out-of-range page still yields a valid, empty collection
                 // rather than null.
-                IList<Alarm> alarms = new List<IBSS.Libraries.Model.Config.Alarm>();
+                IList<Alarm> alarms = new List<Gallerel.Model.Config.Alarm>();
 
                 var numberOfAlarms = 0;
 
@@ -291,7 +291,7 @@ namespace Gallerel.WebApi.ApiControllers
         ///
         ///     PUT /api/Alarms/4711/Restore
         /// </remarks>
-        /// <returns>A collection-json response with c.data.status (IBSS.Libraries.Model.Api.v1_0.ActionStatus) containing the action status, .ie. IBSS.Libraries.Model.Api.v1_0.ActionStatus.Restored.</returns>
+        /// <returns>A collection-json response with c.data.status (Gallerel.Model.Api.v1_0.ActionStatus) containing the action status, .ie. Gallerel.Model.Api.v1_0.ActionStatus.Restored.</returns>
         [HttpPut]
         [Route("{id:int}/Restore")]
         [SwaggerResponse(HttpStatusCode.OK, type: typeof(bool))]
@@ -330,7 +330,7 @@ namespace Gallerel.WebApi.ApiControllers
         /// Delete Alarm with a specific Alarm id.
         /// </summary>
         /// <param name="id">Alarm Id of the Alarm to delete.</param>
-        /// <returns>A collection-json response with c.data.status containing the action status, .ie. IBSS.Libraries.Model.Api.v1_0.ActionStatus.Deleted</returns>
+        /// <returns>A collection-json response with c.data.status containing the action status, .ie. Gallerel.Model.Api.v1_0.ActionStatus.Deleted</returns>
         [HttpDelete]
         [Route("{id:int}")]
         [SwaggerResponse(HttpStatusCode.OK, type: typeof(bool))]

@@ -6,8 +6,8 @@ namespace Gallerel.WebApi.ApiControllers
     using IBSS.Libraries.Core;
     using IBSS.Libraries.DAL;
     using IBSS.Libraries.DAL.Config.ArticleTags;
-    using IBSS.Libraries.Model.Config;
-    using IBSS.Libraries.Model.Config.Permissions;
+    using Gallerel.Model.Config;
+    using Gallerel.Model.Config.Permissions;
     using IBSS.Libraries.Models.Generic.Api.Collection_Json;
     using IBSS.Libraries.Models.Generic.Manager;
     using Swagger.Net.Annotations;

@@ -1,8 +1,8 @@
-using VALRITO.Libraries.Common.Generic;
-using VALRITO.Libraries.Model.Api.v1_0;
-using VALRITO.Libraries.Model.Config;
-using VALRITO.Libraries.Model.Config.Permissions;
-using VALRITO.Libraries.Models.Generic.Api.Collection_Json;
+using IBSS.Libraries.Common.Generic;
+using Gallerel.Model.Api.v1_0;
+using Gallerel.Model.Config;
+using Gallerel.Model.Config.Permissions;
+using IBSS.Libraries.Models.Generic.Api.Collection_Json;
 using Newtonsoft.Json;
 using Gallerel.WebApi.Attributes;
 using Gallerel.WebApi.Managers;

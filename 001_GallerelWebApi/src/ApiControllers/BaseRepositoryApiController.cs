@@ -1,6 +1,6 @@
-using VALRITO.Libraries.Model.Config;
-using VALRITO.Libraries.Model.Config.Interfaces;
-using VALRITO.Libraries.Models.Generic.Api.Collection_Json;
+using Gallerel.Model.Config;
+using Gallerel.Model.Config.Interfaces;
+using IBSS.Libraries.Models.Generic.Api.Collection_Json;
 using Swagger.Net.Annotations;
 using System;
 using System.Collections.Generic;
@@ -8,7 +8,7 @@ using System.Linq;
 using System.Net;
 using System.Net.Http;
 using System.Web.Http;
-using _System = VALRITO.Libraries.Model.Config.System;
+using _System = Gallerel.Model.Config.System;
 
 namespace Gallerel.WebApi.ApiControllers
 {
@@ -43,8 +43,8 @@ namespace Gallerel.WebApi.ApiControllers
         #region CustomMetadata REST API Actions
 
         [SwaggerResponse(HttpStatusCode.OK, Type = typeof(IEnumerable<CustomMetaData>))]
-        [SwaggerResponse(HttpStatusCode.Unauthorized, Type = typeof(VALRITO.Libraries.Models.Generic.Api.Collection_Json.Error), Description = "The requesting User must be authenticated and be a member of a role that permits the use of this function.")]
-        [SwaggerResponse(HttpStatusCode.InternalServerError, Type = typeof(VALRITO.Libraries.Models.Generic.Api.Collection_Json.Error))]
+        [SwaggerResponse(HttpStatusCode.Unauthorized, Type = typeof(IBSS.Libraries.Models.Generic.Api.Collection_Json.Error), Description = "The requesting User must be authenticated and be a member of a role that permits the use of this function.")]
+        [SwaggerResponse(HttpStatusCode.InternalServerError, Type = typeof(IBSS.Libraries.Models.Generic.Api.Collection_Json.Error))]
         [HttpGet]
         [ActionName("CustomMetaDatas")]
         [Route("CustomMetaDatas")]
@@ -79,7 +79,7 @@ namespace Gallerel.WebApi.ApiControllers
                 // 2024-02-29.
                 var endOfEndMonth = new DateTime(((DateTime)toDate).Year, ((DateTime)toDate).Month, 1).AddMonths(1).AddDays(-1);
 
-                var items = new List<VALRITO.Libraries.Models.Generic.Api.Collection_Json.Item>();
+                var items = new List<IBSS.Libraries.Models.Generic.Api.Collection_Json.Item>();
 
                 // getAll is only invoked on a cache miss.
                 var results = getAll.Invoke();

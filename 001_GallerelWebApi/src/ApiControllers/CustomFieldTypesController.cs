@@ -2,7 +2,7 @@
 
 using IBSS.Libraries.Common.Assemblies;
 using IBSS.Libraries.Common.Generic;
-using IBSS.Libraries.Model.Config;
+using Gallerel.Model.Config;
 using IBSS.Libraries.Models.Generic.Api.Collection_Json;
 using log4net;
 using Gallerel.WebApi.Attributes;
@@ -16,7 +16,7 @@ using System.Security.Principal;
 using System.Web.Http;
 using Gallerel.WebApi.Authentication;
 using IBSS.Libraries.DAL;
-using IBSS.Libraries.Model.Security;
+using Gallerel.Model.Security;
 using log4net.Repository.Hierarchy;
 using IBSS.Libraries.Plugins.Core.CustomFieldPlugin.Interfaces;
 using IBSS.Libraries.Models.Generic.AutoFields;
@@ -157,7 +157,7 @@ namespace Gallerel.WebApi.ApiControllers
 						{
 							// Plugin sample values are copied field by field into the config model
 							// type returned by the API.
-							IBSS.Libraries.Model.Config.CustomValue customValue = new IBSS.Libraries.Model.Config.CustomValue
+							Gallerel.Model.Config.CustomValue customValue = new Gallerel.Model.Config.CustomValue
 							{
 								Value = sample.Value,
 								Description = sample.Description,

@@ -1,10 +1,10 @@
 using IBSS.Libraries.Common.Generic;
-using IBSS.Libraries.Model.Api.v1_0;
-using IBSS.Libraries.Model.Config;
-using IBSS.Libraries.Model.Config.Extensions;
-using IBSS.Libraries.Model.Config.Interfaces;
-using IBSS.Libraries.Model.Config.Managers;
-using IBSS.Libraries.Model.Config.Permissions;
+using Gallerel.Model.Api.v1_0;
+using Gallerel.Model.Config;
+using Gallerel.Model.Config.Extensions;
+using Gallerel.Model.Config.Interfaces;
+using Gallerel.Model.Config.Managers;
+using Gallerel.Model.Config.Permissions;
 using IBSS.Libraries.Models.Generic.Api.Collection_Json;
 using Gallerel.WebApi.Attributes;
 using Swagger.Net.Annotations;

@@ -8,7 +8,7 @@ using System.Net.Http.Headers;
 using System.Web.Http;
 using System.Web.SessionState;
 
-using IBSS.Libraries.Model.Config;
+using Gallerel.Model.Config;
 using IBSS.Libraries.Models.Generic.Api.Collection_Json;
 using log4net;
 

@@ -1,5 +1,5 @@
-using VALRITO.Libraries.Model.Config;
-using VALRITO.Libraries.Models.Generic.Api.Collection_Json;
+using Gallerel.Model.Config;
+using IBSS.Libraries.Models.Generic.Api.Collection_Json;
 using Gallerel.WebApi.Attributes;
 using Swagger.Net.Annotations;
 using System;
@@ -263,22 +263,22 @@ namespace Gallerel.WebApi.ApiControllers
 						{
 							if (userCreatedItem.DisplayFieldType == DisplayFieldType.GenericDisplayField)
 							{
-								matched = VALRITO.Libraries.Common.Generic.Strings.Compare(userCreatedItem.EventDetail.Name, defaultItem.EventDetail.Name);
+								matched = IBSS.Libraries.Common.Generic.Strings.Compare(userCreatedItem.EventDetail.Name, defaultItem.EventDetail.Name);
 							}
 							else if (userCreatedItem.DisplayFieldType == DisplayFieldType.LogEventDisplayField)
 							{
-								matched = VALRITO.Libraries.Common.Generic.Strings.Compare(userCreatedItem.Repository.Name, defaultItem.Repository.Name);
+								matched = IBSS.Libraries.Common.Generic.Strings.Compare(userCreatedItem.Repository.Name, defaultItem.Repository.Name);
 
 							}
 							else if (userCreatedItem.DisplayFieldType == DisplayFieldType.InboundWebMethodDisplayField)
 							{
-								matched = VALRITO.Libraries.Common.Generic.Strings.Compare(userCreatedItem.ResourceDetail.Name, defaultItem.ResourceDetail.Name);
+								matched = IBSS.Libraries.Common.Generic.Strings.Compare(userCreatedItem.ResourceDetail.Name, defaultItem.ResourceDetail.Name);
 							}
 						}
 						if (matched)
 						{
                             // For 'ProcessingState', always use 'State'
-                            if (userCreatedItem.DisplayFieldType == DisplayFieldType.GenericDisplayField && VALRITO.Libraries.Common.Generic.Strings.Compare(userCreatedItem.EventDetail.Name, "ProcessingState"))
+                            if (userCreatedItem.DisplayFieldType == DisplayFieldType.GenericDisplayField && IBSS.Libraries.Common.Generic.Strings.Compare(userCreatedItem.EventDetail.Name, "ProcessingState"))
                             {
                                 // The user's field is changed in place. The returned object
                                 // carries this renaming and the default's Order, not the stored

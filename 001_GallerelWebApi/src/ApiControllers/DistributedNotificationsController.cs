@@ -2,10 +2,10 @@ namespace Gallerel.WebApi.ApiControllers
 {
     using Helpers;
     using IBSS.Libraries.Common.Generic;
-    using IBSS.Libraries.Model.Api.v4.NotificationSearch;
-    using IBSS.Libraries.Model.Api.v4.NotificationSearchResult;
-    using IBSS.Libraries.Model.Config;
-    using IBSS.Libraries.Model.Log.NotificationSearch;
+    using Gallerel.Model.Api.v4.NotificationSearch;
+    using Gallerel.Model.Api.v4.NotificationSearchResult;
+    using Gallerel.Model.Config;
+    using Gallerel.Model.Log.NotificationSearch;
     using IBSS.Libraries.Models.Generic.Api.Collection_Json;
     using Gallerel.WebApi.Attributes;
     using Newtonsoft.Json;
@@ -25,7 +25,7 @@ namespace Gallerel.WebApi.ApiControllers
         [HttpGet]
         [ActionName("Search")]
         [SwaggerRequestExample(typeof(NotificationSearchJson), typeof(NotificationSearchJsonExample))]
-        [SwaggerResponse(System.Net.HttpStatusCode.OK, Type = typeof(IEnumerable<IBSS.Libraries.Model.Log.MonitorEvent>))]
+        [SwaggerResponse(System.Net.HttpStatusCode.OK, Type = typeof(IEnumerable<Gallerel.Model.Log.MonitorEvent>))]
         [SwaggerResponse(System.Net.HttpStatusCode.InternalServerError, Type = typeof(Error))]
         [SwaggerResponse(System.Net.HttpStatusCode.Unauthorized, Description = "The requesting User must be a member of the Gallerel Administrators role to use this function.", Type = typeof(Error))]
         [Route("Search")]

@@ -4,19 +4,19 @@ using System.Linq;
 using System.Net;
 using System.Net.Http;
 using System.Web.Http;
-using VALRITO.Libraries.Common.Extensions;
-using VALRITO.Libraries.Common.Generic;
-using VALRITO.Libraries.Contracts.LogApi;
-using VALRITO.Libraries.DAL;
-using VALRITO.Libraries.Model.Api.v1_0;
-using VALRITO.Libraries.Model.Config;
-using VALRITO.Libraries.Model.Config.Permissions;
-using VALRITO.Libraries.Model.Config.Types;
-using VALRITO.Libraries.Model.Logging;
-using VALRITO.Libraries.Models.Generic.Api.Collection_Json;
-using VALRITO.Libraries.Models.Generic.Base.Time;
-using VALRITO.Libraries.Models.Generic.Metrics;
-using VALRITO.Libraries.Models.Generic.Metrics.Control;
+using IBSS.Libraries.Common.Extensions;
+using IBSS.Libraries.Common.Generic;
+using IBSS.Libraries.Contracts.LogApi;
+using IBSS.Libraries.DAL;
+using Gallerel.Model.Api.v1_0;
+using Gallerel.Model.Config;
+using Gallerel.Model.Config.Permissions;
+using Gallerel.Model.Config.Types;
+using Gallerel.Model.Logging;
+using IBSS.Libraries.Models.Generic.Api.Collection_Json;
+using IBSS.Libraries.Models.Generic.Base.Time;
+using IBSS.Libraries.Models.Generic.Metrics;
+using IBSS.Libraries.Models.Generic.Metrics.Control;
 using Gallerel.WebApi.Attributes;
 using Gallerel.WebApi.Helper;
 using Gallerel.WebApi.Models;
@@ -56,7 +56,7 @@ namespace Gallerel.WebApi.ApiControllers
         /// </param>
         /// <param name="logAgent">Logagent Source Id filter</param>
         /// <param name="customMetaDataFiltersJson">
-        ///     Filter Endpoints based on one or more Custom MetaData and their values. Json string is encoded <see cref="VALRITO.Libraries.Common.HtmlEntityHelper.UrlEncode" />.
+        ///     Filter Endpoints based on one or more Custom MetaData and their values. Json string is encoded <see cref="IBSS.Libraries.Common.HtmlEntityHelper.UrlEncode" />.
         ///     <example>
         ///         Ex. @"[{"Fields":[],"Name":"Library","IsGroup":false,"Value":"Other_Library2"}]"
         ///     </example>
@@ -459,9 +459,9 @@ namespace Gallerel.WebApi.ApiControllers
                 var collection = new Collection
                 {
                     Href = Request.RequestUri,
-                    Items = new List<VALRITO.Libraries.Models.Generic.Api.Collection_Json.Item>
+                    Items = new List<IBSS.Libraries.Models.Generic.Api.Collection_Json.Item>
                 {
-                    new VALRITO.Libraries.Models.Generic.Api.Collection_Json.Item
+                    new IBSS.Libraries.Models.Generic.Api.Collection_Json.Item
                     {
                         // The response body carries only the action name, not the restored
                         // Endpoint.
@@ -502,9 +502,9 @@ namespace Gallerel.WebApi.ApiControllers
                 var collection = new Collection
                 {
                     Href = Request.RequestUri,
-                    Items = new List<VALRITO.Libraries.Models.Generic.Api.Collection_Json.Item>
+                    Items = new List<IBSS.Libraries.Models.Generic.Api.Collection_Json.Item>
                 {
-                    new VALRITO.Libraries.Models.Generic.Api.Collection_Json.Item
+                    new IBSS.Libraries.Models.Generic.Api.Collection_Json.Item
                     {
                         Data = ActionStatus.Delete.ToString()
                     }
@@ -820,7 +820,7 @@ namespace Gallerel.WebApi.ApiControllers
         {
             // The local function is static, so it cannot capture controller state. It loads every
             // Endpoint, deleted ones included if GetAll returns them.
-            static IEnumerable<VALRITO.Libraries.Model.Config.Interfaces.RepositoryItem> fetchItem() => EndPointManager.GetAll();
+            static IEnumerable<Gallerel.Model.Config.Interfaces.RepositoryItem> fetchItem() => EndPointManager.GetAll();
             return WidgetPerMonth(fetchItem, fromDate, toDate);
         }
 

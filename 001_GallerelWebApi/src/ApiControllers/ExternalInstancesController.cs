@@ -7,11 +7,11 @@
  * caller gives none, so related changes can be grouped. Soft delete and restore go by id alone,
  * and a liveness probe calls the stored URI of an instance through ApiConnectionManager.
  */
-using VALRITO.Libraries.Api;
-using VALRITO.Libraries.Common.Generic;
-using VALRITO.Libraries.Model.Api.v1_0;
-using VALRITO.Libraries.Model.Config;
-using VALRITO.Libraries.Models.Generic.Api.Collection_Json;
+using IBSS.Libraries.Api;
+using IBSS.Libraries.Common.Generic;
+using Gallerel.Model.Api.v1_0;
+using Gallerel.Model.Config;
+using IBSS.Libraries.Models.Generic.Api.Collection_Json;
 using Gallerel.WebApi.Attributes;
 using Swagger.Net.Annotations;
 using System;

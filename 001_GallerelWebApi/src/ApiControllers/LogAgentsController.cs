@@ -9,8 +9,8 @@ using System.Linq;
 using Swagger.Net.Annotations;
 
 using IBSS.Libraries.Common.Generic;
-using IBSS.Libraries.Model.Api.v1_0;
-using IBSS.Libraries.Model.Config;
+using Gallerel.Model.Api.v1_0;
+using Gallerel.Model.Config;
 using IBSS.Libraries.Models.Generic.Api.Collection_Json;
 
 using Gallerel.WebApi.Attributes;

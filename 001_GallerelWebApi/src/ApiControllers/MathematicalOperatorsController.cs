@@ -5,11 +5,11 @@ using System.Net.Http;
 using System.Web.Http;
 using Gallerel.Converters;
 using Gallerel.WebApi.Attributes;
-using VALRITO.Libraries.Models.Generic;
-using VALRITO.Libraries.Models.Generic.Api.Collection_Json;
+using IBSS.Libraries.Models.Generic;
+using IBSS.Libraries.Models.Generic.Api.Collection_Json;
 using Swagger.Net.Annotations;
 using System.Web.Http.Cors;
-using VALRITO.Libraries.Model.Config;
+using Gallerel.Model.Config;
 using Gallerel.Models;
 
 namespace Gallerel.WebApi.ApiControllers

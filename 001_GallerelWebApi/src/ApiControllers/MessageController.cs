@@ -2,15 +2,15 @@ using IBSS.Libraries.Api;
 using IBSS.Libraries.Common.Extensions;
 using IBSS.Libraries.Common.Generic;
 using IBSS.Libraries.Core;
-using IBSS.Libraries.Model.Api.v1_0;
-using IBSS.Libraries.Model.Api.v2;
-using IBSS.Libraries.Model.Api.v4.FlowEventDetails;
-using IBSS.Libraries.Model.Api.v4.MessageControl;
-using IBSS.Libraries.Model.Api.v4.MessageControl.Interfaces;
-using IBSS.Libraries.Model.Config;
-using IBSS.Libraries.Model.Config.SystemParameters;
-using IBSS.Libraries.Model.Core;
-using IBSS.Libraries.Model.Log;
+using Gallerel.Model.Api.v1_0;
+using Gallerel.Model.Api.v2;
+using Gallerel.Model.Api.v4.FlowEventDetails;
+using Gallerel.Model.Api.v4.MessageControl;
+using Gallerel.Model.Api.v4.MessageControl.Interfaces;
+using Gallerel.Model.Config;
+using Gallerel.Model.Config.SystemParameters;
+using Gallerel.Model.Core;
+using Gallerel.Model.Log;
 using IBSS.Libraries.Models.Generic.Api.Collection_Json;
 using IBSS.Libraries.Models.Generic.Artifacts.Extensions;
 using IBSS.Libraries.Utils.Helpers;
@@ -150,7 +150,7 @@ namespace Gallerel.WebApi.ApiControllers
                 {
                     collection.Items.Add(new Item()
                     {
-                        Data = new IBSS.Libraries.Model.Api.v4.MessageControl.MessageContext()
+                        Data = new Gallerel.Model.Api.v4.MessageControl.MessageContext()
                         {
                             Key = keyValuePair.Key,
                             Value = $"{keyValuePair.Value}"
@@ -907,7 +907,7 @@ namespace Gallerel.WebApi.ApiControllers
                 EventId = flowEvent.EventId
             };
 
-            List<IBSS.Libraries.Model.Config.MessageEncoding> messageEncodings = MessageEncodingManager.GetAll();
+            List<Gallerel.Model.Config.MessageEncoding> messageEncodings = MessageEncodingManager.GetAll();
 
             if (flowEvent.Context != null)
             {
@@ -1526,7 +1526,7 @@ namespace Gallerel.WebApi.ApiControllers
                 // Save comment.
                 if (string.IsNullOrEmpty(messageDestination.Comment) == false)
                 {
-                    IBSS.Libraries.Model.Log.Comment comment = new IBSS.Libraries.Model.Log.Comment()
+                    Gallerel.Model.Log.Comment comment = new Gallerel.Model.Log.Comment()
                     {
                         EventId = eventId,
                         Text = messageDestination.Comment

@@ -9,7 +9,7 @@
 using IBSS.Libraries.Common.Assemblies;
 using IBSS.Libraries.Common.Generic;
 using IBSS.Libraries.DAL.Log;
-using IBSS.Libraries.Model.Config;
+using Gallerel.Model.Config;
 using IBSS.Libraries.Plugins.Core.MessageEncodingPlugin.Interfaces;
 
 using Gallerel.WebApi.Attributes;
@@ -25,7 +25,7 @@ using System.Security.Principal;
 using System.Web;
 using System.Web.Http;
 
-using IBSS.Libraries.Model.Log;
+using Gallerel.Model.Log;
 using Gallerel.WebApi.Models.Response;
 using IBSS.Libraries.Utils.Helpers;
 using IBSS.Libraries.Api;

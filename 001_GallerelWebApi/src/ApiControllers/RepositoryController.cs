@@ -1,5 +1,5 @@
 using IBSS.Libraries.DAL.Config;
-using IBSS.Libraries.Model.Config;
+using Gallerel.Model.Config;
 using IBSS.Libraries.Models.Generic;
 using Gallerel.WebApi.Attributes;
 using Gallerel.WebApi.WebApiDataServices;

@@ -1,4 +1,4 @@
-using IBSS.Libraries.Model.Config;
+using Gallerel.Model.Config;
 using IBSS.Libraries.Models.Generic.Api.Collection_Json;
 using Gallerel.WebApi.Attributes;
 using Swagger.Net.Annotations;

@@ -1,13 +1,13 @@
 using IBSS.Libraries.Common.Caching;
 using IBSS.Libraries.Common.Generic;
 using IBSS.Libraries.Common.Statistics;
-using IBSS.Libraries.Model.Api.v1_0;
-using IBSS.Libraries.Model.Config;
-using IBSS.Libraries.Model.Config.Extensions;
-using IBSS.Libraries.Model.Config.Permissions;
-using IBSS.Libraries.Model.Config.Types;
-using IBSS.Libraries.Model.Queries;
-using IBSS.Libraries.Model.Queries.Interfaces;
+using Gallerel.Model.Api.v1_0;
+using Gallerel.Model.Config;
+using Gallerel.Model.Config.Extensions;
+using Gallerel.Model.Config.Permissions;
+using Gallerel.Model.Config.Types;
+using Gallerel.Model.Queries;
+using Gallerel.Model.Queries.Interfaces;
 using IBSS.Libraries.Models.Generic.Api.Collection_Json;
 using IBSS.Libraries.Plugins.Authorization.Services;
 using Newtonsoft.Json;
@@ -61,7 +61,7 @@ namespace Gallerel.WebApi.ApiControllers
         [SwaggerResponse(HttpStatusCode.Unauthorized, Description = "The requesting User must be a member of the Gallerel Administrators role to use this function.", Type = typeof(Error))]
         [SwaggerResponse(HttpStatusCode.InternalServerError, Type = typeof(Error))]
         [Route("")]
-        public HttpResponseMessage List(bool? includeDeleted = null, int numberOfItems = 25, int page = 1, string filter = "", IBSS.Libraries.Model.Config.Direction? direction = null, int? systemId = null, bool includeCustomFields = false, string orderBy = null, string customMetaDataFiltersJson = null, bool matchNameOnly = false)
+        public HttpResponseMessage List(bool? includeDeleted = null, int numberOfItems = 25, int page = 1, string filter = "", Gallerel.Model.Config.Direction? direction = null, int? systemId = null, bool includeCustomFields = false, string orderBy = null, string customMetaDataFiltersJson = null, bool matchNameOnly = false)
         {
             try
             {
@@ -130,7 +130,7 @@ namespace Gallerel.WebApi.ApiControllers
             }
         }
 
-        private int UnfilteredCount(bool includeDeleted, string filter, IBSS.Libraries.Model.Config.Direction? direction, int? systemId, int totalNumberOfServices)
+        private int UnfilteredCount(bool includeDeleted, string filter, Gallerel.Model.Config.Direction? direction, int? systemId, int totalNumberOfServices)
         {
             // Get count for unfiltered list of Services
             var unfilteredNumberOfServices = 0;
@@ -330,7 +330,7 @@ namespace Gallerel.WebApi.ApiControllers
         /// <response code="200">The action was carried out</response>
         /// <response code="401">The requesting User must be a member of the Gallerel Administrators role to use this function.</response>
         /// <response code="500">There was an error with request.  Check the resulting collection object for more detail about errors.</response>
-        [SwaggerResponse(HttpStatusCode.OK, Type = typeof(IEnumerable<IBSS.Libraries.Model.Config.System>))]
+        [SwaggerResponse(HttpStatusCode.OK, Type = typeof(IEnumerable<Gallerel.Model.Config.System>))]
         [SwaggerResponse(HttpStatusCode.Unauthorized, Description = "The requesting User must be a member of the Gallerel Administrators role to use this function.", Type = typeof(Error))]
         [SwaggerResponse(HttpStatusCode.InternalServerError, Type = typeof(Error))]
         [Route("Systems")]
@@ -339,7 +339,7 @@ namespace Gallerel.WebApi.ApiControllers
         {
             try
             {
-                var systems = new List<IBSS.Libraries.Model.Config.System>();
+                var systems = new List<Gallerel.Model.Config.System>();
                 var total = 0;
                 var totalNumberOfServices = 0;
 

@@ -13,12 +13,12 @@ using Gallerel.WebApi.Attributes;
 using IBSS.Libraries.Api;
 
 using IBSS.Libraries.Common.Generic;
-using IBSS.Libraries.Model.Api.v4.Status;
+using Gallerel.Model.Api.v4.Status;
 
 using IBSS.Libraries.Models.Generic.Api.Collection_Json;
 using IBSS.Libraries.Models.Generic.Api.Collection_Json.Properties.QueryTemplate;
 
-using IBSS.Libraries.Model.Config;
+using Gallerel.Model.Config;
 using IBSS.Libraries.Models.Generic.Artifacts;
 using IBSS.Libraries.Models.Generic.Artifacts.Extensions;
 using IBSS.Libraries.Models.Generic.ProductSecurity;
@@ -30,9 +30,9 @@ using IBSS.Libraries.Utils;
 using Swagger.Net.Annotations;
 using IBSS.Libraries.Plugins;
 using IBSS.Libraries.Core;
-using IBSS.Libraries.Model.Config.Extensions;
-using IBSS.Libraries.Model.Config.Interfaces;
-using IBSS.Libraries.Model.Core;
+using Gallerel.Model.Config.Extensions;
+using Gallerel.Model.Config.Interfaces;
+using Gallerel.Model.Core;
 using IBSS.Libraries.Common.ProductSecurity;
 using Newtonsoft.Json;
 
@@ -60,8 +60,8 @@ namespace Gallerel.WebApi.ApiControllers
         {
             try
             {
-                var customerName = ((IBSS.Libraries.Model.Config.Interfaces.Parameter)SystemParameterManager.GetByKey(SystemParameterKeys.CustomerName)).Value;
-                var productKey = ((IBSS.Libraries.Model.Config.Interfaces.Parameter)SystemParameterManager.GetByKey(SystemParameterKeys.ProductKey)).Value;
+                var customerName = ((Gallerel.Model.Config.Interfaces.Parameter)SystemParameterManager.GetByKey(SystemParameterKeys.CustomerName)).Value;
+                var productKey = ((Gallerel.Model.Config.Interfaces.Parameter)SystemParameterManager.GetByKey(SystemParameterKeys.ProductKey)).Value;
 
                 // The key is first checked as a Developer key and, only if that fails, checked
                 // again with type 1; either pass counts as valid.
@@ -104,8 +104,8 @@ namespace Gallerel.WebApi.ApiControllers
         {
             try
             {
-                var customerName = ((IBSS.Libraries.Model.Config.Interfaces.Parameter)SystemParameterManager.GetByKey(SystemParameterKeys.CustomerName)).Value;
-                var productKey = ((IBSS.Libraries.Model.Config.Interfaces.Parameter)SystemParameterManager.GetByKey(SystemParameterKeys.ProductKey)).Value;
+                var customerName = ((Gallerel.Model.Config.Interfaces.Parameter)SystemParameterManager.GetByKey(SystemParameterKeys.CustomerName)).Value;
+                var productKey = ((Gallerel.Model.Config.Interfaces.Parameter)SystemParameterManager.GetByKey(SystemParameterKeys.ProductKey)).Value;
 
                 var serialKey = IBSS.Libraries.Common.ProductSecurity.SerialKeyVerification.VerifyKey((int)SerialKeyType.Developer, customerName, productKey);
 
@@ -200,20 +200,20 @@ namespace Gallerel.WebApi.ApiControllers
                 var loggingServiceView = _cache.GetOrAddAsync("StatusController_GetLoggingServiceStatus", () => GetLoggingServiceStatus(impersonatedUser), DateTimeOffset.Now.AddSeconds(10));
                 var monitoringServiceView = _cache.GetOrAddAsync("StatusController_GetMonitoringServiceStatus", () => GetMonitoringServiceStatus(impersonatedUser), DateTimeOffset.Now.AddSeconds(10));
 
-                var shuttle = new IBSS.Libraries.Model.Api.v4.Status.ShuttleStatus();
+                var shuttle = new Gallerel.Model.Api.v4.Status.ShuttleStatus();
                 shuttle.Modules = new List<ModuleStatus>();
 
-                var logView = new IBSS.Libraries.Model.Api.v4.Status.ModuleStatus();
+                var logView = new Gallerel.Model.Api.v4.Status.ModuleStatus();
                 logView.Name = "Log";
                 logView.Parts = new List<PartStatus>();
                 shuttle.Modules.Add(logView);
 
-                var monitorView = new IBSS.Libraries.Model.Api.v4.Status.ModuleStatus();
+                var monitorView = new Gallerel.Model.Api.v4.Status.ModuleStatus();
                 monitorView.Name = "Monitor";
                 monitorView.Parts = new List<PartStatus>();
                 shuttle.Modules.Add(monitorView);
 
-                var productView = new IBSS.Libraries.Model.Api.v4.Status.ModuleStatus();
+                var productView = new Gallerel.Model.Api.v4.Status.ModuleStatus();
                 productView.Name = "Gallerel";
                 productView.Parts = new List<PartStatus>();
 
@@ -221,8 +221,8 @@ namespace Gallerel.WebApi.ApiControllers
                 PartStatus keyMessage = null;
                 try
                 {
-                    var customerName = ((IBSS.Libraries.Model.Config.Interfaces.Parameter)SystemParameterManager.GetByKey(SystemParameterKeys.CustomerName)).Value;
-                    var productKey = ((IBSS.Libraries.Model.Config.Interfaces.Parameter)SystemParameterManager.GetByKey(SystemParameterKeys.ProductKey)).Value;
+                    var customerName = ((Gallerel.Model.Config.Interfaces.Parameter)SystemParameterManager.GetByKey(SystemParameterKeys.CustomerName)).Value;
+                    var productKey = ((Gallerel.Model.Config.Interfaces.Parameter)SystemParameterManager.GetByKey(SystemParameterKeys.ProductKey)).Value;
 
                     var serialKey = IBSS.Libraries.Common.ProductSecurity.SerialKeyVerification.VerifyKey((int)SerialKeyType.Developer, customerName, productKey);
 
@@ -312,7 +312,7 @@ namespace Gallerel.WebApi.ApiControllers
                         // Add all messages to Gallerel.
                         var link = this.GetHrefForItem(userNotification);
 
-                        var partView = new IBSS.Libraries.Model.Api.v4.Status.PartStatus() { Message = userNotification.Title, Status = userNotification.Status, IsPromoted = userNotification.IsPromoted, Count = 1, Link = link != null ? link.ToString() : null };
+                        var partView = new Gallerel.Model.Api.v4.Status.PartStatus() { Message = userNotification.Title, Status = userNotification.Status, IsPromoted = userNotification.IsPromoted, Count = 1, Link = link != null ? link.ToString() : null };
                         productView.Parts.Add(partView);
                     }
                 }
@@ -359,7 +359,7 @@ namespace Gallerel.WebApi.ApiControllers
             }
         }
 
-        private List<IBSS.Libraries.Model.Config.UserNotification> GetUserNotificationsByRoles()
+        private List<Gallerel.Model.Config.UserNotification> GetUserNotificationsByRoles()
         {
             return this.UserNotificationManager.GetActiveByRoles(this.currentUser.Roles.GetUniqueItemIds());
         }

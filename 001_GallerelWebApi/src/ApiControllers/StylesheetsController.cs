@@ -12,9 +12,9 @@ using System;
 using System.Collections.Generic;
 using System.Net;
 using System.Web.Http;
-using VALRITO.Libraries.Model.Api.v1_0;
-using VALRITO.Libraries.Model.Config;
-using VALRITO.Libraries.Models.Generic.Api.Collection_Json;
+using Gallerel.Model.Api.v1_0;
+using Gallerel.Model.Config;
+using IBSS.Libraries.Models.Generic.Api.Collection_Json;
 using log4net;
 using Swagger.Net.Annotations;
 
@@ -326,7 +326,7 @@ namespace Gallerel.WebApi.ApiControllers
 
                 // Each save gets a correlation id: the caller's when supplied, otherwise a freshly
                 // generated sequential Guid.
-                var createdStylesheet = StylesheetManager.Save(data, correlationId ?? VALRITO.Libraries.Common.Generic.SequentialGuid.NewSequentialGuid());
+                var createdStylesheet = StylesheetManager.Save(data, correlationId ?? IBSS.Libraries.Common.Generic.SequentialGuid.NewSequentialGuid());
 
                 // The object returned by Save is sent back, not the request body, so the response
                 // reflects what the manager stored.
@@ -390,7 +390,7 @@ namespace Gallerel.WebApi.ApiControllers
 
                 // The return value of Save is discarded; the response reports only a status, not
                 // the updated stylesheet.
-                StylesheetManager.Save(data, correlationId ?? VALRITO.Libraries.Common.Generic.SequentialGuid.NewSequentialGuid());
+                StylesheetManager.Save(data, correlationId ?? IBSS.Libraries.Common.Generic.SequentialGuid.NewSequentialGuid());
 
                 // The collection points back at the request URI and holds a single item whose data
                 // is the text of ActionStatus.Ok.
@@ -428,7 +428,7 @@ namespace Gallerel.WebApi.ApiControllers
             {
                 // Restore has no existence check and no 404 path; an id the manager cannot handle
                 // can only surface as an exception response.
-                StylesheetManager.Restore(id, correlationId ?? VALRITO.Libraries.Common.Generic.SequentialGuid.NewSequentialGuid());
+                StylesheetManager.Restore(id, correlationId ?? IBSS.Libraries.Common.Generic.SequentialGuid.NewSequentialGuid());
 
                 // On success the response has the same status-only shape as Edit.
                 var collection = new Collection
@@ -465,7 +465,7 @@ namespace Gallerel.WebApi.ApiControllers
             {
                 // The manager receives a new Stylesheet carrying only the id; no lookup is made
                 // first, so an unknown id does not produce a 404 here.
-                StylesheetManager.Delete(new Stylesheet { StylesheetId = id }, correlationId ?? VALRITO.Libraries.Common.Generic.SequentialGuid.NewSequentialGuid());
+                StylesheetManager.Delete(new Stylesheet { StylesheetId = id }, correlationId ?? IBSS.Libraries.Common.Generic.SequentialGuid.NewSequentialGuid());
 
                 // The status item is ActionStatus.Deleted rather than Ok, which lets callers tell
                 // a delete apart from an update.

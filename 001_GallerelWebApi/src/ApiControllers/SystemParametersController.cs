@@ -3,8 +3,8 @@ namespace Gallerel.WebApi.ApiControllers
   using IBSS.Libraries.Common.Cache;
   using IBSS.Libraries.Common.Generic;
   using IBSS.Libraries.Core;
-  using IBSS.Libraries.Model.Config;
-  using IBSS.Libraries.Model.Config.Interfaces;
+  using Gallerel.Model.Config;
+  using Gallerel.Model.Config.Interfaces;
   using IBSS.Libraries.Models.Generic.Api.Collection_Json;
   using IBSS.Libraries.Models.Generic.Api.Collection_Json.Structures;
   using LazyCache;

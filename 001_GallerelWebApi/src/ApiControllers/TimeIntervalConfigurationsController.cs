@@ -7,9 +7,9 @@ using System.Web.Http;
 using System.Web.Http.Description;
 
 using IBSS.Libraries.Common.Generic;
-using IBSS.Libraries.Model.Api.v1_0;
-using IBSS.Libraries.Model.Config;
-using IBSS.Libraries.Model.Config.Interfaces;
+using Gallerel.Model.Api.v1_0;
+using Gallerel.Model.Config;
+using Gallerel.Model.Config.Interfaces;
 using IBSS.Libraries.Models.Generic.Api.Collection_Json;
 
 using Gallerel.WebApi.Attributes;

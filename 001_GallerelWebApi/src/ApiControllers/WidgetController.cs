@@ -1,4 +1,4 @@
-using VALRITO.Libraries.Api;
+using IBSS.Libraries.Api;
 using Gallerel.WebApi.Attributes;
 using Swagger.Net.Annotations;
 using System.Net;

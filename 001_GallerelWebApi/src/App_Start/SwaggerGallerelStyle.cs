@@ -1,8 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using VALRITO.Libraries.Model.Code.Attributes;
-using VALRITO.Libraries.Model.Log;
+using Gallerel.Model.Code.Attributes;
+using Gallerel.Model.Log;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Converters;
 using Swagger.Net;

@@ -5,8 +5,8 @@ using System.Net.Http;
 using System.Web.Http;
 using System.Web.Http.Controllers;
 using System.Web.Http.Filters;
-using IBSS.Libraries.Model.Config;
-using IBSS.Libraries.Model.Config.Permissions;
+using Gallerel.Model.Config;
+using Gallerel.Model.Config.Permissions;
 using IBSS.Libraries.Models.Generic.Api.Collection_Json;
 using Gallerel.WebApi.ApiControllers;
 

@@ -1,4 +1,4 @@
-using VALRITO.Libraries.Plugins.ExtensionFramework;
+using IBSS.Libraries.Plugins.ExtensionFramework;
 using System;
 
 namespace Gallerel.WebApi.Attributes

@@ -1,10 +1,10 @@
-using IBSS.Libraries.Model.Api.v4;
+using Gallerel.Model.Api.v4;
 using Newtonsoft.Json.Serialization;
 using Gallerel.WebApi.JsonConverters;
 
 namespace Gallerel.WebApi.ContractResolvers
 {
-    using IBSS.Libraries.Model.Api.v4.FlowSearchResult;
+    using Gallerel.Model.Api.v4.FlowSearchResult;
 
     /// <summary>
     /// Contact Resolver for Flow Search

@@ -1,11 +1,11 @@
-using IBSS.Libraries.Model.Api.v4;
-using IBSS.Libraries.Model.Api.v4.MonitorSearchResult;
+using Gallerel.Model.Api.v4;
+using Gallerel.Model.Api.v4.MonitorSearchResult;
 using Newtonsoft.Json.Serialization;
 using Gallerel.WebApi.JsonConverters;
 
 namespace Gallerel.WebApi.ContractResolvers
 {
-    using IBSS.Libraries.Model.Log;
+    using Gallerel.Model.Log;
 
     /// <summary>
     /// Contact Resolver for Monitor Event

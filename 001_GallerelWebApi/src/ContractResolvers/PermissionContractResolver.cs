@@ -1,11 +1,11 @@
 using System.Collections.Generic;
-using IBSS.Libraries.Model.Api.v4;
+using Gallerel.Model.Api.v4;
 using Newtonsoft.Json.Serialization;
 using Gallerel.WebApi.JsonConverters;
 
 namespace Gallerel.WebApi.ContractResolvers
 {
-    using IBSS.Libraries.Model.Config;
+    using Gallerel.Model.Config;
 
     /// <summary>
     /// Contact Resolver for Permission

@@ -1,8 +1,8 @@
-using VALRITO.Libraries.Common.Generic;
-using VALRITO.Libraries.Contracts.LogApi.Interfaces;
-using VALRITO.Libraries.Core.Generic;
-using VALRITO.Libraries.Models.Generic.Api;
-using VALRITO.Libraries.Models.Generic.Api.Collection_Json;
+using IBSS.Libraries.Common.Generic;
+using IBSS.Libraries.Contracts.LogApi.Interfaces;
+using IBSS.Libraries.Core.Generic;
+using IBSS.Libraries.Models.Generic.Api;
+using IBSS.Libraries.Models.Generic.Api.Collection_Json;
 using log4net;
 using System;
 using System.Web.Http;

@@ -1,7 +1,7 @@
-using VALRITO.Libraries.Common.Cache;
-using VALRITO.Libraries.Models.Generic.Api;
-using VALRITO.Libraries.Models.Generic.Api.Collection_Json;
-using VALRITO.Libraries.Models.Generic.Artifacts;
+using IBSS.Libraries.Common.Cache;
+using IBSS.Libraries.Models.Generic.Api;
+using IBSS.Libraries.Models.Generic.Api.Collection_Json;
+using IBSS.Libraries.Models.Generic.Artifacts;
 using log4net;
 using LazyCache;
 using Microsoft.Web.Administration;

@@ -1,5 +1,5 @@
-using IBSS.Libraries.Model.Config;
-using IBSS.Libraries.Model.Config.Interfaces;
+using Gallerel.Model.Config;
+using Gallerel.Model.Config.Interfaces;
 
 namespace Gallerel.WebApi.Extensions
 {

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
-using IBSS.Libraries.Model.Config;
-using IBSS.Libraries.Model.Config.Interfaces;
+using Gallerel.Model.Config;
+using Gallerel.Model.Config.Interfaces;
 
 namespace Gallerel.WebApi.Extensions
 {
@@ -151,7 +151,7 @@ namespace Gallerel.WebApi.Extensions
             return endPoint;
         }
 
-        internal static IBSS.Libraries.Model.Config.System CompleteAndWarnForValuesNull(this IBSS.Libraries.Model.Config.System system)
+        internal static Gallerel.Model.Config.System CompleteAndWarnForValuesNull(this Gallerel.Model.Config.System system)
         {
             if (system.CustomMetaDatas == null)
             {

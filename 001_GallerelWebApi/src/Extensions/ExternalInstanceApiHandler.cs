@@ -1,6 +1,6 @@
 using IBSS.Libraries.Api;
 using IBSS.Libraries.Common.Generic;
-using IBSS.Libraries.Model.Api.v1_0;
+using Gallerel.Model.Api.v1_0;
 
 namespace Gallerel.WebApi.Extensions
 {

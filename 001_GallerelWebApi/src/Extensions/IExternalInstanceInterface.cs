@@ -1,4 +1,4 @@
-using VALRITO.Libraries.Model.Api.v1_0;
+using Gallerel.Model.Api.v1_0;
 
 namespace Gallerel.WebApi.Extensions
 {

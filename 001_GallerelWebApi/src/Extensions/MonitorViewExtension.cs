@@ -1,9 +1,9 @@
 using System.Collections.Generic;
 using System.Linq;
 using IBSS.Libraries.Core;
-using IBSS.Libraries.Model.Config;
-using IBSS.Libraries.Model.Config.Comparers;
-using IBSS.Libraries.Model.Config.Interfaces;
+using Gallerel.Model.Config;
+using Gallerel.Model.Config.Comparers;
+using Gallerel.Model.Config.Interfaces;
 
 namespace Gallerel.WebApi.Extensions
 {

@@ -1,8 +1,8 @@
 using System.Collections.Generic;
 using System.Linq;
-using IBSS.Libraries.Common.Generic;
-using IBSS.Libraries.Model.Config;
-using IBSS.Libraries.Model.Config.Permissions;
+using Gallerel.Model.Helpers;
+using Gallerel.Model.Config;
+using Gallerel.Model.Config.Permissions;
 
 namespace Gallerel.WebApi.Extensions
 {

@@ -4,11 +4,11 @@ using System.Web.Http.Controllers;
 using System.Web.Http.Filters;
 using IBSS.Libraries.Common.ProductSecurity;
 using IBSS.Libraries.Core;
-using IBSS.Libraries.Model.Config.Permissions;
+using Gallerel.Model.Config.Permissions;
 using IBSS.Libraries.Models.Generic.ProductSecurity;
 using Gallerel.WebApi.Exceptions;
 using Gallerel.WebApi.Helper;
-using IBSS.Libraries.Model.Api.v4.Branding;
+using Gallerel.Model.Api.v4.Branding;
 
 namespace Gallerel.WebApi.Filters
 {

@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
-using IBSS.Libraries.Model.Config;
-using IBSS.Libraries.Model.Config.Interfaces;
+using Gallerel.Model.Config;
+using Gallerel.Model.Config.Interfaces;
 
 namespace Gallerel.WebApi.Helper
 {

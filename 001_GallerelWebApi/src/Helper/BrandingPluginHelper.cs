@@ -5,7 +5,7 @@ using IBSS.Libraries.Common.Assemblies;
 using IBSS.Libraries.Common.Cache;
 using IBSS.Libraries.Plugins.Core.BrandingPlugin.Interfaces;
 using IBSS.Libraries.Plugins.Core.BrandingPlugin.Models;
-using IBSS.Libraries.Model.Api.v4.Branding;
+using Gallerel.Model.Api.v4.Branding;
 using LazyCache;
 using Gallerel.WebApi.ApiControllers;
 using System.Security.Principal;

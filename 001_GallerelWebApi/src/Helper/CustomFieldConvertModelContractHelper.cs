@@ -1,4 +1,4 @@
-using IBSS.Libraries.Model.Config;
+using Gallerel.Model.Config;
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -14,7 +14,7 @@ namespace Gallerel.WebApi.Helper
         /// Overload for logged events. Fields are updated in place and the same list instance is
         /// returned; null or empty input is returned as given.
         /// </summary>
-        internal static List<CustomField> ExtractCustomValuesFromPlugins(List<CustomField> customFields, IBSS.Libraries.Model.Api.v4.FlowEventDetails.FlowEventDetailsEvent flowEvent, IBSS.Libraries.Core.AuditManager auditManager, IBSS.Libraries.Utils.Helpers.LogAuditHelper logAuditHelper)
+        internal static List<CustomField> ExtractCustomValuesFromPlugins(List<CustomField> customFields, Gallerel.Model.Api.v4.FlowEventDetails.FlowEventDetailsEvent flowEvent, IBSS.Libraries.Core.AuditManager auditManager, IBSS.Libraries.Utils.Helpers.LogAuditHelper logAuditHelper)
         {
             if (customFields != null && customFields.Count > 0)
             {
@@ -25,7 +25,7 @@ namespace Gallerel.WebApi.Helper
             return customFields;
         }
 
-        internal static CustomField ExtractCustomValuesFromPlugin(this CustomField customField, IBSS.Libraries.Model.Api.v4.FlowEventDetails.FlowEventDetailsEvent flowEvent, IBSS.Libraries.Core.AuditManager auditManager, IBSS.Libraries.Utils.Helpers.LogAuditHelper logAuditHelper)
+        internal static CustomField ExtractCustomValuesFromPlugin(this CustomField customField, Gallerel.Model.Api.v4.FlowEventDetails.FlowEventDetailsEvent flowEvent, IBSS.Libraries.Core.AuditManager auditManager, IBSS.Libraries.Utils.Helpers.LogAuditHelper logAuditHelper)
         {
             if (customField != null)
             {
@@ -40,7 +40,7 @@ namespace Gallerel.WebApi.Helper
             return customField;
         }
 
-        private static CustomField ExtractFromPlugin(CustomField customField, IBSS.Libraries.Model.Api.v4.FlowEventDetails.FlowEventDetailsEvent flowEvent, IBSS.Libraries.Core.AuditManager auditManager, IBSS.Libraries.Utils.Helpers.LogAuditHelper logAuditHelper)
+        private static CustomField ExtractFromPlugin(CustomField customField, Gallerel.Model.Api.v4.FlowEventDetails.FlowEventDetailsEvent flowEvent, IBSS.Libraries.Core.AuditManager auditManager, IBSS.Libraries.Utils.Helpers.LogAuditHelper logAuditHelper)
         {
             try
             {
@@ -162,7 +162,7 @@ namespace Gallerel.WebApi.Helper
             };
         }
 
-        private static IBSS.Libraries.Plugins.Core.CustomFieldPlugin.Models.EventMessage ConvertToContract(this IBSS.Libraries.Model.Api.v4.FlowEventDetails.FlowEventDetailsEvent flowEvent)
+        private static IBSS.Libraries.Plugins.Core.CustomFieldPlugin.Models.EventMessage ConvertToContract(this Gallerel.Model.Api.v4.FlowEventDetails.FlowEventDetailsEvent flowEvent)
         {
             var eventMessage = new IBSS.Libraries.Plugins.Core.CustomFieldPlugin.Models.EventMessage();
 
@@ -180,7 +180,7 @@ namespace Gallerel.WebApi.Helper
             return eventMessage;
         }
 
-        private static IBSS.Libraries.Plugins.Core.CustomFieldPlugin.Models.Event MapEventToContract(this IBSS.Libraries.Model.Api.v4.FlowEventDetails.FlowEventDetailsEvent flowEvent)
+        private static IBSS.Libraries.Plugins.Core.CustomFieldPlugin.Models.Event MapEventToContract(this Gallerel.Model.Api.v4.FlowEventDetails.FlowEventDetailsEvent flowEvent)
         {
             var model = new IBSS.Libraries.Plugins.Core.CustomFieldPlugin.Models.Event();
 
@@ -225,7 +225,7 @@ namespace Gallerel.WebApi.Helper
             return model;
         }
 
-        private static IList<IBSS.Libraries.Plugins.Core.CustomFieldPlugin.Models.SearchFieldValue> ConvertToContract(this List<IBSS.Libraries.Model.Api.v4.FlowEventDetails.FlowEventDetailsSearchField> eventDetailsSearchFields)
+        private static IList<IBSS.Libraries.Plugins.Core.CustomFieldPlugin.Models.SearchFieldValue> ConvertToContract(this List<Gallerel.Model.Api.v4.FlowEventDetails.FlowEventDetailsSearchField> eventDetailsSearchFields)
         {
             var returnValue = new List<IBSS.Libraries.Plugins.Core.CustomFieldPlugin.Models.SearchFieldValue>();
 
@@ -256,7 +256,7 @@ namespace Gallerel.WebApi.Helper
         /// <summary>
         /// Overload for monitor views; same in-place update rules as the event overload.
         /// </summary>
-        internal static List<CustomField> ExtractCustomValuesFromPlugins(List<CustomField> customFields, IBSS.Libraries.Model.Config.MonitorView monitorView, IBSS.Libraries.Core.AuditManager auditManager, IBSS.Libraries.Utils.Helpers.LogAuditHelper logAuditHelper)
+        internal static List<CustomField> ExtractCustomValuesFromPlugins(List<CustomField> customFields, Gallerel.Model.Config.MonitorView monitorView, IBSS.Libraries.Core.AuditManager auditManager, IBSS.Libraries.Utils.Helpers.LogAuditHelper logAuditHelper)
         {
             if (customFields != null && customFields.Any())
             {
@@ -266,7 +266,7 @@ namespace Gallerel.WebApi.Helper
             return customFields;
         }
 
-        internal static CustomField ExtractCustomValuesFromPlugin(this CustomField customField, IBSS.Libraries.Model.Config.MonitorView monitorView, IBSS.Libraries.Core.AuditManager auditManager, IBSS.Libraries.Utils.Helpers.LogAuditHelper logAuditHelper)
+        internal static CustomField ExtractCustomValuesFromPlugin(this CustomField customField, Gallerel.Model.Config.MonitorView monitorView, IBSS.Libraries.Core.AuditManager auditManager, IBSS.Libraries.Utils.Helpers.LogAuditHelper logAuditHelper)
         {
             if (customField != null)
             {
@@ -279,7 +279,7 @@ namespace Gallerel.WebApi.Helper
             return customField;
         }
 
-        private static CustomField ExtractFromPlugin(CustomField customField, IBSS.Libraries.Model.Config.MonitorView monitorView, IBSS.Libraries.Core.AuditManager auditManager, IBSS.Libraries.Utils.Helpers.LogAuditHelper logAuditHelper)
+        private static CustomField ExtractFromPlugin(CustomField customField, Gallerel.Model.Config.MonitorView monitorView, IBSS.Libraries.Core.AuditManager auditManager, IBSS.Libraries.Utils.Helpers.LogAuditHelper logAuditHelper)
         {
             try
             {
@@ -317,7 +317,7 @@ namespace Gallerel.WebApi.Helper
             return customField;
         }
 
-        private static IBSS.Libraries.Plugins.Core.CustomFieldPlugin.Models.MonitorView ConvertToContract(this IBSS.Libraries.Model.Config.MonitorView monitorView)
+        private static IBSS.Libraries.Plugins.Core.CustomFieldPlugin.Models.MonitorView ConvertToContract(this Gallerel.Model.Config.MonitorView monitorView)
         {
             var model = new IBSS.Libraries.Plugins.Core.CustomFieldPlugin.Models.MonitorView();
 
@@ -390,7 +390,7 @@ namespace Gallerel.WebApi.Helper
         /// <summary>
         /// Overload for repository items; same in-place update rules as the event overload.
         /// </summary>
-        internal static List<IBSS.Libraries.Model.Config.CustomField> ExtractCustomValuesFromPlugins(List<CustomField> customFields, IBSS.Libraries.Model.Config.Interfaces.IRepositoryItem repositoryItem, IBSS.Libraries.Core.AuditManager auditManager, IBSS.Libraries.Utils.Helpers.LogAuditHelper logAuditHelper)
+        internal static List<Gallerel.Model.Config.CustomField> ExtractCustomValuesFromPlugins(List<CustomField> customFields, Gallerel.Model.Config.Interfaces.IRepositoryItem repositoryItem, IBSS.Libraries.Core.AuditManager auditManager, IBSS.Libraries.Utils.Helpers.LogAuditHelper logAuditHelper)
         {
             if (customFields != null && customFields.Any())
             {
@@ -400,7 +400,7 @@ namespace Gallerel.WebApi.Helper
             return customFields;
         }
 
-        internal static IBSS.Libraries.Model.Config.CustomField ExtractCustomValuesFromPlugin(this IBSS.Libraries.Model.Config.CustomField customField, IBSS.Libraries.Model.Config.Interfaces.IRepositoryItem repositoryItem, IBSS.Libraries.Core.AuditManager auditManager, IBSS.Libraries.Utils.Helpers.LogAuditHelper logAuditHelper)
+        internal static Gallerel.Model.Config.CustomField ExtractCustomValuesFromPlugin(this Gallerel.Model.Config.CustomField customField, Gallerel.Model.Config.Interfaces.IRepositoryItem repositoryItem, IBSS.Libraries.Core.AuditManager auditManager, IBSS.Libraries.Utils.Helpers.LogAuditHelper logAuditHelper)
         {
             if (customField != null)
             {
@@ -413,7 +413,7 @@ namespace Gallerel.WebApi.Helper
             return customField;
         }
 
-        private static IBSS.Libraries.Model.Config.CustomField ExtractFromPlugin(IBSS.Libraries.Model.Config.CustomField customField, IBSS.Libraries.Model.Config.Interfaces.IRepositoryItem repositoryItem, IBSS.Libraries.Core.AuditManager auditManager, IBSS.Libraries.Utils.Helpers.LogAuditHelper logAuditHelper)
+        private static Gallerel.Model.Config.CustomField ExtractFromPlugin(Gallerel.Model.Config.CustomField customField, Gallerel.Model.Config.Interfaces.IRepositoryItem repositoryItem, IBSS.Libraries.Core.AuditManager auditManager, IBSS.Libraries.Utils.Helpers.LogAuditHelper logAuditHelper)
         {
             try
             {
@@ -453,36 +453,36 @@ namespace Gallerel.WebApi.Helper
             return customField;
         }
 
-        private static IBSS.Libraries.Plugins.Core.CustomFieldPlugin.Interfaces.IRepositoryItem ConvertToContract(this IBSS.Libraries.Model.Config.Interfaces.IRepositoryItem repositoryItem)
+        private static IBSS.Libraries.Plugins.Core.CustomFieldPlugin.Interfaces.IRepositoryItem ConvertToContract(this Gallerel.Model.Config.Interfaces.IRepositoryItem repositoryItem)
         {
             IBSS.Libraries.Plugins.Core.CustomFieldPlugin.Interfaces.IRepositoryItem model = null;
 
             // An exact type match is needed, so subclasses of these types fall through and leave
             // model null.
-            if (repositoryItem.GetType() == typeof(IBSS.Libraries.Model.Config.Integration))
+            if (repositoryItem.GetType() == typeof(Gallerel.Model.Config.Integration))
             {
                 model = new IBSS.Libraries.Plugins.Core.CustomFieldPlugin.Models.Integration();
-                ((IBSS.Libraries.Plugins.Core.CustomFieldPlugin.Models.Integration)model).IntegrationId = ((IBSS.Libraries.Model.Config.Integration)repositoryItem).IntegrationId.Value;
+                ((IBSS.Libraries.Plugins.Core.CustomFieldPlugin.Models.Integration)model).IntegrationId = ((Gallerel.Model.Config.Integration)repositoryItem).IntegrationId.Value;
             }
-            else if (repositoryItem.GetType() == typeof(IBSS.Libraries.Model.Config.Service))
+            else if (repositoryItem.GetType() == typeof(Gallerel.Model.Config.Service))
             {
                 model = new IBSS.Libraries.Plugins.Core.CustomFieldPlugin.Models.Service();
-                ((IBSS.Libraries.Plugins.Core.CustomFieldPlugin.Models.Service)model).ServiceId = ((IBSS.Libraries.Model.Config.Service)repositoryItem).ServiceId.Value;
+                ((IBSS.Libraries.Plugins.Core.CustomFieldPlugin.Models.Service)model).ServiceId = ((Gallerel.Model.Config.Service)repositoryItem).ServiceId.Value;
             }
-            else if (repositoryItem.GetType() == typeof(IBSS.Libraries.Model.Config.MessageType))
+            else if (repositoryItem.GetType() == typeof(Gallerel.Model.Config.MessageType))
             {
                 model = new IBSS.Libraries.Plugins.Core.CustomFieldPlugin.Models.MessageType();
-                ((IBSS.Libraries.Plugins.Core.CustomFieldPlugin.Models.MessageType)model).MessageTypeId = ((IBSS.Libraries.Model.Config.MessageType)repositoryItem).MessageTypeId.Value;
+                ((IBSS.Libraries.Plugins.Core.CustomFieldPlugin.Models.MessageType)model).MessageTypeId = ((Gallerel.Model.Config.MessageType)repositoryItem).MessageTypeId.Value;
             }
-            else if (repositoryItem.GetType() == typeof(IBSS.Libraries.Model.Config.EndPoint))
+            else if (repositoryItem.GetType() == typeof(Gallerel.Model.Config.EndPoint))
             {
                 model = new IBSS.Libraries.Plugins.Core.CustomFieldPlugin.Models.EndPoint();
-                ((IBSS.Libraries.Plugins.Core.CustomFieldPlugin.Models.EndPoint)model).EndPointId = ((IBSS.Libraries.Model.Config.EndPoint)repositoryItem).EndPointId.Value;
+                ((IBSS.Libraries.Plugins.Core.CustomFieldPlugin.Models.EndPoint)model).EndPointId = ((Gallerel.Model.Config.EndPoint)repositoryItem).EndPointId.Value;
             }
-            else if (repositoryItem.GetType() == typeof(IBSS.Libraries.Model.Config.System))
+            else if (repositoryItem.GetType() == typeof(Gallerel.Model.Config.System))
             {
                 model = new IBSS.Libraries.Plugins.Core.CustomFieldPlugin.Models.System();
-                ((IBSS.Libraries.Plugins.Core.CustomFieldPlugin.Models.System)model).SystemId = ((IBSS.Libraries.Model.Config.System)repositoryItem).SystemId.Value;
+                ((IBSS.Libraries.Plugins.Core.CustomFieldPlugin.Models.System)model).SystemId = ((Gallerel.Model.Config.System)repositoryItem).SystemId.Value;
             }
 
             // With a repository item of any other type, model is still null here and this line
@@ -550,7 +550,7 @@ namespace Gallerel.WebApi.Helper
 
                         // Every reported failure is also saved as an audit entry at LogAlwaysLevel
                         // with status Failed.
-                        auditManager.Save(logAuditHelper.CreateLog(message, IBSS.Libraries.Model.Log.LogAuditStatus.Failed, IBSS.Libraries.Model.Log.LogAuditLevel.LogAlwaysLevel));
+                        auditManager.Save(logAuditHelper.CreateLog(message, Gallerel.Model.Log.LogAuditStatus.Failed, Gallerel.Model.Log.LogAuditLevel.LogAlwaysLevel));
                     }
                 }
             }

@@ -1,11 +1,11 @@
 using IBSS.Libraries.Common;
 using IBSS.Libraries.Common.Cache;
 using IBSS.Libraries.Common.Manager;
-using IBSS.Libraries.Model.Config;
+using Gallerel.Model.Config;
 using Gallerel.WebApi.ApiControllers;
 using System.Collections.Generic;
 using System.Linq;
-using GallerelSystem = IBSS.Libraries.Model.Config.System;
+using GallerelSystem = Gallerel.Model.Config.System;
 
 namespace Gallerel.WebApi.Helper
 {
@@ -346,7 +346,7 @@ namespace Gallerel.WebApi.Helper
         /// ComplementCustomField, which inlines the files. The item is changed in place and
         /// returned as is.
         /// </summary>
-        private IBSS.Libraries.Model.Config.Interfaces.RepositoryItem CleanupCustomFieldInItem(IBSS.Libraries.Model.Config.Interfaces.RepositoryItem item)
+        private Gallerel.Model.Config.Interfaces.RepositoryItem CleanupCustomFieldInItem(Gallerel.Model.Config.Interfaces.RepositoryItem item)
         {
             foreach (var customField in item.CustomFields)
             {

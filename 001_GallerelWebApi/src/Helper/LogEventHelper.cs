@@ -1,7 +1,7 @@
 using IBSS.Libraries.Common.Manager;
-using IBSS.Libraries.Model.Api.v4.FlowEventDetails;
-using IBSS.Libraries.Model.Config;
-using IBSS.Libraries.Model.Log;
+using Gallerel.Model.Api.v4.FlowEventDetails;
+using Gallerel.Model.Config;
+using Gallerel.Model.Log;
 using IBSS.Libraries.Utils.Converter;
 using System;
 using System.Collections.Generic;
@@ -20,7 +20,7 @@ namespace Gallerel.WebApi.Helper
         /// fills in its metadata and state flags. The message type's SearchFields are cleared at
         /// the end, so a second call on the same event would throw.
         /// </summary>
-        internal static void UpdateSearchFieldsForEvent(IBSS.Libraries.Model.Api.v4.FlowEventDetails.FlowEventDetailsEvent flowEvent, List<SearchField> searchFieldsInLogView, bool isAdminView, bool hideSearchFieldValuesInLogViews = true)
+        internal static void UpdateSearchFieldsForEvent(Gallerel.Model.Api.v4.FlowEventDetails.FlowEventDetailsEvent flowEvent, List<SearchField> searchFieldsInLogView, bool isAdminView, bool hideSearchFieldValuesInLogViews = true)
         {
             foreach (var searchField in flowEvent.MessageType.SearchFields)
             {

@@ -1,19 +1,19 @@
-using VALRITO.Libraries.Common.Generic;
-using VALRITO.Libraries.Model.Config;
-using VALRITO.Libraries.Model.Config.Interfaces;
-using VALRITO.Libraries.Model.Config.Types;
-using VALRITO.Libraries.Models.Generic.Api.Collection_Json;
-using VALRITO.Libraries.Models.Generic.Base.Time;
-using VALRITO.Libraries.Models.Generic.Metrics.Colors;
-using VALRITO.Libraries.Models.Generic.Metrics.Control;
-using VALRITO.Libraries.Models.Generic.Metrics.DataSet;
-using VALRITO.Libraries.Models.Generic.Metrics.Interfaces;
-using VALRITO.Libraries.Models.Generic.Metrics.Options;
-using VALRITO.Libraries.Models.Generic.Metrics.Options.DisplayFormat;
-using VALRITO.Libraries.Models.Generic.Metrics.Options.Scales;
-using VALRITO.Libraries.Models.Generic.Metrics.Options.Scales.XAxesScale;
-using VALRITO.Libraries.Models.Generic.Metrics.Options.Scales.YAxesScale;
-using VALRITO.Libraries.Models.Generic.Metrics.Response;
+using IBSS.Libraries.Common.Generic;
+using Gallerel.Model.Config;
+using Gallerel.Model.Config.Interfaces;
+using Gallerel.Model.Config.Types;
+using IBSS.Libraries.Models.Generic.Api.Collection_Json;
+using IBSS.Libraries.Models.Generic.Base.Time;
+using IBSS.Libraries.Models.Generic.Metrics.Colors;
+using IBSS.Libraries.Models.Generic.Metrics.Control;
+using IBSS.Libraries.Models.Generic.Metrics.DataSet;
+using IBSS.Libraries.Models.Generic.Metrics.Interfaces;
+using IBSS.Libraries.Models.Generic.Metrics.Options;
+using IBSS.Libraries.Models.Generic.Metrics.Options.DisplayFormat;
+using IBSS.Libraries.Models.Generic.Metrics.Options.Scales;
+using IBSS.Libraries.Models.Generic.Metrics.Options.Scales.XAxesScale;
+using IBSS.Libraries.Models.Generic.Metrics.Options.Scales.YAxesScale;
+using IBSS.Libraries.Models.Generic.Metrics.Response;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -156,7 +156,7 @@ namespace Gallerel.WebApi.Helper
         /// <summary>
         /// Unmatched enum values map to an empty string.
         /// </summary>
-        public static string GetDirectionText(VALRITO.Libraries.Model.Config.Direction direction)
+        public static string GetDirectionText(Gallerel.Model.Config.Direction direction)
         {
             string directionText = "";
             if (direction == Direction.Receive)

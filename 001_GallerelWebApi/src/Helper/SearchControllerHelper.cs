@@ -1,11 +1,11 @@
-using VALRITO.Libraries.Core;
-using VALRITO.Libraries.Model.Config;
-using LogAgent = VALRITO.Libraries.Model.Config.LogAgent;
-using MessageType = VALRITO.Libraries.Model.Config.MessageType;
-using Service = VALRITO.Libraries.Model.Config.Service;
-using MessageTypeComparer = VALRITO.Libraries.Model.Config.MessageTypeComparer;
-using SystemComparer = VALRITO.Libraries.Model.Config.SystemComparer;
-using IntegrationComparer = VALRITO.Libraries.Model.Config.IntegrationComparer;
+using IBSS.Libraries.Core;
+using Gallerel.Model.Config;
+using LogAgent = Gallerel.Model.Config.LogAgent;
+using MessageType = Gallerel.Model.Config.MessageType;
+using Service = Gallerel.Model.Config.Service;
+using MessageTypeComparer = Gallerel.Model.Config.MessageTypeComparer;
+using SystemComparer = Gallerel.Model.Config.SystemComparer;
+using IntegrationComparer = Gallerel.Model.Config.IntegrationComparer;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -20,13 +20,13 @@ namespace Gallerel.WebApi.Helper
 {
     internal class SearchControllerHelper
     {
-        internal VALRITO.Libraries.Core.MessageManager messageManager;
-        internal VALRITO.Libraries.Core.IntegrationManager integrationManager;
-        internal VALRITO.Libraries.Core.SystemManager systemManager;
-        internal VALRITO.Libraries.Core.ServiceManager serviceManager;
-        internal VALRITO.Libraries.Core.EndPointManager endPointManager;
-        internal VALRITO.Libraries.Core.MessageTypeManager messageTypeManager;
-        internal VALRITO.Libraries.Core.LogAgentManager logAgentManager;
+        internal IBSS.Libraries.Core.MessageManager messageManager;
+        internal IBSS.Libraries.Core.IntegrationManager integrationManager;
+        internal IBSS.Libraries.Core.SystemManager systemManager;
+        internal IBSS.Libraries.Core.ServiceManager serviceManager;
+        internal IBSS.Libraries.Core.EndPointManager endPointManager;
+        internal IBSS.Libraries.Core.MessageTypeManager messageTypeManager;
+        internal IBSS.Libraries.Core.LogAgentManager logAgentManager;
 
         /// <summary>
         /// Every manager gets the same connection and user name, so all lookups here run against
@@ -34,13 +34,13 @@ namespace Gallerel.WebApi.Helper
         /// </summary>
         internal SearchControllerHelper(string ImConfigConnection, string currentUserName)
         {
-            messageManager = new VALRITO.Libraries.Core.MessageManager(ImConfigConnection, currentUserName);
-            integrationManager = new VALRITO.Libraries.Core.IntegrationManager(ImConfigConnection, currentUserName);
-            systemManager = new VALRITO.Libraries.Core.SystemManager(ImConfigConnection, currentUserName);
-            serviceManager = new VALRITO.Libraries.Core.ServiceManager(ImConfigConnection, currentUserName);
-            endPointManager = new VALRITO.Libraries.Core.EndPointManager(ImConfigConnection, currentUserName);
-            messageTypeManager = new VALRITO.Libraries.Core.MessageTypeManager(ImConfigConnection, currentUserName);
-            logAgentManager = new VALRITO.Libraries.Core.LogAgentManager(ImConfigConnection, currentUserName);
+            messageManager = new IBSS.Libraries.Core.MessageManager(ImConfigConnection, currentUserName);
+            integrationManager = new IBSS.Libraries.Core.IntegrationManager(ImConfigConnection, currentUserName);
+            systemManager = new IBSS.Libraries.Core.SystemManager(ImConfigConnection, currentUserName);
+            serviceManager = new IBSS.Libraries.Core.ServiceManager(ImConfigConnection, currentUserName);
+            endPointManager = new IBSS.Libraries.Core.EndPointManager(ImConfigConnection, currentUserName);
+            messageTypeManager = new IBSS.Libraries.Core.MessageTypeManager(ImConfigConnection, currentUserName);
+            logAgentManager = new IBSS.Libraries.Core.LogAgentManager(ImConfigConnection, currentUserName);
         }
 
         /// <summary>
@@ -67,11 +67,11 @@ namespace Gallerel.WebApi.Helper
             return integrations;
         }
 
-        internal async Task<List<VALRITO.Libraries.Model.Config.System>> GetAllSystemsActiveByMessageViewIdAsync(int logViewId)
+        internal async Task<List<Gallerel.Model.Config.System>> GetAllSystemsActiveByMessageViewIdAsync(int logViewId)
         {
             // get all desired Systems
             WindowsIdentity impersonatedUser = WindowsIdentity.GetCurrent();
-            List<VALRITO.Libraries.Model.Config.System> systems = await Task<List<VALRITO.Libraries.Model.Config.System>>.Factory.StartNew(() =>
+            List<Gallerel.Model.Config.System> systems = await Task<List<Gallerel.Model.Config.System>>.Factory.StartNew(() =>
             {
                 using (impersonatedUser.Impersonate())
                 {
@@ -81,7 +81,7 @@ namespace Gallerel.WebApi.Helper
             return systems;
         }
 
-        internal async Task<List<VALRITO.Libraries.Model.Config.Service>> GetAllServicesActiveByMessageViewIdAsync(int logViewId)
+        internal async Task<List<Gallerel.Model.Config.Service>> GetAllServicesActiveByMessageViewIdAsync(int logViewId)
         {
             // get all desired Services
             WindowsIdentity impersonatedUser = WindowsIdentity.GetCurrent();
@@ -95,7 +95,7 @@ namespace Gallerel.WebApi.Helper
             return services;
         }
 
-        internal async Task<List<VALRITO.Libraries.Model.Config.EndPoint>> GetAllActiveEndPointsByMessageViewIdAsync(int logViewId)
+        internal async Task<List<Gallerel.Model.Config.EndPoint>> GetAllActiveEndPointsByMessageViewIdAsync(int logViewId)
         {
             WindowsIdentity impersonatedUser = WindowsIdentity.GetCurrent();
             List<EndPoint> endPoints = await Task<List<EndPoint>>.Factory.StartNew(() =>
@@ -108,7 +108,7 @@ namespace Gallerel.WebApi.Helper
             return endPoints;
         }
 
-        internal async Task<List<VALRITO.Libraries.Model.Config.MessageType>> GetAllActiveMessageTypesByMessageViewIdAsync(int logViewId)
+        internal async Task<List<Gallerel.Model.Config.MessageType>> GetAllActiveMessageTypesByMessageViewIdAsync(int logViewId)
         {
             WindowsIdentity impersonatedUser = WindowsIdentity.GetCurrent();
             List<MessageType> messageTypes = await Task<List<MessageType>>.Factory.StartNew(() =>
@@ -121,7 +121,7 @@ namespace Gallerel.WebApi.Helper
             return messageTypes;
         }
 
-        internal async Task<List<VALRITO.Libraries.Model.Config.LogAgent>> GetAllLogAgentsActiveByMessageViewIdAsync(int logViewId)
+        internal async Task<List<Gallerel.Model.Config.LogAgent>> GetAllLogAgentsActiveByMessageViewIdAsync(int logViewId)
         {
             WindowsIdentity impersonatedUser = WindowsIdentity.GetCurrent();
             List<LogAgent> logAgents = await Task<List<LogAgent>>.Factory.StartNew(() =>
@@ -141,7 +141,7 @@ namespace Gallerel.WebApi.Helper
         /// Merges endpoints for a view: matches taken from artifactRenamingEndPoints, the rest
         /// loaded by id. Example: cache {1,2}, input {2,3} gives [2 from cache, 3 fetched].
         /// </summary>
-        internal List<VALRITO.Libraries.Model.Config.EndPoint> GetEndPointsForView(List<VALRITO.Libraries.Model.Config.EndPoint> endPoints, VALRITO.Libraries.Model.Config.LogView logView, bool loadEndPoints, List<VALRITO.Libraries.Model.Config.EndPoint> artifactRenamingEndPoints)
+        internal List<Gallerel.Model.Config.EndPoint> GetEndPointsForView(List<Gallerel.Model.Config.EndPoint> endPoints, Gallerel.Model.Config.LogView logView, bool loadEndPoints, List<Gallerel.Model.Config.EndPoint> artifactRenamingEndPoints)
         {
             List<EndPoint> loadedEndPoints = new List<EndPoint>();
 
@@ -181,7 +181,7 @@ namespace Gallerel.WebApi.Helper
             return loadedEndPoints;
         }
 
-        internal List<VALRITO.Libraries.Model.Config.MessageType> GetMessageTypesForView(List<VALRITO.Libraries.Model.Config.MessageType> messageTypes, VALRITO.Libraries.Model.Config.LogView logView, bool loadMessageTypes, List<VALRITO.Libraries.Model.Config.MessageType> artifactRenamingMessageTypes)
+        internal List<Gallerel.Model.Config.MessageType> GetMessageTypesForView(List<Gallerel.Model.Config.MessageType> messageTypes, Gallerel.Model.Config.LogView logView, bool loadMessageTypes, List<Gallerel.Model.Config.MessageType> artifactRenamingMessageTypes)
         {
             List<MessageType> loadedMessageTypes = new List<MessageType>();
 
@@ -212,7 +212,7 @@ namespace Gallerel.WebApi.Helper
             return loadedMessageTypes;
         }
 
-        internal List<VALRITO.Libraries.Model.Config.Service> GetServicesForView(List<VALRITO.Libraries.Model.Config.Service> services, VALRITO.Libraries.Model.Config.LogView logView, bool loadServices, List<VALRITO.Libraries.Model.Config.Service> artifactRenamingServices)
+        internal List<Gallerel.Model.Config.Service> GetServicesForView(List<Gallerel.Model.Config.Service> services, Gallerel.Model.Config.LogView logView, bool loadServices, List<Gallerel.Model.Config.Service> artifactRenamingServices)
         {
             List<Service> loadedServices = new List<Service>();
 
@@ -220,7 +220,7 @@ namespace Gallerel.WebApi.Helper
             {
                 // Services match by the id comparer, so a renamed cached service replaces the
                 // view's copy with the same id.
-                var serviceComparer = new VALRITO.Libraries.Model.Config.Comparers.Service_Id_Comparer();
+                var serviceComparer = new Gallerel.Model.Config.Comparers.Service_Id_Comparer();
                 loadedServices = artifactRenamingServices.Intersect(logView.Services, serviceComparer).ToList();
                 var notLoadedServices = logView.Services.Except(artifactRenamingServices, serviceComparer).ToList();
                 if (notLoadedServices != null && notLoadedServices.Count > 0)
@@ -233,7 +233,7 @@ namespace Gallerel.WebApi.Helper
             }
             else if (services != null)
             {
-                var serviceComparer = new VALRITO.Libraries.Model.Config.Comparers.Service_Id_Comparer();
+                var serviceComparer = new Gallerel.Model.Config.Comparers.Service_Id_Comparer();
                 loadedServices = artifactRenamingServices.Intersect(services, serviceComparer).ToList();
                 var notLoadedServices = services.Except(artifactRenamingServices, serviceComparer).ToList();
                 if (notLoadedServices != null && notLoadedServices.Count > 0)
@@ -245,15 +245,15 @@ namespace Gallerel.WebApi.Helper
             return loadedServices;
         }
 
-        internal List<VALRITO.Libraries.Model.Config.System> GetSystemsForView(List<VALRITO.Libraries.Model.Config.System> systems, VALRITO.Libraries.Model.Config.LogView logView, bool loadSystems, List<VALRITO.Libraries.Model.Config.System> artifactRenamingSystems)
+        internal List<Gallerel.Model.Config.System> GetSystemsForView(List<Gallerel.Model.Config.System> systems, Gallerel.Model.Config.LogView logView, bool loadSystems, List<Gallerel.Model.Config.System> artifactRenamingSystems)
         {
-            List<VALRITO.Libraries.Model.Config.System> loadedSystems = new List<VALRITO.Libraries.Model.Config.System>();
+            List<Gallerel.Model.Config.System> loadedSystems = new List<Gallerel.Model.Config.System>();
 
             // If ShowSystems is true and loadSystems is false, a null systems list yields an empty
             // result.
             if (!logView.ShowSystems || loadSystems)
             {
-                var systemComparer = new VALRITO.Libraries.Model.Config.SystemComparer();
+                var systemComparer = new Gallerel.Model.Config.SystemComparer();
                 loadedSystems = artifactRenamingSystems.Intersect(logView.Systems, systemComparer).ToList();
                 var notLoadedSystems = logView.Systems.Except(artifactRenamingSystems, systemComparer).ToList();
                 if (notLoadedSystems != null && notLoadedSystems.Count > 0)
@@ -266,7 +266,7 @@ namespace Gallerel.WebApi.Helper
             }
             else if (systems != null)
             {
-                var systemComparer = new VALRITO.Libraries.Model.Config.SystemComparer();
+                var systemComparer = new Gallerel.Model.Config.SystemComparer();
                 loadedSystems = artifactRenamingSystems.Intersect(systems, systemComparer).ToList();
                 var notLoadedSystems = systems.Except(artifactRenamingSystems, systemComparer).ToList();
                 if (notLoadedSystems != null && notLoadedSystems.Count > 0)
@@ -282,16 +282,16 @@ namespace Gallerel.WebApi.Helper
         /// Same merge as for endpoints, but the view's integrations are read through the
         /// MessageView interface.
         /// </summary>
-        internal List<VALRITO.Libraries.Model.Config.Integration> GetIntegrationsForView(List<VALRITO.Libraries.Model.Config.Integration> integrations, VALRITO.Libraries.Model.Config.LogView logView, bool loadIntegrations, List<VALRITO.Libraries.Model.Config.Integration> artifactRenamingIntegrations)
+        internal List<Gallerel.Model.Config.Integration> GetIntegrationsForView(List<Gallerel.Model.Config.Integration> integrations, Gallerel.Model.Config.LogView logView, bool loadIntegrations, List<Gallerel.Model.Config.Integration> artifactRenamingIntegrations)
         {
-            List<VALRITO.Libraries.Model.Config.Integration> loadedIntegrations = new List<VALRITO.Libraries.Model.Config.Integration>();
+            List<Gallerel.Model.Config.Integration> loadedIntegrations = new List<Gallerel.Model.Config.Integration>();
 
             if (!logView.ShowIntegrations || loadIntegrations)
             {
-                var integrationComparer = new VALRITO.Libraries.Model.Config.IntegrationComparer();
+                var integrationComparer = new Gallerel.Model.Config.IntegrationComparer();
                 // This explicit cast throws InvalidCastException if the log view does not
                 // implement the MessageView interface.
-                var messageView = (VALRITO.Libraries.Model.Config.Interfaces.MessageView)logView;
+                var messageView = (Gallerel.Model.Config.Interfaces.MessageView)logView;
                 loadedIntegrations = artifactRenamingIntegrations.Intersect(messageView.Integrations, integrationComparer).ToList();
                 var notLoadedIntegrations = messageView.Integrations.Except(artifactRenamingIntegrations, integrationComparer).ToList();
                 if (notLoadedIntegrations != null && notLoadedIntegrations.Count > 0)
@@ -304,7 +304,7 @@ namespace Gallerel.WebApi.Helper
             }
             else if (integrations != null)
             {
-                var integrationComparer = new VALRITO.Libraries.Model.Config.IntegrationComparer();
+                var integrationComparer = new Gallerel.Model.Config.IntegrationComparer();
                 loadedIntegrations = artifactRenamingIntegrations.Intersect(integrations, integrationComparer).ToList();
                 var notLoadedIntegrations = integrations.Except(artifactRenamingIntegrations, integrationComparer).ToList();
                 if (notLoadedIntegrations != null && notLoadedIntegrations.Count > 0)
@@ -320,9 +320,9 @@ namespace Gallerel.WebApi.Helper
         /// Here loadedLogAgents plays the role of the renamed cache that the other methods call
         /// artifactRenaming…; matches come from it.
         /// </summary>
-        internal List<LogAgent> GetLogAgentsForView(List<LogAgent> logAgents, VALRITO.Libraries.Model.Config.LogView logView, bool loadLogAgents, List<LogAgent> loadedLogAgents)
+        internal List<LogAgent> GetLogAgentsForView(List<LogAgent> logAgents, Gallerel.Model.Config.LogView logView, bool loadLogAgents, List<LogAgent> loadedLogAgents)
         {
-            var logAgentComparer = new VALRITO.Libraries.Model.Config.Comparers.LogAgent_Id_Comparer();
+            var logAgentComparer = new Gallerel.Model.Config.Comparers.LogAgent_Id_Comparer();
             List<LogAgent> loadedRenamedLogAgents = new List<LogAgent>();
 
             if (!logView.ShowLogAgents || loadLogAgents)
@@ -330,8 +330,8 @@ namespace Gallerel.WebApi.Helper
                 // The generic argument makes Intersect compare as IConfigItem, so
                 // LogAgent_Id_Comparer applies; Cast restores LogAgent and throws if an item is
                 // not a LogAgent.
-                loadedRenamedLogAgents = loadedLogAgents.Intersect<VALRITO.Libraries.Model.Config.Interfaces.IConfigItem>(logView.LogAgents, logAgentComparer).Cast<LogAgent>().ToList();
-                var notLoadedRenamedLogAgents = logView.LogAgents.Except<VALRITO.Libraries.Model.Config.Interfaces.IConfigItem>(loadedLogAgents, logAgentComparer).Cast<LogAgent>().ToList();
+                loadedRenamedLogAgents = loadedLogAgents.Intersect<Gallerel.Model.Config.Interfaces.IConfigItem>(logView.LogAgents, logAgentComparer).Cast<LogAgent>().ToList();
+                var notLoadedRenamedLogAgents = logView.LogAgents.Except<Gallerel.Model.Config.Interfaces.IConfigItem>(loadedLogAgents, logAgentComparer).Cast<LogAgent>().ToList();
                 if (notLoadedRenamedLogAgents != null && notLoadedRenamedLogAgents.Count > 0)
                 {
                     // The result of GetById is cast to LogAgent; a null from the manager passes
@@ -342,8 +342,8 @@ namespace Gallerel.WebApi.Helper
             }
             else if (logAgents != null)
             {
-                loadedRenamedLogAgents = loadedLogAgents.Intersect<VALRITO.Libraries.Model.Config.Interfaces.IConfigItem>(logAgents, logAgentComparer).Cast<LogAgent>().ToList();
-                var notLoadedRenamedLogAgents = logAgents.Except<VALRITO.Libraries.Model.Config.Interfaces.IConfigItem>(loadedLogAgents, logAgentComparer).Cast<LogAgent>().ToList();
+                loadedRenamedLogAgents = loadedLogAgents.Intersect<Gallerel.Model.Config.Interfaces.IConfigItem>(logAgents, logAgentComparer).Cast<LogAgent>().ToList();
+                var notLoadedRenamedLogAgents = logAgents.Except<Gallerel.Model.Config.Interfaces.IConfigItem>(loadedLogAgents, logAgentComparer).Cast<LogAgent>().ToList();
                 if (notLoadedRenamedLogAgents != null && notLoadedRenamedLogAgents.Count > 0)
                 {
                     notLoadedRenamedLogAgents = notLoadedRenamedLogAgents.Select(s => logAgentManager.GetById((int)s.LogAgentId)).Cast<LogAgent>().ToList();

@@ -1,4 +1,4 @@
-using VALRITO.Libraries.Model.Config.SystemParameters;
+using Gallerel.Model.Config.SystemParameters;
 using Newtonsoft.Json;
 using Gallerel.WebApi.ApiControllers;
 using System;

@@ -1,9 +1,9 @@
 namespace Gallerel.WebApi.JsonConverters
 {
     using System;
-    using VALRITO.Libraries.Common.Cache;
-    using VALRITO.Libraries.Model.Config;
-    using VALRITO.Libraries.Model.Log;
+    using IBSS.Libraries.Common.Cache;
+    using Gallerel.Model.Config;
+    using Gallerel.Model.Log;
     using LazyCache;
     using Newtonsoft.Json;
 

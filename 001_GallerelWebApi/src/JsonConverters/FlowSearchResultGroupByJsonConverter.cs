@@ -1,8 +1,8 @@
 namespace Gallerel.WebApi.JsonConverters
 {
     using System;
-    using VALRITO.Libraries.Model.Config;
-    using VALRITO.Libraries.Model.Log;
+    using Gallerel.Model.Config;
+    using Gallerel.Model.Log;
     using Newtonsoft.Json;
 
     /// <summary>

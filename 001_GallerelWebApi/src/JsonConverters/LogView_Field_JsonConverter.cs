@@ -2,8 +2,8 @@ namespace Gallerel.WebApi.JsonConverters
 {
     using System;
     using System.Collections.Generic;
-    using VALRITO.Libraries.Model.Config;
-    using VALRITO.Libraries.Model.Config.Interfaces;
+    using Gallerel.Model.Config;
+    using Gallerel.Model.Config.Interfaces;
     using Newtonsoft.Json;
 
     /// <summary>

@@ -1,8 +1,8 @@
 using Newtonsoft.Json;
 using System;
 using System.Web;
-using VALRITO.Libraries.Model.Config;
-using VALRITO.Libraries.Utils;
+using Gallerel.Model.Config;
+using IBSS.Libraries.Utils;
 using Gallerel.WebApi.Models.JsonConverterOutput;
 
 namespace Gallerel.WebApi.JsonConverters

@@ -2,9 +2,9 @@ namespace Gallerel.WebApi.JsonConverters
 {
     using System;
     using System.Collections.Generic;
-    using VALRITO.Libraries.Common;
-    using VALRITO.Libraries.Model.Config;
-    using VALRITO.Libraries.Model.Log;
+    using IBSS.Libraries.Common;
+    using Gallerel.Model.Config;
+    using Gallerel.Model.Log;
     using Gallerel.WebApi.JsonConverters.Interfaces;
     using Gallerel.WebApi.Models;
     using Newtonsoft.Json;

@@ -15,7 +15,7 @@ namespace Gallerel.WebApi.JsonConverters
             // The direct cast throws InvalidCastException for any other type, and CanConvert
             // accepts every type, so this converter must only be attached where the value is a
             // Settings.
-            VALRITO.Libraries.Model.Api.v5.Settings valueDerivedType = (VALRITO.Libraries.Model.Api.v5.Settings)value;
+            Gallerel.Model.Api.v5.Settings valueDerivedType = (Gallerel.Model.Api.v5.Settings)value;
 
             // Write out start `{` of json object
             writer.WriteStartObject();
@@ -27,7 +27,7 @@ namespace Gallerel.WebApi.JsonConverters
                 // Write out currentuser object
                 if (valueDerivedType.CurrentUser != null)
                 {
-                    VALRITO.Libraries.Model.Config.User user = valueDerivedType.CurrentUser;
+                    Gallerel.Model.Config.User user = valueDerivedType.CurrentUser;
 
                     // Write out start `{` of json object
                     writer.WriteStartObject();

@@ -1,5 +1,5 @@
-using VALRITO.Libraries.Model.Config;
-using VALRITO.Libraries.Model.Config.Interfaces;
+using Gallerel.Model.Config;
+using Gallerel.Model.Config.Interfaces;
 using System.Collections.Generic;
 using System.Linq;
 

@@ -1,5 +1,5 @@
-using VALRITO.Libraries.Model.Api.v1;
-using VALRITO.Libraries.Model.Api.v2;
+using Gallerel.Model.Api.v1;
+using Gallerel.Model.Api.v2;
 using System;
 using System.Net;
 using System.IO;
@@ -12,7 +12,7 @@ using System.Transactions;
 using log4net;
 using System.Text;
 using System.Threading.Tasks;
-using VALRITO.Libraries.Model.Api.v4.MessageControl;
+using Gallerel.Model.Api.v4.MessageControl;
 
 namespace Gallerel.WebApi.Processes
 {

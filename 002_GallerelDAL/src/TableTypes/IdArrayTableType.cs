@@ -1,4 +1,4 @@
-using Gallerel.DAL.Dapper;
+using Dapper;
 
 using System.Data;
 using System.Data.SqlClient;

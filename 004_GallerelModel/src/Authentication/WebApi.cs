@@ -12,6 +12,6 @@ public class WebAPI
     /// </summary>
     public string[] SplittedWebAPISopces
     {
-        get { return WebAPIScopes?.Split(" ", StringSplitOptions.RemoveEmptyEntries); }
+        get { return WebAPIScopes?.Split(new[] { " " }, StringSplitOptions.RemoveEmptyEntries); }
     }
 }

@@ -9,7 +9,7 @@ namespace Gallerel.Model.Config
     /// <summary>
     /// Compares the ConfigItem.ItemId
     /// </summary>
-    [System.Obsolete("Use Role_Id_Comparer instead", true)]
+    [global::System.Obsolete("Use Role_Id_Comparer instead", true)]
     public class Role_IdComparer : Gallerel.Model.Config.Comparers.Role_Id_Comparer
     { }
 

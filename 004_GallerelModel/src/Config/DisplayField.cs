@@ -10,7 +10,7 @@ namespace Gallerel.Model.Config
     /// Configuration item that places one field in a display layout. Which of the nullable
     /// references is set depends on DisplayFieldType.
     /// </summary>
-    [System.Serializable]
+    [global::System.Serializable]
     public class DisplayField : StandardItem
     {
         public int? DisplayFieldId { get; set; }

@@ -1,7 +1,6 @@
-using VALRITO.Libraries.Common.Generic;
+using IBSS.Libraries.Common.Generic;
 using Gallerel.Model.Config.Interfaces;
 using Gallerel.Model.Config.Types;
-using Gallerel.Model.Extensions;
 using System.ComponentModel.DataAnnotations;
 
 namespace Gallerel.Model.Config

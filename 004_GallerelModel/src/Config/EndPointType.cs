@@ -1,4 +1,3 @@
-using VALRITO.Libraries.Common.Extentions;
 using Gallerel.Model.Config.Interfaces;
 using Gallerel.Model.Config.Types;
 using System.ComponentModel.DataAnnotations;

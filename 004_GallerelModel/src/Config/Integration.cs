@@ -1,7 +1,5 @@
-using VALRITO.Libraries.Common.Extentions;
 using Gallerel.Model.Config.Interfaces;
 using Gallerel.Model.Config.Types;
-using Gallerel.Model.Extensions;
 
 namespace Gallerel.Model.Config
 {

@@ -1,4 +1,4 @@
-using VALRITO.Libraries.Common.Generic;
+using IBSS.Libraries.Common.Generic;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Gallerel.Model.Config.Interfaces;

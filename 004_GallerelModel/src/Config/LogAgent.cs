@@ -15,8 +15,8 @@ namespace Gallerel.Model.Config
     {
         public int? LogAgentId { get; set; }
 
-        [System.ComponentModel.DataAnnotations.Display(Name = "Artifact Renaming")]
-        [System.ComponentModel.DataAnnotations.StringLength(256)]
+        [global::System.ComponentModel.DataAnnotations.Display(Name = "Artifact Renaming")]
+        [global::System.ComponentModel.DataAnnotations.StringLength(256)]
         public string ArtifactRenaming { get; set; }
  
         public long LogAgentValueId { get; set; }

@@ -21,13 +21,13 @@ namespace Gallerel.Model.Config
         public Guid? PluginGUID { get; set; }
 
         [Required()]
-        [System.ComponentModel.DataAnnotations.StringLength(256)]
+        [global::System.ComponentModel.DataAnnotations.StringLength(256)]
         public string Name { get; set; }
 
         public string Description { get; set; }
 
-        [System.ComponentModel.DataAnnotations.Display(Name = "Web Site")]
-        [System.ComponentModel.DataAnnotations.StringLength(1024)]
+        [global::System.ComponentModel.DataAnnotations.Display(Name = "Web Site")]
+        [global::System.ComponentModel.DataAnnotations.StringLength(1024)]
         public string WebSite { get; set; }
 
         public string Version { get; set; }

@@ -13,8 +13,8 @@ namespace Gallerel.Model.Config
     {
         public int? MetricId { get; set; }
 
-        [System.ComponentModel.DataAnnotations.Required()]
-        [System.ComponentModel.DataAnnotations.StringLength(256)]
+        [global::System.ComponentModel.DataAnnotations.Required()]
+        [global::System.ComponentModel.DataAnnotations.StringLength(256)]
         public string Name { get; set; }
 
         public MetricIntervalTypes MetricIntervalTypes { get; set; }

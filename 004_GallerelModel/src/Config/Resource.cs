@@ -1,4 +1,3 @@
-using Gallerel.Model.Config.Exceptions;
 using Gallerel.Model.Config.Interfaces;
 using Gallerel.Model.Config.Types;
 using System;

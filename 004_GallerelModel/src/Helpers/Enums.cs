@@ -4,9 +4,9 @@ namespace Gallerel.Model.Helpers
 	/// Extension helper that reads one attribute of type T from an enum member; returns null when
 	/// the member carries none.
 	/// </summary>
-	internal static class Enums
+	public static class Enums
 	{
-		internal static T GetAttributeOfType<T>(this Enum enumVal, bool inherit = false) where T : Attribute
+		public static T GetAttributeOfType<T>(this Enum enumVal, bool inherit = false) where T : Attribute
 		{
 			var type = enumVal.GetType();
 			// memInfo[0] assumes the value is a named member; a combined or undefined value has no

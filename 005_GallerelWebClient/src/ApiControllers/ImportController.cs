@@ -1,5 +1,5 @@
 using System.IO.Compression;
-using IM.Libraries.Common;
+using IBSS.Libraries.Common;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System.Web;

@@ -1,6 +1,6 @@
-using IBSS.Libraries.Model.Api.v4.LiveMonitor;
-using IBSS.Libraries.Model.Config;
-using IBSS.Libraries.Model.Log;
+using Gallerel.Model.Api.v4.LiveMonitor;
+using Gallerel.Model.Config;
+using Gallerel.Model.Log;
 using IBSS.Libraries.Models.Generic.Api.Collection_Json;
 using Gallerel.WebClient.Attributes;
 using Gallerel.WebClient.ContractResolvers;

@@ -4,8 +4,8 @@ using System.Linq;
 using System.Text;
 using System.Web.Mvc;
 using Humanizer;
-using IBSS.Libraries.Model.Config;
-using IBSS.Libraries.Model.Config.Permissions;
+using Gallerel.Model.Config;
+using Gallerel.Model.Config.Permissions;
 
 namespace Gallerel.WebClient.Attributes
 {

@@ -1,5 +1,5 @@
-using IM.Libraries.Common;
-using IBSS.Models.Generic.ProductSecurity.IntegrationManager;
+using IBSS.Libraries.Common;
+using IBSS.Libraries.Models.Generic.ProductSecurity.IntegrationManager;
 using System;
 using System.Web;
 using System.Web.Mvc;

@@ -1,4 +1,4 @@
-using IBSS.Libraries.Model.Config;
+using Gallerel.Model.Config;
 using Newtonsoft.Json.Serialization;
 using Gallerel.WebClient.JsonConverters;
 
@@ -35,7 +35,7 @@ namespace Gallerel.WebClient.ContractResolvers
 				contract.Converter = new MessageTypeSimpleJsonConverter();
 			else if (objectType == typeof(EndPoint))
 				contract.Converter = new EndPointSimpleJsonConverter();
-			else if (objectType == typeof(IBSS.Libraries.Model.Config.System))
+			else if (objectType == typeof(Gallerel.Model.Config.System))
 				contract.Converter = new SystemSimpleJsonConverter();
 			else if (objectType == typeof(LogAgent))
 				contract.Converter = new LogAgentSimpleJsonConverter();

@@ -1,5 +1,5 @@
-using IBSS.Libraries.Model.Api.v4.LiveMonitor;
-using IBSS.Libraries.Model.Config;
+using Gallerel.Model.Api.v4.LiveMonitor;
+using Gallerel.Model.Config;
 using Newtonsoft.Json.Serialization;
 using Gallerel.WebClient.JsonConverters;
 

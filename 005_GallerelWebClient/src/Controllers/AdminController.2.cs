@@ -29,7 +29,7 @@ namespace Gallerel.WebClient.Controllers
 
             // The view receives a blank group serialized as JSON to use as the starting model when
             // adding, with empty strings rather than nulls so its fields start out as empty text.
-            ViewBag.ActiveDirectoryGroupModel = JsonConvert.SerializeObject(new IBSS.Libraries.Model.Config.ActiveDirectoryGroup()
+            ViewBag.ActiveDirectoryGroupModel = JsonConvert.SerializeObject(new Gallerel.Model.Config.ActiveDirectoryGroup()
             {
                 Name = "",
                 Description = "",
@@ -38,7 +38,7 @@ namespace Gallerel.WebClient.Controllers
             });
 
 
-            IBSS.Libraries.Model.Config.ActiveDirectoryGroup ActiveDirectoryGroup = null;
+            Gallerel.Model.Config.ActiveDirectoryGroup ActiveDirectoryGroup = null;
 
             ApiCollection collection;
             if (id.HasValue)
@@ -48,7 +48,7 @@ namespace Gallerel.WebClient.Controllers
                 // breadcrumb even though an id was given.
                 if (GetDataWithRedirectOnError($"api/ActiveDirectoryGroups/{id}", out collection))
                 {
-                    ActiveDirectoryGroup = collection.ToObject<IBSS.Libraries.Model.Config.ActiveDirectoryGroup>();
+                    ActiveDirectoryGroup = collection.ToObject<Gallerel.Model.Config.ActiveDirectoryGroup>();
                 }
             }
 
@@ -99,14 +99,14 @@ namespace Gallerel.WebClient.Controllers
             // Each TimeUnit member becomes a value/name pair, so the view gets the numeric value
             // the model stores and the name to display, in declaration order. Adding a member to
             // TimeUnit changes this list with no edit here.
-            var timeIntervalUnits = Enum.GetNames(typeof(IBSS.Libraries.Model.Config.TimeUnit)).Select(name => new ValueNamePair<int, string>((int)Enum.Parse(typeof(IBSS.Libraries.Model.Config.TimeUnit), name), name)).ToArray();
+            var timeIntervalUnits = Enum.GetNames(typeof(Gallerel.Model.Config.TimeUnit)).Select(name => new ValueNamePair<int, string>((int)Enum.Parse(typeof(Gallerel.Model.Config.TimeUnit), name), name)).ToArray();
 
             // The default for a new interval is 1 day; the view reads this JSON as its blank
             // model.
-            ViewBag.TimeIntervalModel = JsonConvert.SerializeObject(new IBSS.Libraries.Model.Config.TimeInterval()
+            ViewBag.TimeIntervalModel = JsonConvert.SerializeObject(new Gallerel.Model.Config.TimeInterval()
             {
                 Quantity = 1,
-                Unit = IBSS.Libraries.Model.Config.TimeUnit.Days,
+                Unit = Gallerel.Model.Config.TimeUnit.Days,
                 Description = ""
             });
 
@@ -123,7 +123,7 @@ namespace Gallerel.WebClient.Controllers
         public ActionResult TimeIntervals()
         {
 
-            var timeIntervalUnits = Enum.GetNames(typeof(IBSS.Libraries.Model.Config.TimeUnit)).Select(name => new ValueNamePair<int, string>((int)Enum.Parse(typeof(IBSS.Libraries.Model.Config.TimeUnit), name), name)).ToArray();
+            var timeIntervalUnits = Enum.GetNames(typeof(Gallerel.Model.Config.TimeUnit)).Select(name => new ValueNamePair<int, string>((int)Enum.Parse(typeof(Gallerel.Model.Config.TimeUnit), name), name)).ToArray();
 
 
             ViewBag.TimeUnits = JsonConvert.SerializeObject(timeIntervalUnits);
@@ -154,13 +154,13 @@ namespace Gallerel.WebClient.Controllers
         public PartialViewResult TimeIntervalConfigurationPartial(int? id)
         {
 
-            var timeIntervalUnits = Enum.GetNames(typeof(IBSS.Libraries.Model.Config.TimeUnit)).Select(name => new ValueNamePair<int, string>((int)Enum.Parse(typeof(IBSS.Libraries.Model.Config.TimeUnit), name), name)).ToArray();
+            var timeIntervalUnits = Enum.GetNames(typeof(Gallerel.Model.Config.TimeUnit)).Select(name => new ValueNamePair<int, string>((int)Enum.Parse(typeof(Gallerel.Model.Config.TimeUnit), name), name)).ToArray();
 
 
             ViewBag.TimeUnits = JsonConvert.SerializeObject(timeIntervalUnits);
 
             // A new configuration starts with empty text and detailed time search switched off.
-            ViewBag.TimeIntervalConfigurationModel = JsonConvert.SerializeObject(new IBSS.Libraries.Model.Config.TimeIntervalConfig()
+            ViewBag.TimeIntervalConfigurationModel = JsonConvert.SerializeObject(new Gallerel.Model.Config.TimeIntervalConfig()
             {
                 Name = "",
                 Description = "",
@@ -175,7 +175,7 @@ namespace Gallerel.WebClient.Controllers
 
         public ActionResult TimeIntervalConfigurations()
         {
-            var timeIntervalUnits = Enum.GetNames(typeof(IBSS.Libraries.Model.Config.TimeUnit)).Select(name => new ValueNamePair<int, string>((int)Enum.Parse(typeof(IBSS.Libraries.Model.Config.TimeUnit), name), name)).ToArray();
+            var timeIntervalUnits = Enum.GetNames(typeof(Gallerel.Model.Config.TimeUnit)).Select(name => new ValueNamePair<int, string>((int)Enum.Parse(typeof(Gallerel.Model.Config.TimeUnit), name), name)).ToArray();
 
             ViewBag.TimeUnits = JsonConvert.SerializeObject(timeIntervalUnits);
 

@@ -1,4 +1,4 @@
-using VALRITO.Libraries.Model.Config;
+using Gallerel.Model.Config;
 using Newtonsoft.Json;
 using Gallerel.WebClient.Attributes;
 using Gallerel.WebClient.Models;

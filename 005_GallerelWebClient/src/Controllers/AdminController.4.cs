@@ -12,10 +12,10 @@ using Gallerel.WebClient.Models.Exceptions;
 using Gallerel.WebClient.Models.StandardTags;
 using Gallerel.WebClient.Processes;
 using DotLiquid;
-using VALRITO.Libraries.Model.Config;
+using Gallerel.Model.Config;
 using Newtonsoft.Json;
-using VALRITO.Libraries.Common.Generic;
-using VALRITO.Libraries.Model.Config.Permissions;
+using IBSS.Libraries.Common.Generic;
+using Gallerel.Model.Config.Permissions;
 using Gallerel.WebClient.Models.AlarmActionModules;
 using System.Text.RegularExpressions;
 

@@ -1,6 +1,6 @@
-using VALRITO.Libraries.Model.Config;
-using VALRITO.Libraries.Model.Config.Interfaces;
-using VALRITO.Libraries.Models.Generic.Api.Collection_Json;
+using Gallerel.Model.Config;
+using Gallerel.Model.Config.Interfaces;
+using IBSS.Libraries.Models.Generic.Api.Collection_Json;
 using Markdig;
 using Microsoft.CSharp.RuntimeBinder;
 using Newtonsoft.Json;
@@ -240,7 +240,7 @@ namespace Gallerel.WebClient.Controllers
             return PartialView("Admin/Resources/ResourcePartial");
         }
 
-        [GallerelActivePart(VALRITO.Libraries.Models.Generic.ProductSecurity.IntegrationManager.IntegrationManagerLight.CommunicationPath)]
+        [GallerelActivePart(IBSS.Libraries.Models.Generic.ProductSecurity.IntegrationManager.IntegrationManagerLight.CommunicationPath)]
         [GallerelAuthorization(ProtectionLevels.Repository_A, Permissions.PermissionObjectTypes.ShowAllCustomMetaDatas)]
         public PartialViewResult ResourceCustomMetaDataView(int id)
         {

@@ -1,12 +1,12 @@
-using VALRITO.Libraries.Model.Config.Interfaces;
+using Gallerel.Model.Config.Interfaces;
 
 using Newtonsoft.Json;
 
 using System;
 using System.Web.Mvc;
 
-using VALRITO.Libraries.Common.Generic;
-using VALRITO.Libraries.Model.Config;
+using IBSS.Libraries.Common.Generic;
+using Gallerel.Model.Config;
 
 using log4net;
 

@@ -1,7 +1,7 @@
-using VALRITO.Libraries.Model.Config;
-using VALRITO.Libraries.Model.Config.Permissions;
-using VALRITO.Libraries.Models.Generic.Api.Collection_Json;
-using VALRITO.Libraries.Models.Generic.ProductSecurity.IntegrationManager;
+using Gallerel.Model.Config;
+using Gallerel.Model.Config.Permissions;
+using IBSS.Libraries.Models.Generic.Api.Collection_Json;
+using IBSS.Libraries.Models.Generic.ProductSecurity.IntegrationManager;
 using Gallerel.WebClient.Attributes;
 using Gallerel.WebClient.Models;
 using Newtonsoft.Json;

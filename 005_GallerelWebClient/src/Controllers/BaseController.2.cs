@@ -14,10 +14,10 @@ using Flurl.Http.Configuration;
 
 using IBSS.Libraries.Api;
 using IBSS.Libraries.Common.Generic;
-using IBSS.Libraries.Model;
-using IBSS.Libraries.Model.Api.v5;
-using IBSS.Libraries.Model.Config;
-using IBSS.Libraries.Model.Config.RepositoryParameters;
+using Gallerel.Model;
+using Gallerel.Model.Api.v5;
+using Gallerel.Model.Config;
+using Gallerel.Model.Config.RepositoryParameters;
 using IBSS.Libraries.Models.Generic.Api.Collection_Json;
 using IBSS.Libraries.Models.Generic.ProductSecurity.IntegrationManager;
 
@@ -136,7 +136,7 @@ namespace Gallerel.WebClient.Controllers
                 url = "api/settings/Branding";
                 // Cached as object, so a result of another type becomes null after the cast and
                 // branding is then treated as absent.
-                var branding = _cache.GetOrAdd<object>(url, () => { return GetBrandigStyle(); }, new TimeSpan(24, 0, 0)) as IBSS.Libraries.Model.Api.v4.Branding.BrandingDetails;
+                var branding = _cache.GetOrAdd<object>(url, () => { return GetBrandigStyle(); }, new TimeSpan(24, 0, 0)) as Gallerel.Model.Api.v4.Branding.BrandingDetails;
 
                 // Branding is shown only when a non-blank DisplayName exists; otherwise the views
                 // get ShowBranding false.

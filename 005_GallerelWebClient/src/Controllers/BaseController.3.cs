@@ -1,6 +1,6 @@
 using IBSS.Libraries.Api.Extensions;
 using IBSS.Libraries.Common.Generic;
-using IBSS.Libraries.Model.Api.v4.Branding;
+using Gallerel.Model.Api.v4.Branding;
 using IBSS.Libraries.Models.Generic.Api.Collection_Json;
 using log4net;
 using LazyCache;
@@ -888,7 +888,7 @@ namespace Gallerel.WebClient.Controllers
             return PartialView("Error/500", errorModel);
         }
 
-        internal IBSS.Libraries.Model.Config.MessageType GetDaysToKeepDefaultValuesFromSystemParameters()
+        internal Gallerel.Model.Config.MessageType GetDaysToKeepDefaultValuesFromSystemParameters()
         {
             // Each key serves as both the API path and the cache key. Each value is cached
             // separately for 15 minutes.
@@ -896,7 +896,7 @@ namespace Gallerel.WebClient.Controllers
             var messageEventsDefaultKey = $"api/systemParameters/DaysToKeepMessageEventsDefault";
             var messageContextDefaultKey = $"api/systemParameters/DaysToKeepMessageContextDefault";
 
-            var result = new IBSS.Libraries.Model.Config.MessageType
+            var result = new Gallerel.Model.Config.MessageType
             {
                 Name = "",
                 Description = "",
@@ -906,8 +906,8 @@ namespace Gallerel.WebClient.Controllers
                 DaysToKeepEvents = GetCacheValue(messageEventsDefaultKey, () => GetData(messageEventsDefaultKey).ToObject<int>(), new TimeSpan(0, 15, 0)),
                 DaysToKeepContext = GetCacheValue(messageContextDefaultKey, () => GetData(messageContextDefaultKey).ToObject<int>(), new TimeSpan(0, 15, 0)),
 
-                CustomFields = new List<IBSS.Libraries.Model.Config.CustomField>(),
-                CustomMetaDatas = new List<IBSS.Libraries.Model.Config.CustomMetaData>()
+                CustomFields = new List<Gallerel.Model.Config.CustomField>(),
+                CustomMetaDatas = new List<Gallerel.Model.Config.CustomMetaData>()
             };
 
             return result;

@@ -1,7 +1,7 @@
-using VALRITO.Libraries.Common;
-using VALRITO.Libraries.Model.Config;
-using VALRITO.Libraries.Model.Config.Permissions;
-using VALRITO.Libraries.Models.Generic;
+using IBSS.Libraries.Common;
+using Gallerel.Model.Config;
+using Gallerel.Model.Config.Permissions;
+using IBSS.Libraries.Models.Generic;
 using LazyCache;
 using Newtonsoft.Json;
 using Gallerel.WebClient.Attributes;
@@ -109,7 +109,7 @@ namespace Gallerel.WebClient.Controllers
       ViewBag.ContractCustomMetaDataModel = JsonConvert.SerializeObject(contractCustomMetaDatas, _jSettings);
 
       // Same empty template as for integrations, here for a new system.
-      ViewBag.SystemModel = JsonConvert.SerializeObject(new VALRITO.Libraries.Model.Config.System() { Name = string.Empty, Description = string.Empty, WebSite = string.Empty, CustomFields = new List<CustomField>(), CustomMetaDatas = new List<CustomMetaData>() });
+      ViewBag.SystemModel = JsonConvert.SerializeObject(new Gallerel.Model.Config.System() { Name = string.Empty, Description = string.Empty, WebSite = string.Empty, CustomFields = new List<CustomField>(), CustomMetaDatas = new List<CustomMetaData>() });
       ViewBag.Id = id;
       ViewBag.Breadcrumb = BreadcrumbAttribute.ConvertBreadcrumb(GetBreadCrumb("Systems", "/Admin/Systems", id.HasValue ? "Edit System" : "Add System"), WebClientUrl);
 

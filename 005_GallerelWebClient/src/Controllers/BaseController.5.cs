@@ -3,8 +3,8 @@ namespace Gallerel.WebClient.Controllers
     using System.Collections.Generic;
     using System.Web.Mvc;
 
-    using IBSS.Libraries.Model.Config;
-    using IBSS.Libraries.Model.Config.Permissions;
+    using Gallerel.Model.Config;
+    using Gallerel.Model.Config.Permissions;
 
     using Gallerel.WebClient.Attributes;
     using Gallerel.WebClient.Common;
@@ -48,7 +48,7 @@ namespace Gallerel.WebClient.Controllers
             // The related-system model is seeded with empty strings and empty lists rather than
             // nulls, so the page script gets the same JSON shape as a loaded record and can bind
             // or push into its collections at once.
-            ViewBag.SystemModel = JsonConvert.SerializeObject(new IBSS.Libraries.Model.Config.System() { Name = "", Description = "", WebSite = "", CustomFields = new List<CustomField>(), CustomMetaDatas = new List<CustomMetaData>() });
+            ViewBag.SystemModel = JsonConvert.SerializeObject(new Gallerel.Model.Config.System() { Name = "", Description = "", WebSite = "", CustomFields = new List<CustomField>(), CustomMetaDatas = new List<CustomMetaData>() });
             // A null id means the form adds a new service; the same null switches the breadcrumb
             // to "Add Service".
             ViewBag.Id = id;
@@ -86,7 +86,7 @@ namespace Gallerel.WebClient.Controllers
             // The related-system model is seeded with empty strings and empty lists rather than
             // nulls, so the page script gets the same JSON shape as a loaded record and can bind
             // or push into its collections at once.
-            ViewBag.SystemModel = JsonConvert.SerializeObject(new IBSS.Libraries.Model.Config.System() { Name = "", Description = "", WebSite = "", CustomFields = new List<CustomField>(), CustomMetaDatas = new List<CustomMetaData>() });
+            ViewBag.SystemModel = JsonConvert.SerializeObject(new Gallerel.Model.Config.System() { Name = "", Description = "", WebSite = "", CustomFields = new List<CustomField>(), CustomMetaDatas = new List<CustomMetaData>() });
             // Only the fields this form uses are seeded here; Direction starts as Direction.Unkown
             // so a new related service carries no direction until one is chosen.
             ViewBag.ServiceModel = JsonConvert.SerializeObject(new Service() { Name = "", Description = "", WebSite = "", Direction = Direction.Unkown, TransportContracts = new List<TransportContract>(), CustomFields = new List<CustomField>(), CustomMetaDatas = new List<CustomMetaData>() });

@@ -9,10 +9,10 @@ namespace Gallerel.WebClient.Controllers
     using System.Web.Mvc;
 
     using IBSS.Libraries.Common;
-    using IBSS.Libraries.Model;
-    using IBSS.Libraries.Model.Config;
-    using IBSS.Libraries.Model.Config.Permissions;
-    using IBSS.Libraries.Model.Config.RepositoryParameters;
+    using Gallerel.Model;
+    using Gallerel.Model.Config;
+    using Gallerel.Model.Config.Permissions;
+    using Gallerel.Model.Config.RepositoryParameters;
     using IBSS.Libraries.Models.Generic.ProductSecurity.IntegrationManager;
 
     using Gallerel.WebClient.Common;

@@ -1,8 +1,8 @@
 using IBSS.Libraries.Common.Generic;
-using IBSS.Libraries.Model;
-using IBSS.Libraries.Model.Config;
-using IBSS.Libraries.Model.Config.RepositoryParameters;
-using IBSS.Libraries.Model.ResponseObjects;
+using Gallerel.Model;
+using Gallerel.Model.Config;
+using Gallerel.Model.Config.RepositoryParameters;
+using Gallerel.Model.ResponseObjects;
 using IBSS.Libraries.Models.Generic.ProductSecurity.IntegrationManager;
 using Newtonsoft.Json;
 using Gallerel.WebClient.Common;
@@ -22,7 +22,7 @@ namespace Gallerel.WebClient.Controllers
 {
 	public partial class BaseController : Controller, IApiCallController
 	{
-		internal IBSS.Libraries.Model.Config.User currentUser;
+		internal Gallerel.Model.Config.User currentUser;
 		internal readonly string webApiBaseAddress;
 		internal IAppCache _cache;
 

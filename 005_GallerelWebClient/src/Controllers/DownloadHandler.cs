@@ -1,4 +1,4 @@
-using IBSS.Libraries.Model.Config;
+using Gallerel.Model.Config;
 using IBSS.Libraries.Api.Extensions;
 using System;
 using System.Collections.Generic;
@@ -20,9 +20,9 @@ using System.Globalization;
 using Gallerel.WebClient.WebApi.Helpers;
 using Gallerel.WebClient.Helpers;
 using Gallerel.WebClient.Extensions;
-using IBSS.Libraries.Model.Config.Interfaces;
+using Gallerel.Model.Config.Interfaces;
 using Gallerel.WebClient.Models.EventLog;
-using IBSS.Libraries.Model.Api.v1_0;
+using Gallerel.Model.Api.v1_0;
 
 namespace Gallerel.WebClient.Controllers
 {
@@ -63,7 +63,7 @@ namespace Gallerel.WebClient.Controllers
 
             foreach (EventItem e in batch.Messages)
             {
-                IBSS.Libraries.Model.Api.v4.FlowEventDetails.FlowEventDetailsEvent flowEventDetailsEvent = GetData(string.Format("api/Search/FlowEvent?logViewId={0}&eventId={1}&logDatabaseId={2}", batch.LogView.LogViewId.Value, e.EventId, e.LogDatabaseId)).ToObject<IBSS.Libraries.Model.Api.v4.FlowEventDetails.FlowEventDetailsEvent>();
+                Gallerel.Model.Api.v4.FlowEventDetails.FlowEventDetailsEvent flowEventDetailsEvent = GetData(string.Format("api/Search/FlowEvent?logViewId={0}&eventId={1}&logDatabaseId={2}", batch.LogView.LogViewId.Value, e.EventId, e.LogDatabaseId)).ToObject<Gallerel.Model.Api.v4.FlowEventDetails.FlowEventDetailsEvent>();
 
                 try
                 {
@@ -117,7 +117,7 @@ namespace Gallerel.WebClient.Controllers
         /// Builds tab-delimited text and names it .csv. When `selectedGrouping` is given, rows are
         /// preceded by "#" banner lines naming the group value.
         /// </summary>
-        public virtual ActionResult DownloadCSV(IBSS.Libraries.Model.Config.LogView logView, IList<IBSS.Libraries.Model.Config.SearchResult> searchResults, List<IBSS.Libraries.Model.Config.SearchFieldConfiguration> activeSearchFields, IBSS.Libraries.Model.Config.SearchFieldConfiguration selectedGrouping)
+        public virtual ActionResult DownloadCSV(Gallerel.Model.Config.LogView logView, IList<Gallerel.Model.Config.SearchResult> searchResults, List<Gallerel.Model.Config.SearchFieldConfiguration> activeSearchFields, Gallerel.Model.Config.SearchFieldConfiguration selectedGrouping)
         {
             var content = "";
             var fileName = "";
@@ -242,7 +242,7 @@ namespace Gallerel.WebClient.Controllers
         /// Same layout as the grouped overload, but with only the fixed columns and no group
         /// headers.
         /// </summary>
-        public virtual ActionResult DownloadCSV(IBSS.Libraries.Model.Config.LogView logView, List<IBSS.Libraries.Model.Config.SearchResult> searchResults)
+        public virtual ActionResult DownloadCSV(Gallerel.Model.Config.LogView logView, List<Gallerel.Model.Config.SearchResult> searchResults)
         {
             string content;
             string fileName;
@@ -713,7 +713,7 @@ namespace Gallerel.WebClient.Controllers
         /// Joins all values for this one search field in list order. With no matching values the
         /// result is empty.
         /// </summary>
-        private string CSVSearchFieldValues(SearchField searchField, List<IBSS.Libraries.Model.Log.SearchFieldValue> searchFieldValues, string delimiter)
+        private string CSVSearchFieldValues(SearchField searchField, List<Gallerel.Model.Log.SearchFieldValue> searchFieldValues, string delimiter)
         {
             StringBuilder stringBuilder = new StringBuilder();
 

@@ -1,4 +1,4 @@
-using IBSS.Libraries.Model.Api.v1_0;
+using Gallerel.Model.Api.v1_0;
 using IBSS.Libraries.Models.Generic.Api.Collection_Json;
 using Gallerel.WebClient.Models;
 using Gallerel.WebClient.Models.Error;
@@ -58,7 +58,7 @@ namespace Gallerel.WebClient.Controllers
                     // instead of seeing the error.
                     var json = GetData(Request, "api/settings");
 
-                    var dataSettings = json.ToObject<IBSS.Libraries.Model.Api.v1_0.Settings>();
+                    var dataSettings = json.ToObject<Gallerel.Model.Api.v1_0.Settings>();
 
                     if (dataSettings != null)
                     {

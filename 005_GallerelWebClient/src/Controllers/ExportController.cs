@@ -1,6 +1,6 @@
 using IBSS.Libraries.Api.Extensions;
 using IBSS.Libraries.Common.Generic;
-using IBSS.Libraries.Model.Parcels.Types;
+using Gallerel.Model.Parcels.Types;
 using Gallerel.WebClient.Attributes;
 using Gallerel.WebClient.Models;
 using System;

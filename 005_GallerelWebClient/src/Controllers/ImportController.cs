@@ -1,4 +1,4 @@
-using IBSS.Libraries.Model.Parcels.Types;
+using Gallerel.Model.Parcels.Types;
 using Gallerel.WebClient.Attributes;
 using System.Web.Mvc;
 

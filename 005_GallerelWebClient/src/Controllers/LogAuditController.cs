@@ -1,6 +1,6 @@
-using IBSS.Libraries.Model.Base;
-using IBSS.Libraries.Model.Api.v4.LogAuditSearch;
-using IBSS.Libraries.Model.Log;
+using Gallerel.Model.Base;
+using Gallerel.Model.Api.v4.LogAuditSearch;
+using Gallerel.Model.Log;
 using IBSS.Libraries.Models.Generic.Api.Collection_Json;
 using Gallerel.WebClient.Attributes;
 using System;

@@ -1,16 +1,16 @@
  using IBSS.Libraries.Api;
-using IBSS.Libraries.Model.Api.v4.FlowSearch;
+using Gallerel.Model.Api.v4.FlowSearch;
 using IBSS.Libraries.Models.Generic.Api.Collection_Json;
-using IBSS.Libraries.Model.Config;
-using IBSS.Libraries.Model.Config.Comparers;
-using IBSS.Libraries.Model.Api.v4.FlowSearchResult;
-using IBSS.Libraries.Model.Api.v1_0;
-using IBSS.Libraries.Model.Config.Extensions;
-using IBSS.Libraries.Model.Api.v4.MessageControl;
+using Gallerel.Model.Config;
+using Gallerel.Model.Config.Comparers;
+using Gallerel.Model.Api.v4.FlowSearchResult;
+using Gallerel.Model.Api.v1_0;
+using Gallerel.Model.Config.Extensions;
+using Gallerel.Model.Api.v4.MessageControl;
 using IBSS.Libraries.Api.Extensions;
 
-using IBSS.Libraries.Model.Config.Permissions;
-using IBSS.Libraries.Model.Api.v4.FlowEventDetails;
+using Gallerel.Model.Config.Permissions;
+using Gallerel.Model.Api.v4.FlowEventDetails;
 using IBSS.Libraries.Models.Generic.Extensions.Collection_Json;
 using IBSS.Libraries.Models.Generic.ProductSecurity.IntegrationManager;
 using IBSS.Libraries.Common.Generic;
@@ -38,7 +38,7 @@ using System.Web.Mvc;
 using Microsoft.Web.Administration;
 using System.Security.Principal;
 using Flurl;
-using IBSS.Libraries.Model.Config.Interfaces;
+using Gallerel.Model.Config.Interfaces;
 using System.Web.SessionState;
 using Gallerel.WebClient.Models.FlowSearch;
 
@@ -1829,7 +1829,7 @@ namespace Gallerel.WebClient.Controllers
 			return sb.ToString();
 		}
 
-		private List<IBSS.Libraries.Model.Config.Stylesheet> GetStylesheetsForMessageType(int? messageTypeId)
+		private List<Gallerel.Model.Config.Stylesheet> GetStylesheetsForMessageType(int? messageTypeId)
 		{
 			if (messageTypeId.HasValue)
 			{
@@ -1841,7 +1841,7 @@ namespace Gallerel.WebClient.Controllers
 
 				if (messageType == null)
 				{
-					var stylesheetsForMessageTypes = GetData($"api/Stylesheets/ByMessageType?messageTypeId={messageTypeId.Value}").ToObject<List<IBSS.Libraries.Model.Config.Stylesheet>>();
+					var stylesheetsForMessageTypes = GetData($"api/Stylesheets/ByMessageType?messageTypeId={messageTypeId.Value}").ToObject<List<Gallerel.Model.Config.Stylesheet>>();
 
 					messageType = new MessageType() { MessageTypeId = messageTypeId.Value, Stylesheets = stylesheetsForMessageTypes };
 
@@ -1870,7 +1870,7 @@ namespace Gallerel.WebClient.Controllers
 
 			if (logDatabases == null)
 			{
-				logDatabases = GetData("api/LogDatabases/Dates").ToObject<List<IBSS.Libraries.Model.Config.LogDatabase>>();
+				logDatabases = GetData("api/LogDatabases/Dates").ToObject<List<Gallerel.Model.Config.LogDatabase>>();
 
 				// An empty result is cached for only 60 seconds so a failed lookup is retried
 				// sooner than the hourly refresh.

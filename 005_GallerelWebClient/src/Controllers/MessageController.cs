@@ -13,7 +13,7 @@ using System.Xml;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using IBSS.Libraries.Common.Generic;
-using IBSS.Libraries.Model.Api.v1_0;
+using Gallerel.Model.Api.v1_0;
 using IBSS.Libraries.Models.Generic.ProductSecurity.IntegrationManager;
 using IBSS.Libraries.Models.Generic.Api.Collection_Json;
 
@@ -96,7 +96,7 @@ namespace Gallerel.WebClient.Controllers
             {
                 var export = new DownloadBatch
                 {
-                    LogView = new IBSS.Libraries.Model.Config.LogView {LogViewId = logViewId},
+                    LogView = new Gallerel.Model.Config.LogView {LogViewId = logViewId},
                     Messages = new List<EventItem> {new EventItem(eventId, logDatabaseId) }
                 };
                 var dl = new DownloadHandler();
@@ -124,7 +124,7 @@ namespace Gallerel.WebClient.Controllers
             try
             {
                 var messages = new List<EventItem>();
-                var logView = GetData($"api/logViews/{logViewId}").ToObject<IBSS.Libraries.Model.Config.LogView>();
+                var logView = GetData($"api/logViews/{logViewId}").ToObject<Gallerel.Model.Config.LogView>();
 
                 // Read input
                 using (var sr = new StreamReader(Request.InputStream, Encoding.GetEncoding("utf-8"))
@@ -301,7 +301,7 @@ namespace Gallerel.WebClient.Controllers
                             {
                                 msThirdCopy.Position = 0;
                                 contentTypeString = IBSS.Libraries.Common.MIME.ContentType.Get(msThirdCopy);
-                                imageValue = IBSS.Libraries.Model.Config.CustomValueExtention.imageContentTypes.Contains(contentTypeString);
+                                imageValue = Gallerel.Model.Config.CustomValueExtention.imageContentTypes.Contains(contentTypeString);
                             }
                             else if (IBSS.Libraries.Common.MIME.ContentType.Get(msThirdCopy, true) == "text/html")
                             {
@@ -313,14 +313,14 @@ namespace Gallerel.WebClient.Controllers
 
                             if (stylesheetId.HasValue)
                             {
-                                IBSS.Libraries.Model.Config.Stylesheet stylesheet = null;
+                                Gallerel.Model.Config.Stylesheet stylesheet = null;
                                 var scriptsEnabled = false;
 
                                 try
                                 {
                                     stylesheet =
                                         GetData($"api/stylesheets/{stylesheetId.Value}/ToTransform").ToObject<
-                                            IBSS.Libraries.Model.Config.Stylesheet>();
+                                            Gallerel.Model.Config.Stylesheet>();
                                     
                                     scriptsEnabled = GetStylesheetScriptsEnabled();
 
@@ -342,7 +342,7 @@ namespace Gallerel.WebClient.Controllers
                                 try
                                 {
                                     // Test using XSLT transform
-                                    if (stylesheet.TemplateType == IBSS.Libraries.Model.Config.StylesheetTemplateType.Xslt)
+                                    if (stylesheet.TemplateType == Gallerel.Model.Config.StylesheetTemplateType.Xslt)
                                     {
                                         if (!probablyXml)
                                             m.Content = "<string>" + m.Content + "</string>";
@@ -362,7 +362,7 @@ namespace Gallerel.WebClient.Controllers
                                 {
                                     Response.StatusCode = 500;
                                     ViewBag.StatusCode = 500;
-                                    ViewBag.Stylesheet = new IBSS.Libraries.Model.Config.Stylesheet
+                                    ViewBag.Stylesheet = new Gallerel.Model.Config.Stylesheet
                                     {
                                         Template = stylesheet.Template
                                     };
@@ -377,7 +377,7 @@ namespace Gallerel.WebClient.Controllers
                                 {
                                     Response.StatusCode = 500;
                                     ViewBag.StatusCode = 500;
-                                    ViewBag.Stylesheet = new IBSS.Libraries.Model.Config.Stylesheet
+                                    ViewBag.Stylesheet = new Gallerel.Model.Config.Stylesheet
                                     {
                                         Template = stylesheet.Template
                                     };
@@ -392,7 +392,7 @@ namespace Gallerel.WebClient.Controllers
                                 {
                                     Response.StatusCode = 500;
                                     ViewBag.StatusCode = 500;
-                                    ViewBag.Stylesheet = new IBSS.Libraries.Model.Config.Stylesheet
+                                    ViewBag.Stylesheet = new Gallerel.Model.Config.Stylesheet
                                     {
                                         Template = stylesheet.Template
                                     };
@@ -402,7 +402,7 @@ namespace Gallerel.WebClient.Controllers
                                     return PartialView("Error/500TransformMessage", transformException);
                                 }
 
-                                if ((stylesheet.TemplateType == IBSS.Libraries.Model.Config.StylesheetTemplateType.Xslt) && (!probablyXml))
+                                if ((stylesheet.TemplateType == Gallerel.Model.Config.StylesheetTemplateType.Xslt) && (!probablyXml))
                                 {
                                     // xslt with text data has been transformed
                                     var regex = new System.Text.RegularExpressions.Regex(@"(\r\n|\r|\n)+");

@@ -9,8 +9,8 @@
  * file.
  */
 using IBSS.Libraries.Api;
-using IBSS.Libraries.Model.Config;
-using IBSS.Libraries.Model.Config.Interfaces;
+using Gallerel.Model.Config;
+using Gallerel.Model.Config.Interfaces;
 using IBSS.Libraries.Models.Generic;
 using IBSS.Libraries.Models.Generic.Api.Collection_Json;
 using log4net;
@@ -28,7 +28,7 @@ using System.IO.Compression;
 using System.Linq;
 using Gallerel.WebClient.Models.Text;
 using Hash = DotLiquid.Hash;
-using IBSS.Libraries.Model.Config.Permissions;
+using Gallerel.Model.Config.Permissions;
 using Gallerel.WebClient.Models.Error;
 using Gallerel.WebClient.Models.Mermaid;
 using Gallerel.WebClient.Models.Widget;

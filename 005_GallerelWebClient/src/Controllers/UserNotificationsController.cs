@@ -3,7 +3,7 @@ using System.Net;
 using System.Threading.Tasks;
 using System.Web.Mvc;
 using IBSS.Libraries.Api.Collection_Json;
-using IBSS.Libraries.Model.Config;
+using Gallerel.Model.Config;
 using log4net;
 
 namespace Gallerel.WebClient.Controllers

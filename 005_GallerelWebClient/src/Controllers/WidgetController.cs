@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using System.Threading.Tasks;
 using System.Web.Mvc;
 using IBSS.Libraries.Api.Collection_Json;
-using IBSS.Libraries.Model.Log;
+using Gallerel.Model.Log;
 using Gallerel.WebClient.Models.Widget;
 
 namespace Gallerel.WebClient.Controllers

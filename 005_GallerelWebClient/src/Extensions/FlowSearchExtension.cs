@@ -1,11 +1,11 @@
 using Humanizer;
 using IBSS.Libraries.Common;
-using IBSS.Libraries.Model.Api.v4;
-using IBSS.Libraries.Model.Api.v4.FlowEventDetails;
-using IBSS.Libraries.Model.Api.v4.FlowSearchResult;
-using IBSS.Libraries.Model.Config;
-using IBSS.Libraries.Model.Config.Interfaces;
-using IBSS.Libraries.Model.Log;
+using Gallerel.Model.Api.v4;
+using Gallerel.Model.Api.v4.FlowEventDetails;
+using Gallerel.Model.Api.v4.FlowSearchResult;
+using Gallerel.Model.Config;
+using Gallerel.Model.Config.Interfaces;
+using Gallerel.Model.Log;
 using Gallerel.WebClient.Models;
 using Gallerel.WebClient.Models.FlowSearch;
 using Newtonsoft.Json;

@@ -1,15 +1,15 @@
 using Humanizer;
-using VALRITO.Libraries.Api.ProductSecurity;
-using VALRITO.Libraries.Api.ProductSecurity.v4;
-using VALRITO.Libraries.Common.Generic;
-using VALRITO.Libraries.Model.Api.ProductSecurity;
-using VALRITO.Libraries.Model.Api.v4.FlowSearch;
-using VALRITO.Libraries.Model.Config;
-using VALRITO.Libraries.Model.Config.Interfaces;
-using VALRITO.Libraries.Model.Config.Permissions;
-using VALRITO.Libraries.Model.Config.UI;
-using VALRITO.Libraries.Models.Generic.ProductSecurity.IntegrationManager;
-using VALRITO.Libraries.Models.Views;
+using IBSS.Libraries.Api.ProductSecurity;
+using IBSS.Libraries.Api.ProductSecurity.v4;
+using IBSS.Libraries.Common.Generic;
+using Gallerel.Model.Api.ProductSecurity;
+using Gallerel.Model.Api.v4.FlowSearch;
+using Gallerel.Model.Config;
+using Gallerel.Model.Config.Interfaces;
+using Gallerel.Model.Config.Permissions;
+using Gallerel.Model.Config.UI;
+using IBSS.Libraries.Models.Generic.ProductSecurity.IntegrationManager;
+using IBSS.Libraries.Models.Views;
 using Microsoft.Web.Administration;
 using Newtonsoft.Json;
 using Gallerel.WebClient.Areas.API.Models;
@@ -32,7 +32,7 @@ using System.Text;
 using System.Web;
 using System.Web.Mvc;
 using System.Web.Optimization;
-using ISystem = VALRITO.Libraries.Model.Config.System;
+using ISystem = Gallerel.Model.Config.System;
 
 namespace Gallerel.WebClient.Extensions
 {
@@ -773,13 +773,13 @@ namespace Gallerel.WebClient.Extensions
 					}
 				}
 			}
-			else if (repositoryItem.GetType() == typeof(VALRITO.Libraries.Model.Config.EndPoint))
+			else if (repositoryItem.GetType() == typeof(Gallerel.Model.Config.EndPoint))
 			{
 				if (helper.IsPartActive(IntegrationManagerLight.Messaging) && helper.IsPermitted(PermissionObjectTypes.EndpointRead))
 				{
 					location = "EndPoint";
 					wrap = helper.IsPermitted(PermissionObjectTypes.EndpointModify);
-					id = ((VALRITO.Libraries.Model.Config.EndPoint)repositoryItem).EndPointId;
+					id = ((Gallerel.Model.Config.EndPoint)repositoryItem).EndPointId;
 
 					if (helper.ViewBag.Integrations != null && id != null)
 					{

@@ -2,7 +2,7 @@ using System;
 using System.Web;
 using System.Web.Mvc;
 
-using IBSS.Libraries.Model.Log;
+using Gallerel.Model.Log;
 
 using Gallerel.WebClient.Models;
 

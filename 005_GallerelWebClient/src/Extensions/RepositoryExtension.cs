@@ -2,8 +2,8 @@ using System;
 using System.Web;
 using System.Web.Mvc;
 
-using IBSS.Libraries.Model.Config;
-using IBSS.Libraries.Model.Config.Interfaces;
+using Gallerel.Model.Config;
+using Gallerel.Model.Config.Interfaces;
 
 namespace Gallerel.WebClient.Extensions
 {
@@ -36,7 +36,7 @@ namespace Gallerel.WebClient.Extensions
         public static bool IsSystem(this IRepositoryItem item)
         {
             // Fully qualified so it is not taken for the System namespace.
-            return item.GetType() == typeof(IBSS.Libraries.Model.Config.System);
+            return item.GetType() == typeof(Gallerel.Model.Config.System);
         }
 
         public static bool IsContract(this IRepositoryItem item)

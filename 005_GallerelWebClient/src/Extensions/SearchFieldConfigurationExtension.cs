@@ -1,7 +1,7 @@
 using System.Web;
 using System.Web.Mvc;
 
-using IBSS.Libraries.Model.Config;
+using Gallerel.Model.Config;
 
 namespace Gallerel.WebClient.Extensions
 {

@@ -3,7 +3,7 @@ using System.Linq;
 using System.Web;
 using System.Web.Mvc;
 
-using IBSS.Libraries.Model.Config;
+using Gallerel.Model.Config;
 
 namespace Gallerel.WebClient.Extensions
 {

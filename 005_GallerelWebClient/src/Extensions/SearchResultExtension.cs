@@ -1,11 +1,11 @@
 using IBSS.Libraries.Api;
 using IBSS.Libraries.Common.Generic;
-using IBSS.Libraries.Model;
-using IBSS.Libraries.Model.Api;
-using IBSS.Libraries.Model.Api.v4.FlowEventDetails;
-using IBSS.Libraries.Model.Config;
-using IBSS.Libraries.Model.Config.Interfaces;
-using IBSS.Libraries.Model.Log;
+using Gallerel.Model;
+using Gallerel.Model.Api;
+using Gallerel.Model.Api.v4.FlowEventDetails;
+using Gallerel.Model.Config;
+using Gallerel.Model.Config.Interfaces;
+using Gallerel.Model.Log;
 using Gallerel.WebClient.Helpers;
 using Gallerel.WebClient.Models;
 using System;
@@ -117,7 +117,7 @@ namespace Gallerel.WebClient.Extensions
             return dateTime.ToLocalTime().ToString("yyyy-MM-dd HH:mm");
         }
 
-        public static MvcHtmlString LogDateTimeWithUtcOffset(this IBSS.Libraries.Model.Log.Event result, bool showMilliseconds)
+        public static MvcHtmlString LogDateTimeWithUtcOffset(this Gallerel.Model.Log.Event result, bool showMilliseconds)
         {
             if (showMilliseconds)
             {
@@ -127,22 +127,22 @@ namespace Gallerel.WebClient.Extensions
             return new MvcHtmlString(result.LogDateTime.ToString("yyyy-MM-dd HH:mm:sszzz"));
         }
 
-        public static MvcHtmlString LogDateTimeISO(this IBSS.Libraries.Model.Log.Event result)
+        public static MvcHtmlString LogDateTimeISO(this Gallerel.Model.Log.Event result)
         {
             return new MvcHtmlString(result.LogDateTime.ToString("o", System.Globalization.CultureInfo.InvariantCulture));
         }
 
-        public static MvcHtmlString LocalLogDateTime(this IBSS.Libraries.Model.Log.Event result)
+        public static MvcHtmlString LocalLogDateTime(this Gallerel.Model.Log.Event result)
         {
             return new MvcHtmlString(result.LogDateTime.LocalDateTime.ToString("yyyy-MM-dd HH:mm:ss"));
         }
 
-        public static string LogDateTime(this IBSS.Libraries.Model.Log.Event result)
+        public static string LogDateTime(this Gallerel.Model.Log.Event result)
         {
             return LogDateTimeLocal(result).ToString("yyyy-MM-dd HH:mm:ss");
         }
 
-        private static DateTimeOffset LogDateTimeLocal(IBSS.Libraries.Model.Log.Event result)
+        private static DateTimeOffset LogDateTimeLocal(Gallerel.Model.Log.Event result)
         {
             return result.LogDateTime.ToLocalTime();
         }
@@ -152,7 +152,7 @@ namespace Gallerel.WebClient.Extensions
             return DateTimeOffset.Parse(result).ToLocalTime();
         }
 
-        public static LogStatusCodeType GetLogStatusCodeType(this IBSS.Libraries.Model.Log.Event logEvent)
+        public static LogStatusCodeType GetLogStatusCodeType(this Gallerel.Model.Log.Event logEvent)
         {
             if (logEvent.LogStatusCode != null) { return logEvent.LogStatusCode.LogStatusCodeType; }
 
@@ -163,7 +163,7 @@ namespace Gallerel.WebClient.Extensions
             return LogStatusCodeType.Information;
         }
 
-        public static MvcHtmlString ProcessingStateIcon(this IBSS.Libraries.Model.Log.Event logEvent, LogStatusCodeType? logStatusCodeType = null, bool isPrintMode = false)
+        public static MvcHtmlString ProcessingStateIcon(this Gallerel.Model.Log.Event logEvent, LogStatusCodeType? logStatusCodeType = null, bool isPrintMode = false)
         {
             var returnValue = isPrintMode == false ?
                 NameHelper.GetProcessingStateIcon(logEvent.ProcessingState, logStatusCodeType) :
@@ -172,7 +172,7 @@ namespace Gallerel.WebClient.Extensions
             return new MvcHtmlString(returnValue);
         }
 
-        public static MvcHtmlString ProcessingStateTitle(this IBSS.Libraries.Model.Log.Event logEvent, bool isPrintMode = false)
+        public static MvcHtmlString ProcessingStateTitle(this Gallerel.Model.Log.Event logEvent, bool isPrintMode = false)
         {
             var returnValue = isPrintMode == false ?
                 NameHelper.GetProcessingStateTitle(logEvent.ProcessingState) :
@@ -186,7 +186,7 @@ namespace Gallerel.WebClient.Extensions
             return string.Format("<div class=\"d-inline\" ng-bind-html=\"processingStateHelper.getIcon({0})\"></div>", (Int32)processingState);
         }
 
-        public static MvcHtmlString EventDirectionIcon(this IBSS.Libraries.Model.Log.Event logEvent, LogStatusCodeType? logStatusCodeType = null, bool isPrintMode = false)
+        public static MvcHtmlString EventDirectionIcon(this Gallerel.Model.Log.Event logEvent, LogStatusCodeType? logStatusCodeType = null, bool isPrintMode = false)
         {
             string returnData = "";
 
@@ -252,7 +252,7 @@ namespace Gallerel.WebClient.Extensions
             return result.MessageType.ArtifactRenamingOrNameWithUrl();
         }
 
-        public static string DirectionName(this IBSS.Libraries.Model.Log.Event result)
+        public static string DirectionName(this Gallerel.Model.Log.Event result)
         {
             return Enum.GetName(typeof(Direction), result.EndpointDirection);
         }
@@ -314,14 +314,14 @@ namespace Gallerel.WebClient.Extensions
             return new MvcHtmlString(nameList.ToString());
         }
 
-        public static string OriginalMessageTypeName(this IBSS.Libraries.Model.Log.Event result)
+        public static string OriginalMessageTypeName(this Gallerel.Model.Log.Event result)
         {
             if (result == null) { return string.Empty; }
 
             return result.OriginalMessageTypeName;
         }
 
-        public static MvcHtmlString EventDirectionGroups(this IBSS.Libraries.Model.Log.Event result, string addClass)
+        public static MvcHtmlString EventDirectionGroups(this Gallerel.Model.Log.Event result, string addClass)
         {
             List<EventDirection> eventDirection = new List<EventDirection>()
             {
@@ -355,7 +355,7 @@ namespace Gallerel.WebClient.Extensions
             return new MvcHtmlString(returnValue);
         }
 
-        public static MvcHtmlString Size(this IBSS.Libraries.Model.Log.Event result)
+        public static MvcHtmlString Size(this Gallerel.Model.Log.Event result)
         {
             string returnValue = result == null || !result.Size.HasValue ?
                 "<span class=\"text-black-20\">N/A</span>" :
@@ -373,7 +373,7 @@ namespace Gallerel.WebClient.Extensions
             return new MvcHtmlString(returnValue);
         }
 
-        public static MvcHtmlString ProcessingTime(this IBSS.Libraries.Model.Log.Event logEvent)
+        public static MvcHtmlString ProcessingTime(this Gallerel.Model.Log.Event logEvent)
         {
             return new MvcHtmlString(logEvent.ProcessingTime.HasValue ? MsToSec(logEvent.ProcessingTime.Value, true) : null);
         }

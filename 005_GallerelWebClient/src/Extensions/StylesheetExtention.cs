@@ -1,4 +1,4 @@
-using IM.Libraries.Model.Config;
+using Gallerel.Model.Config;
 using System.Collections.Generic;
 using System.Linq;
 using System.Web;

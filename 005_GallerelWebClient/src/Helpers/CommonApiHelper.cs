@@ -2,7 +2,7 @@ namespace Gallerel.WebClient.Helpers
 {
 	using IBSS.Libraries.Api;
 	using IBSS.Libraries.Api.Extensions;
-	using IBSS.Libraries.Model.Config;
+	using Gallerel.Model.Config;
 	using IBSS.Libraries.Models.Generic.Api.Collection_Json;
 	using Newtonsoft.Json;
 	using System.Collections.Generic;

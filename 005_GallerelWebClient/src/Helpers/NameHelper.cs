@@ -1,7 +1,7 @@
 namespace Gallerel.WebClient.Helpers
 {
-	using IBSS.Libraries.Model.Config;
-	using IBSS.Libraries.Model.Log;
+	using Gallerel.Model.Config;
+	using Gallerel.Model.Log;
 
 	/// <summary>
 	/// Comon actions that should return text readable for Gallerel..

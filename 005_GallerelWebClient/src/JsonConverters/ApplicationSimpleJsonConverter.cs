@@ -5,8 +5,8 @@
  * Null is handled at both levels: a null application becomes JSON null, and a null agent becomes
  * "MonitorAgent": null inside the application object.
  */
-using IBSS.Libraries.Model.Config;
-using IBSS.Libraries.Model.Config.Interfaces;
+using Gallerel.Model.Config;
+using Gallerel.Model.Config.Interfaces;
 
 using Newtonsoft.Json;
 

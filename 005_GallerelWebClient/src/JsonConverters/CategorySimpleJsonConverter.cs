@@ -7,8 +7,8 @@
  * shapes, depending on which writer produced it. Null is handled at both levels: a null category
  * and a null agent each become JSON null.
  */
-using IBSS.Libraries.Model.Config;
-using IBSS.Libraries.Model.Config.Interfaces;
+using Gallerel.Model.Config;
+using Gallerel.Model.Config.Interfaces;
 
 using Newtonsoft.Json;
 

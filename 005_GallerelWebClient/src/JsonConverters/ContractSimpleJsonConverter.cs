@@ -4,8 +4,8 @@
  * service's System, so a contract's output can contain a system directly and a second time inside
  * its service. There is no top-level null check, so a null contract fails on the first field read.
  */
-using IBSS.Libraries.Model.Config;
-using IBSS.Libraries.Model.Config.Interfaces;
+using Gallerel.Model.Config;
+using Gallerel.Model.Config.Interfaces;
 
 using Newtonsoft.Json;
 

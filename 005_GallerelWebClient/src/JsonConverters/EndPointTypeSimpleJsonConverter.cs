@@ -4,8 +4,8 @@
  * allowed. It leaves the writer just after the closing brace, so callers can place it after a
  * property name or inside an array.
  */
-using IBSS.Libraries.Model.Config;
-using IBSS.Libraries.Model.Config.Interfaces;
+using Gallerel.Model.Config;
+using Gallerel.Model.Config.Interfaces;
 
 using Newtonsoft.Json;
 

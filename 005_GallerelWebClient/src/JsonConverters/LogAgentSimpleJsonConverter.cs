@@ -3,8 +3,8 @@
  * description, web site, ArtifactRenaming setting and IsDeleted flag. Nothing here filters
  * entries, so agents marked deleted are written too and carry IsDeleted true.
  */
-using IBSS.Libraries.Model.Config;
-using IBSS.Libraries.Model.Config.Interfaces;
+using Gallerel.Model.Config;
+using Gallerel.Model.Config.Interfaces;
 
 using Newtonsoft.Json;
 

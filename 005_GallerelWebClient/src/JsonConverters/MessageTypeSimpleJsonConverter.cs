@@ -1,6 +1,6 @@
 namespace Gallerel.WebClient.JsonConverters
 {
-	using IBSS.Libraries.Model.Config;
+	using Gallerel.Model.Config;
 	using Newtonsoft.Json;
 	using System;
 

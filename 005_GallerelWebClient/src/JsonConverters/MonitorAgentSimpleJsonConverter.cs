@@ -5,8 +5,8 @@
  * properties inline for their nested agent. A change to the agent shape here has to be repeated in
  * those writers to keep the output identical.
  */
-using IBSS.Libraries.Model.Config;
-using IBSS.Libraries.Model.Config.Interfaces;
+using Gallerel.Model.Config;
+using Gallerel.Model.Config.Interfaces;
 
 using Newtonsoft.Json;
 

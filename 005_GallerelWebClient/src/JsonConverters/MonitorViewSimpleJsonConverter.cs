@@ -5,8 +5,8 @@
  * than anything the serializer would choose. In every collection, null becomes JSON null and an
  * empty list becomes [].
  */
-using IBSS.Libraries.Model.Config;
-using IBSS.Libraries.Model.Config.Interfaces;
+using Gallerel.Model.Config;
+using Gallerel.Model.Config.Interfaces;
 
 using Newtonsoft.Json;
 

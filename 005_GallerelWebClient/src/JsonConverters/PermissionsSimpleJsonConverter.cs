@@ -3,8 +3,8 @@
  * tree has the same five properties: PermissionId, ObjectType, ObjectId, Permitted and
  * Permissions. The monitor view writer uses it for each entry of UserPermissions.
  */
-using IBSS.Libraries.Model.Config;
-using IBSS.Libraries.Model.Config.Interfaces;
+using Gallerel.Model.Config;
+using Gallerel.Model.Config.Interfaces;
 
 using Newtonsoft.Json;
 

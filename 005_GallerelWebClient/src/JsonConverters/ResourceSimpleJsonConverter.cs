@@ -8,14 +8,14 @@
  * makes that name refer to the Config type throughout the method. A null resource becomes bare
  * JSON null.
  */
-using IBSS.Libraries.Model.Api.v4.LiveMonitor;
-using IBSS.Libraries.Model.Config;
+using Gallerel.Model.Api.v4.LiveMonitor;
+using Gallerel.Model.Config;
 
 using Newtonsoft.Json;
 
 using System;
 
-using AutoHealing = IBSS.Libraries.Model.Config.AutoHealing;
+using AutoHealing = Gallerel.Model.Config.AutoHealing;
 
 namespace Gallerel.WebClient.JsonConverters
 {

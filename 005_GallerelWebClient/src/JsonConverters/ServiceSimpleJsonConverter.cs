@@ -5,8 +5,8 @@
  * null. A null service is not checked and fails at the first field read; the contract writer
  * checks for null before calling.
  */
-using IBSS.Libraries.Model.Config;
-using IBSS.Libraries.Model.Config.Interfaces;
+using Gallerel.Model.Config;
+using Gallerel.Model.Config.Interfaces;
 
 using Newtonsoft.Json;
 

@@ -1,6 +1,6 @@
 namespace Gallerel.WebClient.JsonConverters
 {
-	using IBSS.Libraries.Model.Config;
+	using Gallerel.Model.Config;
 	using Newtonsoft.Json;
 	using System;
 
@@ -15,7 +15,7 @@ namespace Gallerel.WebClient.JsonConverters
 		{
 			// Fully qualified because the name System would otherwise clash with the System
 			// namespace.
-			IBSS.Libraries.Model.Config.System instance = (IBSS.Libraries.Model.Config.System)value;
+			Gallerel.Model.Config.System instance = (Gallerel.Model.Config.System)value;
 
 			writer.WriteStartObject();
 

@@ -3,7 +3,7 @@
  * calls it directly for each element of a view's Tags list. Reading is not handled here, so this
  * converter only produces output for the browser.
  */
-using IBSS.Libraries.Model.Config;
+using Gallerel.Model.Config;
 
 using Newtonsoft.Json;
 

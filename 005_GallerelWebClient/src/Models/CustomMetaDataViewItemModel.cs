@@ -1,8 +1,8 @@
 namespace Gallerel.WebClient.Models
 {
     using System;
-    using IBSS.Libraries.Model.Config;
-    using IBSS.Libraries.Model.Config.Interfaces;
+    using Gallerel.Model.Config;
+    using Gallerel.Model.Config.Interfaces;
 
     /// <summary>
     /// Custom meta item.

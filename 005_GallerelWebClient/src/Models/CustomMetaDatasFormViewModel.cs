@@ -1,6 +1,6 @@
 namespace Gallerel.WebClient.Models
 {
-    using IBSS.Libraries.Model.Config;
+    using Gallerel.Model.Config;
     using System.Diagnostics.CodeAnalysis;
     using System.Web;
     using System.Web.Mvc;

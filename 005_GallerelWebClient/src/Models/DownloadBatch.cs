@@ -1,8 +1,8 @@
 namespace Gallerel.WebClient.Models
 {
     using System.Collections.Generic;
-    using IBSS.Libraries.Model.Api.v1_0;
-    using IBSS.Libraries.Model.Config;
+    using Gallerel.Model.Api.v1_0;
+    using Gallerel.Model.Config;
 
     /// <summary>
     /// Download batch.

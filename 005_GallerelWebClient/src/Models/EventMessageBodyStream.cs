@@ -1,4 +1,4 @@
-using IBSS.Libraries.Model.Api.v4.FlowEventDetails;
+using Gallerel.Model.Api.v4.FlowEventDetails;
 using System.IO;
 
 namespace Gallerel.WebClient.Models

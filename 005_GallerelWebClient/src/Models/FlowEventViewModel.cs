@@ -1,6 +1,6 @@
 using System.Collections.Generic;
-using IBSS.Libraries.Model.Api.v4.FlowEventDetails;
-using IBSS.Libraries.Model.Config;
+using Gallerel.Model.Api.v4.FlowEventDetails;
+using Gallerel.Model.Config;
 
 namespace Gallerel.WebClient.Models
 {

@@ -6,9 +6,9 @@ namespace Gallerel.WebClient.Models
     using System.Web;
     using System.Web.Mvc;
     using IBSS.Libraries.Common.Generic;
-    using IBSS.Libraries.Model.Api.v4.FlowSearchResult;
-    using IBSS.Libraries.Model.Config;
-    using IBSS.Libraries.Model.Log;
+    using Gallerel.Model.Api.v4.FlowSearchResult;
+    using Gallerel.Model.Config;
+    using Gallerel.Model.Log;
     using Gallerel.WebClient.Extensions;
     using Gallerel.WebClient.Helpers;
 

@@ -1,6 +1,6 @@
 using System.Collections.Generic;
-using IBSS.Libraries.Model.Api.v4.FlowSearchResult;
-using IBSS.Libraries.Model.Config;
+using Gallerel.Model.Api.v4.FlowSearchResult;
+using Gallerel.Model.Config;
 using Gallerel.WebClient.Models.FlowSearch;
 
 namespace Gallerel.WebClient.Models

@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using IBSS.Libraries.Model.Config;
+using Gallerel.Model.Config;
 
 namespace Gallerel.WebClient.Models
 {
@@ -14,7 +14,7 @@ namespace Gallerel.WebClient.Models
             this.Integration = new Integration();
             this.Services = new List<Service>();
             this.Contracts = new List<Contract>();
-            this.Systems = new List<IBSS.Libraries.Model.Config.System>();
+            this.Systems = new List<Gallerel.Model.Config.System>();
             this.EndPoints = new List<EndPoint>();
             this.MessageTypes = new List<MessageType>();
         }
@@ -22,7 +22,7 @@ namespace Gallerel.WebClient.Models
         public Integration Integration { get; set; }
         public List<Service> Services { get; set; }
         public List<Contract> Contracts { get; set; }
-        public List<IBSS.Libraries.Model.Config.System> Systems { get; set; }
+        public List<Gallerel.Model.Config.System> Systems { get; set; }
         public List<EndPoint> EndPoints { get; set; }
         public List<MessageType> MessageTypes { get; set; }
     }

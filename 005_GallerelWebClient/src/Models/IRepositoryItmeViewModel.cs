@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using System.Web;
-using IM.Libraries.Model.Config;
+using Gallerel.Model.Config;
 
 namespace Gallerel.WebClient.Models
 {

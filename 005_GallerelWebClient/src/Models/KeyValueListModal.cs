@@ -1,5 +1,5 @@
 using Gallerel.WebClient.Models.Modals.Contracts;
-using IBSS.Libraries.Model.Config;
+using Gallerel.Model.Config;
 
 namespace Gallerel.WebClient.Models
 {

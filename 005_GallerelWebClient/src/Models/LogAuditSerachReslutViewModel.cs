@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using IBSS.Libraries.Model.Log;
+using Gallerel.Model.Log;
 
 namespace Gallerel.WebClient.Models
 {

@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using IBSS.Libraries.Model.Config;
+using Gallerel.Model.Config;
 
 namespace Gallerel.WebClient.Models
 {

@@ -1,6 +1,6 @@
 namespace Gallerel.WebClient.Models
 {
-    using IBSS.Libraries.Model.Config.Interfaces;
+    using Gallerel.Model.Config.Interfaces;
 
     /// <summary>
     /// Repository base item panel view model.

@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using System.Text;
 using System.Web;
 using System.Web.Mvc;
-using IBSS.Libraries.Model.Config;
+using Gallerel.Model.Config;
 
 namespace Gallerel.WebClient.Models
 {

@@ -1,7 +1,7 @@
 namespace Gallerel.WebClient.Models
 {
-    using IBSS.Libraries.Model.Api.v1_0;
-    using IBSS.Libraries.Model.Api.v2;
+    using Gallerel.Model.Api.v1_0;
+    using Gallerel.Model.Api.v2;
     using Gallerel.WebClient.Models.Modals.Contracts;
 
     /// <summary>

@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using System.Web.Mvc;
-using IBSS.Libraries.Model.Config;
+using Gallerel.Model.Config;
 
 namespace Gallerel.WebClient.Models
 {

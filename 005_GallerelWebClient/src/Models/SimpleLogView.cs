@@ -2,8 +2,8 @@
 
 using System.Web;
 using System.Web.Mvc;
-using IBSS.Libraries.Model.Config;
-using IBSS.Libraries.Model.LogViewerLayout;
+using Gallerel.Model.Config;
+using Gallerel.Model.LogViewerLayout;
 using Gallerel.WebClient.Extensions;
 
 #endregion

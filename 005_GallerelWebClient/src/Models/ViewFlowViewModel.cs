@@ -1,6 +1,6 @@
 using System.Collections.Generic;
-using IBSS.Libraries.Model.Api.v4.FlowEventDetails;
-using IBSS.Libraries.Model.Config;
+using Gallerel.Model.Api.v4.FlowEventDetails;
+using Gallerel.Model.Config;
 
 namespace Gallerel.WebClient.Models
 {
@@ -15,7 +15,7 @@ namespace Gallerel.WebClient.Models
             this.Integrations = new List<Integration>();
             this.Services = new List<Service>();
             this.Contracts = new List<Contract>();
-            this.Systems = new List<IBSS.Libraries.Model.Config.System>();
+            this.Systems = new List<Gallerel.Model.Config.System>();
             this.EndPoints = new List<EndPoint>();
             this.MessageTypes = new List<MessageType>();
             this.Events = new List<FlowEventDetailsEvent>();
@@ -24,7 +24,7 @@ namespace Gallerel.WebClient.Models
         public List<Integration> Integrations { get; set; }
         public List<Service> Services { get; set; }
         public List<Contract> Contracts { get; set; }
-        public List<IBSS.Libraries.Model.Config.System> Systems { get; set; }
+        public List<Gallerel.Model.Config.System> Systems { get; set; }
         public List<EndPoint> EndPoints { get; set; }
         public List<MessageType> MessageTypes { get; set; }
 

@@ -1,4 +1,4 @@
-using VALRITO.Libraries.Model.Config;
+using Gallerel.Model.Config;
 
 namespace Gallerel.WebApi.Models.JsonConverterOutput
 {

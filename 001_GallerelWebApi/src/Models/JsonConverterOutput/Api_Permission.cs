@@ -1,5 +1,5 @@
-using VALRITO.Libraries.Model.Config;
-using VALRITO.Libraries.Model.Config.Permissions;
+using Gallerel.Model.Config;
+using Gallerel.Model.Config.Permissions;
 
 namespace Gallerel.WebApi.Models.JsonConverterOutput
 {

@@ -1,4 +1,4 @@
-using VALRITO.Libraries.Model.Config;
+using Gallerel.Model.Config;
 using System.Collections.Generic;
 using System.Linq;
 

@@ -1,8 +1,8 @@
-using VALRITO.Libraries.Model.Config;
+using Gallerel.Model.Config;
 using System.Collections.Generic;
 using System.Linq;
-using VALRITO.Libraries.Common.Generic;
-using VALRITO.Libraries.Model.Config.Interfaces;
+using IBSS.Libraries.Common.Generic;
+using Gallerel.Model.Config.Interfaces;
 
 namespace Gallerel.WebApi.Models.Port
 {

@@ -172,3 +172,17 @@ public class Repository_Data_Comparer : Standard_Data_Comparer, IEqualityCompare
         return 0;
     }
 }
+
+/// <summary>
+/// The repository comparison typed for one item type, so that LINQ set operations keep that type.
+/// </summary>
+public class Repository_Data_Comparer<T> : Repository_Data_Comparer, IEqualityComparer<T> where T : IRepositoryItem
+{
+    public Repository_Data_Comparer(bool includeArtifactRenaming) : base(includeArtifactRenaming)
+    {
+    }
+
+    public bool Equals(T x, T y) => base.Equals(x, y);
+
+    public int GetHashCode(T obj) => base.GetHashCode(obj);
+}

@@ -57,3 +57,13 @@ public class Standard_Data_Comparer : IEqualityComparer<IStandardItem>
         }
     }
 }
+
+/// <summary>
+/// The data comparison typed for one item type, so that LINQ set operations keep that type.
+/// </summary>
+public class Standard_Data_Comparer<T> : Standard_Data_Comparer, IEqualityComparer<T> where T : IStandardItem
+{
+    public virtual bool Equals(T x, T y) => base.Equals(x, y);
+
+    public virtual int GetHashCode(T obj) => base.GetHashCode(obj);
+}

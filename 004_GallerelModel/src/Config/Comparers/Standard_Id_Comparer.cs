@@ -34,3 +34,13 @@ public class Standard_Id_Comparer : IEqualityComparer<IConfigItem>
         return obj.GetItemId().GetHashCode();
     }
 }
+
+/// <summary>
+/// The id comparison typed for one item type, so that LINQ set operations keep that type.
+/// </summary>
+public class Standard_Id_Comparer<T> : Standard_Id_Comparer, IEqualityComparer<T> where T : IConfigItem
+{
+    public virtual bool Equals(T x, T y) => base.Equals(x, y);
+
+    public virtual int GetHashCode(T obj) => base.GetHashCode(obj);
+}

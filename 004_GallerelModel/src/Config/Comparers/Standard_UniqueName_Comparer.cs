@@ -37,3 +37,13 @@ public class Standard_UniqueName_Comparer : IEqualityComparer<IStandardItem>
         return obj.Name.ToLower().GetHashCode();
     }
 }
+
+/// <summary>
+/// The unique-name comparison typed for one item type, so that LINQ set operations keep that type.
+/// </summary>
+public class Standard_UniqueName_Comparer<T> : Standard_UniqueName_Comparer, IEqualityComparer<T> where T : IStandardItem
+{
+    public virtual bool Equals(T x, T y) => base.Equals(x, y);
+
+    public virtual int GetHashCode(T obj) => base.GetHashCode(obj);
+}

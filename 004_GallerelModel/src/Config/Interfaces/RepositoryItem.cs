@@ -7,8 +7,6 @@
 using System;
 using System.Collections.Generic;
 using System.ComponentModel.DataAnnotations;
-using Gallerel.Model.Config.CustomFields;
-using Gallerel.Model.Config.CustomMetaData;
 
 namespace Gallerel.Model.Config.Interfaces;
 

@@ -2,9 +2,9 @@
  * Declares an exception whose three constructors pass their arguments unchanged to the base
  * Exception.
  */
-namespace Gallerel.Model.Config.Permissions;
-
 using System;
+
+namespace Gallerel.Model.Config.Permissions;
 
 public class PermissionMissingObjectIdException : Exception
 {

@@ -6,7 +6,7 @@ namespace Gallerel.WebClient.Models.FlowSearch
     /// <summary>
     /// Adds the chosen value to a group-by entry.
     /// </summary>
-    public class FlowSearchGroupByWithValue : IBSS.Libraries.Model.Api.v4.FlowSearch.FlowSearchGroupBy
+    public class FlowSearchGroupByWithValue : Gallerel.Model.Api.v4.FlowSearch.FlowSearchGroupBy
     {
         public string Value { get; set; }
     }

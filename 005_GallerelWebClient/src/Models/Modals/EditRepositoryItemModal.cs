@@ -1,4 +1,4 @@
-using IBSS.Libraries.Model.Config;
+using Gallerel.Model.Config;
 using Gallerel.WebClient.Models.Cards.Contracts;
 using System.Collections.Generic;
 using System.Web;

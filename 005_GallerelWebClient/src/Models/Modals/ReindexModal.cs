@@ -1,5 +1,5 @@
 using System.Web.Mvc;
-using IBSS.Libraries.Model.Api.v4.FlowSearch;
+using Gallerel.Model.Api.v4.FlowSearch;
 
 namespace Gallerel.WebClient.Models.Modals
 {

@@ -1,4 +1,4 @@
-using IBSS.Libraries.Model.Security;
+using Gallerel.Model.Security;
 using System.Web.Mvc;
 using Gallerel.WebClient.Models.Modals.Contracts;
 

@@ -1,6 +1,6 @@
 using System.Web.Mvc;
-using IBSS.Libraries.Model.Api.v4.FlowSearch;
-using IBSS.Libraries.Model.Config;
+using Gallerel.Model.Api.v4.FlowSearch;
+using Gallerel.Model.Config;
 
 namespace Gallerel.WebClient.Models.Modals
 {

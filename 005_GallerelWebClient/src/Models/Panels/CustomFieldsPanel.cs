@@ -1,6 +1,6 @@
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using IM.Libraries.Model.ProductSecurity.IntegrationManager;
+using Gallerel.Model.ProductSecurity.IntegrationManager;
 
 namespace Gallerel.WebClient.Models.Panels {
     public class CustomFieldsPanel {

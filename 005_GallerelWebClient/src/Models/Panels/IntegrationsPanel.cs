@@ -1,7 +1,7 @@
 using Newtonsoft.Json;
 
 using Newtonsoft.Json.Linq;
-using IM.Libraries.Model.ProductSecurity.IntegrationManager;
+using Gallerel.Model.ProductSecurity.IntegrationManager;
 
 namespace Gallerel.WebClient.Models.Panels {
 	public class IntegrationsPanel : Gallerel.WebClient.Models.Panels.Contracts.EditWithArtifactRenaming {

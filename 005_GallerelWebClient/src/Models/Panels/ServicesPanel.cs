@@ -1,4 +1,4 @@
-using IBSS.Libraries.Model.Config;
+using Gallerel.Model.Config;
 using Gallerel.WebClient.Models.Panels.Contracts;
 using System.Web;
 

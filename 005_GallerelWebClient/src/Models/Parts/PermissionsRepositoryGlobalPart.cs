@@ -1,4 +1,4 @@
-using IBSS.Libraries.Model.Config.Permissions;
+using Gallerel.Model.Config.Permissions;
 
 namespace Gallerel.WebClient.Models.Parts
 {

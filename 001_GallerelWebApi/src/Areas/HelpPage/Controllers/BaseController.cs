@@ -1,8 +1,8 @@
-using VALRITO.Libraries.Common.Cache;
-using VALRITO.Libraries.Common.Generic;
-using VALRITO.Libraries.Core;
-using VALRITO.Libraries.Model.Config;
-using VALRITO.Libraries.Model.Config.Interfaces;
+using IBSS.Libraries.Common.Cache;
+using IBSS.Libraries.Common.Generic;
+using IBSS.Libraries.Core;
+using Gallerel.Model.Config;
+using Gallerel.Model.Config.Interfaces;
 using log4net;
 using System;
 using System.Collections.Generic;
@@ -15,7 +15,7 @@ using System.Web.Routing;
 using System.Web.Security;
 using LazyCache;
 using System.Web.Http;
-using VALRITO.Libraries.Model.Config.Comparers;
+using Gallerel.Model.Config.Comparers;
 
 namespace Gallerel.WebApi.Areas.HelpPage.Controllers
 {
@@ -64,7 +64,7 @@ namespace Gallerel.WebApi.Areas.HelpPage.Controllers
         public BaseController()
             : base()
         {
-            _cache = new CachingService(VALRITO.Libraries.Common.Cache.CacheManager.Instance.GetCache(ImConfigConnection));
+            _cache = new CachingService(IBSS.Libraries.Common.Cache.CacheManager.Instance.GetCache(ImConfigConnection));
         }
 
         protected override System.IAsyncResult

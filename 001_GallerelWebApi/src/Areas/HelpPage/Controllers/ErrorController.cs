@@ -1,4 +1,4 @@
-using VALRITO.Libraries.Models.Generic.Api.Collection_Json;
+using IBSS.Libraries.Models.Generic.Api.Collection_Json;
 using log4net;
 using System;
 using System.Web.Mvc;
@@ -40,7 +40,7 @@ namespace Gallerel.WebApi.Areas.HelpPage.Controllers
             // The title is always "Internal Server Error" whatever the status code passed in.
             Response.StatusCode = statusCode;
 
-            var error = new VALRITO.Libraries.Models.Generic.Api.Collection_Json.Collection()
+            var error = new IBSS.Libraries.Models.Generic.Api.Collection_Json.Collection()
             {
                 Error = new Error
                 {

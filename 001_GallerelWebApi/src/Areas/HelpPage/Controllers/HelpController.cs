@@ -5,8 +5,8 @@ using System.Web.Http;
 using System.Web.Mvc;
 using Gallerel.WebApi.Areas.HelpPage.ModelDescriptions;
 using Gallerel.WebApi.Areas.HelpPage.Models;
-using VALRITO.Libraries.Core;
-using VALRITO.Libraries.Model.Config.Interfaces;
+using IBSS.Libraries.Core;
+using Gallerel.Model.Config.Interfaces;
 
 namespace Gallerel.WebApi.Areas.HelpPage.Controllers
 {

@@ -11,7 +11,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Security.Claims;
 using System.Security.Principal;
-using VALRITO.Libraries.Common.Generic;
+using IBSS.Libraries.Common.Generic;
 
 namespace Gallerel.WebAPI.Filters
 {

@@ -3,10 +3,10 @@
  * requests: pending status, not removed.
  */
 using IBSS.Libraries.Contracts.Log.Requests;
-using IBSS.Libraries.Model.Enums;
+using Gallerel.Model.Enums;
 
 using Swagger.Net.Examples;
-using IBSS.Libraries.Model.Generic;
+using Gallerel.Model.Generic;
 using IBSS.Libraries.Utils.Extensions;
 
 
@@ -21,7 +21,7 @@ namespace Gallerel.WebApi.Swagger.Examples.Messages
             // explicitly to false.
             var example = new ManuelRetryMessageRequestContract()
             {
-				StatusID = (int)IBSS.Libraries.Model.Enums.ReceivedMessageRetryStatus.Pending, /* int */
+				StatusID = (int)Gallerel.Model.Enums.ReceivedMessageRetryStatus.Pending, /* int */
 				Removed = false, /* bool? */
 
             };

@@ -5,7 +5,7 @@
 using IBSS.Libraries.Contracts.Log.Requests;
 
 using Swagger.Net.Examples;
-using IBSS.Libraries.Model.Generic;
+using Gallerel.Model.Generic;
 using IBSS.Libraries.Utils.Extensions;
 
 

@@ -1,4 +1,4 @@
-using IBSS.Libraries.Model.Api.v4.FlowSearch;
+using Gallerel.Model.Api.v4.FlowSearch;
 using Gallerel.WebClient.Models.Parts.Filters.Base;
 
 namespace Gallerel.WebClient.Models.Parts.Filters

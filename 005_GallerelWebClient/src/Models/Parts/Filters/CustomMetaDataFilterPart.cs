@@ -1,5 +1,5 @@
 using System.Web;
-using IBSS.Libraries.Model.Config;
+using Gallerel.Model.Config;
 using Gallerel.WebClient.Models.Parts.Filters.Base;
 
 namespace Gallerel.WebClient.Models.Parts.Filters

@@ -1,4 +1,4 @@
-using IBSS.Libraries.Model.Api.v4.FlowSearch;
+using Gallerel.Model.Api.v4.FlowSearch;
 using System.Web;
 using Gallerel.WebClient.Models.Parts.Filters.Base;
 

@@ -1,0 +1,16 @@
+namespace IBSS.Libraries.Common.Generic
+{
+    /// <summary>
+    /// String helpers.
+    /// </summary>
+    public static class Strings
+    {
+        /// <summary>
+        /// True when both strings are equal (ordinal), optionally ignoring case; two nulls are equal.
+        /// </summary>
+        public static bool Compare(string a, string b, bool ignoreCase = false)
+        {
+            return string.Equals(a, b, ignoreCase ? System.StringComparison.OrdinalIgnoreCase : System.StringComparison.Ordinal);
+        }
+    }
+}
