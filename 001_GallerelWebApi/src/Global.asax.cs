@@ -16,7 +16,7 @@ using log4net.Config;
 using Gallerel.ProtectionService;
 using Gallerel.WebApi.Controllers;
 using Gallerel.WebApi.Filters;
-using Gallerel.WebClient.Models;
+using System.Web.Http.Filters;
 using System.Web.Configuration;
 using Newtonsoft.Json;
 using Audit.Core;
@@ -30,8 +30,9 @@ namespace Gallerel.WebApi
 
         protected void Application_Start()
         {
-            // Encrypt sensitive configs.
-            DataProtectionExtensions.EncryptConnectionString(WebConfigurationManager.OpenWebConfiguration("~"));
+            // Encrypt sensitive configs; not on Mono, whose Configuration.Save() damages Web.config.
+            if (Type.GetType("Mono.Runtime") == null)
+                DataProtectionExtensions.EncryptConnectionString(WebConfigurationManager.OpenWebConfiguration("~"));
 
             //Security protocols allowed for outgoing communication. https://msdn.microsoft.com/en-us/library/system.net.securityprotocoltype(v=vs.110).aspx
             System.Net.ServicePointManager.SecurityProtocol =

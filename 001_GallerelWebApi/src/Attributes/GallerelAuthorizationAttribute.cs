@@ -22,8 +22,7 @@ namespace Gallerel.WebApi.Attributes
     public class GallerelAuthorizationAttribute : ActionFilterAttribute
     {
         /// <summary>
-        /// With the parameterless constructor this stays at its default, so which flags HasFlag
-        /// sees depends on how the enum defines its zero value.
+        /// With the parameterless constructor this stays at its default, None.
         /// </summary>
         private readonly ProtectionLevels _protectionLevel;
         private readonly PermissionObjectTypes _permissionObjectType_Access = PermissionObjectTypes.None;
@@ -85,9 +84,8 @@ namespace Gallerel.WebApi.Attributes
             var baseController = actionContext.ControllerContext.Controller as BaseApiController;
             if (baseController != null)
             {
-                // HasFlag on a zero-valued member is true for every value, so if None is zero this
-                // returns before any check runs.
-                if (this._protectionLevel.HasFlag(ProtectionLevels.None))
+                // None is zero, so it is compared, not tested with HasFlag (true for every value).
+                if (this._protectionLevel == ProtectionLevels.None)
                 {
                     // No need to verify current user!
                     return;

@@ -1,4 +1,3 @@
-using IBSS.Libraries.Plugins.ExtensionFramework;
 using System;
 
 namespace Gallerel.WebApi.Attributes

@@ -1,6 +1,4 @@
 using IBSS.Libraries.Common.Generic;
-using IBSS.Libraries.Contracts.LogApi.Interfaces;
-using IBSS.Libraries.Core.Generic;
 using IBSS.Libraries.Models.Generic.Api;
 using IBSS.Libraries.Models.Generic.Api.Collection_Json;
 using log4net;

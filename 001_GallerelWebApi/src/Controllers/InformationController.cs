@@ -49,12 +49,12 @@ namespace Gallerel.WebApi.Controllers
                     {"MachineName", Environment.MachineName},
                     {
                         "InstallationPath",
-                        System.IO.Path.GetDirectoryName(HostingEnvironment.ApplicationHost.GetPhysicalPath())
+                        System.IO.Path.GetDirectoryName(HostingEnvironment.ApplicationPhysicalPath)
                     },
-                    {"Site", HostingEnvironment.ApplicationHost.GetSiteName()},
+                    {"Site", HostingEnvironment.SiteName},
                     {"ApplicationPool", Environment.GetEnvironmentVariable("APP_POOL_ID", EnvironmentVariableTarget.Process)},
                     {"ImpersonationAccount", WindowsIdentity.GetCurrent().Name},
-                    {"VirtualPath", HostingEnvironment.ApplicationHost.GetVirtualPath()},
+                    {"VirtualPath", HostingEnvironment.ApplicationVirtualPath},
                     {"BuildInformation", info.ProductVersion}
                 };
 
@@ -157,15 +157,13 @@ namespace Gallerel.WebApi.Controllers
                                     Microsoft.Web.Administration.Configuration config = manager.GetApplicationHostConfiguration();
                                     // Site name plus virtual path forms the location path used by
                                     // the section lookups.
-                                    string mySitePath = HostingEnvironment.ApplicationHost.GetSiteName() +
-                                                        HostingEnvironment.ApplicationHost.GetVirtualPath();
+                                    string mySitePath = HostingEnvironment.SiteName +
+                                                        HostingEnvironment.ApplicationVirtualPath;
 
                                     // Each authentication check has its own try, so one failing
                                     // lookup does not stop the other.
                                     try
                                     {
-                                        HostingEnvironment.ApplicationHost.GetSiteID();
-
                                         Microsoft.Web.Administration.ConfigurationSection serverRuntimeSection = config.GetSection("system.webServer/security/authentication/anonymousAuthentication", mySitePath);
                                         // The cast throws if the attribute is absent; that case is
                                         // only logged.

@@ -8,6 +8,11 @@ namespace Gallerel.Model.Config.Permissions
 	public enum PermissionObjectTypes
 	{
 		/// <summary>
+		/// No object type
+		/// </summary>
+		None = 0,
+
+		/// <summary>
 		/// Permission
 		/// </summary>
 		Permission = 1,

@@ -17,5 +17,7 @@ namespace IBSS.Libraries.Models.Generic.Api.Collection_Json
         public Error Error { get; set; }
 
         public Pagination Pagination { get; set; }
+
+        public List<Link> Links { get; set; }
     }
 }

@@ -1,0 +1,407 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.ComponentModel.DataAnnotations;
+using System.Configuration;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Http;
+using System.Net.Http.Headers;
+using System.Security.Cryptography;
+using System.Text;
+using System.Web.Http;
+using System.Web.Http.Controllers;
+using System.Web.Security;
+using IBSS.Libraries.Common.Cache;
+using IBSS.Libraries.Common.Generic;
+using IBSS.Libraries.Core;
+using IBSS.Libraries.Models.Generic.Api.Collection_Json;
+using Gallerel.Model.Config;
+using Gallerel.Model.Config.Comparers;
+using Gallerel.Model.Config.Permissions;
+using Gallerel.WebApi.Filters;
+using LazyCache;
+using log4net;
+using Newtonsoft.Json;
+
+namespace Gallerel.WebApi.ApiControllers
+{
+    /// <summary>
+    /// Base of the Web API controllers: the signed-in user with the roles and permissions that decide
+    /// access, the managers of the configuration database, and the replies in the collection+json
+    /// envelope. Unhandled errors become envelope errors through the ExceptionHandlerFilter.
+    /// </summary>
+    [ExceptionHandlerFilter]
+    public abstract class BaseApiController : ApiController
+    {
+        internal static readonly ILog log = LogManager.GetLogger("BaseApiController");
+
+        /// <summary>
+        /// The header that carries the number of items before the filter was applied.
+        /// </summary>
+        internal const string UnfilteredNumberOfItemsHeader = "X-Unfiltered-Number-Of-Items";
+
+        internal static string GallerelConfigDatabaseConnectionString =>
+            ConfigurationManager.ConnectionStrings["GallerelConfigDatabase"].ConnectionString;
+
+        /// <summary>
+        /// Where plugin assemblies are loaded from: the Plugins folder of the application.
+        /// </summary>
+        internal static string GetAssemblyPluginDirectory =>
+            Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Plugins");
+
+        internal readonly IAppCache _cache = new CachingService(CacheManager.Instance.GetCache(GallerelConfigDatabaseConnectionString));
+
+        internal readonly string _version = FileVersionInfo.GetVersionInfo(typeof(BaseApiController).Assembly.Location).FileVersion;
+
+        internal string currentUserName;
+        internal User currentUser;
+
+        internal bool CurrentUserIsAdministrator { get; private set; }
+
+        internal List<Permission> CurrentUserPermissions { get; private set; } = new List<Permission>();
+
+        internal List<Permission> CurrentUserRepositoryPermissions { get; private set; } = new List<Permission>();
+
+        #region Managers
+
+        private SystemParameterManager _systemParameterManager;
+        private UserManager _userManager;
+        private ActiveDirectoryGroupManager _activeDirectoryGroupManager;
+
+        internal SystemParameterManager SystemParameterManager => GetManager(ref _systemParameterManager);
+
+        internal UserManager UserManager => GetManager(ref _userManager);
+
+        internal ActiveDirectoryGroupManager ActiveDirectoryGroupManager => GetManager(ref _activeDirectoryGroupManager);
+
+        /// <summary>
+        /// Creates the manager on first use, with the configuration database and the current user name.
+        /// </summary>
+        private T GetManager<T>(ref T manager)
+        {
+            if (manager == null)
+                manager = (T)Activator.CreateInstance(typeof(T), GallerelConfigDatabaseConnectionString, currentUserName);
+
+            return manager;
+        }
+
+        #endregion
+
+        #region Current user
+
+        protected override void Initialize(HttpControllerContext controllerContext)
+        {
+            base.Initialize(controllerContext);
+
+            currentUserName = controllerContext.RequestContext.Principal?.Identity?.Name ?? string.Empty;
+
+            if (!string.IsNullOrEmpty(currentUserName))
+                ResolveCurrentUser();
+        }
+
+        /// <summary>
+        /// The stored user, with the roles of its mapped Active Directory groups when the system
+        /// parameter UseActiveDirectoryGroups is true; a user who is not stored gets the roles of its
+        /// mapped groups alone. Deleted users and deleted roles count as unknown.
+        /// </summary>
+        private void ResolveCurrentUser()
+        {
+            List<string> currentUserGroups = null;
+
+            try
+            {
+                bool useActiveDirectoryGroups = _cache.GetOrAdd("BaseApiController_UseActiveDirectoryGroups",
+                    () => bool.Parse(SystemParameterManager.GetByKey(SystemParameterKeys.UseActiveDirectoryGroups).Value));
+
+                if (useActiveDirectoryGroups)
+                {
+                    currentUserGroups = _cache.GetOrAdd("BaseApiController_CurrentUserGroups_" + currentUserName,
+                        () => Roles.GetRolesForUser(currentUserName).ToList(), DateTimeOffset.Now.AddMinutes(2));
+                }
+            }
+            catch (Exception e)
+            {
+                log.Error("Could not get Active Directory Groups for user " + currentUserName, e);
+            }
+
+            currentUser = UserManager.GetByFullName(currentUserName, false);
+
+            if (currentUser != null && currentUser.IsDeleted)
+                currentUser = null;
+
+            if (currentUserGroups != null && currentUserGroups.Count > 0)
+            {
+                var mappedRoles = ActiveDirectoryGroupManager.GetAllActive()
+                    .Where(a => currentUserGroups.Any(g => Strings.Compare(g, a.DomainGroupName.Replace(".\\", ""), true)))
+                    .SelectMany(a => a.Roles)
+                    .ToList();
+
+                if (currentUser != null)
+                    mappedRoles.AddRange(currentUser.Roles);
+                else if (mappedRoles.Count > 0)
+                    currentUser = new User { DomainUserName = currentUserName };
+
+                if (currentUser != null)
+                    currentUser.Roles = mappedRoles.Distinct(new Role_Id_Comparer()).ToList();
+            }
+
+            if (currentUser == null)
+                return;
+
+            var roles = currentUser.Roles.Where(r => !r.IsDeleted).ToList();
+            currentUser.Roles = roles;
+
+            CurrentUserIsAdministrator = roles.Any(r => r.RoleId == 0);
+            CurrentUserPermissions = roles.Where(r => r.Permissions != null).SelectMany(r => r.Permissions).ToList();
+            CurrentUserRepositoryPermissions = CurrentUserPermissions.Where(p => p.ObjectType == PermissionObjectTypes.Repository).ToList();
+        }
+
+        #endregion
+
+        #region Paging and input
+
+        /// <summary>
+        /// False when there is nothing to fetch: no items, a zero page or page size, or a page past
+        /// the last one. A page size and page of -1 ask for everything.
+        /// </summary>
+        internal static bool ValidPaginationGetAll(int totalNumberOfItems, int numberOfItems, int page)
+        {
+            long numberOfItemsUpToPage = (long)numberOfItems * page;
+
+            if (totalNumberOfItems == 0 || numberOfItemsUpToPage == 0)
+                return false;
+
+            if (numberOfItemsUpToPage > 0 && numberOfItemsUpToPage - numberOfItems >= totalNumberOfItems && numberOfItems != -1 && page != -1)
+                return false;
+
+            return true;
+        }
+
+        /// <summary>
+        /// The data annotation errors of the item, one Error per broken rule; a null item is one error.
+        /// </summary>
+        internal List<Error> ValidateItem<T>(T item)
+        {
+            if (item == null)
+                return new List<Error> { new Error { Title = typeof(T).Name, Message = "The request body is missing or could not be read" } };
+
+            var results = new List<ValidationResult>();
+            Validator.TryValidateObject(item, new ValidationContext(item, null, null), results, true);
+
+            return results
+                .Select(r => new Error { Title = string.Join(", ", r.MemberNames), Message = r.ErrorMessage })
+                .ToList();
+        }
+
+        #endregion
+
+        #region Collections
+
+        internal Collection CreateCollection_SingleOk(object data)
+        {
+            return new Collection
+            {
+                Href = Request?.RequestUri,
+                Version = _version,
+                Items = new List<Item> { new Item { Data = data } }
+            };
+        }
+
+        internal Collection CreateCollection_MultiOk(IEnumerable items)
+        {
+            return new Collection
+            {
+                Href = Request?.RequestUri,
+                Version = _version,
+                Items = items.Cast<object>().Select(i => new Item { Data = i }).ToList()
+            };
+        }
+
+        internal Collection CreateCollection_MultiOk(IEnumerable items, int totalNumberOfItems, int currentPage, int numberOfItemsPerPage)
+        {
+            var collection = CreateCollection_MultiOk(items);
+
+            collection.Pagination = new Pagination
+            {
+                Page = currentPage,
+                NumberOfItems = numberOfItemsPerPage,
+                TotalNumberOfItemsAvailable = totalNumberOfItems
+            };
+
+            return collection;
+        }
+
+        /// <summary>
+        /// As CreateCollection_MultiOk, with links to the first, previous, next and last page (a page
+        /// size of -1 is one page).
+        /// </summary>
+        internal Collection CreateCollection_MultiOk_WithLinks(IEnumerable items, int totalNumberOfItems, int currentPage, int numberOfItemsPerPage)
+        {
+            var collection = CreateCollection_MultiOk(items, totalNumberOfItems, currentPage, numberOfItemsPerPage);
+            collection.Links = new List<Link>();
+
+            if (Request == null || numberOfItemsPerPage <= 0 || currentPage <= 0)
+                return collection;
+
+            int lastPage = Math.Max(1, (totalNumberOfItems + numberOfItemsPerPage - 1) / numberOfItemsPerPage);
+
+            collection.Links.Add(PageLink("first", 1, numberOfItemsPerPage));
+            if (currentPage > 1)
+                collection.Links.Add(PageLink("prev", Math.Min(currentPage - 1, lastPage), numberOfItemsPerPage));
+            if (currentPage < lastPage)
+                collection.Links.Add(PageLink("next", currentPage + 1, numberOfItemsPerPage));
+            collection.Links.Add(PageLink("last", lastPage, numberOfItemsPerPage));
+
+            return collection;
+        }
+
+        private Link PageLink(string rel, int page, int numberOfItems)
+        {
+            var query = Request.GetQueryNameValuePairs()
+                .Where(p => !string.Equals(p.Key, "page", StringComparison.OrdinalIgnoreCase) && !string.Equals(p.Key, "numberOfItems", StringComparison.OrdinalIgnoreCase))
+                .Select(p => Uri.EscapeDataString(p.Key) + "=" + Uri.EscapeDataString(p.Value))
+                .Concat(new[] { "numberOfItems=" + numberOfItems, "page=" + page });
+
+            var builder = new UriBuilder(Request.RequestUri) { Query = string.Join("&", query) };
+
+            return new Link { Rel = rel, Href = builder.Uri };
+        }
+
+        internal static Dictionary<string, string> CreateHeaderUnfilteredNumberOfItems(int unfilteredNumberOfItems)
+        {
+            return new Dictionary<string, string> { { UnfilteredNumberOfItemsHeader, unfilteredNumberOfItems.ToString() } };
+        }
+
+        #endregion
+
+        #region Responses
+
+        internal HttpResponseMessage Response_Ok(Collection collection)
+        {
+            return Reply(HttpStatusCode.OK, collection);
+        }
+
+        internal HttpResponseMessage Response_Created(Collection collection)
+        {
+            return Reply(HttpStatusCode.Created, collection);
+        }
+
+        /// <summary>
+        /// 200 with an ETag of the body and the given headers, or 304 when the request's If-None-Match
+        /// holds that ETag.
+        /// </summary>
+        internal HttpResponseMessage Response_Ok_WithEtag(Collection collection, Dictionary<string, string> eTag = null)
+        {
+            var envelope = Envelope(collection);
+            string body = JsonConvert.SerializeObject(envelope, Configuration?.Formatters.JsonFormatter.SerializerSettings ?? new JsonSerializerSettings());
+
+            string hash;
+            using (var md5 = MD5.Create())
+                hash = Convert.ToBase64String(md5.ComputeHash(Encoding.UTF8.GetBytes(body)));
+
+            var entityTag = new EntityTagHeaderValue("\"" + hash + "\"");
+
+            HttpResponseMessage response = Request.Headers.IfNoneMatch.Any(t => t.Tag == entityTag.Tag)
+                ? Request.CreateResponse(HttpStatusCode.NotModified)
+                : Request.CreateResponse(HttpStatusCode.OK, envelope);
+
+            response.Headers.ETag = entityTag;
+
+            if (eTag != null)
+            {
+                foreach (var header in eTag)
+                    response.Headers.Add(header.Key, header.Value);
+            }
+
+            return response;
+        }
+
+        internal HttpResponseMessage Response_NotFound(string code, string title, string message, List<Error> errors = null)
+        {
+            return Response_Error(HttpStatusCode.NotFound, code, title, message, errors);
+        }
+
+        internal HttpResponseMessage Response_BadRequest(string code, string title, string for400, List<Error> errors = null)
+        {
+            return Response_Error(HttpStatusCode.BadRequest, code, title, for400, errors);
+        }
+
+        internal HttpResponseMessage Response_InternalServerError(string code, string title, string message, List<Error> errors = null)
+        {
+            return Response_Error(HttpStatusCode.InternalServerError, code, title, message, errors);
+        }
+
+        internal HttpResponseMessage Response_Unauthorized(string code, string title, string message, List<Error> errors = null)
+        {
+            return Response_Error(HttpStatusCode.Unauthorized, code, title, message, errors);
+        }
+
+        internal HttpResponseMessage Response_ServiceUnavailable(string code, string title, string message, List<Error> errors = null)
+        {
+            return Response_Error(HttpStatusCode.ServiceUnavailable, code, title, message, errors);
+        }
+
+        internal HttpResponseMessage Response_NotImplemented(string code, string title, string message, List<Error> errors = null)
+        {
+            return Response_Error(HttpStatusCode.NotImplemented, code, title, message, errors);
+        }
+
+        /// <summary>
+        /// 500 with the message and the exception's messages; the exception is logged.
+        /// </summary>
+        internal HttpResponseMessage Response_Exception(Exception exception, string message)
+        {
+            log.Error(message, exception);
+
+            var messages = new List<string> { message };
+            for (var e = exception; e != null; e = e.InnerException)
+                messages.Add(e.Message);
+
+            return Response_Error(HttpStatusCode.InternalServerError, "500", "Internal Server Error", string.Join("\r\n", messages), null);
+        }
+
+        /// <summary>
+        /// The JSON text as it is, with the status code.
+        /// </summary>
+        internal HttpResponseMessage Response_Json(HttpStatusCode statusCode, string json)
+        {
+            return new HttpResponseMessage(statusCode)
+            {
+                RequestMessage = Request,
+                Content = new StringContent(json, Encoding.UTF8, "application/json")
+            };
+        }
+
+        /// <summary>
+        /// Errors go in the envelope's Error, the detailed ones one per item.
+        /// </summary>
+        private HttpResponseMessage Response_Error(HttpStatusCode statusCode, string code, string title, string message, List<Error> errors)
+        {
+            var collection = new Collection
+            {
+                Error = new Error { Code = code, Title = title, Message = message },
+                Items = errors?.Select(e => new Item { Data = e }).ToList()
+            };
+
+            return Reply(statusCode, collection);
+        }
+
+        private HttpResponseMessage Reply(HttpStatusCode statusCode, Collection collection)
+        {
+            return Request.CreateResponse(statusCode, Envelope(collection));
+        }
+
+        private ApiCollection Envelope(Collection collection)
+        {
+            collection.Href = collection.Href ?? Request?.RequestUri;
+            collection.Version = collection.Version ?? _version;
+
+            return new ApiCollection { Collection = collection };
+        }
+
+        #endregion
+    }
+}

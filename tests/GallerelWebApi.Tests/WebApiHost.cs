@@ -1,0 +1,72 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Net.Http;
+using System.Security.Principal;
+using System.Threading.Tasks;
+using System.Web.Http;
+using System.Web.Http.Controllers;
+using Dapper;
+using Gallerel.WebApi;
+using Gallerel.WebApi.Filters;
+using Mono.Data.Sqlite;
+
+namespace GallerelWebApi.Tests;
+
+/// <summary>
+/// The Web API in process, registered as Application_Start does, on a configuration database of its
+/// own; `behindLicence` removes the ProductKeyFilter (tests only), the way a valid licence would let
+/// requests through.
+/// </summary>
+public sealed class WebApiHost : IDisposable
+{
+    public const string Administrator = @"GALLEREL\Administrator";
+
+    private readonly HttpServer _server;
+
+    public WebApiHost(bool behindLicence)
+    {
+        var dataDirectory = Path.Combine(Path.GetTempPath(), "gallerel-tests-" + Guid.NewGuid().ToString("N"));
+        Directory.CreateDirectory(dataDirectory);
+        AppDomain.CurrentDomain.SetData("DataDirectory", dataDirectory);
+        DatabaseFile = Path.Combine(dataDirectory, "GallerelConfig.db");
+
+        var config = new HttpConfiguration();
+        WebApiConfig.Register(config);
+        if (behindLicence)
+        {
+            foreach (var filter in config.Filters.Where(f => f.Instance is ProductKeyFilter).ToList())
+                config.Filters.Remove(filter.Instance);
+        }
+        config.EnsureInitialized();
+
+        _server = new HttpServer(config);
+    }
+
+    public string DatabaseFile { get; }
+
+    /// <summary>
+    /// SQL on the configuration database, e.g. to add a user (the schema is there after the first request).
+    /// </summary>
+    public void Sql(string sql, object parameters = null)
+    {
+        using var connection = new SqliteConnection("Data Source=" + DatabaseFile);
+        connection.Open();
+        connection.Execute(sql, parameters);
+    }
+
+    public Task<HttpResponseMessage> SendAsync(HttpMethod method, string path, string userName = Administrator, HttpContent content = null)
+    {
+        var request = new HttpRequestMessage(method, "http://localhost/" + path) { Content = content };
+        request.SetRequestContext(new HttpRequestContext
+        {
+            Principal = userName == null ? null : new GenericPrincipal(new GenericIdentity(userName, "Negotiate"), new string[0])
+        });
+
+        return new HttpMessageInvoker(_server).SendAsync(request, default);
+    }
+
+    public Task<HttpResponseMessage> GetAsync(string path, string userName = Administrator) => SendAsync(HttpMethod.Get, path, userName);
+
+    public void Dispose() => _server.Dispose();
+}
