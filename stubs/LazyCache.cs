@@ -9,6 +9,7 @@ namespace LazyCache
     public interface IAppCache
     {
         ObjectCache ObjectCache { get; }
+        void Add<T>(string key, T item);
         void Add<T>(string key, T item, DateTimeOffset expires);
         void Add<T>(string key, T item, TimeSpan slidingExpiration);
         T Get<T>(string key);
@@ -35,6 +36,8 @@ namespace LazyCache
 
         public ObjectCache ObjectCache { get; }
 
+        public void Add<T>(string key, T item) => Add(key, item, DateTimeOffset.Now.AddMinutes(20));
+
         public void Add<T>(string key, T item, DateTimeOffset expires) =>
             ObjectCache.Set(key, item, new CacheItemPolicy { AbsoluteExpiration = expires });
 
@@ -44,7 +47,7 @@ namespace LazyCache
         public T Get<T>(string key) => Unwrap<T>(ObjectCache.Get(key));
 
         public T GetOrAdd<T>(string key, Func<T> addItemFactory) =>
-            GetOrAdd(key, addItemFactory, new CacheItemPolicy { AbsoluteExpiration = DateTimeOffset.Now.AddMinutes(20) });
+            GetOrAdd(key, addItemFactory, DateTimeOffset.Now.AddMinutes(20));
 
         public T GetOrAdd<T>(string key, Func<T> addItemFactory, DateTimeOffset expires) =>
             GetOrAdd(key, addItemFactory, new CacheItemPolicy { AbsoluteExpiration = expires });

@@ -63,6 +63,83 @@ CREATE TABLE IF NOT EXISTS ActiveDirectoryGroupInRole (
     PRIMARY KEY (ActiveDirectoryGroupId, RoleId)
 );
 
+CREATE TABLE IF NOT EXISTS UserNotification (
+    UserNotificationId INTEGER PRIMARY KEY AUTOINCREMENT,
+    Title TEXT NOT NULL,
+    Content TEXT,
+    Status INTEGER NOT NULL DEFAULT 0,
+    IsPromoted BOOLEAN NOT NULL DEFAULT 0,
+    IsGlobal BOOLEAN NOT NULL DEFAULT 0,
+    StartDate DATETIME NOT NULL,
+    EndDate DATETIME NOT NULL,
+    CreatedBy TEXT, Created DATETIME, ChangedBy TEXT, Changed DATETIME
+);
+
+CREATE TABLE IF NOT EXISTS UserNotificationInRole (
+    UserNotificationId INTEGER NOT NULL REFERENCES UserNotification(UserNotificationId),
+    RoleId INTEGER NOT NULL REFERENCES Role(RoleId),
+    PRIMARY KEY (UserNotificationId, RoleId)
+);
+
+CREATE TABLE IF NOT EXISTS MonitorView (
+    MonitorViewId INTEGER PRIMARY KEY AUTOINCREMENT,
+    Name TEXT NOT NULL COLLATE NOCASE,
+    Description TEXT,
+    WebSite TEXT,
+    StatusCode INTEGER,
+    IsActive BOOLEAN NOT NULL DEFAULT 1,
+    IsDeleted BOOLEAN NOT NULL DEFAULT 0,
+    CreatedBy TEXT, Created DATETIME, ChangedBy TEXT, Changed DATETIME
+);
+
+CREATE TABLE IF NOT EXISTS MonitorViewInRole (
+    MonitorViewId INTEGER NOT NULL REFERENCES MonitorView(MonitorViewId),
+    RoleId INTEGER NOT NULL REFERENCES Role(RoleId),
+    PRIMARY KEY (MonitorViewId, RoleId)
+);
+
+CREATE TABLE IF NOT EXISTS LogDatabase (
+    LogDatabaseId INTEGER PRIMARY KEY AUTOINCREMENT,
+    Server TEXT,
+    IsCloudServer BOOLEAN,
+    Host TEXT,
+    IsRemoteServer BOOLEAN NOT NULL DEFAULT 0,
+    IsReadOnly BOOLEAN NOT NULL DEFAULT 0,
+    Database TEXT NOT NULL COLLATE NOCASE,
+    Description TEXT,
+    StartDate DATETIME NOT NULL,
+    EndDate DATETIME,
+    IsActive BOOLEAN NOT NULL DEFAULT 1,
+    IsDeleted BOOLEAN NOT NULL DEFAULT 0,
+    CreatedBy TEXT, Created DATETIME, ChangedBy TEXT, Changed DATETIME
+);
+
+CREATE TABLE IF NOT EXISTS MonitorAgent (
+    MonitorAgentId INTEGER PRIMARY KEY AUTOINCREMENT,
+    Name TEXT NOT NULL COLLATE NOCASE,
+    Description TEXT,
+    WebSite TEXT,
+    ArtifactRenaming TEXT,
+    AuthenticationEnabled BOOLEAN NOT NULL DEFAULT 0,
+    AuthenticationKey TEXT,
+    Timeout INTEGER,
+    RetryCount INTEGER,
+    RetryInterval INTEGER,
+    IsAlive BOOLEAN NOT NULL DEFAULT 0,
+    LastPing DATETIME,
+    ServiceURL TEXT,
+    PollingInterval INTEGER NOT NULL DEFAULT 60,
+    Server TEXT,
+    Environment TEXT,
+    Version TEXT,
+    AgentType TEXT,
+    IsSupportingMetrics BOOLEAN NOT NULL DEFAULT 0,
+    IsSupportingDynamicValues BOOLEAN NOT NULL DEFAULT 0,
+    LogText TEXT,
+    IsDeleted BOOLEAN NOT NULL DEFAULT 0,
+    CreatedBy TEXT, Created DATETIME, ChangedBy TEXT, Changed DATETIME
+);
+
 -- What an installer sets up: the system parameters the program reads (the licence ones empty),
 -- the administrators role (RoleId 0) and one administrator, the site's sign-in user.
 INSERT OR IGNORE INTO SystemParameter ([Key], Value, DataType, Description, CreatedBy, Created) VALUES

@@ -33,4 +33,17 @@ public class LicenceTests
         Assert.Equal(HttpStatusCode.OK, response.StatusCode);
         Assert.Equal("true", await response.Content.ReadAsStringAsync());
     }
+
+    [Fact]
+    public async Task Behind_the_filter_the_status_routes_still_report_the_key_invalid()
+    {
+        using var host = new WebApiHost(behindLicence: true);
+
+        var product = await host.GetAsync("api/Status/product");
+        var license = await host.GetAsync("api/Status/license");
+
+        Assert.Equal((HttpStatusCode)426, product.StatusCode);
+        Assert.Equal("False", await product.Content.ReadAsStringAsync());
+        Assert.Equal((HttpStatusCode)426, license.StatusCode);
+    }
 }

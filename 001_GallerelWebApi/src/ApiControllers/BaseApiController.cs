@@ -14,12 +14,15 @@ using System.Text;
 using System.Web.Http;
 using System.Web.Http.Controllers;
 using System.Web.Security;
+using IBSS.Libraries.Api;
 using IBSS.Libraries.Common.Cache;
 using IBSS.Libraries.Common.Generic;
 using IBSS.Libraries.Core;
 using IBSS.Libraries.Models.Generic.Api.Collection_Json;
 using Gallerel.Model.Config;
 using Gallerel.Model.Config.Comparers;
+using Gallerel.Model.Config.Interfaces;
+using Gallerel.Model.Config.Types;
 using Gallerel.Model.Config.Permissions;
 using Gallerel.WebApi.Filters;
 using LazyCache;
@@ -70,12 +73,24 @@ namespace Gallerel.WebApi.ApiControllers
         private SystemParameterManager _systemParameterManager;
         private UserManager _userManager;
         private ActiveDirectoryGroupManager _activeDirectoryGroupManager;
+        private UserNotificationManager _userNotificationManager;
+        private MonitorViewManager _monitorViewManager;
+        private LogDatabasesManager _logDatabasesManager;
+        private MonitorAgentManager _monitorAgentManager;
 
         internal SystemParameterManager SystemParameterManager => GetManager(ref _systemParameterManager);
 
         internal UserManager UserManager => GetManager(ref _userManager);
 
         internal ActiveDirectoryGroupManager ActiveDirectoryGroupManager => GetManager(ref _activeDirectoryGroupManager);
+
+        internal UserNotificationManager UserNotificationManager => GetManager(ref _userNotificationManager);
+
+        internal MonitorViewManager MonitorViewManager => GetManager(ref _monitorViewManager);
+
+        internal LogDatabasesManager LogDatabasesManager => GetManager(ref _logDatabasesManager);
+
+        internal MonitorAgentManager MonitorAgentManager => GetManager(ref _monitorAgentManager);
 
         /// <summary>
         /// Creates the manager on first use, with the configuration database and the current user name.
@@ -194,6 +209,53 @@ namespace Gallerel.WebApi.ApiControllers
             return results
                 .Select(r => new Error { Title = string.Join(", ", r.MemberNames), Message = r.ErrorMessage })
                 .ToList();
+        }
+
+        #endregion
+
+        #region Other programs and links
+
+        /// <summary>
+        /// True when the program answers IsAlive; false when it can't be reached or says otherwise.
+        /// </summary>
+        internal static bool TryGetIsAlive(ApiConnectionManager apiConnectionManager)
+        {
+            try
+            {
+                return apiConnectionManager.IsAlive();
+            }
+            catch (Exception e)
+            {
+                log.Warn("IsAlive failed", e);
+                return false;
+            }
+        }
+
+        /// <summary>
+        /// The base address of the API ("…/api/"): the one the Web Client gives in the
+        /// X-Gallerel-WebClient-API header, else this application's.
+        /// </summary>
+        internal string BaseUrlApiPath
+        {
+            get
+            {
+                string apiRoute = Request.Headers.TryGetValues("X-Gallerel-WebClient-API", out var values)
+                    ? values.First()
+                    : new Uri(Request.RequestUri, (RequestContext.VirtualPathRoot ?? "/").TrimEnd('/') + "/api/").AbsoluteUri;
+
+                return apiRoute.EndsWith("/") ? apiRoute : apiRoute + "/";
+            }
+        }
+
+        /// <summary>
+        /// The API address of a saved item that has one (monitor views), else null.
+        /// </summary>
+        internal Uri GetHrefForItem(object item)
+        {
+            if (item is IConfigItem configItem && configItem.GetItemId().HasValue && configItem.GetConfigItemType() == ConfigItemTypes.MonitorView)
+                return new Uri($"{BaseUrlApiPath}{MonitorViewsController.RoutePrefix}/{configItem.GetItemId()}", UriKind.RelativeOrAbsolute);
+
+            return null;
         }
 
         #endregion
@@ -373,6 +435,17 @@ namespace Gallerel.WebApi.ApiControllers
                 RequestMessage = Request,
                 Content = new StringContent(json, Encoding.UTF8, "application/json")
             };
+        }
+
+        /// <summary>
+        /// The stream as the JSON body, with the status code.
+        /// </summary>
+        internal HttpResponseMessage Response_Json(HttpStatusCode statusCode, HttpRequestMessage request, Stream json)
+        {
+            var content = new StreamContent(json);
+            content.Headers.ContentType = new MediaTypeHeaderValue("application/json") { CharSet = "utf-8" };
+
+            return new HttpResponseMessage(statusCode) { RequestMessage = request, Content = content };
         }
 
         /// <summary>

@@ -16,23 +16,19 @@ using IBSS.Libraries.Common.Generic;
 using Gallerel.Model.Api.v4.Status;
 
 using IBSS.Libraries.Models.Generic.Api.Collection_Json;
-using IBSS.Libraries.Models.Generic.Api.Collection_Json.Properties.QueryTemplate;
 
 using Gallerel.Model.Config;
 using IBSS.Libraries.Models.Generic.Artifacts;
 using IBSS.Libraries.Models.Generic.Artifacts.Extensions;
 using IBSS.Libraries.Models.Generic.ProductSecurity;
-using IBSS.Libraries.Contracts.LogRestApi;
 using Gallerel.WebApi.Models.Database;
 using Microsoft.Data.SqlClient;
 using System.Transactions;
 using IBSS.Libraries.Utils;
 using Swagger.Net.Annotations;
-using IBSS.Libraries.Plugins;
 using IBSS.Libraries.Core;
 using Gallerel.Model.Config.Extensions;
 using Gallerel.Model.Config.Interfaces;
-using Gallerel.Model.Core;
 using IBSS.Libraries.Common.ProductSecurity;
 using Newtonsoft.Json;
 
@@ -312,7 +308,7 @@ namespace Gallerel.WebApi.ApiControllers
                         // Add all messages to Gallerel.
                         var link = this.GetHrefForItem(userNotification);
 
-                        var partView = new Gallerel.Model.Api.v4.Status.PartStatus() { Message = userNotification.Title, Status = userNotification.Status, IsPromoted = userNotification.IsPromoted, Count = 1, Link = link != null ? link.ToString() : null };
+                        var partView = new Gallerel.Model.Api.v4.Status.PartStatus() { Message = userNotification.Title, Status = (PartStatusCode)userNotification.Status, IsPromoted = userNotification.IsPromoted, Count = 1, Link = link != null ? link.ToString() : null };
                         productView.Parts.Add(partView);
                     }
                 }

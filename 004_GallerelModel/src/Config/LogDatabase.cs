@@ -29,6 +29,12 @@ namespace Gallerel.Model.Config
         [StringLength(255)]
         public string Server { get; set; }
 
+        /// <summary>
+        /// A cloud server is reached at Host rather than at Server.
+        /// </summary>
+        public bool? IsCloudServer { get; set; }
+        public string Host { get; set; }
+
         public bool IsRemoteServer { get; set; }
         public bool IsReadOnly { get; set; }
 

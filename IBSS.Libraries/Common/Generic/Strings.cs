@@ -12,5 +12,13 @@ namespace IBSS.Libraries.Common.Generic
         {
             return string.Equals(a, b, ignoreCase ? System.StringComparison.OrdinalIgnoreCase : System.StringComparison.Ordinal);
         }
+
+        /// <summary>
+        /// The text as a UTF-8 stream, positioned at its start.
+        /// </summary>
+        public static System.IO.Stream GenerateStreamFromString(this string text)
+        {
+            return new System.IO.MemoryStream(System.Text.Encoding.UTF8.GetBytes(text ?? string.Empty));
+        }
     }
 }

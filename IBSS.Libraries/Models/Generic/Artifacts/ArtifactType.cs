@@ -6,6 +6,7 @@ namespace IBSS.Libraries.Models.Generic.Artifacts
     public enum ArtifactType
     {
         WebAPI,
-        Web
+        Web,
+        SqlServer
     }
 }

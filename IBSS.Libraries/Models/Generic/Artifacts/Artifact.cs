@@ -1,0 +1,16 @@
+namespace IBSS.Libraries.Models.Generic.Artifacts
+{
+    /// <summary>
+    /// One of the product's programs: where it answers and the key it wants.
+    /// </summary>
+    public class Artifact
+    {
+        public ArtifactTypes Type { get; set; }
+
+        public string Name { get; set; }
+
+        public string Uri { get; set; }
+
+        public string XApiKey { get; set; }
+    }
+}

@@ -1,0 +1,14 @@
+namespace IBSS.Libraries.Models.Generic.Artifacts
+{
+    /// <summary>
+    /// The product's programs as the ProductArtifactsPath system parameter lists them.
+    /// </summary>
+    public enum ArtifactTypes
+    {
+        LogAPI,
+        WebAPI,
+        WebClient,
+        LoggingService,
+        MonitoringService
+    }
+}
