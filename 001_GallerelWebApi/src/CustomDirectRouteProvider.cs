@@ -9,7 +9,18 @@ namespace Gallerel.WebApi
         protected override IReadOnlyList<IDirectRouteFactory> GetActionRouteFactories(HttpActionDescriptor actionDescriptor)
         {
             // inherit route attributes decorated on base class controller's actions           
-            return actionDescriptor.GetCustomAttributes<IDirectRouteFactory>(inherit: true);
+            // (Mono returns the route of an inherited virtual action twice: each route is kept once)
+            var seen = new HashSet<string>();
+            var factories = new List<IDirectRouteFactory>();
+
+            foreach (var factory in actionDescriptor.GetCustomAttributes<IDirectRouteFactory>(inherit: true))
+            {
+                var route = factory as IHttpRouteInfoProvider;
+                if (route == null || seen.Add(factory.GetType().FullName + "|" + route.Template + "|" + route.Name + "|" + route.Order))
+                    factories.Add(factory);
+            }
+
+            return factories;
         }
     }
 }
