@@ -140,6 +140,113 @@ CREATE TABLE IF NOT EXISTS MonitorAgent (
     CreatedBy TEXT, Created DATETIME, ChangedBy TEXT, Changed DATETIME
 );
 
+CREATE TABLE IF NOT EXISTS Category (
+    CategoryId INTEGER PRIMARY KEY AUTOINCREMENT,
+    Name TEXT NOT NULL COLLATE NOCASE,
+    Description TEXT,
+    WebSite TEXT,
+    ArtifactRenaming TEXT,
+    MonitorAgentId INTEGER REFERENCES MonitorAgent(MonitorAgentId),
+    IsDeleted BOOLEAN NOT NULL DEFAULT 0,
+    CreatedBy TEXT, Created DATETIME, ChangedBy TEXT, Changed DATETIME
+);
+
+CREATE TABLE IF NOT EXISTS Application (
+    ApplicationId INTEGER PRIMARY KEY AUTOINCREMENT,
+    Name TEXT NOT NULL COLLATE NOCASE,
+    Description TEXT,
+    WebSite TEXT,
+    ArtifactRenaming TEXT,
+    MonitorAgentId INTEGER REFERENCES MonitorAgent(MonitorAgentId),
+    IsDeleted BOOLEAN NOT NULL DEFAULT 0,
+    CreatedBy TEXT, Created DATETIME, ChangedBy TEXT, Changed DATETIME
+);
+
+CREATE TABLE IF NOT EXISTS Resource (
+    ResourceId INTEGER PRIMARY KEY AUTOINCREMENT,
+    Name TEXT NOT NULL COLLATE NOCASE,
+    Description TEXT,
+    WebSite TEXT,
+    ArtifactRenaming TEXT,
+    CategoryId INTEGER REFERENCES Category(CategoryId),
+    ApplicationId INTEGER REFERENCES Application(ApplicationId),
+    MonitorAgentId INTEGER REFERENCES MonitorAgent(MonitorAgentId),
+    IsDeleted BOOLEAN NOT NULL DEFAULT 0,
+    CreatedBy TEXT, Created DATETIME, ChangedBy TEXT, Changed DATETIME
+);
+
+CREATE TABLE IF NOT EXISTS ResourceInService (
+    ResourceId INTEGER NOT NULL REFERENCES Resource(ResourceId),
+    ServiceId INTEGER NOT NULL,
+    PRIMARY KEY (ResourceId, ServiceId)
+);
+
+CREATE TABLE IF NOT EXISTS ResourceInContract (
+    ResourceId INTEGER NOT NULL REFERENCES Resource(ResourceId),
+    ContractId INTEGER NOT NULL,
+    PRIMARY KEY (ResourceId, ContractId)
+);
+
+CREATE TABLE IF NOT EXISTS LogicalOperator (
+    LogicalOperatorId INTEGER PRIMARY KEY,
+    DisplayName TEXT NOT NULL,
+    Operator TEXT NOT NULL,
+    Description TEXT,
+    DisplayOrder INTEGER NOT NULL,
+    CreatedBy TEXT, Created DATETIME, ChangedBy TEXT, Changed DATETIME
+);
+
+CREATE TABLE IF NOT EXISTS MathematicalOperator (
+    MathematicalOperatorId INTEGER PRIMARY KEY,
+    DisplayName TEXT NOT NULL,
+    Operator TEXT NOT NULL,
+    Description TEXT,
+    SearchFieldDataTypeId INTEGER NOT NULL,
+    DisplayOrder INTEGER NOT NULL,
+    CreatedBy TEXT, Created DATETIME, ChangedBy TEXT, Changed DATETIME
+);
+
+CREATE TABLE IF NOT EXISTS TimeInterval (
+    TimeIntervalId INTEGER PRIMARY KEY AUTOINCREMENT,
+    Quantity INTEGER NOT NULL,
+    Unit INTEGER NOT NULL,
+    Description TEXT,
+    IsDeleted BOOLEAN NOT NULL DEFAULT 0,
+    CreatedBy TEXT, Created DATETIME, ChangedBy TEXT, Changed DATETIME
+);
+
+CREATE TABLE IF NOT EXISTS TimeIntervalConfig (
+    TimeIntervalConfigId INTEGER PRIMARY KEY AUTOINCREMENT,
+    Name TEXT NOT NULL COLLATE NOCASE,
+    Description TEXT,
+    AllowDetailedTimeSearch BOOLEAN NOT NULL DEFAULT 0,
+    IsDeleted BOOLEAN NOT NULL DEFAULT 0,
+    CreatedBy TEXT, Created DATETIME, ChangedBy TEXT, Changed DATETIME
+);
+
+CREATE TABLE IF NOT EXISTS TimeIntervalInConfig (
+    TimeIntervalConfigId INTEGER NOT NULL REFERENCES TimeIntervalConfig(TimeIntervalConfigId),
+    TimeIntervalId INTEGER NOT NULL REFERENCES TimeInterval(TimeIntervalId),
+    PRIMARY KEY (TimeIntervalConfigId, TimeIntervalId)
+);
+
+CREATE TABLE IF NOT EXISTS LogView (
+    LogViewId INTEGER PRIMARY KEY AUTOINCREMENT,
+    Name TEXT NOT NULL COLLATE NOCASE,
+    Description TEXT,
+    WebSite TEXT,
+    TimeIntervalConfigId INTEGER REFERENCES TimeIntervalConfig(TimeIntervalConfigId),
+    IsActive BOOLEAN NOT NULL DEFAULT 1,
+    IsDeleted BOOLEAN NOT NULL DEFAULT 0,
+    CreatedBy TEXT, Created DATETIME, ChangedBy TEXT, Changed DATETIME
+);
+
+CREATE TABLE IF NOT EXISTS LogViewInRole (
+    LogViewId INTEGER NOT NULL REFERENCES LogView(LogViewId),
+    RoleId INTEGER NOT NULL REFERENCES Role(RoleId),
+    PRIMARY KEY (LogViewId, RoleId)
+);
+
 -- What an installer sets up: the system parameters the program reads (the licence ones empty),
 -- the administrators role (RoleId 0) and one administrator, the site's sign-in user.
 INSERT OR IGNORE INTO SystemParameter ([Key], Value, DataType, Description, CreatedBy, Created) VALUES
@@ -147,7 +254,15 @@ INSERT OR IGNORE INTO SystemParameter ([Key], Value, DataType, Description, Crea
     ('CustomerName', '', 'String', 'The customer name the product key is issued to', 'Installer', CURRENT_TIMESTAMP),
     ('EnvironmentName', '', 'String', 'The name of this environment', 'Installer', CURRENT_TIMESTAMP),
     ('UseActiveDirectoryGroups', 'false', 'Boolean', 'Give users the roles of their Active Directory groups', 'Installer', CURRENT_TIMESTAMP),
-    ('MaintenanceMode', 'false', 'Boolean', 'The service is being updated', 'Installer', CURRENT_TIMESTAMP);
+    ('MaintenanceMode', 'false', 'Boolean', 'The service is being updated', 'Installer', CURRENT_TIMESTAMP),
+    ('UseContracts', 'false', 'Boolean', 'The repository uses contracts', 'Installer', CURRENT_TIMESTAMP),
+    ('StylesheetScriptsEnabled', 'false', 'Boolean', 'Stylesheets may run scripts', 'Installer', CURRENT_TIMESTAMP),
+    ('AllowResubmit', 'true', 'Boolean', 'Events may be resent', 'Installer', CURRENT_TIMESTAMP),
+    ('AllowRepair', 'false', 'Boolean', 'Events may be repaired before they are resent', 'Installer', CURRENT_TIMESTAMP),
+    ('DaysToKeepMessageEventsDefault', '90', 'Integer', 'Days a new log database keeps events', 'Installer', CURRENT_TIMESTAMP),
+    ('DaysToKeepMessageDataDefault', '30', 'Integer', 'Days a new log database keeps message bodies', 'Installer', CURRENT_TIMESTAMP),
+    ('DaysToKeepMessageContextDefault', '30', 'Integer', 'Days a new log database keeps context values', 'Installer', CURRENT_TIMESTAMP),
+    ('HideAdditionalFieldValuesInLogViews', '{}', 'Json', 'Additional field values the log views hide', 'Installer', CURRENT_TIMESTAMP);
 
 INSERT OR IGNORE INTO Role (RoleId, Name, Description, CreatedBy, Created) VALUES
     (0, 'Administrators', 'Gallerel administrators', 'Installer', CURRENT_TIMESTAMP);
@@ -156,3 +271,28 @@ INSERT OR IGNORE INTO User (UserId, Domain, Name, DomainUserName, CreatedBy, Cre
     (1, 'GALLEREL', 'Administrator', 'GALLEREL\Administrator', 'Installer', CURRENT_TIMESTAMP);
 
 INSERT OR IGNORE INTO UserInRole (UserId, RoleId) VALUES (1, 0);
+
+-- The operators searches offer (fixed rows the code reads); data types as KnownSearchFieldDataTypes.
+INSERT OR IGNORE INTO LogicalOperator (LogicalOperatorId, DisplayName, Operator, Description, DisplayOrder, CreatedBy, Created) VALUES
+    (1, 'And', 'AND', 'Both conditions must be met', 1, 'Installer', CURRENT_TIMESTAMP),
+    (2, 'Or', 'OR', 'One of the conditions must be met', 2, 'Installer', CURRENT_TIMESTAMP);
+
+INSERT OR IGNORE INTO MathematicalOperator (MathematicalOperatorId, DisplayName, Operator, Description, SearchFieldDataTypeId, DisplayOrder, CreatedBy, Created) VALUES
+    (1, 'Equals', '=', 'The value is the same', 1, 1, 'Installer', CURRENT_TIMESTAMP),
+    (2, 'Not equals', '<>', 'The value is another', 1, 2, 'Installer', CURRENT_TIMESTAMP),
+    (3, 'Contains', 'LIKE', 'The value holds the text', 1, 3, 'Installer', CURRENT_TIMESTAMP),
+    (4, 'Equals', '=', 'The number is the same', 2, 1, 'Installer', CURRENT_TIMESTAMP),
+    (5, 'Not equals', '<>', 'The number is another', 2, 2, 'Installer', CURRENT_TIMESTAMP),
+    (6, 'Less than', '<', 'The number is smaller', 2, 3, 'Installer', CURRENT_TIMESTAMP),
+    (7, 'Greater than', '>', 'The number is larger', 2, 4, 'Installer', CURRENT_TIMESTAMP),
+    (8, 'Equals', '=', 'The number is the same', 3, 1, 'Installer', CURRENT_TIMESTAMP),
+    (9, 'Less than', '<', 'The number is smaller', 3, 2, 'Installer', CURRENT_TIMESTAMP),
+    (10, 'Greater than', '>', 'The number is larger', 3, 3, 'Installer', CURRENT_TIMESTAMP),
+    (11, 'Less than', '<', 'The number is smaller', 4, 1, 'Installer', CURRENT_TIMESTAMP),
+    (12, 'Greater than', '>', 'The number is larger', 4, 2, 'Installer', CURRENT_TIMESTAMP),
+    (13, 'Equals', '=', 'The value is the same', 5, 1, 'Installer', CURRENT_TIMESTAMP),
+    (14, 'Less than', '<', 'The number is smaller', 6, 1, 'Installer', CURRENT_TIMESTAMP),
+    (15, 'Greater than', '>', 'The number is larger', 6, 2, 'Installer', CURRENT_TIMESTAMP),
+    (16, 'Before', '<', 'The time is earlier', 7, 1, 'Installer', CURRENT_TIMESTAMP),
+    (17, 'After', '>', 'The time is later', 7, 2, 'Installer', CURRENT_TIMESTAMP),
+    (18, 'Has bits', '&', 'All the bits are set', 8, 1, 'Installer', CURRENT_TIMESTAMP);

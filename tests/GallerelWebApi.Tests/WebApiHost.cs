@@ -1,6 +1,10 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Text;
+using IBSS.Libraries.Models.Generic.Api.Collection_Json;
+using Newtonsoft.Json;
 using System.Net.Http;
 using System.Security.Principal;
 using System.Threading.Tasks;
@@ -33,6 +37,9 @@ public sealed class WebApiHost : IDisposable
 
         var config = new HttpConfiguration();
         WebApiConfig.Register(config);
+        // the JSON settings and formatters Application_Start sets after the registration
+        config.Formatters.JsonFormatter.SerializerSettings = new JsonSerializerSettings { DateTimeZoneHandling = DateTimeZoneHandling.Utc, ReferenceLoopHandling = ReferenceLoopHandling.Ignore };
+        config.Formatters.Remove(config.Formatters.XmlFormatter);
         if (behindLicence)
         {
             foreach (var filter in config.Filters.Where(f => f.Instance is ProductKeyFilter).ToList())
@@ -67,6 +74,18 @@ public sealed class WebApiHost : IDisposable
     }
 
     public Task<HttpResponseMessage> GetAsync(string path, string userName = Administrator) => SendAsync(HttpMethod.Get, path, userName);
+
+    public Task<HttpResponseMessage> SendJsonAsync(HttpMethod method, string path, object body, string userName = Administrator) =>
+        SendAsync(method, path, userName, new StringContent(JsonConvert.SerializeObject(body), Encoding.UTF8, "application/json"));
+
+    /// <summary>
+    /// The reply's envelope, with its status code.
+    /// </summary>
+    public static async Task<(HttpStatusCode Status, ApiCollection Reply)> Read(Task<HttpResponseMessage> request)
+    {
+        var response = await request;
+        return (response.StatusCode, JsonConvert.DeserializeObject<ApiCollection>(await response.Content.ReadAsStringAsync()));
+    }
 
     public void Dispose() => _server.Dispose();
 }

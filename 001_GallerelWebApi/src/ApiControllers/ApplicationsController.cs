@@ -18,9 +18,8 @@ using IBSS.Libraries.Core;
 using Gallerel.Model.Api.v1_0;
 using Gallerel.Model.Config;
 using IBSS.Libraries.Models.Generic.Api.Collection_Json;
-using IBSS.Libraries.Models.Generic.Enums;
-using Gallerel.WebApi.ActionFilters;
 using Gallerel.WebApi.Attributes;
+using Gallerel.WebApi.Models;
 using Swagger.Net.Annotations;
 
 namespace Gallerel.WebApi.ApiControllers

@@ -78,7 +78,29 @@ namespace Gallerel.WebApi.ApiControllers
         private LogDatabasesManager _logDatabasesManager;
         private MonitorAgentManager _monitorAgentManager;
 
+        private CategoryManager _categoryManager;
+        private ApplicationManager _applicationManager;
+        private LogicalOperatorsManager _logicalOperatorsManager;
+        private MathematicalOperatorsManager _mathematicalOperatorsManager;
+        private TimeIntervalManager _timeIntervalManager;
+        private TimeIntervalConfigurationManager _timeIntervalConfigurationManager;
+        private LogViewManager _logViewManager;
+
         internal SystemParameterManager SystemParameterManager => GetManager(ref _systemParameterManager);
+
+        internal CategoryManager CategoryManager => GetManager(ref _categoryManager);
+
+        internal ApplicationManager ApplicationManager => GetManager(ref _applicationManager);
+
+        internal LogicalOperatorsManager LogicalOperatorsManager => GetManager(ref _logicalOperatorsManager);
+
+        internal MathematicalOperatorsManager MathematicalOperatorsManager => GetManager(ref _mathematicalOperatorsManager);
+
+        internal TimeIntervalManager TimeIntervalManager => GetManager(ref _timeIntervalManager);
+
+        internal TimeIntervalConfigurationManager TimeIntervalConfigurationManager => GetManager(ref _timeIntervalConfigurationManager);
+
+        internal LogViewManager LogViewManager => GetManager(ref _logViewManager);
 
         internal UserManager UserManager => GetManager(ref _userManager);
 
@@ -258,6 +280,16 @@ namespace Gallerel.WebApi.ApiControllers
             return null;
         }
 
+        /// <summary>
+        /// The numbers of a comma-separated list ("3,7"); an empty or missing list gives none.
+        /// </summary>
+        internal static List<int> GetIntListFromString(string commaSeparatedIds)
+        {
+            return string.IsNullOrWhiteSpace(commaSeparatedIds)
+                ? new List<int>()
+                : commaSeparatedIds.Split(',').Select(id => int.Parse(id.Trim())).ToList();
+        }
+
         #endregion
 
         #region Collections
@@ -282,7 +314,7 @@ namespace Gallerel.WebApi.ApiControllers
             };
         }
 
-        internal Collection CreateCollection_MultiOk(IEnumerable items, int totalNumberOfItems, int currentPage, int numberOfItemsPerPage)
+        internal Collection CreateCollection_MultiOk(IEnumerable items, int totalItems, int currentPage, int numberOfItemsPerPage)
         {
             var collection = CreateCollection_MultiOk(items);
 
@@ -290,7 +322,7 @@ namespace Gallerel.WebApi.ApiControllers
             {
                 Page = currentPage,
                 NumberOfItems = numberOfItemsPerPage,
-                TotalNumberOfItemsAvailable = totalNumberOfItems
+                TotalNumberOfItemsAvailable = totalItems
             };
 
             return collection;
@@ -300,15 +332,15 @@ namespace Gallerel.WebApi.ApiControllers
         /// As CreateCollection_MultiOk, with links to the first, previous, next and last page (a page
         /// size of -1 is one page).
         /// </summary>
-        internal Collection CreateCollection_MultiOk_WithLinks(IEnumerable items, int totalNumberOfItems, int currentPage, int numberOfItemsPerPage)
+        internal Collection CreateCollection_MultiOk_WithLinks(IEnumerable items, int totalItems, int currentPage, int numberOfItemsPerPage)
         {
-            var collection = CreateCollection_MultiOk(items, totalNumberOfItems, currentPage, numberOfItemsPerPage);
+            var collection = CreateCollection_MultiOk(items, totalItems, currentPage, numberOfItemsPerPage);
             collection.Links = new List<Link>();
 
             if (Request == null || numberOfItemsPerPage <= 0 || currentPage <= 0)
                 return collection;
 
-            int lastPage = Math.Max(1, (totalNumberOfItems + numberOfItemsPerPage - 1) / numberOfItemsPerPage);
+            int lastPage = Math.Max(1, (totalItems + numberOfItemsPerPage - 1) / numberOfItemsPerPage);
 
             collection.Links.Add(PageLink("first", 1, numberOfItemsPerPage));
             if (currentPage > 1)

@@ -3,14 +3,12 @@ using System.Collections.Generic;
 using System.Net;
 using System.Net.Http;
 using System.Web.Http;
-using Gallerel.Converters;
 using Gallerel.WebApi.Attributes;
 using IBSS.Libraries.Models.Generic;
 using IBSS.Libraries.Models.Generic.Api.Collection_Json;
 using Swagger.Net.Annotations;
 using System.Web.Http.Cors;
 using Gallerel.Model.Config;
-using Gallerel.Models;
 
 namespace Gallerel.WebApi.ApiControllers
 {

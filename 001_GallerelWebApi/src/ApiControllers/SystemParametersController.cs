@@ -6,7 +6,6 @@ namespace Gallerel.WebApi.ApiControllers
   using Gallerel.Model.Config;
   using Gallerel.Model.Config.Interfaces;
   using IBSS.Libraries.Models.Generic.Api.Collection_Json;
-  using IBSS.Libraries.Models.Generic.Api.Collection_Json.Structures;
   using LazyCache;
   using Gallerel.WebApi.Attributes;
   using System;
@@ -229,7 +228,7 @@ namespace Gallerel.WebApi.ApiControllers
         SystemParameter isMaintenanceSystemParameter = SystemParameterManager.GetByKey("MaintenanceMode");
 
         //Update system parameter when method used is PUT
-        if (this.Request.Method == System.Net.Http.HttpMethod.Put)
+        if (this.Request.Method == HttpMethod.Put)
         {
           isMaintenanceSystemParameter.Value = (isMaintenance.ToString()).ToLower();
           SystemParameterManager.Save(isMaintenanceSystemParameter, id);
