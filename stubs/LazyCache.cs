@@ -10,13 +10,13 @@ namespace LazyCache
     {
         ObjectCache ObjectCache { get; }
         void Add<T>(string key, T item);
-        void Add<T>(string key, T item, DateTimeOffset expires);
+        void Add<T>(string key, T item, DateTimeOffset absoluteExpiration);
         void Add<T>(string key, T item, TimeSpan slidingExpiration);
         T Get<T>(string key);
         T GetOrAdd<T>(string key, Func<T> addItemFactory);
-        T GetOrAdd<T>(string key, Func<T> addItemFactory, DateTimeOffset expires);
+        T GetOrAdd<T>(string key, Func<T> addItemFactory, DateTimeOffset absoluteExpiration);
         T GetOrAdd<T>(string key, Func<T> addItemFactory, TimeSpan slidingExpiration);
-        Task<T> GetOrAddAsync<T>(string key, Func<Task<T>> addItemFactory, DateTimeOffset expires);
+        Task<T> GetOrAddAsync<T>(string key, Func<Task<T>> addItemFactory, DateTimeOffset absoluteExpiration);
         void Remove(string key);
     }
 
@@ -38,8 +38,8 @@ namespace LazyCache
 
         public void Add<T>(string key, T item) => Add(key, item, DateTimeOffset.Now.AddMinutes(20));
 
-        public void Add<T>(string key, T item, DateTimeOffset expires) =>
-            ObjectCache.Set(key, item, new CacheItemPolicy { AbsoluteExpiration = expires });
+        public void Add<T>(string key, T item, DateTimeOffset absoluteExpiration) =>
+            ObjectCache.Set(key, item, new CacheItemPolicy { AbsoluteExpiration = absoluteExpiration });
 
         public void Add<T>(string key, T item, TimeSpan slidingExpiration) =>
             ObjectCache.Set(key, item, new CacheItemPolicy { SlidingExpiration = slidingExpiration });
@@ -49,14 +49,14 @@ namespace LazyCache
         public T GetOrAdd<T>(string key, Func<T> addItemFactory) =>
             GetOrAdd(key, addItemFactory, DateTimeOffset.Now.AddMinutes(20));
 
-        public T GetOrAdd<T>(string key, Func<T> addItemFactory, DateTimeOffset expires) =>
-            GetOrAdd(key, addItemFactory, new CacheItemPolicy { AbsoluteExpiration = expires });
+        public T GetOrAdd<T>(string key, Func<T> addItemFactory, DateTimeOffset absoluteExpiration) =>
+            GetOrAdd(key, addItemFactory, new CacheItemPolicy { AbsoluteExpiration = absoluteExpiration });
 
         public T GetOrAdd<T>(string key, Func<T> addItemFactory, TimeSpan slidingExpiration) =>
             GetOrAdd(key, addItemFactory, new CacheItemPolicy { SlidingExpiration = slidingExpiration });
 
-        public Task<T> GetOrAddAsync<T>(string key, Func<Task<T>> addItemFactory, DateTimeOffset expires) =>
-            GetOrAdd(key, addItemFactory, new CacheItemPolicy { AbsoluteExpiration = expires });
+        public Task<T> GetOrAddAsync<T>(string key, Func<Task<T>> addItemFactory, DateTimeOffset absoluteExpiration) =>
+            GetOrAdd(key, addItemFactory, new CacheItemPolicy { AbsoluteExpiration = absoluteExpiration });
 
         public void Remove(string key) => ObjectCache.Remove(key);
 

@@ -247,6 +247,211 @@ CREATE TABLE IF NOT EXISTS LogViewInRole (
     PRIMARY KEY (LogViewId, RoleId)
 );
 
+CREATE TABLE IF NOT EXISTS BPM (
+    BPMId INTEGER PRIMARY KEY AUTOINCREMENT,
+    Name TEXT NOT NULL COLLATE NOCASE,
+    Description TEXT,
+    WebSite TEXT,
+    IsActive BOOLEAN NOT NULL DEFAULT 1,
+    IsDeleted BOOLEAN NOT NULL DEFAULT 0,
+    CreatedBy TEXT, Created DATETIME, ChangedBy TEXT, Changed DATETIME
+);
+
+CREATE TABLE IF NOT EXISTS Domain (
+    DomainId INTEGER PRIMARY KEY AUTOINCREMENT,
+    Name TEXT NOT NULL COLLATE NOCASE,
+    Description TEXT,
+    WebSite TEXT,
+    IsActive BOOLEAN NOT NULL DEFAULT 1,
+    IsDeleted BOOLEAN NOT NULL DEFAULT 0,
+    CreatedBy TEXT, Created DATETIME, ChangedBy TEXT, Changed DATETIME
+);
+
+CREATE TABLE IF NOT EXISTS ArticleTag (
+    ArticleTagId INTEGER PRIMARY KEY AUTOINCREMENT,
+    Name TEXT NOT NULL COLLATE NOCASE,
+    IsActive BOOLEAN NOT NULL DEFAULT 1,
+    IsDeleted BOOLEAN NOT NULL DEFAULT 0,
+    CreatedBy TEXT, Created DATETIME, ChangedBy TEXT, Changed DATETIME
+);
+
+CREATE TABLE IF NOT EXISTS Article (
+    ArticleId INTEGER PRIMARY KEY AUTOINCREMENT,
+    Title TEXT NOT NULL,
+    Content TEXT,
+    StartDate DATETIME,
+    EndDate DATETIME,
+    ReviewDate DATETIME,
+    IsActive BOOLEAN NOT NULL DEFAULT 1,
+    IsDeleted BOOLEAN NOT NULL DEFAULT 0,
+    CreatedBy TEXT, Created DATETIME, ChangedBy TEXT, Changed DATETIME
+);
+
+CREATE TABLE IF NOT EXISTS ArticleTagInArticle (
+    ArticleId INTEGER NOT NULL REFERENCES Article(ArticleId),
+    ArticleTagId INTEGER NOT NULL REFERENCES ArticleTag(ArticleTagId),
+    PRIMARY KEY (ArticleId, ArticleTagId)
+);
+
+CREATE TABLE IF NOT EXISTS MessageType (
+    MessageTypeId INTEGER PRIMARY KEY AUTOINCREMENT,
+    Name TEXT NOT NULL COLLATE NOCASE,
+    Description TEXT,
+    WebSite TEXT,
+    ArtifactRenaming TEXT,
+    DaysToKeepEvents INTEGER,
+    DaysToKeepBodies INTEGER,
+    DaysToKeepContext INTEGER,
+    IsActive BOOLEAN NOT NULL DEFAULT 1,
+    IsDeleted BOOLEAN NOT NULL DEFAULT 0,
+    CreatedBy TEXT, Created DATETIME, ChangedBy TEXT, Changed DATETIME
+);
+
+CREATE TABLE IF NOT EXISTS Stylesheet (
+    StylesheetId INTEGER PRIMARY KEY AUTOINCREMENT,
+    Name TEXT NOT NULL COLLATE NOCASE,
+    Description TEXT,
+    Template TEXT,
+    TemplateType INTEGER NOT NULL DEFAULT 0,
+    IsActive BOOLEAN NOT NULL DEFAULT 1,
+    IsDeleted BOOLEAN NOT NULL DEFAULT 0,
+    CreatedBy TEXT, Created DATETIME, ChangedBy TEXT, Changed DATETIME
+);
+
+CREATE TABLE IF NOT EXISTS StylesheetInMessageType (
+    StylesheetId INTEGER NOT NULL REFERENCES Stylesheet(StylesheetId),
+    MessageTypeId INTEGER NOT NULL REFERENCES MessageType(MessageTypeId),
+    PRIMARY KEY (StylesheetId, MessageTypeId)
+);
+
+CREATE TABLE IF NOT EXISTS EndPointType (
+    EndPointTypeId INTEGER PRIMARY KEY,
+    Name TEXT NOT NULL COLLATE NOCASE,
+    Description TEXT,
+    IsDeleted BOOLEAN NOT NULL DEFAULT 0,
+    CreatedBy TEXT, Created DATETIME, ChangedBy TEXT, Changed DATETIME
+);
+
+CREATE TABLE IF NOT EXISTS LogAgent (
+    LogAgentId INTEGER PRIMARY KEY AUTOINCREMENT,
+    Name TEXT NOT NULL COLLATE NOCASE,
+    Description TEXT,
+    WebSite TEXT,
+    ArtifactRenaming TEXT,
+    LogAgentValueId INTEGER NOT NULL UNIQUE,
+    IsActive BOOLEAN NOT NULL DEFAULT 1,
+    IsDeleted BOOLEAN NOT NULL DEFAULT 0,
+    CreatedBy TEXT, Created DATETIME, ChangedBy TEXT, Changed DATETIME
+);
+
+CREATE TABLE IF NOT EXISTS LogStatusCode (
+    LogStatusCodeId INTEGER PRIMARY KEY AUTOINCREMENT,
+    LogAgentId INTEGER NOT NULL REFERENCES LogAgent(LogAgentId),
+    LogStatus INTEGER NOT NULL,
+    Description TEXT,
+    URL TEXT,
+    LogStatusCodeType INTEGER NOT NULL DEFAULT 0,
+    IsActive BOOLEAN NOT NULL DEFAULT 1,
+    IsDeleted BOOLEAN NOT NULL DEFAULT 0,
+    CreatedBy TEXT, Created DATETIME, ChangedBy TEXT, Changed DATETIME
+);
+
+CREATE TABLE IF NOT EXISTS EventDetail (
+    EventDetailId INTEGER PRIMARY KEY AUTOINCREMENT,
+    Name TEXT NOT NULL COLLATE NOCASE,
+    DisplayName TEXT,
+    Description TEXT,
+    IsActive BOOLEAN NOT NULL DEFAULT 1,
+    IsDeleted BOOLEAN NOT NULL DEFAULT 0,
+    CreatedBy TEXT, Created DATETIME, ChangedBy TEXT, Changed DATETIME
+);
+
+CREATE TABLE IF NOT EXISTS Repository (
+    RepositoryId INTEGER PRIMARY KEY AUTOINCREMENT,
+    Name TEXT NOT NULL COLLATE NOCASE,
+    DisplayName TEXT,
+    Description TEXT,
+    IsActive BOOLEAN NOT NULL DEFAULT 1,
+    IsDeleted BOOLEAN NOT NULL DEFAULT 0,
+    CreatedBy TEXT, Created DATETIME, ChangedBy TEXT, Changed DATETIME
+);
+
+CREATE TABLE IF NOT EXISTS SearchField (
+    SearchFieldId INTEGER PRIMARY KEY AUTOINCREMENT,
+    Name TEXT NOT NULL COLLATE NOCASE,
+    DisplayName TEXT,
+    Description TEXT,
+    IsActive BOOLEAN NOT NULL DEFAULT 1,
+    IsDeleted BOOLEAN NOT NULL DEFAULT 0,
+    CreatedBy TEXT, Created DATETIME, ChangedBy TEXT, Changed DATETIME
+);
+
+CREATE TABLE IF NOT EXISTS EventComment (
+    EventCommentId INTEGER PRIMARY KEY AUTOINCREMENT,
+    Name TEXT NOT NULL COLLATE NOCASE,
+    DisplayName TEXT,
+    Description TEXT,
+    IsActive BOOLEAN NOT NULL DEFAULT 1,
+    IsDeleted BOOLEAN NOT NULL DEFAULT 0,
+    CreatedBy TEXT, Created DATETIME, ChangedBy TEXT, Changed DATETIME
+);
+
+CREATE TABLE IF NOT EXISTS ResourceDetail (
+    ResourceDetailId INTEGER PRIMARY KEY AUTOINCREMENT,
+    Name TEXT NOT NULL COLLATE NOCASE,
+    DisplayName TEXT,
+    Description TEXT,
+    IsActive BOOLEAN NOT NULL DEFAULT 1,
+    IsDeleted BOOLEAN NOT NULL DEFAULT 0,
+    CreatedBy TEXT, Created DATETIME, ChangedBy TEXT, Changed DATETIME
+);
+
+CREATE TABLE IF NOT EXISTS ResourceDynamicValue (
+    ResourceDynamicValueId INTEGER PRIMARY KEY AUTOINCREMENT,
+    Name TEXT NOT NULL COLLATE NOCASE,
+    DisplayName TEXT,
+    Description TEXT,
+    IsActive BOOLEAN NOT NULL DEFAULT 1,
+    IsDeleted BOOLEAN NOT NULL DEFAULT 0,
+    CreatedBy TEXT, Created DATETIME, ChangedBy TEXT, Changed DATETIME
+);
+
+CREATE TABLE IF NOT EXISTS DisplayField (
+    DisplayFieldId INTEGER PRIMARY KEY AUTOINCREMENT,
+    Name TEXT NOT NULL COLLATE NOCASE,
+    Description TEXT,
+    WebSite TEXT,
+    ArtifactRenaming TEXT,
+    DisplayFieldType INTEGER NOT NULL,
+    [Order] INTEGER NOT NULL DEFAULT 0,
+    EventDetailId INTEGER REFERENCES EventDetail(EventDetailId),
+    RepositoryId INTEGER REFERENCES Repository(RepositoryId),
+    SearchFieldId INTEGER REFERENCES SearchField(SearchFieldId),
+    EventCommentId INTEGER REFERENCES EventComment(EventCommentId),
+    ResourceDetailId INTEGER REFERENCES ResourceDetail(ResourceDetailId),
+    ResourceDynamicValueId INTEGER REFERENCES ResourceDynamicValue(ResourceDynamicValueId),
+    IsActive BOOLEAN NOT NULL DEFAULT 1,
+    IsDeleted BOOLEAN NOT NULL DEFAULT 0,
+    CreatedBy TEXT, Created DATETIME, ChangedBy TEXT, Changed DATETIME
+);
+
+CREATE TABLE IF NOT EXISTS DisplayFieldConfiguration (
+    DisplayFieldConfigurationId INTEGER PRIMARY KEY AUTOINCREMENT,
+    Name TEXT NOT NULL COLLATE NOCASE,
+    Description TEXT,
+    ViewType INTEGER NOT NULL DEFAULT 0,
+    IsActive BOOLEAN NOT NULL DEFAULT 1,
+    IsDeleted BOOLEAN NOT NULL DEFAULT 0,
+    CreatedBy TEXT, Created DATETIME, ChangedBy TEXT, Changed DATETIME
+);
+
+CREATE TABLE IF NOT EXISTS DisplayFieldInConfiguration (
+    DisplayFieldConfigurationId INTEGER NOT NULL REFERENCES DisplayFieldConfiguration(DisplayFieldConfigurationId),
+    DisplayFieldId INTEGER NOT NULL REFERENCES DisplayField(DisplayFieldId),
+    [Order] INTEGER NOT NULL DEFAULT 0,
+    PRIMARY KEY (DisplayFieldConfigurationId, DisplayFieldId)
+);
+
 -- What an installer sets up: the system parameters the program reads (the licence ones empty),
 -- the administrators role (RoleId 0) and one administrator, the site's sign-in user.
 INSERT OR IGNORE INTO SystemParameter ([Key], Value, DataType, Description, CreatedBy, Created) VALUES
@@ -296,3 +501,16 @@ INSERT OR IGNORE INTO MathematicalOperator (MathematicalOperatorId, DisplayName,
     (16, 'Before', '<', 'The time is earlier', 7, 1, 'Installer', CURRENT_TIMESTAMP),
     (17, 'After', '>', 'The time is later', 7, 2, 'Installer', CURRENT_TIMESTAMP),
     (18, 'Has bits', '&', 'All the bits are set', 8, 1, 'Installer', CURRENT_TIMESTAMP);
+
+-- The kinds of end points (fixed rows the code reads).
+INSERT OR IGNORE INTO EndPointType (EndPointTypeId, Name, Description, CreatedBy, Created) VALUES
+    (0, 'Unknown', 'The kind of end point is not known', 'Installer', CURRENT_TIMESTAMP),
+    (1, 'FILE', 'A folder on a file system or share', 'Installer', CURRENT_TIMESTAMP),
+    (2, 'FTP', 'An FTP server', 'Installer', CURRENT_TIMESTAMP),
+    (3, 'HTTP', 'A web address', 'Installer', CURRENT_TIMESTAMP),
+    (4, 'MSMQ', 'A Microsoft Message Queue', 'Installer', CURRENT_TIMESTAMP),
+    (5, 'ActiveMQ', 'An ActiveMQ queue or topic', 'Installer', CURRENT_TIMESTAMP),
+    (6, 'SQL', 'A database', 'Installer', CURRENT_TIMESTAMP),
+    (7, 'SMTP', 'Mail', 'Installer', CURRENT_TIMESTAMP),
+    (8, 'SOAP', 'A web service', 'Installer', CURRENT_TIMESTAMP),
+    (9, 'REST', 'A REST API', 'Installer', CURRENT_TIMESTAMP);

@@ -2,16 +2,13 @@ namespace Gallerel.WebApi.ApiControllers
 {
     using Attributes;
     using IBSS.Libraries.Common.Generic;
-    using IBSS.Libraries.Contracts.LogRestApi.Common;
     using IBSS.Libraries.Core;
     using IBSS.Libraries.DAL;
     using IBSS.Libraries.DAL.Config.ArticleTags;
     using Gallerel.Model.Config;
     using Gallerel.Model.Config.Permissions;
     using IBSS.Libraries.Models.Generic.Api.Collection_Json;
-    using IBSS.Libraries.Models.Generic.Manager;
     using Swagger.Net.Annotations;
-    using Swagger.Net.Examples;
     using System;
     using System.Collections;
     using System.Collections.Generic;

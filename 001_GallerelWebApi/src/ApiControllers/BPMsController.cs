@@ -5,7 +5,6 @@ using Gallerel.Model.Config.Permissions;
 using IBSS.Libraries.Models.Generic.Api.Collection_Json;
 using Newtonsoft.Json;
 using Gallerel.WebApi.Attributes;
-using Gallerel.WebApi.Managers;
 using Gallerel.WebApi.Models;
 using Swagger.Net.Annotations;
 using System;
@@ -28,7 +27,7 @@ namespace Gallerel.WebApi.ApiControllers
 				ProtectionLevels.Repository |
 				ProtectionLevels.Access,
 		permissionObjectType: PermissionObjectTypes.BPM,
-		securableItemIdParameterName: "id"
+		idParameter: "id"
 	)]
 	public class BPMsController : BaseApiController
 	{

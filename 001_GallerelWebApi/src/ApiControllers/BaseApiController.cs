@@ -85,6 +85,15 @@ namespace Gallerel.WebApi.ApiControllers
         private TimeIntervalManager _timeIntervalManager;
         private TimeIntervalConfigurationManager _timeIntervalConfigurationManager;
         private LogViewManager _logViewManager;
+        private ArticleTagManager _articleTagManager;
+        private BPMManager _bpmManager;
+        private DomainManager _domainManager;
+        private DisplayFieldManager _displayFieldManager;
+        private DisplayFieldConfigurationManager _displayFieldConfigurationManager;
+        private StylesheetManager _stylesheetManager;
+        private EndPointTypeManager _endPointTypeManager;
+        private LogAgentManager _logAgentManager;
+        private LogStatusCodeManager _logStatusCodeManager;
 
         internal SystemParameterManager SystemParameterManager => GetManager(ref _systemParameterManager);
 
@@ -101,6 +110,24 @@ namespace Gallerel.WebApi.ApiControllers
         internal TimeIntervalConfigurationManager TimeIntervalConfigurationManager => GetManager(ref _timeIntervalConfigurationManager);
 
         internal LogViewManager LogViewManager => GetManager(ref _logViewManager);
+
+        internal ArticleTagManager ArticleTagManager => GetManager(ref _articleTagManager);
+
+        internal BPMManager BPMManager => GetManager(ref _bpmManager);
+
+        internal DomainManager DomainManager => GetManager(ref _domainManager);
+
+        internal DisplayFieldManager DisplayFieldManager => GetManager(ref _displayFieldManager);
+
+        internal DisplayFieldConfigurationManager DisplayFieldConfigurationManager => GetManager(ref _displayFieldConfigurationManager);
+
+        internal StylesheetManager StylesheetManager => GetManager(ref _stylesheetManager);
+
+        internal EndPointTypeManager EndPointTypeManager => GetManager(ref _endPointTypeManager);
+
+        internal LogAgentManager LogAgentManager => GetManager(ref _logAgentManager);
+
+        internal LogStatusCodeManager LogStatusCodeManager => GetManager(ref _logStatusCodeManager);
 
         internal UserManager UserManager => GetManager(ref _userManager);
 
@@ -332,7 +359,7 @@ namespace Gallerel.WebApi.ApiControllers
         /// As CreateCollection_MultiOk, with links to the first, previous, next and last page (a page
         /// size of -1 is one page).
         /// </summary>
-        internal Collection CreateCollection_MultiOk_WithLinks(IEnumerable items, int totalItems, int currentPage, int numberOfItemsPerPage)
+        internal Collection CreateCollection_MultiOk_WithLinks<T>(IEnumerable<T> items, int totalItems, int currentPage, int numberOfItemsPerPage)
         {
             var collection = CreateCollection_MultiOk(items, totalItems, currentPage, numberOfItemsPerPage);
             collection.Links = new List<Link>();

@@ -26,22 +26,22 @@ namespace Gallerel.WebApi.ApiControllers
         private List<DisplayFieldType> GetDisplayFieldTypes(DisplayFieldViewType viewType)
         {
             List<DisplayFieldType> ViewTypes = new List<DisplayFieldType>();
-            if (viewType.HasFlag(DisplayFieldViewType.ViewErrors))
+            if (viewType.HasFlag(DisplayFieldViewType.LogView))
             {
-                ViewTypes.Add(DisplayFieldType.LogEventDisplayField);
+                ViewTypes.Add(DisplayFieldType.Repository);
             }
 
-            if (viewType.HasFlag(DisplayFieldViewType.ViewErrors) || viewType.HasFlag(DisplayFieldViewType.ViewMessages))
+            if (viewType.HasFlag(DisplayFieldViewType.LogView) || viewType.HasFlag(DisplayFieldViewType.LogView))
             {
-                ViewTypes.Add(DisplayFieldType.GenericDisplayField);
-                ViewTypes.Add(DisplayFieldType.MessageDisplayField);
-                ViewTypes.Add(DisplayFieldType.ErrorDisplayField);
+                ViewTypes.Add(DisplayFieldType.EventDetail);
+                ViewTypes.Add(DisplayFieldType.SearchField);
+                ViewTypes.Add(DisplayFieldType.EventComment);
             }
 
-            if (viewType.HasFlag(DisplayFieldViewType.ViewStatus))
+            if (viewType.HasFlag(DisplayFieldViewType.MonitorView))
             {
-                ViewTypes.Add(DisplayFieldType.InboundWebMethodDisplayField);
-                ViewTypes.Add(DisplayFieldType.EventAutomationDisplayField);
+                ViewTypes.Add(DisplayFieldType.ResourceDetail);
+                ViewTypes.Add(DisplayFieldType.ResourceDynamicValue);
             }
 
             return ViewTypes;
@@ -205,35 +205,35 @@ namespace Gallerel.WebApi.ApiControllers
                 // Errors or Messages win over Status when several flags are set. Status is used
                 // only when it is the sole value, so Status combined with any other flag but these
                 // two is rejected.
-                if (viewType.HasFlag(DisplayFieldViewType.ViewMessages) || viewType.HasFlag(DisplayFieldViewType.ViewErrors))
+                if (viewType.HasFlag(DisplayFieldViewType.LogView) || viewType.HasFlag(DisplayFieldViewType.LogView))
                 {
-                    viewTypes.Add(DisplayFieldType.GenericDisplayField);
-                    viewTypes.Add(DisplayFieldType.LogEventDisplayField);
+                    viewTypes.Add(DisplayFieldType.EventDetail);
+                    viewTypes.Add(DisplayFieldType.Repository);
                     // The Order values set the column order of the default view, and matched user
                     // fields take them over.
                     DefaultItems = new List<DisplayField>()
                     {
-                        new DisplayField(){ Order=0, DisplayFieldType=DisplayFieldType.GenericDisplayField, EventDetail=new EventDetail(){ Name = "LogDateTime", DisplayName = "Log Date Time"}},
-                        new DisplayField(){ Order=1, DisplayFieldType=DisplayFieldType.GenericDisplayField, EventDetail=new EventDetail(){ Name = "ProcessingState", DisplayName = "State"}},
-                        new DisplayField(){ Order=2, DisplayFieldType=DisplayFieldType.LogEventDisplayField, Repository=new Repository(){ Name = "MessageType", DisplayName = "Message Type"}},
-                        new DisplayField(){ Order=3, DisplayFieldType=DisplayFieldType.LogEventDisplayField, Repository=new Repository(){ Name = "EndPoint", DisplayName = "End Point"}},
-                        new DisplayField(){ Order=4, DisplayFieldType=DisplayFieldType.GenericDisplayField, EventDetail=new EventDetail(){ Name = "EndPointDirection", DisplayName = "Direction"}},
-                        new DisplayField(){ Order=5, DisplayFieldType=DisplayFieldType.GenericDisplayField, EventDetail=new EventDetail(){ Name = "LogText", DisplayName = "Log Text"}},
+                        new DisplayField(){ Order=0, DisplayFieldType=DisplayFieldType.EventDetail, EventDetail=new EventDetail(){ Name = "LogDateTime", DisplayName = "Log Date Time"}},
+                        new DisplayField(){ Order=1, DisplayFieldType=DisplayFieldType.EventDetail, EventDetail=new EventDetail(){ Name = "ProcessingState", DisplayName = "State"}},
+                        new DisplayField(){ Order=2, DisplayFieldType=DisplayFieldType.Repository, Repository=new Repository(){ Name = "MessageType", DisplayName = "Message Type"}},
+                        new DisplayField(){ Order=3, DisplayFieldType=DisplayFieldType.Repository, Repository=new Repository(){ Name = "EndPoint", DisplayName = "End Point"}},
+                        new DisplayField(){ Order=4, DisplayFieldType=DisplayFieldType.EventDetail, EventDetail=new EventDetail(){ Name = "EndPointDirection", DisplayName = "Direction"}},
+                        new DisplayField(){ Order=5, DisplayFieldType=DisplayFieldType.EventDetail, EventDetail=new EventDetail(){ Name = "LogText", DisplayName = "Log Text"}},
 
                     };
 
                 }
-                else if (viewType == DisplayFieldViewType.ViewStatus)
+                else if (viewType == DisplayFieldViewType.MonitorView)
                 {
-                    viewTypes.Add(DisplayFieldType.InboundWebMethodDisplayField);
+                    viewTypes.Add(DisplayFieldType.ResourceDetail);
                     DefaultItems = new List<DisplayField>()
                     {
-                        new DisplayField(){ Order=0, DisplayFieldType=DisplayFieldType.InboundWebMethodDisplayField, ResourceDetail=new ResourceDetail(){ Name = "StatusCode", DisplayName = ""}},
-                        new DisplayField(){ Order=1, DisplayFieldType=DisplayFieldType.InboundWebMethodDisplayField, ResourceDetail=new ResourceDetail(){ Name = "Name", DisplayName = "Name"}},
-                        new DisplayField(){ Order=2, DisplayFieldType=DisplayFieldType.InboundWebMethodDisplayField, ResourceDetail=new ResourceDetail(){ Name = "MonitorAgent", DisplayName = "Monitoring Agent"}},
-                        new DisplayField(){ Order=3, DisplayFieldType=DisplayFieldType.InboundWebMethodDisplayField, ResourceDetail=new ResourceDetail(){ Name = "Category", DisplayName = "Category"}},
-                        new DisplayField(){ Order=4, DisplayFieldType=DisplayFieldType.InboundWebMethodDisplayField, ResourceDetail=new ResourceDetail(){ Name = "Application", DisplayName = "Application"}},
-                        new DisplayField(){ Order=5, DisplayFieldType=DisplayFieldType.InboundWebMethodDisplayField, ResourceDetail=new ResourceDetail(){ Name = "LogText", DisplayName = "Log Text"}}
+                        new DisplayField(){ Order=0, DisplayFieldType=DisplayFieldType.ResourceDetail, ResourceDetail=new ResourceDetail(){ Name = "StatusCode", DisplayName = ""}},
+                        new DisplayField(){ Order=1, DisplayFieldType=DisplayFieldType.ResourceDetail, ResourceDetail=new ResourceDetail(){ Name = "Name", DisplayName = "Name"}},
+                        new DisplayField(){ Order=2, DisplayFieldType=DisplayFieldType.ResourceDetail, ResourceDetail=new ResourceDetail(){ Name = "MonitorAgent", DisplayName = "Monitoring Agent"}},
+                        new DisplayField(){ Order=3, DisplayFieldType=DisplayFieldType.ResourceDetail, ResourceDetail=new ResourceDetail(){ Name = "Category", DisplayName = "Category"}},
+                        new DisplayField(){ Order=4, DisplayFieldType=DisplayFieldType.ResourceDetail, ResourceDetail=new ResourceDetail(){ Name = "Application", DisplayName = "Application"}},
+                        new DisplayField(){ Order=5, DisplayFieldType=DisplayFieldType.ResourceDetail, ResourceDetail=new ResourceDetail(){ Name = "LogText", DisplayName = "Log Text"}}
                     };
                 }
                 else
@@ -261,16 +261,16 @@ namespace Gallerel.WebApi.ApiControllers
 						// the comparison to run.
 						if (userCreatedItem.DisplayFieldType == defaultItem.DisplayFieldType)
 						{
-							if (userCreatedItem.DisplayFieldType == DisplayFieldType.GenericDisplayField)
+							if (userCreatedItem.DisplayFieldType == DisplayFieldType.EventDetail)
 							{
 								matched = IBSS.Libraries.Common.Generic.Strings.Compare(userCreatedItem.EventDetail.Name, defaultItem.EventDetail.Name);
 							}
-							else if (userCreatedItem.DisplayFieldType == DisplayFieldType.LogEventDisplayField)
+							else if (userCreatedItem.DisplayFieldType == DisplayFieldType.Repository)
 							{
 								matched = IBSS.Libraries.Common.Generic.Strings.Compare(userCreatedItem.Repository.Name, defaultItem.Repository.Name);
 
 							}
-							else if (userCreatedItem.DisplayFieldType == DisplayFieldType.InboundWebMethodDisplayField)
+							else if (userCreatedItem.DisplayFieldType == DisplayFieldType.ResourceDetail)
 							{
 								matched = IBSS.Libraries.Common.Generic.Strings.Compare(userCreatedItem.ResourceDetail.Name, defaultItem.ResourceDetail.Name);
 							}
@@ -278,7 +278,7 @@ namespace Gallerel.WebApi.ApiControllers
 						if (matched)
 						{
                             // For 'ProcessingState', always use 'State'
-                            if (userCreatedItem.DisplayFieldType == DisplayFieldType.GenericDisplayField && IBSS.Libraries.Common.Generic.Strings.Compare(userCreatedItem.EventDetail.Name, "ProcessingState"))
+                            if (userCreatedItem.DisplayFieldType == DisplayFieldType.EventDetail && IBSS.Libraries.Common.Generic.Strings.Compare(userCreatedItem.EventDetail.Name, "ProcessingState"))
                             {
                                 // The user's field is changed in place. The returned object
                                 // carries this renaming and the default's Order, not the stored

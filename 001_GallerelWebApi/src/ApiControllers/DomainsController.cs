@@ -14,7 +14,6 @@ using IBSS.Libraries.Models.Generic.Api.Collection_Json;
 using log4net.Repository.Hierarchy;
 using Newtonsoft.Json;
 using Gallerel.WebApi.Attributes;
-using Gallerel.WebApi.Helpers.Config;
 using Gallerel.WebApi.Models;
 using Swagger.Net.Annotations;
 
@@ -27,7 +26,7 @@ namespace Gallerel.WebApi.ApiControllers
     /// This is useful if you want to protect your BAM configuration or separate BAM configuration in Gallerel, eg Production, Customer 1, Customer 2.
     /// </summary>
     [RoutePrefix("api/Domains")]
-    [GallerelAuthorization(ProtectionLevels.Administrator | ProtectionLevels.Access | ProtectionLevels.Repository, PermissionObjectTypes.Integration, "id")]
+    [GallerelAuthorization(ProtectionLevels.Administrator | ProtectionLevels.Access | ProtectionLevels.Repository, PermissionObjectTypes.Repository_Integrations, "id")]
     public class DomainsController : BaseApiController
     {
         /// <summary>

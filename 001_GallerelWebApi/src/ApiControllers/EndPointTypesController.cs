@@ -5,9 +5,7 @@ using System.Net.Http;
 using System.Web.Http;
 using Gallerel.Model.Config;
 using IBSS.Libraries.Models.Generic.Api.Collection_Json;
-using Models.Api;
 using Gallerel.WebApi.Attributes;
-using Gallerel.WebApi.SearchFilters;
 using Swagger.Net.Annotations;
 
 namespace Gallerel.WebApi.ApiControllers

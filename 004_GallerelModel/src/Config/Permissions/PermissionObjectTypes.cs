@@ -420,6 +420,12 @@ namespace Gallerel.Model.Config.Permissions
 		/// Can modify existing entity.
 		/// </summary>
 		[PermissionMasterAccess(new[] { PermissionObjectTypes.Repository_Articles })]
-		Repository_Article_Modify = 4801
+		Repository_Article_Modify = 4801,
+
+		/// <summary>
+		/// BPM MENU item
+		/// </summary>
+		[PermissionMasterAccess(new[] { PermissionObjectTypes.Repository })]
+		BPM = 490
 	}
 }

@@ -340,6 +340,16 @@ namespace Gallerel.Model.Config.Types
 		/// UserNotification
 		/// </summary>
 		UserNotification,
+
+		/// <summary>
+		/// BPM
+		/// </summary>
+		BPM,
+
+		/// <summary>
+		/// Domain
+		/// </summary>
+		Domain,
 #pragma warning restore CS0618 // Type or member is obsolete
 	}
 }

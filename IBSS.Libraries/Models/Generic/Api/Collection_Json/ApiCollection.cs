@@ -1,6 +1,7 @@
-using System.Collections;
 using System.Linq;
+using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
+using Newtonsoft.Json.Serialization;
 
 namespace IBSS.Libraries.Models.Generic.Api.Collection_Json
 {
@@ -12,7 +13,7 @@ namespace IBSS.Libraries.Models.Generic.Api.Collection_Json
         public Collection Collection { get; set; }
 
         /// <summary>
-        /// The items' data as T: a list type gathers the data of every item (or takes the one item's
+        /// The items' data as T: a list (JSON array) type gathers the data of every item (or takes the one item's
         /// array as it is); any other type is the first item's data. No items give default(T).
         /// </summary>
         public T ToObject<T>()
@@ -21,7 +22,7 @@ namespace IBSS.Libraries.Models.Generic.Api.Collection_Json
             if (items == null || items.Count == 0)
                 return default;
 
-            bool isList = typeof(IEnumerable).IsAssignableFrom(typeof(T)) && typeof(T) != typeof(string);
+            bool isList = JsonSerializer.CreateDefault().ContractResolver.ResolveContract(typeof(T)) is JsonArrayContract;
             var first = ToToken(items[0].Data);
 
             if (isList && !(items.Count == 1 && first is JArray))
