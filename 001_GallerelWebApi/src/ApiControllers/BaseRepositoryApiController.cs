@@ -22,17 +22,17 @@ namespace Gallerel.WebApi.ApiControllers
         {
             // Maps T to the repository type used for metadata lookups and cache keys.
             if (typeof(T) == typeof(Integration))
-                customMetaDataRepositoryTypes = CustomMetaDataRepositoryTypes.Integration;
+                customMetaDataRepositoryTypes = CustomMetaDataRepositoryTypes.Integrations;
             else if (typeof(T) == typeof(_System))
-                customMetaDataRepositoryTypes = CustomMetaDataRepositoryTypes.System;
+                customMetaDataRepositoryTypes = CustomMetaDataRepositoryTypes.Systems;
             else if (typeof(T) == typeof(Service))
-                customMetaDataRepositoryTypes = CustomMetaDataRepositoryTypes.Service;
+                customMetaDataRepositoryTypes = CustomMetaDataRepositoryTypes.Services;
             else if (typeof(T) == typeof(Contract))
-                customMetaDataRepositoryTypes = CustomMetaDataRepositoryTypes.Contract;
+                customMetaDataRepositoryTypes = CustomMetaDataRepositoryTypes.Contracts;
             else if (typeof(T) == typeof(MessageType))
-                customMetaDataRepositoryTypes = CustomMetaDataRepositoryTypes.MessageType;
+                customMetaDataRepositoryTypes = CustomMetaDataRepositoryTypes.MessageTypes;
             else if (typeof(T) == typeof(EndPoint))
-                customMetaDataRepositoryTypes = CustomMetaDataRepositoryTypes.EndPoint;
+                customMetaDataRepositoryTypes = CustomMetaDataRepositoryTypes.EndPoints;
             else if (typeof(T) == typeof(Resource))
                 customMetaDataRepositoryTypes = CustomMetaDataRepositoryTypes.Resource;
             else if (typeof(T) == typeof(Article))

@@ -1,8 +1,5 @@
-using IBSS.ActivitiesCore.Logs;
 using IBSS.Libraries.Common;
 using IBSS.Libraries.Common.Generic;
-using IBSS.Libraries.Contracts.LogRestApi;
-using IBSS.Libraries.Core.Interfaces;
 using Gallerel.Model.Api.v1_0;
 using Gallerel.Model.Config;
 using Gallerel.Model.Config.Extensions;
@@ -10,19 +7,15 @@ using Gallerel.Model.Config.Permissions;
 using Gallerel.Model.Config.Types;
 using Gallerel.Model.Queries;
 using Gallerel.Model.Queries.Interfaces;
-using IBSS.Libraries.Models.Contract.Api;
 using IBSS.Libraries.Models.Generic;
 using IBSS.Libraries.Models.Generic.Api;
 using IBSS.Libraries.Models.Generic.Api.Collection_Json;
-using IBSS.Libraries.Models.Generic.Api.Config;
-using IBSS.Libraries.Utils.Helpers.Converters;
 using log4net;
 using Gallerel.WebApi.Attributes;
-using Gallerel.WebApi.DataContractsHelpers;
+using Collection_Json = IBSS.Libraries.Models.Generic.Api.Collection_Json;
 using Gallerel.WebApi.Extensions;
 using Gallerel.WebApi.Models;
 using Newtonsoft.Json;
-using Gallerel.WebApi.Versioning;
 using Swagger.Net.Annotations;
 using System;
 using System.Collections.Generic;
@@ -37,7 +30,7 @@ namespace Gallerel.WebApi.ApiControllers
     /// <summary>
     /// Protected API Controller used for Configuration of Contracts.
     /// </summary>
-    [GallerelAuthorization(ProtectionLevels.Administrator | ProtectionLevels.Access | ProtectionLevels.Repository, PermissionObjectTypes.Contracts, "id")]
+    [GallerelAuthorization(ProtectionLevels.Administrator | ProtectionLevels.Access | ProtectionLevels.Repository, PermissionObjectTypes.Repository_Contracts, "id")]
     [RoutePrefix("api/Contracts")]
     public class ContractsController : BaseRepositoryApiController<Contract>
     {
@@ -231,7 +224,7 @@ namespace Gallerel.WebApi.ApiControllers
                 int numberOfServices = 0, totalNumberOfItems = 0;
 
                 // Permission?
-                if (Permission.IsPermitted(this.CurrentUserPermissions, PermissionObjectTypes.Contracts))
+                if (Permission.IsPermitted(this.CurrentUserPermissions, PermissionObjectTypes.Repository_Contracts))
                 {
                     // Kept as its own object so the unfiltered count reuses the same
                     // deleted-Contract rule without the name filter.
@@ -305,7 +298,7 @@ namespace Gallerel.WebApi.ApiControllers
                 int totalNumberOfItems = 0;
 
                 // Permission?
-                if (Permission.IsPermitted(this.CurrentUserPermissions, PermissionObjectTypes.Contracts))
+                if (Permission.IsPermitted(this.CurrentUserPermissions, PermissionObjectTypes.Repository_Contracts))
                 {
                     var includeDeletedWhere = new IncludeDeletedWhere(ConfigItemTypes.Contract, includeDeletedContracts);
                     var queryWheres = new List<IQueryWhere> { includeDeletedWhere };

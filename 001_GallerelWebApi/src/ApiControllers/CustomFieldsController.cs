@@ -1,4 +1,3 @@
-using IBSS.Libraries.Api.Generic.Api.v1_0;
 using IBSS.Libraries.Common.Generic;
 using Gallerel.Model.Api.v1_0;
 using Gallerel.Model.Config;
@@ -20,7 +19,7 @@ namespace Gallerel.WebApi.ApiControllers
     /// WebAPI for Custom Fields
     /// </summary>
     [RoutePrefix("api/CustomFields")]
-    [GallerelAuthorization(ProtectionLevels.Administrator | ProtectionLevels.Access | ProtectionLevels.Repository, (PermissionObjectTypes.CustomField | PermissionObjectTypes.CustomValue), "id")]
+    [GallerelAuthorization(ProtectionLevels.Administrator | ProtectionLevels.Access | ProtectionLevels.Repository, (PermissionObjectTypes.Repository_CustomFields | PermissionObjectTypes.Repository_CustomFields), "id")]
     public class CustomFieldsController : BaseApiController
     {
         internal static string RoutePrefix = "CustomFields";

@@ -21,7 +21,7 @@ namespace Gallerel.WebApi.ApiControllers
     /// This API controller returns CustomMetaData instances.
     /// </summary>
     [RoutePrefix("api/CustomMetaDatas")]
-    [GallerelAuthorization((ProtectionLevels.Administrator | ProtectionLevels.Access | ProtectionLevels.Repository), PermissionObjectTypes.CustomMetaData, "id")]
+    [GallerelAuthorization((ProtectionLevels.Administrator | ProtectionLevels.Access | ProtectionLevels.Repository), PermissionObjectTypes.Repository_CustomMetaDatas, "id")]
     public class CustomMetaDatasController : BaseApiController
     {
         /// <summary>
@@ -106,7 +106,7 @@ namespace Gallerel.WebApi.ApiControllers
                 }
 
                 // Check Permssion for Each Type
-                if (!Permission.IsPermitted(CurrentUserPermissions, PermissionObjectTypes.Monitor))
+                if (!Permission.IsPermitted(CurrentUserPermissions, PermissionObjectTypes.MonitorViews))
                 {
                     // Each missing permission clears one flag from the requested set. For example,
                     // asking for Monitor | Integration without Integration rights leaves only
@@ -115,12 +115,12 @@ namespace Gallerel.WebApi.ApiControllers
                     repositoryTypes = repositoryTypes & ~CustomMetaDataRepositoryTypes.Monitor;
                 }
 
-                if (!Permission.IsPermitted(CurrentUserPermissions, PermissionObjectTypes.Integration))
+                if (!Permission.IsPermitted(CurrentUserPermissions, PermissionObjectTypes.Repository_Integrations))
                 {
-                    repositoryTypes = repositoryTypes & ~CustomMetaDataRepositoryTypes.Integration;
+                    repositoryTypes = repositoryTypes & ~CustomMetaDataRepositoryTypes.Integrations;
                 }
 
-                if (!Permission.IsPermitted(CurrentUserPermissions, PermissionObjectTypes.View))
+                if (!Permission.IsPermitted(CurrentUserPermissions, PermissionObjectTypes.LogViews))
                 {
                     repositoryTypes = repositoryTypes & ~CustomMetaDataRepositoryTypes.View;
                 }
@@ -140,9 +140,9 @@ namespace Gallerel.WebApi.ApiControllers
                     repositoryTypes = repositoryTypes & ~CustomMetaDataRepositoryTypes.LogAgent;
                 }
 
-                if (!Permission.IsPermitted(CurrentUserPermissions, PermissionObjectTypes.Endpoint))
+                if (!Permission.IsPermitted(CurrentUserPermissions, PermissionObjectTypes.Repository_EndPoints))
                 {
-                    repositoryTypes = repositoryTypes & ~CustomMetaDataRepositoryTypes.Endpoint;
+                    repositoryTypes = repositoryTypes & ~CustomMetaDataRepositoryTypes.EndPoints;
                 }
 
                 var customMetaDataFilters = GetCustomMetaDataFiltersFromString(customMetaDataFiltersJson);
@@ -306,7 +306,7 @@ namespace Gallerel.WebApi.ApiControllers
         /// </summary>
         /// <param name="id"></param>
         /// <returns></returns>
-        [GallerelAuthorization((ProtectionLevels.Repository_M), PermissionObjectTypes.CustomMetaData, "id")]
+        [GallerelAuthorization((ProtectionLevels.Repository_M), PermissionObjectTypes.Repository_CustomMetaDatas, "id")]
         [SwaggerResponse(HttpStatusCode.OK, Type = typeof(bool))]
         [SwaggerResponse(HttpStatusCode.Unauthorized, "The requesting User must be a member of the Gallerel Administrators role to use this function.", typeof(Error))]
         [SwaggerResponse(HttpStatusCode.InternalServerError, Type = typeof(Error))]
@@ -334,7 +334,7 @@ namespace Gallerel.WebApi.ApiControllers
         /// </summary>
         /// <param name="id">The identifier.</param>
         /// <returns></returns>
-        [GallerelAuthorization((ProtectionLevels.Repository_M), PermissionObjectTypes.CustomMetaData, "id")]
+        [GallerelAuthorization((ProtectionLevels.Repository_M), PermissionObjectTypes.Repository_CustomMetaDatas, "id")]
         [SwaggerResponse(HttpStatusCode.OK, Type = typeof(bool))]
         [SwaggerResponse(HttpStatusCode.Unauthorized, "The requesting User must be a member of the Gallerel Administrators role to use this function.", typeof(Error))]
         [SwaggerResponse(HttpStatusCode.InternalServerError, Type = typeof(Error))]
@@ -369,7 +369,7 @@ namespace Gallerel.WebApi.ApiControllers
         /// <param name="id">The identifier.</param>
         /// <param name="data">The data.</param>
         /// <returns></returns>
-        [GallerelAuthorization((ProtectionLevels.Repository_M), PermissionObjectTypes.CustomMetaData, "id")]
+        [GallerelAuthorization((ProtectionLevels.Repository_M), PermissionObjectTypes.Repository_CustomMetaDatas, "id")]
         [SwaggerResponse(HttpStatusCode.OK, Type = typeof(CustomMetaData))]
         [SwaggerResponse(HttpStatusCode.Unauthorized, "The requesting User must be a member of the Gallerel Administrators role to use this function.", typeof(Error))]
         [SwaggerResponse(HttpStatusCode.BadRequest, "The input data is invalid", typeof(Error))]
@@ -467,7 +467,7 @@ namespace Gallerel.WebApi.ApiControllers
         /// </summary>
         /// <param name="data">The data.</param>
         /// <returns></returns>
-        [GallerelAuthorization((ProtectionLevels.Repository_C), PermissionObjectTypes.CustomMetaData, "id")]
+        [GallerelAuthorization((ProtectionLevels.Repository_C), PermissionObjectTypes.Repository_CustomMetaDatas, "id")]
         [SwaggerResponse(HttpStatusCode.Created, Type = typeof(CustomMetaData))]
         [SwaggerResponse(HttpStatusCode.Unauthorized, "The requesting User must be a member of the Gallerel Administrators role to use this function.", typeof(Error))]
         [SwaggerResponse(HttpStatusCode.BadRequest, "The input data is invalid", typeof(Error))]
@@ -521,7 +521,7 @@ namespace Gallerel.WebApi.ApiControllers
         /// <param name="id">The identifier.</param>
         /// <param name="data">The data.</param>
         /// <returns></returns>
-        [GallerelAuthorization((ProtectionLevels.Repository_C), PermissionObjectTypes.CustomMetaData, "id")]
+        [GallerelAuthorization((ProtectionLevels.Repository_C), PermissionObjectTypes.Repository_CustomMetaDatas, "id")]
         [SwaggerResponse(HttpStatusCode.Created, Type = typeof(CustomValue))]
         [SwaggerResponse(HttpStatusCode.Unauthorized, "The requesting User must be a member of the Gallerel Administrators role to use this function.", typeof(Error))]
         [SwaggerResponse(HttpStatusCode.BadRequest, "The input data is invalid", typeof(Error))]

@@ -12,7 +12,6 @@ using Gallerel.Model.Config;
 using IBSS.Libraries.Models.Generic.Api.Collection_Json;
 using log4net;
 
-using Models.Api;
 using Gallerel.WebApi.Attributes;
 using Swagger.Net.Annotations;
 

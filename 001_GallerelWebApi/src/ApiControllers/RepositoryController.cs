@@ -2,7 +2,6 @@ using IBSS.Libraries.DAL.Config;
 using Gallerel.Model.Config;
 using IBSS.Libraries.Models.Generic;
 using Gallerel.WebApi.Attributes;
-using Gallerel.WebApi.WebApiDataServices;
 using System;
 using System.Collections.Generic;
 using System.Net;

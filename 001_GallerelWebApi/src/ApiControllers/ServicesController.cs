@@ -1,6 +1,4 @@
-using IBSS.Libraries.Common.Caching;
 using IBSS.Libraries.Common.Generic;
-using IBSS.Libraries.Common.Statistics;
 using Gallerel.Model.Api.v1_0;
 using Gallerel.Model.Config;
 using Gallerel.Model.Config.Extensions;
@@ -13,7 +11,6 @@ using IBSS.Libraries.Plugins.Authorization.Services;
 using Newtonsoft.Json;
 using Gallerel.WebApi.Attributes;
 using Gallerel.WebApi.Extensions;
-using Gallerel.WebApi.Facades;
 using Gallerel.WebApi.Models;
 using Swagger.Net.Annotations;
 using System;
@@ -29,7 +26,7 @@ namespace Gallerel.WebApi.ApiControllers
     /// Services related API's
     /// </summary>
     [RoutePrefix("api/Services")]
-    [GallerelAuthorization(ProtectionLevels.Administrator | ProtectionLevels.Access | ProtectionLevels.Repository, PermissionObjectTypes.Services | PermissionObjectTypes.Topology, "id")]
+    [GallerelAuthorization(ProtectionLevels.Administrator | ProtectionLevels.Access | ProtectionLevels.Repository, PermissionObjectTypes.Repository_Services | PermissionObjectTypes.Repository_Services, "id")]
     public class ServicesController : BaseRepositoryApiController<Service>
     {
         /// <summary>
@@ -346,7 +343,7 @@ namespace Gallerel.WebApi.ApiControllers
                 // Get Systems for User...
 
                 // Pagination
-                if (CurrentUserPermissions.IsPermitted(PermissionObjectTypes.Services | PermissionObjectTypes.Topology))
+                if (CurrentUserPermissions.IsPermitted(PermissionObjectTypes.Repository_Services | PermissionObjectTypes.Repository_Services))
                 {
                     ItemSelect itemSelect = new ItemSelect(ConfigItemTypes.System);
 

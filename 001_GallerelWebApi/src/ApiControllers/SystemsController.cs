@@ -23,8 +23,8 @@ namespace Gallerel.WebApi.ApiControllers
   /// Manage Systems.
   /// </summary>
   [RoutePrefix("api/Systems")]
-  [GallerelAuthorization(Attributes.ProtectionLevels.Administrator | Attributes.ProtectionLevels.Access | Attributes.ProtectionLevels.Repository, Libraries.Model.Config.Permissions.PermissionObjectTypes.System_Integration_BusinessProcess, "id")]
-  public class SystemsController : BaseRepositoryApiController<Libraries.Model.Config.System>
+  [GallerelAuthorization(Attributes.ProtectionLevels.Administrator | Attributes.ProtectionLevels.Access | Attributes.ProtectionLevels.Repository, Gallerel.Model.Config.Permissions.PermissionObjectTypes.Repository_Systems, "id")]
+  public class SystemsController : BaseRepositoryApiController<Gallerel.Model.Config.System>
   {
     /// <summary>
     /// Hides the base member of the same name, so code that reads it through the base type gets the
@@ -39,7 +39,7 @@ namespace Gallerel.WebApi.ApiControllers
     /// </summary>
     [Route("")]
     [HttpGet]
-    [SwaggerResponse(HttpStatusCode.OK, Type = typeof(IEnumerable<Libraries.Model.Config.System>))]
+    [SwaggerResponse(HttpStatusCode.OK, Type = typeof(IEnumerable<Gallerel.Model.Config.System>))]
     [SwaggerResponse(HttpStatusCode.Unauthorized, Description = "The requesting User must be a member of the Gallerel Administrators role to use this function.", Type = typeof(Error))]
     [SwaggerResponse(HttpStatusCode.InternalServerError, Type = typeof(Error))]
     public HttpResponseMessage List(bool? includeDeleted = null, int numberOfItems = 25, int page = 1, string filter = "",
@@ -49,7 +49,7 @@ namespace Gallerel.WebApi.ApiControllers
       {
         List<CustomMetaDataFilter> customMetaDataFilters = this.GetCustomMetaDataFiltersFromString(customMetaDataFiltersJson);
 
-        IList<Libraries.Model.Config.System> systems = new List<Libraries.Model.Config.System>();
+        IList<Gallerel.Model.Config.System> systems = new List<Gallerel.Model.Config.System>();
 
         int totalNumberOfSystems = 0;
         int unfilteredTotalNumberOfItems = 0;
@@ -78,7 +78,7 @@ namespace Gallerel.WebApi.ApiControllers
 
         if (includeCustomFields)
         {
-          foreach (Libraries.Model.Config.System system in systems)
+          foreach (Gallerel.Model.Config.System system in systems)
           {
             // Custom metadata is loaded only when no metadata filters were given. With filters
             // present, only the custom fields are refreshed.
@@ -114,7 +114,7 @@ namespace Gallerel.WebApi.ApiControllers
     /// <param name="id">The Id of the requested System</param>
     [HttpGet]
     [Route("{id:int}")]
-    [SwaggerResponse(HttpStatusCode.OK, Type = typeof(Libraries.Model.Config.System))]
+    [SwaggerResponse(HttpStatusCode.OK, Type = typeof(Gallerel.Model.Config.System))]
     [SwaggerResponse(HttpStatusCode.Unauthorized, Description = "The requesting User must be a member of the Gallerel Administrators role to use this function.", Type = typeof(Error))]
     [SwaggerResponse(HttpStatusCode.NotFound, Type = typeof(Error))]
     [SwaggerResponse(HttpStatusCode.InternalServerError, Type = typeof(Error))]
@@ -122,7 +122,7 @@ namespace Gallerel.WebApi.ApiControllers
     {
       try
       {
-        Libraries.Model.Config.System system = SystemManager.GetById(id);
+        Gallerel.Model.Config.System system = SystemManager.GetById(id);
 
         if (system == null)
           return this.Response_NotFound("404",
@@ -145,13 +145,13 @@ namespace Gallerel.WebApi.ApiControllers
     /// <param name="name">The Name of the requested System</param>
     [HttpGet]
     [Route("GetByName")]
-    [SwaggerResponse(HttpStatusCode.OK, Type = typeof(Libraries.Model.Config.System))]
+    [SwaggerResponse(HttpStatusCode.OK, Type = typeof(Gallerel.Model.Config.System))]
     [SwaggerResponse(HttpStatusCode.Unauthorized, Description = "The requesting User must be a member of the Gallerel Administrators role to use this function.", Type = typeof(Error))]
     [SwaggerResponse(HttpStatusCode.NotFound, Type = typeof(Error))]
     [SwaggerResponse(HttpStatusCode.InternalServerError, Type = typeof(Error))]
     public HttpResponseMessage GetByName(string name)
     {
-      Libraries.Model.Config.System system = SystemManager.GetByName(name);
+      Gallerel.Model.Config.System system = SystemManager.GetByName(name);
 
       if (system == null)
         return this.Response_NotFound("404",
@@ -168,19 +168,19 @@ namespace Gallerel.WebApi.ApiControllers
     /// </summary>
     [HttpGet]
     [Route("GetByServiceIds")]
-    [SwaggerResponse(HttpStatusCode.OK, Type = typeof(Libraries.Model.Config.System))]
+    [SwaggerResponse(HttpStatusCode.OK, Type = typeof(Gallerel.Model.Config.System))]
     [SwaggerResponse(HttpStatusCode.Unauthorized, Description = "The requesting User must be a member of the Gallerel Administrators role to use this function.", Type = typeof(Error))]
     [SwaggerResponse(HttpStatusCode.NotFound, Type = typeof(Error))]
     [SwaggerResponse(HttpStatusCode.InternalServerError, Type = typeof(Error))]
     public HttpResponseMessage GetByServiceIds([FromUri]int[] serviceIds)
     {
-      List<Libraries.Model.Config.System> systems = new List<Libraries.Model.Config.System>();
+      List<Gallerel.Model.Config.System> systems = new List<Gallerel.Model.Config.System>();
 
       // Unknown service ids are skipped silently, so the result can be shorter than the input. A
       // missing serviceIds array throws here, and this action has no try/catch.
       for (int i = 0; i < serviceIds.Length; i++)
       {
-        Libraries.Model.Config.System system = SystemManager.GetSystemByServiceId(serviceIds[i]);
+        Gallerel.Model.Config.System system = SystemManager.GetSystemByServiceId(serviceIds[i]);
         if (system != null)
           systems.Add(system);
       }
@@ -227,7 +227,7 @@ namespace Gallerel.WebApi.ApiControllers
     /// Assumes system.SystemId has a value; a null id throws on .Value. Services is always cleared,
     /// so responses never carry the nested service list.
     /// </summary>
-    private void UpdateItemValues(Libraries.Model.Config.System system, bool includeCustomMetaDatas = true)
+    private void UpdateItemValues(Gallerel.Model.Config.System system, bool includeCustomMetaDatas = true)
     {
       system.CustomFields = CustomFieldManager.GetCustomFieldsBySystemId(system.SystemId.Value);
 
@@ -259,7 +259,7 @@ namespace Gallerel.WebApi.ApiControllers
         Guid changeId = (Guid)SequentialGuid.NewSequentialGuid();
 
         // Only the id is sent to Restore. The stub carries no other System values.
-        SystemManager.Restore(new Libraries.Model.Config.System { SystemId = id }, changeId);
+        SystemManager.Restore(new Gallerel.Model.Config.System { SystemId = id }, changeId);
 
         Collection collection = new Collection
         {
@@ -289,16 +289,16 @@ namespace Gallerel.WebApi.ApiControllers
     /// <param name="data">The updated System model</param>
     [HttpPut]
     [Route("{id:int}")]
-    [SwaggerResponse(HttpStatusCode.OK, Type = typeof(Libraries.Model.Config.System))]
+    [SwaggerResponse(HttpStatusCode.OK, Type = typeof(Gallerel.Model.Config.System))]
     [SwaggerResponse(HttpStatusCode.Unauthorized, Description = "The requesting User must be a member of the Gallerel Administrators role to use this function.", Type = typeof(Error))]
     [SwaggerResponse(HttpStatusCode.BadRequest, Description = "The input data is invalid", Type = typeof(Error))]
     [SwaggerResponse(HttpStatusCode.NotFound, Type = typeof(Error))]
     [SwaggerResponse(HttpStatusCode.InternalServerError, Type = typeof(Error))]
-    public HttpResponseMessage Edit(int id, Libraries.Model.Config.System data)
+    public HttpResponseMessage Edit(int id, Gallerel.Model.Config.System data)
     {
       try
       {
-        Libraries.Model.Config.System system = SystemManager.GetById(id);
+        Gallerel.Model.Config.System system = SystemManager.GetById(id);
 
         if (system == null)
           return this.Response_NotFound("404",
@@ -311,7 +311,7 @@ namespace Gallerel.WebApi.ApiControllers
 
         // Field validation runs before the name check, so the caller gets every error in one 400
         // response.
-        List<Error> errors = this.ValidateItem<Libraries.Model.Config.System>(data);
+        List<Error> errors = this.ValidateItem<Gallerel.Model.Config.System>(data);
 
         // Validate the new name, if its available
         if ((string.Compare(system.Name, data.Name, StringComparison.CurrentCultureIgnoreCase) == 0) || SystemManager.IsNameAvailable(data.Name))
@@ -348,11 +348,11 @@ namespace Gallerel.WebApi.ApiControllers
     [Route("")]
     [ActionName("Add")]
     [HttpPost]
-    [SwaggerResponse(HttpStatusCode.Created, Type = typeof(Libraries.Model.Config.System))]
+    [SwaggerResponse(HttpStatusCode.Created, Type = typeof(Gallerel.Model.Config.System))]
     [SwaggerResponse(HttpStatusCode.Unauthorized, Description = "The requesting User must be a member of the Gallerel Administrators role to use this function.", Type = typeof(Error))]
     [SwaggerResponse(HttpStatusCode.BadRequest, Description = "The input data is invalid", Type = typeof(Error))]
     [SwaggerResponse(HttpStatusCode.InternalServerError, Type = typeof(Error))]
-    public HttpResponseMessage Add(Libraries.Model.Config.System data)
+    public HttpResponseMessage Add(Gallerel.Model.Config.System data)
     {
       try
       {
@@ -369,7 +369,7 @@ namespace Gallerel.WebApi.ApiControllers
 
         Guid changeId = (Guid)SequentialGuid.NewSequentialGuid();
         // Save the new system
-        Libraries.Model.Config.System system = SystemManager.Save(data, changeId);
+        Gallerel.Model.Config.System system = SystemManager.Save(data, changeId);
 
         this.UpdateItemValues(system);
 
@@ -388,7 +388,7 @@ namespace Gallerel.WebApi.ApiControllers
     /// <param name="data">The updated System name</param>
     [HttpPost]
     [Route("{id:int}/Duplicate")]
-    [SwaggerResponse(HttpStatusCode.Created, Type = typeof(Libraries.Model.Config.System))]
+    [SwaggerResponse(HttpStatusCode.Created, Type = typeof(Gallerel.Model.Config.System))]
     [SwaggerResponse(HttpStatusCode.Unauthorized, Description = "The requesting User must be a member of the Gallerel Administrators role to use this function.", Type = typeof(Error))]
     [SwaggerResponse(HttpStatusCode.BadRequest, Description = "The input data is invalid", Type = typeof(Error))]
     [SwaggerResponse(HttpStatusCode.InternalServerError, Type = typeof(Error))]
@@ -410,12 +410,12 @@ namespace Gallerel.WebApi.ApiControllers
 
         // No null check here. An unknown id serializes to a null object, and the UpdateItemValues
         // call after it throws, which ends in Response_Exception.
-        Libraries.Model.Config.System system = SystemManager.GetById(id);
+        Gallerel.Model.Config.System system = SystemManager.GetById(id);
 
         // Deep-copies the stored System through a JSON round trip, so the Save below works on a
         // detached object rather than the instance GetById returned. Properties the serializer
         // skips are not carried into the copy.
-        system = JsonConvert.DeserializeObject<Libraries.Model.Config.System>(JsonConvert.SerializeObject(system));
+        system = JsonConvert.DeserializeObject<Gallerel.Model.Config.System>(JsonConvert.SerializeObject(system));
 
         // Loads custom fields and metadata onto the copy before the id is cleared, because
         // UpdateItemValues reads SystemId.Value. Calling it after SystemId is null would throw.
@@ -476,7 +476,7 @@ namespace Gallerel.WebApi.ApiControllers
         // Check if Edit
         if (id.HasValue)
         {
-          Libraries.Model.Config.System system = SystemManager.GetById(id.Value);
+          Gallerel.Model.Config.System system = SystemManager.GetById(id.Value);
 
           if (system == null)
             return this.Response_NotFound("404",
@@ -509,14 +509,14 @@ namespace Gallerel.WebApi.ApiControllers
     /// </summary>
     [HttpGet]
     [Route("{id:int}/Integrations")]
-    [SwaggerResponse(HttpStatusCode.OK, Type = typeof(IEnumerable<Libraries.Model.Config.Integration>))]
+    [SwaggerResponse(HttpStatusCode.OK, Type = typeof(IEnumerable<Gallerel.Model.Config.Integration>))]
     [SwaggerResponse(HttpStatusCode.Unauthorized, Description = "The requesting User must be a member of the Gallerel Administrators role to use this function.", Type = typeof(Error))]
     [SwaggerResponse(HttpStatusCode.InternalServerError, Type = typeof(Error))]
     public HttpResponseMessage Integrations(int id, bool? includeDeleted = null, int numberOfItems = 25, int page = 1, string filter = "", string orderBy = null)
     {
       try
       {
-        List<Libraries.Model.Config.Integration> integrations = new List<Libraries.Model.Config.Integration>();
+        List<Gallerel.Model.Config.Integration> integrations = new List<Gallerel.Model.Config.Integration>();
 
         int totalNumberOfIntegrations = 0;
         int unfilteredTotalNumberOfItems = 0;
@@ -570,7 +570,7 @@ namespace Gallerel.WebApi.ApiControllers
     /// <param name="orderBy">Order Services by Field and Sort Order. Sample: CreatedDate=ASC,ModifiedDate=DESC</param>
     [HttpGet]
     [Route("{id:int}/Services")]
-    [SwaggerResponse(HttpStatusCode.OK, Type = typeof(IEnumerable<Libraries.Model.Config.Service>))]
+    [SwaggerResponse(HttpStatusCode.OK, Type = typeof(IEnumerable<Gallerel.Model.Config.Service>))]
     [SwaggerResponse(HttpStatusCode.Unauthorized, Description = "The requesting User must be a member of the Gallerel Administrators role to use this function.", Type = typeof(Error))]
     [SwaggerResponse(HttpStatusCode.InternalServerError, Type = typeof(Error))]
     [SwaggerExample("directions", "[1]")]
@@ -578,7 +578,7 @@ namespace Gallerel.WebApi.ApiControllers
     {
       try
       {
-        List<Libraries.Model.Config.Service> services = new List<Libraries.Model.Config.Service>();
+        List<Gallerel.Model.Config.Service> services = new List<Gallerel.Model.Config.Service>();
 
         int totalNumberOfServices = 0;
         int unfilteredTotalNumberOfItems = 0;
@@ -669,14 +669,14 @@ namespace Gallerel.WebApi.ApiControllers
     /// <param name="orderBy">Order Contracts by Field and Sort Order. Sample: CreatedDate=ASC,ModifiedDate=DESC</param>
     [HttpGet]
     [Route("{id:int}/Contracts")]
-    [SwaggerResponse(HttpStatusCode.OK, Type = typeof(IEnumerable<Libraries.Model.Config.Contract>))]
+    [SwaggerResponse(HttpStatusCode.OK, Type = typeof(IEnumerable<Gallerel.Model.Config.Contract>))]
     [SwaggerResponse(HttpStatusCode.Unauthorized, Description = "The requesting User must be a member of the Gallerel Administrators role to use this function.", Type = typeof(Error))]
     [SwaggerResponse(HttpStatusCode.InternalServerError, Type = typeof(Error))]
     public HttpResponseMessage Contracts(int id, bool? includeDeleted = null, int numberOfItems = 25, int page = 1, string filter = "", string orderBy = null)
     {
       try
       {
-        List<Libraries.Model.Config.Contract> contracts = new List<Libraries.Model.Config.Contract>();
+        List<Gallerel.Model.Config.Contract> contracts = new List<Gallerel.Model.Config.Contract>();
 
         int totalNumberOfContracts = 0;
         int unfilteredTotalNumberOfItems = 0;

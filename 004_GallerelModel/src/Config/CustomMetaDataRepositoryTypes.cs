@@ -13,5 +13,12 @@ public enum CustomMetaDataRepositoryTypes
     EndPoints = 8,
     Systems = 16,
     Contracts = 32,
+    Resource = 64,
+    Article = 128,
+    Monitor = 256,
+    View = 512,
+    Policy = 1024,
+    EventHandler = 2048,
+    LogAgent = 4096,
     All = Integrations | Services | MessageTypes | EndPoints | Systems | Contracts
 }

@@ -10,7 +10,7 @@ using System.ComponentModel.DataAnnotations;
 
 namespace Gallerel.Model.Config.Interfaces;
 
-public abstract class RepositoryItem : StandardItem, IRepositoryItem
+public abstract class RepositoryItem : StandardItem, IRepositoryItem, ICustomMetaDataItem
 {
     [Display(Name = "Artifact Renaming")]
     [StringLength(256)]

@@ -426,6 +426,24 @@ namespace Gallerel.Model.Config.Permissions
 		/// BPM MENU item
 		/// </summary>
 		[PermissionMasterAccess(new[] { PermissionObjectTypes.Repository })]
-		BPM = 490
+		BPM = 490,
+
+		/// <summary>
+		/// Policy MENU item
+		/// </summary>
+		[PermissionMasterAccess(new[] { PermissionObjectTypes.Repository })]
+		Policy = 500,
+
+		/// <summary>
+		/// Event handler MENU item
+		/// </summary>
+		[PermissionMasterAccess(new[] { PermissionObjectTypes.Repository })]
+		EventHandler = 510,
+
+		/// <summary>
+		/// Log agent MENU item
+		/// </summary>
+		[PermissionMasterAccess(new[] { PermissionObjectTypes.Repository })]
+		LogAgent = 520
 	}
 }

@@ -1,0 +1,9 @@
+namespace Gallerel.Model.Config.Interfaces;
+
+/// <summary>
+/// An item that carries custom metadata (the repository items).
+/// </summary>
+public interface ICustomMetaDataItem
+{
+    List<CustomMetaData> CustomMetaDatas { get; set; }
+}
