@@ -21,4 +21,21 @@ namespace Swagger.Net.Annotations
 
         public Type Type { get; set; }
     }
+
+    /// <summary>
+    /// An example value of a parameter.
+    /// </summary>
+    [AttributeUsage(AttributeTargets.Method, AllowMultiple = true)]
+    public class SwaggerExampleAttribute : Attribute
+    {
+        public SwaggerExampleAttribute(string parameterName, string example)
+        {
+            ParameterName = parameterName;
+            Example = example;
+        }
+
+        public string ParameterName { get; }
+
+        public string Example { get; }
+    }
 }

@@ -452,6 +452,185 @@ CREATE TABLE IF NOT EXISTS DisplayFieldInConfiguration (
     PRIMARY KEY (DisplayFieldConfigurationId, DisplayFieldId)
 );
 
+CREATE TABLE IF NOT EXISTS [System] (
+    SystemId INTEGER PRIMARY KEY AUTOINCREMENT,
+    Name TEXT NOT NULL COLLATE NOCASE,
+    Description TEXT,
+    WebSite TEXT,
+    ArtifactRenaming TEXT,
+    IsActive BOOLEAN NOT NULL DEFAULT 1,
+    IsDeleted BOOLEAN NOT NULL DEFAULT 0,
+    CreatedBy TEXT, Created DATETIME, ChangedBy TEXT, Changed DATETIME
+);
+
+CREATE TABLE IF NOT EXISTS [Service] (
+    ServiceId INTEGER PRIMARY KEY AUTOINCREMENT,
+    Name TEXT NOT NULL COLLATE NOCASE,
+    Description TEXT,
+    WebSite TEXT,
+    ArtifactRenaming TEXT,
+    Direction INTEGER NOT NULL DEFAULT 0,
+    SystemId INTEGER REFERENCES System(SystemId),
+    IsActive BOOLEAN NOT NULL DEFAULT 1,
+    IsDeleted BOOLEAN NOT NULL DEFAULT 0,
+    CreatedBy TEXT, Created DATETIME, ChangedBy TEXT, Changed DATETIME
+);
+
+CREATE TABLE IF NOT EXISTS ServiceRelation (
+    ServiceId INTEGER NOT NULL,
+    RelatedServiceId INTEGER NOT NULL,
+    PRIMARY KEY (ServiceId, RelatedServiceId)
+);
+
+CREATE TABLE IF NOT EXISTS [Integration] (
+    IntegrationId INTEGER PRIMARY KEY AUTOINCREMENT,
+    Name TEXT NOT NULL COLLATE NOCASE,
+    Description TEXT,
+    WebSite TEXT,
+    ArtifactRenaming TEXT,
+    IsActive BOOLEAN NOT NULL DEFAULT 1,
+    IsDeleted BOOLEAN NOT NULL DEFAULT 0,
+    CreatedBy TEXT, Created DATETIME, ChangedBy TEXT, Changed DATETIME
+);
+
+CREATE TABLE IF NOT EXISTS ServiceInIntegration (
+    IntegrationId INTEGER NOT NULL,
+    ServiceId INTEGER NOT NULL,
+    PRIMARY KEY (IntegrationId, ServiceId)
+);
+
+CREATE TABLE IF NOT EXISTS [Contract] (
+    ContractId INTEGER PRIMARY KEY AUTOINCREMENT,
+    Name TEXT NOT NULL COLLATE NOCASE,
+    Description TEXT,
+    WebSite TEXT,
+    ArtifactRenaming TEXT,
+    SystemId INTEGER REFERENCES System(SystemId),
+    ServiceId INTEGER REFERENCES Service(ServiceId),
+    IsActive BOOLEAN NOT NULL DEFAULT 1,
+    IsDeleted BOOLEAN NOT NULL DEFAULT 0,
+    CreatedBy TEXT, Created DATETIME, ChangedBy TEXT, Changed DATETIME
+);
+
+CREATE TABLE IF NOT EXISTS ContractInIntegration (
+    IntegrationId INTEGER NOT NULL,
+    ContractId INTEGER NOT NULL,
+    PRIMARY KEY (IntegrationId, ContractId)
+);
+
+CREATE TABLE IF NOT EXISTS MessageTypeInService (
+    MessageTypeId INTEGER NOT NULL,
+    ServiceId INTEGER NOT NULL,
+    PRIMARY KEY (MessageTypeId, ServiceId)
+);
+
+CREATE TABLE IF NOT EXISTS [EndPoint] (
+    EndPointId INTEGER PRIMARY KEY AUTOINCREMENT,
+    Name TEXT NOT NULL COLLATE NOCASE,
+    Description TEXT,
+    WebSite TEXT,
+    ArtifactRenaming TEXT,
+    URI TEXT,
+    DynamicURI TEXT,
+    LogText TEXT,
+    DirectionId INTEGER NOT NULL DEFAULT 0,
+    EndPointTypeId INTEGER REFERENCES EndPointType(EndPointTypeId),
+    LogAgentId INTEGER REFERENCES LogAgent(LogAgentId),
+    DefaultMessageTypeId INTEGER REFERENCES MessageType(MessageTypeId),
+    IsActive BOOLEAN NOT NULL DEFAULT 1,
+    IsDeleted BOOLEAN NOT NULL DEFAULT 0,
+    CreatedBy TEXT, Created DATETIME, ChangedBy TEXT, Changed DATETIME
+);
+
+CREATE TABLE IF NOT EXISTS EndPointInService (
+    EndPointId INTEGER NOT NULL,
+    ServiceId INTEGER NOT NULL,
+    PRIMARY KEY (EndPointId, ServiceId)
+);
+
+CREATE TABLE IF NOT EXISTS CustomFieldType (
+    CustomFieldTypeId INTEGER PRIMARY KEY AUTOINCREMENT,
+    PluginGUID UNIQUEIDENTIFIER,
+    Name TEXT NOT NULL COLLATE NOCASE,
+    Description TEXT,
+    WebSite TEXT,
+    Settings TEXT,
+    SettingsSchema TEXT,
+    Version TEXT,
+    IsDeleted BOOLEAN NOT NULL DEFAULT 0,
+    CreatedBy TEXT, Created DATETIME, ChangedBy TEXT, Changed DATETIME
+);
+
+CREATE TABLE IF NOT EXISTS [CustomField] (
+    CustomFieldId INTEGER PRIMARY KEY AUTOINCREMENT,
+    Name TEXT NOT NULL COLLATE NOCASE,
+    Description TEXT,
+    WebSite TEXT,
+    CustomFieldTypeId INTEGER REFERENCES CustomFieldType(CustomFieldTypeId),
+    SingleValue BOOLEAN NOT NULL DEFAULT 0,
+    IsActive BOOLEAN NOT NULL DEFAULT 1,
+    IsDeleted BOOLEAN NOT NULL DEFAULT 0,
+    CreatedBy TEXT, Created DATETIME, ChangedBy TEXT, Changed DATETIME
+);
+
+CREATE TABLE IF NOT EXISTS [CustomMetaData] (
+    CustomMetaDataId INTEGER PRIMARY KEY AUTOINCREMENT,
+    Name TEXT NOT NULL COLLATE NOCASE,
+    Description TEXT,
+    WebSite TEXT,
+    RepositoryTypes INTEGER NOT NULL DEFAULT 0,
+    DataType INTEGER NOT NULL DEFAULT 0,
+    IsActive BOOLEAN NOT NULL DEFAULT 1,
+    IsDeleted BOOLEAN NOT NULL DEFAULT 0,
+    CreatedBy TEXT, Created DATETIME, ChangedBy TEXT, Changed DATETIME
+);
+
+CREATE TABLE IF NOT EXISTS CustomValue (
+    CustomValueId INTEGER PRIMARY KEY AUTOINCREMENT,
+    CustomFieldId INTEGER REFERENCES CustomField(CustomFieldId),
+    CustomMetaDataId INTEGER REFERENCES CustomMetaData(CustomMetaDataId),
+    Value TEXT,
+    Description TEXT,
+    WebSite TEXT,
+    File BLOB,
+    ContentType TEXT,
+    Size INTEGER,
+    IsActive BOOLEAN NOT NULL DEFAULT 1,
+    IsDeleted BOOLEAN NOT NULL DEFAULT 0,
+    CreatedBy TEXT, Created DATETIME, ChangedBy TEXT, Changed DATETIME
+);
+
+-- RepositoryType as CustomMetaDataRepositoryTypes, ItemId the id of the item of that type.
+CREATE TABLE IF NOT EXISTS CustomValueInItem (
+    RepositoryType INTEGER NOT NULL,
+    ItemId INTEGER NOT NULL,
+    CustomValueId INTEGER NOT NULL REFERENCES CustomValue(CustomValueId),
+    PRIMARY KEY (RepositoryType, ItemId, CustomValueId)
+);
+
+CREATE TABLE IF NOT EXISTS CustomMetaDataValue (
+    CustomMetaDataValueId INTEGER PRIMARY KEY AUTOINCREMENT,
+    RepositoryType INTEGER NOT NULL,
+    ItemId INTEGER NOT NULL,
+    CustomMetaDataId INTEGER NOT NULL REFERENCES CustomMetaData(CustomMetaDataId),
+    Value TEXT
+);
+
+CREATE TABLE IF NOT EXISTS ResourceInMonitorView (
+    MonitorViewId INTEGER NOT NULL,
+    ResourceId INTEGER NOT NULL,
+    PRIMARY KEY (MonitorViewId, ResourceId)
+);
+
+CREATE TABLE IF NOT EXISTS TransportContract (
+    TransportContractId INTEGER PRIMARY KEY AUTOINCREMENT,
+    Name TEXT NOT NULL,
+    Description TEXT,
+    ServiceId INTEGER REFERENCES Service(ServiceId),
+    ContractId INTEGER NOT NULL UNIQUE REFERENCES Contract(ContractId),
+    CreatedBy TEXT, Created DATETIME, ChangedBy TEXT, Changed DATETIME
+);
+
 -- What an installer sets up: the system parameters the program reads (the licence ones empty),
 -- the administrators role (RoleId 0) and one administrator, the site's sign-in user.
 INSERT OR IGNORE INTO SystemParameter ([Key], Value, DataType, Description, CreatedBy, Created) VALUES
@@ -514,3 +693,44 @@ INSERT OR IGNORE INTO EndPointType (EndPointTypeId, Name, Description, CreatedBy
     (7, 'SMTP', 'Mail', 'Installer', CURRENT_TIMESTAMP),
     (8, 'SOAP', 'A web service', 'Installer', CURRENT_TIMESTAMP),
     (9, 'REST', 'A REST API', 'Installer', CURRENT_TIMESTAMP);
+
+-- The administrators' permissions: every part of the product, with creating and modifying repository items.
+INSERT OR IGNORE INTO Permission (PermissionId, ParentPermissionId, RoleId, ObjectType, Permitted, CreatedBy, Created) VALUES
+    (1, NULL, 0, 100, 1, 'Installer', CURRENT_TIMESTAMP),
+    (2, NULL, 0, 200, 1, 'Installer', CURRENT_TIMESTAMP),
+    (3, NULL, 0, 300, 1, 'Installer', CURRENT_TIMESTAMP),
+    (4, 3, 0, 310, 1, 'Installer', CURRENT_TIMESTAMP),
+    (5, 3, 0, 330, 1, 'Installer', CURRENT_TIMESTAMP),
+    (6, 3, 0, 350, 1, 'Installer', CURRENT_TIMESTAMP),
+    (7, 3, 0, 370, 1, 'Installer', CURRENT_TIMESTAMP),
+    (8, 3, 0, 390, 1, 'Installer', CURRENT_TIMESTAMP),
+    (9, 3, 0, 410, 1, 'Installer', CURRENT_TIMESTAMP),
+    (10, 3, 0, 430, 1, 'Installer', CURRENT_TIMESTAMP),
+    (11, 3, 0, 450, 1, 'Installer', CURRENT_TIMESTAMP),
+    (12, 3, 0, 470, 1, 'Installer', CURRENT_TIMESTAMP),
+    (13, 3, 0, 490, 1, 'Installer', CURRENT_TIMESTAMP),
+    (14, 3, 0, 500, 1, 'Installer', CURRENT_TIMESTAMP),
+    (15, 3, 0, 510, 1, 'Installer', CURRENT_TIMESTAMP),
+    (16, 3, 0, 520, 1, 'Installer', CURRENT_TIMESTAMP),
+    (17, 4, 0, 3200, 1, 'Installer', CURRENT_TIMESTAMP),
+    (18, 4, 0, 3201, 1, 'Installer', CURRENT_TIMESTAMP),
+    (19, 5, 0, 3400, 1, 'Installer', CURRENT_TIMESTAMP),
+    (20, 5, 0, 3401, 1, 'Installer', CURRENT_TIMESTAMP),
+    (21, 6, 0, 3600, 1, 'Installer', CURRENT_TIMESTAMP),
+    (22, 6, 0, 3601, 1, 'Installer', CURRENT_TIMESTAMP),
+    (23, 7, 0, 3800, 1, 'Installer', CURRENT_TIMESTAMP),
+    (24, 7, 0, 3801, 1, 'Installer', CURRENT_TIMESTAMP),
+    (25, 8, 0, 4000, 1, 'Installer', CURRENT_TIMESTAMP),
+    (26, 8, 0, 4001, 1, 'Installer', CURRENT_TIMESTAMP),
+    (27, 9, 0, 4200, 1, 'Installer', CURRENT_TIMESTAMP),
+    (28, 9, 0, 4201, 1, 'Installer', CURRENT_TIMESTAMP),
+    (29, 10, 0, 4400, 1, 'Installer', CURRENT_TIMESTAMP),
+    (30, 10, 0, 4401, 1, 'Installer', CURRENT_TIMESTAMP),
+    (31, 11, 0, 4600, 1, 'Installer', CURRENT_TIMESTAMP),
+    (32, 11, 0, 4601, 1, 'Installer', CURRENT_TIMESTAMP),
+    (33, 12, 0, 4800, 1, 'Installer', CURRENT_TIMESTAMP),
+    (34, 12, 0, 4801, 1, 'Installer', CURRENT_TIMESTAMP);
+
+-- The built-in custom field type (CustomFieldType.EmbeddedFile).
+INSERT OR IGNORE INTO CustomFieldType (CustomFieldTypeId, Name, Description, CreatedBy, Created) VALUES
+    (1, 'Embedded file', 'A value that keeps a file', 'Installer', CURRENT_TIMESTAMP);

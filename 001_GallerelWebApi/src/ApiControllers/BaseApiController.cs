@@ -94,6 +94,17 @@ namespace Gallerel.WebApi.ApiControllers
         private EndPointTypeManager _endPointTypeManager;
         private LogAgentManager _logAgentManager;
         private LogStatusCodeManager _logStatusCodeManager;
+        private SystemManager _systemManager;
+        private ServiceManager _serviceManager;
+        private ContractManager _contractManager;
+        private IntegrationManager _integrationManager;
+        private CustomFieldManager _customFieldManager;
+        private CustomMetaDataManager _customMetaDataManager;
+        private CustomValueManager _customValueManager;
+        private ResourceManager _resourceManager;
+        private MessageTypeManager _messageTypeManager;
+        private EndPointManager _endPointManager;
+        private RepositoryManager _repositoryManager;
 
         internal SystemParameterManager SystemParameterManager => GetManager(ref _systemParameterManager);
 
@@ -128,6 +139,28 @@ namespace Gallerel.WebApi.ApiControllers
         internal LogAgentManager LogAgentManager => GetManager(ref _logAgentManager);
 
         internal LogStatusCodeManager LogStatusCodeManager => GetManager(ref _logStatusCodeManager);
+
+        internal SystemManager SystemManager => GetManager(ref _systemManager);
+
+        internal ServiceManager ServiceManager => GetManager(ref _serviceManager);
+
+        internal ContractManager ContractManager => GetManager(ref _contractManager);
+
+        internal IntegrationManager IntegrationManager => GetManager(ref _integrationManager);
+
+        internal CustomFieldManager CustomFieldManager => GetManager(ref _customFieldManager);
+
+        internal CustomMetaDataManager CustomMetaDataManager => GetManager(ref _customMetaDataManager);
+
+        internal CustomValueManager CustomValueManager => GetManager(ref _customValueManager);
+
+        internal ResourceManager ResourceManager => GetManager(ref _resourceManager);
+
+        internal MessageTypeManager MessageTypeManager => GetManager(ref _messageTypeManager);
+
+        internal EndPointManager EndPointManager => GetManager(ref _endPointManager);
+
+        internal RepositoryManager RepositoryManager => GetManager(ref _repositoryManager);
 
         internal UserManager UserManager => GetManager(ref _userManager);
 
@@ -231,7 +264,7 @@ namespace Gallerel.WebApi.ApiControllers
         /// False when there is nothing to fetch: no items, a zero page or page size, or a page past
         /// the last one. A page size and page of -1 ask for everything.
         /// </summary>
-        internal static bool ValidPaginationGetAll(int totalNumberOfItems, int numberOfItems, int page)
+        internal bool ValidPaginationGetAll(int totalNumberOfItems, int numberOfItems, int page)
         {
             long numberOfItemsUpToPage = (long)numberOfItems * page;
 
@@ -310,12 +343,26 @@ namespace Gallerel.WebApi.ApiControllers
         /// <summary>
         /// The numbers of a comma-separated list ("3,7"); an empty or missing list gives none.
         /// </summary>
-        internal static List<int> GetIntListFromString(string commaSeparatedIds)
+        internal List<int> GetIntListFromString(string commaSeparatedIds)
         {
             return string.IsNullOrWhiteSpace(commaSeparatedIds)
                 ? new List<int>()
                 : commaSeparatedIds.Split(',').Select(id => int.Parse(id.Trim())).ToList();
         }
+
+        /// <summary>
+        /// The custom metadata filters of a JSON list; none when there is no text.
+        /// </summary>
+        internal List<CustomMetaDataFilter> GetCustomMetaDataFiltersFromString(string json)
+        {
+            return string.IsNullOrWhiteSpace(json) ? new List<CustomMetaDataFilter>() : JsonConvert.DeserializeObject<List<CustomMetaDataFilter>>(json);
+        }
+
+        /// <summary>
+        /// Whether the repository uses contracts (the system parameter UseContracts).
+        /// </summary>
+        internal bool _useContracts => _cache.GetOrAdd("BaseApiController_UseContracts",
+            () => bool.Parse(SystemParameterManager.GetByKey(SystemParameterKeys.UseContracts).Value), DateTimeOffset.Now.AddMinutes(15));
 
         #endregion
 
@@ -505,6 +552,18 @@ namespace Gallerel.WebApi.ApiControllers
             content.Headers.ContentType = new MediaTypeHeaderValue("application/json") { CharSet = "utf-8" };
 
             return new HttpResponseMessage(statusCode) { RequestMessage = request, Content = content };
+        }
+
+        /// <summary>
+        /// The stream as a file download (or shown in the browser when inline).
+        /// </summary>
+        internal HttpResponseMessage Response_File(Stream stream, string contentType, string fileName, bool inline = false)
+        {
+            var content = new StreamContent(stream);
+            content.Headers.ContentType = new MediaTypeHeaderValue(string.IsNullOrEmpty(contentType) ? "application/octet-stream" : contentType);
+            content.Headers.ContentDisposition = new ContentDispositionHeaderValue(inline ? "inline" : "attachment") { FileName = fileName };
+
+            return new HttpResponseMessage(HttpStatusCode.OK) { RequestMessage = Request, Content = content };
         }
 
         /// <summary>

@@ -9,6 +9,7 @@ using System.Net;
 using System.Net.Http;
 using System.Web.Http;
 using _System = Gallerel.Model.Config.System;
+using EndPoint = Gallerel.Model.Config.EndPoint;
 
 namespace Gallerel.WebApi.ApiControllers
 {

@@ -7,7 +7,6 @@ using Gallerel.Model.Config.Types;
 using Gallerel.Model.Queries;
 using Gallerel.Model.Queries.Interfaces;
 using IBSS.Libraries.Models.Generic.Api.Collection_Json;
-using IBSS.Libraries.Plugins.Authorization.Services;
 using Newtonsoft.Json;
 using Gallerel.WebApi.Attributes;
 using Gallerel.WebApi.Extensions;

@@ -37,6 +37,14 @@ namespace Gallerel.WebApi.Extensions
         }
 
         /// <summary>
+        /// Permission.IsPermitted on the user's permissions.
+        /// </summary>
+        public static bool IsPermitted(this List<Permission> permissions, PermissionObjectTypes objectType, int? objectId = null)
+        {
+            return Permission.IsPermitted(permissions, objectType, objectId);
+        }
+
+        /// <summary>
         /// Requires the type itself and every type listed in its master access attribute, checked
         /// depth first. A cycle between those attributes would recurse without end.
         /// </summary>

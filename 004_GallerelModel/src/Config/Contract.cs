@@ -78,6 +78,11 @@ public class Contract : RepositoryItem
 	[DisplayName("Transport Contract")]
 	public TransportContract TransportContract { get; set; }
 
+	/// <summary>
+	/// The monitored resources the contract runs on.
+	/// </summary>
+	public List<Resource> Resources { get; set; }
+
 	#endregion
 
 

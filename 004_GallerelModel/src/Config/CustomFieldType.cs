@@ -15,6 +15,11 @@ namespace Gallerel.Model.Config;
 public class CustomFieldType
 {
 	/// <summary>
+	/// Id of the built-in type whose values keep a file.
+	/// </summary>
+	public const int EmbeddedFile = 1;
+
+	/// <summary>
 	/// Gets or sets the CustomFieldTypeId.
 	/// </summary>
 	/// <value>

@@ -16,5 +16,10 @@ public enum CustomMetaDataType
     DateTime,
     Date,
     Markdown,
-    MermaidDiagram
+    MermaidDiagram,
+    EmbeddedFile,
+    DataTable,
+    Password,
+    Regex,
+    UrlLink
 }

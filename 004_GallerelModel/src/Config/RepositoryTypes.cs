@@ -5,6 +5,7 @@ namespace Gallerel.Model.Config;
 /// </summary>
 public enum RepositoryTypes
 {
+    Folder = 0,
     Integration = 1,
     Service = 2,
     MessageType = 4,

@@ -108,6 +108,11 @@ public class Service : RepositoryItem
 
     public List<Contract> Contracts { get; set; }
 
+    /// <summary>
+    /// The monitored resources the service runs on.
+    /// </summary>
+    public List<Resource> Resources { get; set; }
+
     public override ConfigItemTypes GetConfigItemType()
     {
         return ConfigItemTypes.Service;

@@ -1,0 +1,10 @@
+namespace Gallerel.WebApi
+{
+    /// <summary>
+    /// Route templates of parameters with their constraints.
+    /// </summary>
+    internal static class ParameterConstraints
+    {
+        internal const string id = "{id:int}";
+    }
+}

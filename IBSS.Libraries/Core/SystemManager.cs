@@ -1,0 +1,62 @@
+using System.Collections.Generic;
+using Dapper;
+using Gallerel.Model.Config;
+using Gallerel.Model.Config.Types;
+
+namespace IBSS.Libraries.Core
+{
+    /// <summary>
+    /// The systems of the repository; a system holds services, and contracts join a system and a service.
+    /// </summary>
+    public class SystemManager : RepositoryItemManager<Gallerel.Model.Config.System>
+    {
+        public SystemManager(string connectionString, string userName) : base(connectionString, userName)
+        {
+        }
+
+        protected override string Table => "System";
+
+        protected override string IdColumn => "SystemId";
+
+        protected override CustomMetaDataRepositoryTypes RepositoryType => CustomMetaDataRepositoryTypes.Systems;
+
+        protected override ConfigItemTypes ItemType => ConfigItemTypes.System;
+
+        protected override string RelatedTo(ConfigItemTypes type)
+        {
+            switch (type)
+            {
+                case ConfigItemTypes.Service: return "SystemId IN (SELECT SystemId FROM Service WHERE ServiceId = @relatedId)";
+                case ConfigItemTypes.Contract: return "SystemId IN (SELECT SystemId FROM Contract WHERE ContractId = @relatedId)";
+                default: return null;
+            }
+        }
+
+        public int CountAll(string filter, List<CustomMetaDataFilter> customMetaDataFilters, bool matchNameOnly) => Count(true, filter, customMetaDataFilters, matchNameOnly);
+
+        public int CountAllActive(string filter, List<CustomMetaDataFilter> customMetaDataFilters, bool matchNameOnly) => Count(false, filter, customMetaDataFilters, matchNameOnly);
+
+        public IList<Gallerel.Model.Config.System> GetAll(int numberOfItems, int page, string filter, string orderBy, List<CustomMetaDataFilter> customMetaDataFilters, bool matchNameOnly) =>
+            Get(true, numberOfItems, page, filter, orderBy, customMetaDataFilters, matchNameOnly);
+
+        public IList<Gallerel.Model.Config.System> GetAllActive(int numberOfItems, int page, string filter, string orderBy, List<CustomMetaDataFilter> customMetaDataFilters, bool matchNameOnly) =>
+            Get(false, numberOfItems, page, filter, orderBy, customMetaDataFilters, matchNameOnly);
+
+        /// <summary>
+        /// The system of the service, or null.
+        /// </summary>
+        public Gallerel.Model.Config.System GetSystemByServiceId(int serviceId) => Get(RelatedTo(ConfigItemTypes.Service).Replace("@relatedId", "@serviceId"), new { serviceId });
+
+        private int Count(bool includeDeleted, string filter, List<CustomMetaDataFilter> customMetaDataFilters, bool matchNameOnly)
+        {
+            var parameters = new DynamicParameters();
+            return CountItems(includeDeleted, matchNameOnly ? null : filter, Conditions(matchNameOnly ? filter : null, customMetaDataFilters, matchNameOnly, parameters), parameters);
+        }
+
+        private List<Gallerel.Model.Config.System> Get(bool includeDeleted, int numberOfItems, int page, string filter, string orderBy, List<CustomMetaDataFilter> customMetaDataFilters, bool matchNameOnly)
+        {
+            var parameters = new DynamicParameters();
+            return GetItems(includeDeleted, numberOfItems, page, matchNameOnly ? null : filter, orderBy, Conditions(matchNameOnly ? filter : null, customMetaDataFilters, matchNameOnly, parameters), parameters);
+        }
+    }
+}
