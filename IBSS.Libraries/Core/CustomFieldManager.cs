@@ -50,6 +50,8 @@ namespace IBSS.Libraries.Core
 
         public List<CustomField> GetCustomFieldsByContractId(int contractId) => ForItem(CustomMetaDataRepositoryTypes.Contracts, contractId);
 
+        public List<CustomField> GetCustomFieldsByEndPointId(int endPointId) => ForItem(CustomMetaDataRepositoryTypes.EndPoints, endPointId);
+
         /// <summary>
         /// The custom fields the item picked values from, each with only the picked values.
         /// </summary>

@@ -87,6 +87,8 @@ namespace IBSS.Libraries.Core
 
         public List<CustomMetaData> GetCustomMetaDatasByContractId(int contractId) => ForItem(CustomMetaDataRepositoryTypes.Contracts, contractId);
 
+        public List<CustomMetaData> GetCustomMetaDatasByEndPointId(int endPointId) => ForItem(CustomMetaDataRepositoryTypes.EndPoints, endPointId);
+
         /// <summary>
         /// The number of items of the repository types (matching the text filter and the custom
         /// metadata filters) that carry custom metadata.

@@ -62,6 +62,15 @@ namespace IBSS.Libraries.Core
         }
 
         /// <summary>
+        /// The services (not deleted) that use the end point, without their relations.
+        /// </summary>
+        public List<Service> GetAllLightByEndPointId(int endPointId)
+        {
+            using (var connection = Open())
+                return connection.Query<Service>("SELECT s.* FROM Service s JOIN EndPointInService l ON l.ServiceId = s.ServiceId WHERE l.EndPointId = @endPointId AND s.IsDeleted = 0 ORDER BY s.Name", new { endPointId }).ToList();
+        }
+
+        /// <summary>
         /// The services (not deleted) related to the service: those of its own system when
         /// withinSystem, those of other systems when not, all of them when it is null.
         /// </summary>

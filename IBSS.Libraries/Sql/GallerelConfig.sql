@@ -631,6 +631,51 @@ CREATE TABLE IF NOT EXISTS TransportContract (
     CreatedBy TEXT, Created DATETIME, ChangedBy TEXT, Changed DATETIME
 );
 
+CREATE TABLE IF NOT EXISTS EndPointInTransportContract (
+    EndPointId INTEGER NOT NULL REFERENCES EndPoint(EndPointId),
+    TransportContractId INTEGER NOT NULL REFERENCES TransportContract(TransportContractId),
+    PRIMARY KEY (EndPointId, TransportContractId)
+);
+
+CREATE TABLE IF NOT EXISTS MessageTypeInTransportContract (
+    MessageTypeId INTEGER NOT NULL REFERENCES MessageType(MessageTypeId),
+    TransportContractId INTEGER NOT NULL REFERENCES TransportContract(TransportContractId),
+    PRIMARY KEY (MessageTypeId, TransportContractId)
+);
+
+CREATE TABLE IF NOT EXISTS LogPoint (
+    LogPointId INTEGER PRIMARY KEY AUTOINCREMENT,
+    EndPointId INTEGER REFERENCES EndPoint(EndPointId),
+    MessageTypeId INTEGER REFERENCES MessageType(MessageTypeId),
+    Count INTEGER NOT NULL DEFAULT 0,
+    FirstSeen DATETIME,
+    LastSeen DATETIME,
+    OverrideDaysToKeep BOOLEAN NOT NULL DEFAULT 0,
+    DaysToKeepEvents INTEGER,
+    DaysToKeepBodies INTEGER,
+    DaysToKeepContext INTEGER,
+    CreatedBy TEXT, Created DATETIME, ChangedBy TEXT, Changed DATETIME
+);
+
+CREATE TABLE IF NOT EXISTS Metric (
+    MetricId INTEGER PRIMARY KEY AUTOINCREMENT,
+    LogPointId INTEGER REFERENCES LogPoint(LogPointId),
+    Name TEXT NOT NULL,
+    MetricIntervalTypes INTEGER NOT NULL DEFAULT 0,
+    MetricDataType INTEGER NOT NULL DEFAULT 0,
+    CreatedBy TEXT, Created DATETIME, ChangedBy TEXT, Changed DATETIME
+);
+
+-- A value of a metric for one interval (hour, day, ...) starting at DateTime; Value holds the
+-- number's bytes (a little-endian long for counts).
+CREATE TABLE IF NOT EXISTS MetricValue (
+    MetricValueId UNIQUEIDENTIFIER PRIMARY KEY,
+    MetricId INTEGER NOT NULL REFERENCES Metric(MetricId),
+    MetricIntervalType INTEGER NOT NULL,
+    DateTime DATETIME NOT NULL,
+    Value BLOB NOT NULL
+);
+
 -- What an installer sets up: the system parameters the program reads (the licence ones empty),
 -- the administrators role (RoleId 0) and one administrator, the site's sign-in user.
 INSERT OR IGNORE INTO SystemParameter ([Key], Value, DataType, Description, CreatedBy, Created) VALUES
@@ -729,7 +774,8 @@ INSERT OR IGNORE INTO Permission (PermissionId, ParentPermissionId, RoleId, Obje
     (31, 11, 0, 4600, 1, 'Installer', CURRENT_TIMESTAMP),
     (32, 11, 0, 4601, 1, 'Installer', CURRENT_TIMESTAMP),
     (33, 12, 0, 4800, 1, 'Installer', CURRENT_TIMESTAMP),
-    (34, 12, 0, 4801, 1, 'Installer', CURRENT_TIMESTAMP);
+    (34, 12, 0, 4801, 1, 'Installer', CURRENT_TIMESTAMP),
+    (35, NULL, 0, 10, 1, 'Installer', CURRENT_TIMESTAMP);
 
 -- The built-in custom field type (CustomFieldType.EmbeddedFile).
 INSERT OR IGNORE INTO CustomFieldType (CustomFieldTypeId, Name, Description, CreatedBy, Created) VALUES

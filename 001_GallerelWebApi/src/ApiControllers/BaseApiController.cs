@@ -15,10 +15,12 @@ using System.Web.Http;
 using System.Web.Http.Controllers;
 using System.Web.Security;
 using IBSS.Libraries.Api;
+using IBSS.Libraries.Common.Assemblies;
 using IBSS.Libraries.Common.Cache;
 using IBSS.Libraries.Common.Generic;
 using IBSS.Libraries.Core;
 using IBSS.Libraries.Models.Generic.Api.Collection_Json;
+using IBSS.Libraries.Utils.Helpers;
 using Gallerel.Model.Config;
 using Gallerel.Model.Config.Comparers;
 using Gallerel.Model.Config.Interfaces;
@@ -105,6 +107,10 @@ namespace Gallerel.WebApi.ApiControllers
         private MessageTypeManager _messageTypeManager;
         private EndPointManager _endPointManager;
         private RepositoryManager _repositoryManager;
+        private CustomFieldTypeManager _customFieldTypeManager;
+        private LogPointManager _logPointManager;
+        private MetricManager _metricManager;
+        private TransportContractManager _transportContractManager;
 
         internal SystemParameterManager SystemParameterManager => GetManager(ref _systemParameterManager);
 
@@ -161,6 +167,14 @@ namespace Gallerel.WebApi.ApiControllers
         internal EndPointManager EndPointManager => GetManager(ref _endPointManager);
 
         internal RepositoryManager RepositoryManager => GetManager(ref _repositoryManager);
+
+        internal CustomFieldTypeManager CustomFieldTypeManager => GetManager(ref _customFieldTypeManager);
+
+        internal LogPointManager LogPointManager => GetManager(ref _logPointManager);
+
+        internal MetricManager MetricManager => GetManager(ref _metricManager);
+
+        internal TransportContractManager TransportContractManager => GetManager(ref _transportContractManager);
 
         internal UserManager UserManager => GetManager(ref _userManager);
 
@@ -296,6 +310,18 @@ namespace Gallerel.WebApi.ApiControllers
         #endregion
 
         #region Other programs and links
+
+        /// <summary>
+        /// Logs each plugin file that could not be loaded, once per file, with the action's
+        /// correlation id; nothing is thrown.
+        /// </summary>
+        internal void LogNotLoadedPlugins(LogAuditHelper logAuditHelper, List<PluginLoadingError> notLoadedPlugins)
+        {
+            foreach (var error in (notLoadedPlugins ?? new List<PluginLoadingError>()).GroupBy(e => e.Filename).Select(g => g.First()))
+            {
+                log.Fatal($"{logAuditHelper.CorrelationId} Could not load plugin \"{error.Instance}\" from file \"{error.Filename}\"! Error: {error.Exception.Message}", error.Exception);
+            }
+        }
 
         /// <summary>
         /// True when the program answers IsAlive; false when it can't be reached or says otherwise.

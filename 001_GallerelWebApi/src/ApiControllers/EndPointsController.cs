@@ -4,20 +4,18 @@ using System.Linq;
 using System.Net;
 using System.Net.Http;
 using System.Web.Http;
-using IBSS.Libraries.Common.Extensions;
 using IBSS.Libraries.Common.Generic;
-using IBSS.Libraries.Contracts.LogApi;
 using IBSS.Libraries.DAL;
 using Gallerel.Model.Api.v1_0;
 using Gallerel.Model.Config;
 using Gallerel.Model.Config.Permissions;
 using Gallerel.Model.Config.Types;
-using Gallerel.Model.Logging;
 using IBSS.Libraries.Models.Generic.Api.Collection_Json;
 using IBSS.Libraries.Models.Generic.Base.Time;
 using IBSS.Libraries.Models.Generic.Metrics;
 using IBSS.Libraries.Models.Generic.Metrics.Control;
 using Gallerel.WebApi.Attributes;
+using EndPoint = Gallerel.Model.Config.EndPoint;
 using Gallerel.WebApi.Helper;
 using Gallerel.WebApi.Models;
 using Swagger.Net.Annotations;
@@ -31,7 +29,7 @@ namespace Gallerel.WebApi.ApiControllers
     /// </summary>
     [RoutePrefix("api/EndPoints")]
     [GallerelAuthorization(ProtectionLevels.Administrator | ProtectionLevels.Access | ProtectionLevels.Repository,
-        PermissionObjectTypes.Endpoint | PermissionObjectTypes.LogAgent | PermissionObjectTypes.LogAgentSource, "id")]
+        PermissionObjectTypes.Repository_EndPoints, "id")]
     public class EndPointsController : BaseRepositoryApiController<EndPoint>
     {
         /// <summary>
@@ -818,9 +816,8 @@ namespace Gallerel.WebApi.ApiControllers
         [GallerelAuthorization(ProtectionLevels.Authenticated)]
         public HttpResponseMessage WidgetEndPointsPerMonth(DateTime fromDate, DateTime? toDate = null)
         {
-            // The local function is static, so it cannot capture controller state. It loads every
-            // Endpoint, deleted ones included if GetAll returns them.
-            static IEnumerable<Gallerel.Model.Config.Interfaces.RepositoryItem> fetchItem() => EndPointManager.GetAll();
+            // The local function loads every Endpoint, deleted ones included.
+            IEnumerable<Gallerel.Model.Config.Interfaces.RepositoryItem> fetchItem() => EndPointManager.GetAll();
             return WidgetPerMonth(fetchItem, fromDate, toDate);
         }
 

@@ -167,11 +167,11 @@ namespace Gallerel.WebApi.Helper
             {
                 directionText = "Send";
             }
-            else if (direction == Direction.BiDirectionalReceive)
+            else if (direction == Direction.TwoWayReceive)
             {
                 directionText = "Two way receive";
             }
-            else if (direction == Direction.BiDirectionalSend)
+            else if (direction == Direction.TwoWaySend)
             {
                 directionText = "Two way send";
             }
@@ -205,7 +205,7 @@ namespace Gallerel.WebApi.Helper
             // Series names are made unique only as far as needed: the endpoint name alone, then
             // with direction, then with endpoint id as well. Every LogPointId must be non-null and
             // unique, or Add throws.
-            if (configItemType == ConfigItemTypes.Messages)
+            if (configItemType != ConfigItemTypes.MessageTypes)
             {
                 foreach (var logPointGroup in logPoints.GroupBy(lp => lp.EndPoint.Name))
                 {

@@ -13,15 +13,50 @@ namespace IBSS.Libraries.Common.Assemblies
     {
         public static List<T> GetPlugins<T>(string directory, string searchPattern)
         {
+            var plugins = GetPluginsSafe<T>(directory, out var errors, searchPattern);
+
+            if (errors.Count > 0)
+                throw errors[0].Exception;
+
+            return plugins;
+        }
+
+        /// <summary>
+        /// As GetPlugins, but a file or type that fails to load is reported in loadingErrors and the
+        /// others are still loaded.
+        /// </summary>
+        public static List<T> GetPluginsSafe<T>(string directory, out List<PluginLoadingError> loadingErrors, string searchPattern)
+        {
             var plugins = new List<T>();
+            loadingErrors = new List<PluginLoadingError>();
 
             if (!Directory.Exists(directory))
                 return plugins;
 
             foreach (string file in Directory.GetFiles(directory, searchPattern))
             {
-                foreach (Type type in Assembly.LoadFrom(file).GetExportedTypes().Where(t => typeof(T).IsAssignableFrom(t) && t.IsClass && !t.IsAbstract))
-                    plugins.Add((T)Activator.CreateInstance(type));
+                Type[] types;
+                try
+                {
+                    types = Assembly.LoadFrom(file).GetExportedTypes().Where(t => typeof(T).IsAssignableFrom(t) && t.IsClass && !t.IsAbstract).ToArray();
+                }
+                catch (Exception e)
+                {
+                    loadingErrors.Add(new PluginLoadingError { Filename = file, Exception = e });
+                    continue;
+                }
+
+                foreach (Type type in types)
+                {
+                    try
+                    {
+                        plugins.Add((T)Activator.CreateInstance(type));
+                    }
+                    catch (Exception e)
+                    {
+                        loadingErrors.Add(new PluginLoadingError { Filename = file, Instance = type.FullName, Exception = e });
+                    }
+                }
             }
 
             return plugins;

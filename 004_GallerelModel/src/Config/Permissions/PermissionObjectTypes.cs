@@ -18,6 +18,11 @@ namespace Gallerel.Model.Config.Permissions
 		Permission = 1,
 
 		/// <summary>
+		/// Administration (e.g. seeing when end points were first and last used)
+		/// </summary>
+		Administration = 10,
+
+		/// <summary>
 		/// LogView Menu
 		/// </summary>
 		LogViews = 100,

@@ -350,6 +350,16 @@ namespace Gallerel.Model.Config.Types
 		/// Domain
 		/// </summary>
 		Domain,
+
+		/// <summary>
+		/// Messages
+		/// </summary>
+		Messages,
+
+		/// <summary>
+		/// MessageTypes
+		/// </summary>
+		MessageTypes,
 #pragma warning restore CS0618 // Type or member is obsolete
 	}
 }

@@ -1,0 +1,29 @@
+using System;
+
+namespace IBSS.Libraries.Common.Generic
+{
+    /// <summary>
+    /// Date and time helpers.
+    /// </summary>
+    public static class DateTimes
+    {
+        public enum Unit
+        {
+            Minute,
+            Hour,
+            Day
+        }
+
+        /// <summary>
+        /// The last tick of the unit the time is in, e.g. 10:20 gives 10:59:59.9999999 for an hour.
+        /// </summary>
+        public static DateTime EndOf(this DateTime time, Unit unit)
+        {
+            var start = unit == Unit.Minute ? new DateTime(time.Year, time.Month, time.Day, time.Hour, time.Minute, 0, time.Kind)
+                : unit == Unit.Hour ? new DateTime(time.Year, time.Month, time.Day, time.Hour, 0, 0, time.Kind)
+                : time.Date;
+            var length = unit == Unit.Minute ? TimeSpan.FromMinutes(1) : unit == Unit.Hour ? TimeSpan.FromHours(1) : TimeSpan.FromDays(1);
+            return start + length - TimeSpan.FromTicks(1);
+        }
+    }
+}

@@ -1,0 +1,9 @@
+namespace IBSS.Libraries.Models.Generic.Metrics.Interfaces
+{
+    /// <summary>
+    /// A vertical axis.
+    /// </summary>
+    public interface IYAxesScale
+    {
+    }
+}
