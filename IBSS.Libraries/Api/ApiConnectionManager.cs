@@ -1,15 +1,19 @@
 using System;
+using System.IO;
 using System.Net;
-using System.Net.Http;
+using System.Text;
+using IBSS.Libraries.Api.Exceptions;
 using IBSS.Libraries.Models.Generic.Api.Collection_Json;
 using IBSS.Libraries.Models.Generic.Artifacts;
+using IBSS.Libraries.Models.Generic.AutoFields;
+using IBSS.Libraries.Models.Generic.File;
 using Newtonsoft.Json;
 
 namespace IBSS.Libraries.Api
 {
     /// <summary>
-    /// Calls another of the product's programs over HTTP at its base address, with its API key in
-    /// the X-ApiKey header.
+    /// Calls another of the product's programs over HTTP at its base address ({base}/IsAlive,
+    /// {base}/Information, {base}/Configuration, {base}/&lt;action&gt;), with its API key in the X-ApiKey header.
     /// </summary>
     public class ApiConnectionManager
     {
@@ -20,9 +24,17 @@ namespace IBSS.Libraries.Api
         {
         }
 
+        public ApiConnectionManager(ApiConnection connection) : this(connection.Uri, connection.ApiKey)
+        {
+        }
+
+        public ApiConnectionManager(string uri) : this(uri, null)
+        {
+        }
+
         public ApiConnectionManager(string uri, string apiKey)
         {
-            _baseUri = uri.EndsWith("/") ? uri : uri + "/";
+            _baseUri = uri;
             _apiKey = apiKey;
         }
 
@@ -37,38 +49,116 @@ namespace IBSS.Libraries.Api
         public bool UseDefaultCredentials { get; set; }
 
         /// <summary>
-        /// True when GET IsAlive answers 200 with true.
+        /// True when IsAlive answers 200 with true; false when it answers otherwise or not at all.
         /// </summary>
         public bool IsAlive()
         {
-            using (var response = Send(HttpMethod.Get, "IsAlive"))
-                return response.IsSuccessStatusCode && bool.TryParse(response.Content.ReadAsStringAsync().Result.Trim(), out bool alive) && alive;
+            var response = GetAction("IsAlive");
+            return response.Exception == null && bool.TryParse(response.Body?.Trim(), out bool alive) && alive;
         }
 
         /// <summary>
-        /// What the program reports at GET Information.
+        /// What the program reports about itself.
         /// </summary>
-        public Information Information()
+        public Information Information() => Read<Information>("GET", "Information", null);
+
+        public ApiResponse GetAction(string action) => Send("GET", action, null);
+
+        public ApiResponse PostAction(string action, object data) => Send("POST", action, JsonConvert.SerializeObject(data));
+
+        /// <summary>
+        /// The response to a GET of the path (relative to the base address).
+        /// </summary>
+        public ApiResponse GetRequest(string path) => Send("GET", path, null);
+
+        /// <summary>
+        /// The response to a POST of the text to the path (relative to the base address).
+        /// </summary>
+        public ApiResponse PostRequest(string path, string body) => Send("POST", path, body ?? string.Empty);
+
+        /// <summary>
+        /// The program's settings and their schema; a failed call throws its WebException.
+        /// </summary>
+        public RemoteConfiguration Configuration()
         {
-            using (var response = Send(HttpMethod.Get, "Information"))
-            {
-                response.EnsureSuccessStatusCode();
-                return JsonConvert.DeserializeObject<ApiCollection>(response.Content.ReadAsStringAsync().Result).ToObject<Information>();
-            }
+            var response = GetAction("Configuration");
+            if (response.Exception != null)
+                throw response.Exception;
+
+            return JsonConvert.DeserializeObject<ApiCollection>(response.Body).ToObject<RemoteConfiguration>();
         }
 
-        private HttpResponseMessage Send(HttpMethod method, string path)
-        {
-            var handler = new HttpClientHandler { UseDefaultCredentials = UseDefaultCredentials };
+        /// <summary>
+        /// Gives the program new settings; a failed call throws an ApiResponseException with its answer.
+        /// </summary>
+        public RemoteConfiguration SaveConfiguration(string settings) => Read<RemoteConfiguration>("PUT", "Configuration", JsonConvert.SerializeObject(settings));
 
-            using (var client = new HttpClient(handler) { Timeout = TimeSpan.FromSeconds(Timeout) })
+        /// <summary>
+        /// The program's diagnostics file (compressed).
+        /// </summary>
+        public Transfer DiagnosticsDownload() => Read<Transfer>("GET", "DiagnosticsDownload", null);
+
+        private T Read<T>(string method, string path, string body)
+        {
+            var response = Send(method, path, body);
+            if (response.Exception != null)
+                throw new ApiResponseException(response);
+
+            return JsonConvert.DeserializeObject<ApiCollection>(response.Body).ToObject<T>();
+        }
+
+        private ApiResponse Send(string method, string path, string body)
+        {
+            var response = new ApiResponse();
+
+            try
             {
-                var request = new HttpRequestMessage(method, new Uri(new Uri(_baseUri), path));
+                var target = string.IsNullOrEmpty(path) ? new Uri(_baseUri) : new Uri(new Uri(_baseUri.EndsWith("/") ? _baseUri : _baseUri + "/"), path);
+                var request = (HttpWebRequest)WebRequest.Create(target);
+                request.Method = method;
+                request.Timeout = Timeout * 1000;
+                request.ReadWriteTimeout = Timeout * 1000;
+                request.UseDefaultCredentials = UseDefaultCredentials;
+                request.Accept = "application/json";
                 if (!string.IsNullOrEmpty(_apiKey))
                     request.Headers.Add("X-ApiKey", _apiKey);
 
-                return client.SendAsync(request).Result;
+                if (body != null)
+                {
+                    byte[] bytes = Encoding.UTF8.GetBytes(body);
+                    request.ContentType = "application/json; charset=utf-8";
+                    request.ContentLength = bytes.Length;
+                    using (var stream = request.GetRequestStream())
+                        stream.Write(bytes, 0, bytes.Length);
+                }
+
+                using (var webResponse = (HttpWebResponse)request.GetResponse())
+                {
+                    response.StatusCode = webResponse.StatusCode;
+                    response.Body = ReadBody(webResponse);
+                }
             }
+            catch (WebException e)
+            {
+                response.Exception = e;
+                if (e.Response is HttpWebResponse errorResponse)
+                {
+                    response.StatusCode = errorResponse.StatusCode;
+                    response.Body = ReadBody(errorResponse);
+                }
+                else
+                {
+                    response.StatusCode = HttpStatusCode.ServiceUnavailable;
+                }
+            }
+
+            return response;
+        }
+
+        private static string ReadBody(HttpWebResponse webResponse)
+        {
+            using (var reader = new StreamReader(webResponse.GetResponseStream(), Encoding.UTF8))
+                return reader.ReadToEnd();
         }
     }
 }

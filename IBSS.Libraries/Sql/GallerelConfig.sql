@@ -171,6 +171,9 @@ CREATE TABLE IF NOT EXISTS Resource (
     CategoryId INTEGER REFERENCES Category(CategoryId),
     ApplicationId INTEGER REFERENCES Application(ApplicationId),
     MonitorAgentId INTEGER REFERENCES MonitorAgent(MonitorAgentId),
+    StatusCode INTEGER NOT NULL DEFAULT 0,
+    ErrorCode INTEGER NOT NULL DEFAULT 0,
+    LogText TEXT,
     IsDeleted BOOLEAN NOT NULL DEFAULT 0,
     CreatedBy TEXT, Created DATETIME, ChangedBy TEXT, Changed DATETIME
 );
@@ -676,6 +679,64 @@ CREATE TABLE IF NOT EXISTS MetricValue (
     Value BLOB NOT NULL
 );
 
+CREATE TABLE IF NOT EXISTS Alarm (
+    AlarmId INTEGER PRIMARY KEY AUTOINCREMENT,
+    PluginGUID UNIQUEIDENTIFIER,
+    PluginVersion TEXT,
+    Name TEXT NOT NULL COLLATE NOCASE,
+    Description TEXT,
+    WebSite TEXT,
+    Settings TEXT,
+    SettingsSchema TEXT,
+    UsingStylesheet BOOLEAN NOT NULL DEFAULT 0,
+    StylesheetId INTEGER REFERENCES Stylesheet(StylesheetId),
+    AlarmTriggerType INTEGER NOT NULL DEFAULT 0,
+    AllowRecurrence BOOLEAN NOT NULL DEFAULT 0,
+    SpecificOptions TEXT,
+    SpecificOptionsSchema TEXT,
+    IsDeleted BOOLEAN NOT NULL DEFAULT 0,
+    CreatedBy TEXT, Created DATETIME, ChangedBy TEXT, Changed DATETIME
+);
+
+CREATE TABLE IF NOT EXISTS ExternalInstance (
+    ExternalInstanceId INTEGER PRIMARY KEY AUTOINCREMENT,
+    Name TEXT NOT NULL COLLATE NOCASE,
+    Description TEXT,
+    URI TEXT NOT NULL,
+    IsAlive BOOLEAN NOT NULL DEFAULT 0,
+    IsDeleted BOOLEAN NOT NULL DEFAULT 0,
+    CreatedBy TEXT, Created DATETIME, ChangedBy TEXT, Changed DATETIME
+);
+
+CREATE TABLE IF NOT EXISTS MonitorAgentConfigurationBackup (
+    MonitorAgentConfigurationBackupId INTEGER PRIMARY KEY AUTOINCREMENT,
+    MonitorAgentId INTEGER NOT NULL REFERENCES MonitorAgent(MonitorAgentId),
+    Hash TEXT,
+    Configuration BLOB,
+    CreatedBy TEXT, Created DATETIME, ChangedBy TEXT, Changed DATETIME
+);
+
+CREATE TABLE IF NOT EXISTS AutoHealing (
+    AutoHealingId INTEGER PRIMARY KEY AUTOINCREMENT,
+    ResourceId INTEGER NOT NULL REFERENCES Resource(ResourceId),
+    Name TEXT NOT NULL,
+    Description TEXT,
+    WebSite TEXT,
+    StatusCode INTEGER NOT NULL DEFAULT 0,
+    Action UNIQUEIDENTIFIER,
+    ActionDisplayName TEXT,
+    Attempts INTEGER NOT NULL DEFAULT 0,
+    TimeInterval INTEGER NOT NULL DEFAULT 0,
+    LastAttempt DATETIME,
+    UsedAttempts INTEGER NOT NULL DEFAULT 0,
+    Filter TEXT,
+    State INTEGER NOT NULL DEFAULT 0,
+    ResultMessage TEXT,
+    IsActive BOOLEAN NOT NULL DEFAULT 1,
+    IsDeleted BOOLEAN NOT NULL DEFAULT 0,
+    CreatedBy TEXT, Created DATETIME, ChangedBy TEXT, Changed DATETIME
+);
+
 -- What an installer sets up: the system parameters the program reads (the licence ones empty),
 -- the administrators role (RoleId 0) and one administrator, the site's sign-in user.
 INSERT OR IGNORE INTO SystemParameter ([Key], Value, DataType, Description, CreatedBy, Created) VALUES
@@ -691,7 +752,9 @@ INSERT OR IGNORE INTO SystemParameter ([Key], Value, DataType, Description, Crea
     ('DaysToKeepMessageEventsDefault', '90', 'Integer', 'Days a new log database keeps events', 'Installer', CURRENT_TIMESTAMP),
     ('DaysToKeepMessageDataDefault', '30', 'Integer', 'Days a new log database keeps message bodies', 'Installer', CURRENT_TIMESTAMP),
     ('DaysToKeepMessageContextDefault', '30', 'Integer', 'Days a new log database keeps context values', 'Installer', CURRENT_TIMESTAMP),
-    ('HideAdditionalFieldValuesInLogViews', '{}', 'Json', 'Additional field values the log views hide', 'Installer', CURRENT_TIMESTAMP);
+    ('HideAdditionalFieldValuesInLogViews', '{}', 'Json', 'Additional field values the log views hide', 'Installer', CURRENT_TIMESTAMP),
+    -- the product's programs: this Web API and Web Client (scripts/site) and the stand-in of the others (stubs/ProductServices, port 8095)
+    ('ProductArtifactsPath', '[{"Type":"LogAPI","Name":"Log API","Uri":"http://127.0.0.1:8095/LogAPI/"},{"Type":"WebAPI","Name":"Web API","Uri":"http://127.0.0.1:8091/"},{"Type":"WebClient","Name":"Web Client","Uri":"http://127.0.0.1:8092/"},{"Type":"LoggingService","Name":"Logging Service","Uri":"http://127.0.0.1:8095/LoggingService/"},{"Type":"MonitoringService","Name":"Monitoring Service","Uri":"http://127.0.0.1:8095/MonitoringService/"}]', 'Json', 'Where the product''s programs answer', 'Installer', CURRENT_TIMESTAMP);
 
 INSERT OR IGNORE INTO Role (RoleId, Name, Description, CreatedBy, Created) VALUES
     (0, 'Administrators', 'Gallerel administrators', 'Installer', CURRENT_TIMESTAMP);

@@ -111,6 +111,10 @@ namespace Gallerel.WebApi.ApiControllers
         private LogPointManager _logPointManager;
         private MetricManager _metricManager;
         private TransportContractManager _transportContractManager;
+        private MonitorAgentConfigurationBackupManager _monitorAgentConfigurationBackupManager;
+        private AutoHealingManager _autoHealingManager;
+        private AlarmManager _alarmManager;
+        private ExternalInstanceManager _externalInstanceManager;
 
         internal SystemParameterManager SystemParameterManager => GetManager(ref _systemParameterManager);
 
@@ -175,6 +179,14 @@ namespace Gallerel.WebApi.ApiControllers
         internal MetricManager MetricManager => GetManager(ref _metricManager);
 
         internal TransportContractManager TransportContractManager => GetManager(ref _transportContractManager);
+
+        internal MonitorAgentConfigurationBackupManager MonitorAgentConfigurationBackupManager => GetManager(ref _monitorAgentConfigurationBackupManager);
+
+        internal AutoHealingManager AutoHealingManager => GetManager(ref _autoHealingManager);
+
+        internal AlarmManager AlarmManager => GetManager(ref _alarmManager);
+
+        internal ExternalInstanceManager ExternalInstanceManager => GetManager(ref _externalInstanceManager);
 
         internal UserManager UserManager => GetManager(ref _userManager);
 
@@ -377,6 +389,23 @@ namespace Gallerel.WebApi.ApiControllers
         }
 
         /// <summary>
+        /// The numbers of a comma-separated list; an entry that is not a number adds an error named
+        /// after the list, and the list is then empty.
+        /// </summary>
+        internal List<int> VerifyInputIdList(string ids, string name, List<Error> errors)
+        {
+            try
+            {
+                return GetIntListFromString(ids);
+            }
+            catch (FormatException)
+            {
+                errors.Add(new Error { Title = name, Message = $"{name} should be a comma separated list of ids" });
+                return new List<int>();
+            }
+        }
+
+        /// <summary>
         /// The custom metadata filters of a JSON list; none when there is no text.
         /// </summary>
         internal List<CustomMetaDataFilter> GetCustomMetaDataFiltersFromString(string json)
@@ -555,6 +584,17 @@ namespace Gallerel.WebApi.ApiControllers
                 messages.Add(e.Message);
 
             return Response_Error(HttpStatusCode.InternalServerError, "500", "Internal Server Error", string.Join("\r\n", messages), null);
+        }
+
+        /// <summary>
+        /// A failed call to another program: its status code, with the message and what it answered.
+        /// </summary>
+        internal HttpResponseMessage Response_Exception(ApiResponse response, string message)
+        {
+            log.Error(message, response.Exception);
+
+            return Response_Error(response.StatusCode == 0 ? HttpStatusCode.InternalServerError : response.StatusCode, ((int)response.StatusCode).ToString(), message,
+                string.Join("\r\n", new[] { response.Exception?.Message, response.Body }.Where(m => !string.IsNullOrEmpty(m))), null);
         }
 
         /// <summary>

@@ -10,7 +10,6 @@ using ICSharpCode.SharpZipLib.Zip.Compression.Streams;
 using IBSS.Libraries.Api;
 using IBSS.Libraries.Api.Exceptions;
 using IBSS.Libraries.Common.Generic;
-using IBSS.Libraries.Common.Generic.Exceptions;
 using IBSS.Libraries.Core;
 using Gallerel.Model;
 using Gallerel.Model.Api.v1_0;
@@ -27,7 +26,7 @@ using IBSS.Libraries.Models.Generic.File;
 using log4net;
 using Newtonsoft.Json;
 using Gallerel.WebApi.Attributes;
-using Gallerel.WebApi.Log;
+using Gallerel.WebApi.Models;
 using Gallerel.WebClient.Models;
 using Swagger.Net.Annotations;
 

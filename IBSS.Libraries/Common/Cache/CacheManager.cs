@@ -14,7 +14,10 @@ namespace IBSS.Libraries.Common.Cache
 
         public ObjectCache GetCache(string connectionString)
         {
-            return _caches.GetOrAdd(connectionString ?? string.Empty, key => new MemoryCache("Gallerel_" + _caches.Count));
+            // |DataDirectory| in the connection string names another database when the data directory changes
+            string database = (connectionString ?? string.Empty) + "|" + System.AppDomain.CurrentDomain.GetData("DataDirectory");
+
+            return _caches.GetOrAdd(database, key => new MemoryCache("Gallerel_" + _caches.Count));
         }
     }
 }

@@ -360,6 +360,11 @@ namespace Gallerel.Model.Config.Types
 		/// MessageTypes
 		/// </summary>
 		MessageTypes,
+
+		/// <summary>
+		/// BackupMonitorAgent
+		/// </summary>
+		BackupMonitorAgent,
 #pragma warning restore CS0618 // Type or member is obsolete
 	}
 }

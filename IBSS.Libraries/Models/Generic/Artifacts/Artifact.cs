@@ -1,3 +1,5 @@
+using IBSS.Libraries.Models.Generic.Artifacts.Extensions;
+
 namespace IBSS.Libraries.Models.Generic.Artifacts
 {
     /// <summary>
@@ -12,5 +14,10 @@ namespace IBSS.Libraries.Models.Generic.Artifacts
         public string Uri { get; set; }
 
         public string XApiKey { get; set; }
+
+        /// <summary>
+        /// The artifact where its address is wanted.
+        /// </summary>
+        public static implicit operator string(Artifact artifact) => artifact?.Uri;
     }
 }

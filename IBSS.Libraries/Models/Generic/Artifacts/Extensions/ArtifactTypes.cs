@@ -1,4 +1,4 @@
-namespace IBSS.Libraries.Models.Generic.Artifacts
+namespace IBSS.Libraries.Models.Generic.Artifacts.Extensions
 {
     /// <summary>
     /// The product's programs as the ProductArtifactsPath system parameter lists them.
