@@ -551,6 +551,18 @@ CREATE TABLE IF NOT EXISTS EndPointInService (
     PRIMARY KEY (EndPointId, ServiceId)
 );
 
+CREATE TABLE IF NOT EXISTS MessageEncoding (
+    MessageEncodingId INTEGER PRIMARY KEY AUTOINCREMENT,
+    PluginGUID UNIQUEIDENTIFIER,
+    Name TEXT NOT NULL COLLATE NOCASE,
+    Description TEXT,
+    WebSite TEXT,
+    Version TEXT,
+    IsActive BOOLEAN NOT NULL DEFAULT 1,
+    IsDeleted BOOLEAN NOT NULL DEFAULT 0,
+    CreatedBy TEXT, Created DATETIME, ChangedBy TEXT, Changed DATETIME
+);
+
 CREATE TABLE IF NOT EXISTS CustomFieldType (
     CustomFieldTypeId INTEGER PRIMARY KEY AUTOINCREMENT,
     PluginGUID UNIQUEIDENTIFIER,

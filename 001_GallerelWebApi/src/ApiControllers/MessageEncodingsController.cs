@@ -8,7 +8,6 @@
  */
 using IBSS.Libraries.Common.Assemblies;
 using IBSS.Libraries.Common.Generic;
-using IBSS.Libraries.DAL.Log;
 using Gallerel.Model.Config;
 using IBSS.Libraries.Plugins.Core.MessageEncodingPlugin.Interfaces;
 
@@ -26,7 +25,6 @@ using System.Web;
 using System.Web.Http;
 
 using Gallerel.Model.Log;
-using Gallerel.WebApi.Models.Response;
 using IBSS.Libraries.Utils.Helpers;
 using IBSS.Libraries.Api;
 
@@ -85,7 +83,7 @@ namespace Gallerel.WebApi.ApiControllers
             }
 
             return Response_Ok_WithEtag(CreateCollection_MultiOk_WithLinks(messageEncodings, totalItems, page,
-                numberOfItems), untypedState: null);
+                numberOfItems), eTag: null);
         }
 
         private List<IMessageEncodingPluginBase> GetEncodingPlugins(LogAuditHelper logAuditHelper)

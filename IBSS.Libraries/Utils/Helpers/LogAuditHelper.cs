@@ -16,9 +16,16 @@ namespace IBSS.Libraries.Utils.Helpers
             Action = action;
         }
 
+        public LogAuditHelper(string source, string action, string information) : this(source, action)
+        {
+            Information = information;
+        }
+
         public string Source { get; }
 
         public string Action { get; }
+
+        public string Information { get; }
 
         public Guid CorrelationId { get; set; }
 
