@@ -39,3 +39,34 @@ namespace Swagger.Net.Annotations
         public string Example { get; }
     }
 }
+
+namespace Swagger.Net.Examples
+{
+    /// <summary>
+    /// Gives an example of a request body.
+    /// </summary>
+    public interface IExamplesProvider
+    {
+        object GetExamples();
+    }
+}
+
+namespace Swagger.Net.Annotations
+{
+    /// <summary>
+    /// The example of a request type, given by an IExamplesProvider type.
+    /// </summary>
+    [AttributeUsage(AttributeTargets.Method, AllowMultiple = true)]
+    public class SwaggerRequestExampleAttribute : Attribute
+    {
+        public SwaggerRequestExampleAttribute(Type requestType, Type examplesProviderType)
+        {
+            RequestType = requestType;
+            ExamplesProviderType = examplesProviderType;
+        }
+
+        public Type RequestType { get; }
+
+        public Type ExamplesProviderType { get; }
+    }
+}

@@ -59,6 +59,15 @@ namespace IBSS.Libraries.Core
         }
 
         /// <summary>
+        /// The log databases whose span overlaps from..to (those without an end date run on), and
+        /// only those whose file is there when onlyAvailable.
+        /// </summary>
+        public IEnumerable<LogDatabase> SelectLogDatabasesInInterval(DateTime from, DateTime to, bool onlyAvailable)
+        {
+            return GetAll().Where(ld => ld.StartDate <= to && (ld.EndDate == DateTime.MinValue || ld.EndDate >= from) && (!onlyAvailable || IsAvailable(ld)));
+        }
+
+        /// <summary>
         /// True when no other log database that is not deleted uses the database on the server.
         /// </summary>
         public bool IsServerAndDatabaseNameAvailable(string server, string database)

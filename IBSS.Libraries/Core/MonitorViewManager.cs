@@ -8,11 +8,15 @@ namespace IBSS.Libraries.Core
     /// <summary>
     /// The monitor views.
     /// </summary>
-    public class MonitorViewManager : ConfigDatabaseManager
+    public class MonitorViewManager : ConfigItemManager<MonitorView>
     {
         public MonitorViewManager(string connectionString, string userName) : base(connectionString, userName)
         {
         }
+
+        protected override string Table => "MonitorView";
+
+        protected override string IdColumn => "MonitorViewId";
 
         /// <summary>
         /// The active monitor views that one of the roles may use, with their current status.

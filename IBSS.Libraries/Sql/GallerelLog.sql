@@ -38,8 +38,9 @@ CREATE TABLE IF NOT EXISTS DistributedNotification (
     DistributedNotificationId INTEGER PRIMARY KEY AUTOINCREMENT,
     AlarmId INTEGER,
     MonitorViewId INTEGER,
-    NotificationType INTEGER,
-    StatusCode INTEGER,
-    Message TEXT,
-    Created DATETIME NOT NULL
+    NotificationType INTEGER NOT NULL DEFAULT 0,
+    StatusCode INTEGER NOT NULL DEFAULT 0,
+    LogText TEXT,
+    LogDateTime DATETIME NOT NULL
 );
+CREATE INDEX IF NOT EXISTS DistributedNotification_LogDateTime ON DistributedNotification (LogDateTime);

@@ -10,6 +10,7 @@ using Gallerel.Model.Api.v4.LogDatabaseReport;
 using Gallerel.Model.Config;
 using IBSS.Libraries.Core;
 using Mono.Data.Sqlite;
+using Newtonsoft.Json.Linq;
 using Xunit;
 using static GallerelWebApi.Tests.WebApiHost;
 
@@ -90,6 +91,36 @@ public class LogDatabaseTests
         var added = (await Read(host.SendJsonAsync(HttpMethod.Post, "api/LogDatabases", NewLogDatabase("Empty.db")))).Reply.ToObject<LogDatabase>();
         added.IsReadOnly = true;
         Assert.Equal(HttpStatusCode.BadRequest, (await host.SendJsonAsync(HttpMethod.Put, $"api/LogDatabases/{added.LogDatabaseId}", added)).StatusCode);
+    }
+
+    [Fact]
+    public async Task Search_distributed_notifications_in_a_window_and_from_the_alarms_asked_for()
+    {
+        using var host = new WebApiHost(behindLicence: true);
+        CreateLogDatabase("Log2026.db");
+        await host.SendJsonAsync(HttpMethod.Post, "api/LogDatabases", NewLogDatabase("Log2026.db"));
+        host.Sql("INSERT INTO Alarm (AlarmId, Name, PluginVersion) VALUES (1, 'Mail the night shift', '2.1'), (2, 'Call the on-duty phone', '1.0')");
+        using (var log = new SqliteConnection("Data Source=" + Path.Combine((string)AppDomain.CurrentDomain.GetData("DataDirectory"), "Log2026.db")))
+        {
+            log.Open();
+            foreach (var (alarmId, day, text) in new[] { (1, 2, "Queue full"), (1, 3, "Queue full again"), (2, 4, "Disk low"), (1, 20, "Too late") })
+                log.Execute("INSERT INTO DistributedNotification (AlarmId, StatusCode, LogText, LogDateTime) VALUES (@alarmId, 2, @text, @date)", new { alarmId, text, date = new DateTime(2026, 3, day, 8, 0, 0) });
+        }
+
+        async Task<(long Total, List<JObject> Items)> Search(string searchJson)
+        {
+            var reply = (await Read(host.GetAsync("api/DistributedNotifications/Search?searchJson=" + Uri.EscapeDataString(searchJson)))).Reply;
+            return (reply.Collection.Pagination.TotalNumberOfItemsAvailable, reply.ToObject<List<JObject>>());
+        }
+
+        var (total, items) = await Search("{\"From\":\"2026-03-01T00:00:00Z\",\"To\":\"2026-03-10T00:00:00Z\",\"Page\":1,\"NumberOfItems\":2}");
+        Assert.Equal(3, total);
+        Assert.Equal(new[] { "Disk low", "Queue full again" }, items.Select(n => (string)n["LogText"]));
+        Assert.Equal("Call the on-duty phone", (string)items[0]["Alarm"]["Name"]);
+
+        (total, items) = await Search("{\"From\":\"2026-03-01T00:00:00Z\",\"To\":\"2026-03-10T00:00:00Z\",\"Page\":1,\"NumberOfItems\":25,\"DataSource\":{\"AlarmIds\":[1]}}");
+        Assert.Equal(new[] { "Queue full again", "Queue full" }, items.Select(n => (string)n["LogText"]));
+        Assert.Equal(0, (await Search("{\"From\":\"2025-01-01T00:00:00Z\",\"To\":\"2025-02-01T00:00:00Z\",\"Page\":1,\"NumberOfItems\":25}")).Total);
     }
 
     [Fact]

@@ -108,6 +108,7 @@ namespace Gallerel.WebApi.ApiControllers
         private EndPointManager _endPointManager;
         private RepositoryManager _repositoryManager;
         private CustomFieldTypeManager _customFieldTypeManager;
+        private DistributedNotificationManager _distributedNotificationManager;
         private MessageEncodingManager _messageEncodingManager;
         private LogPointManager _logPointManager;
         private MetricManager _metricManager;
@@ -174,6 +175,7 @@ namespace Gallerel.WebApi.ApiControllers
         internal RepositoryManager RepositoryManager => GetManager(ref _repositoryManager);
 
         internal CustomFieldTypeManager CustomFieldTypeManager => GetManager(ref _customFieldTypeManager);
+        internal DistributedNotificationManager DistributedNotificationManager => GetManager(ref _distributedNotificationManager);
         internal MessageEncodingManager MessageEncodingManager => GetManager(ref _messageEncodingManager);
 
         internal LogPointManager LogPointManager => GetManager(ref _logPointManager);

@@ -1,10 +1,11 @@
+using Gallerel.Model.Config;
+
 namespace Gallerel.WebApi.ApiControllers
 {
-    using Helpers;
+    using Helper;
     using IBSS.Libraries.Common.Generic;
     using Gallerel.Model.Api.v4.NotificationSearch;
     using Gallerel.Model.Api.v4.NotificationSearchResult;
-    using Gallerel.Model.Config;
     using Gallerel.Model.Log.NotificationSearch;
     using IBSS.Libraries.Models.Generic.Api.Collection_Json;
     using Gallerel.WebApi.Attributes;

@@ -1,8 +1,9 @@
+using Gallerel.Model.Config;
+
 namespace Gallerel.WebApi.JsonConverters
 {
     using System;
     using IBSS.Libraries.Common.Cache;
-    using Gallerel.Model.Config;
     using Gallerel.Model.Log;
     using LazyCache;
     using Newtonsoft.Json;

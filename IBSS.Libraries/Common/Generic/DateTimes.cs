@@ -15,13 +15,21 @@ namespace IBSS.Libraries.Common.Generic
         }
 
         /// <summary>
+        /// The first tick of the unit the time is in, e.g. 10:20 gives 10:00 for an hour.
+        /// </summary>
+        public static DateTime StartOf(this DateTime time, Unit unit)
+        {
+            return unit == Unit.Minute ? new DateTime(time.Year, time.Month, time.Day, time.Hour, time.Minute, 0, time.Kind)
+                : unit == Unit.Hour ? new DateTime(time.Year, time.Month, time.Day, time.Hour, 0, 0, time.Kind)
+                : time.Date;
+        }
+
+        /// <summary>
         /// The last tick of the unit the time is in, e.g. 10:20 gives 10:59:59.9999999 for an hour.
         /// </summary>
         public static DateTime EndOf(this DateTime time, Unit unit)
         {
-            var start = unit == Unit.Minute ? new DateTime(time.Year, time.Month, time.Day, time.Hour, time.Minute, 0, time.Kind)
-                : unit == Unit.Hour ? new DateTime(time.Year, time.Month, time.Day, time.Hour, 0, 0, time.Kind)
-                : time.Date;
+            var start = StartOf(time, unit);
             var length = unit == Unit.Minute ? TimeSpan.FromMinutes(1) : unit == Unit.Hour ? TimeSpan.FromHours(1) : TimeSpan.FromDays(1);
             return start + length - TimeSpan.FromTicks(1);
         }

@@ -1,5 +1,4 @@
 using System.Net.Http.Formatting;
-using IBSS.Libraries.Core.Interfaces.Attributes.Formatters;
 using Newtonsoft.Json.Serialization;
 
 namespace Gallerel.WebApi.Attributes.Formatting.Formatters

@@ -9,6 +9,6 @@ namespace IBSS.Libraries.Models.Generic.Api.Collection_Json
 
         public int NumberOfItems { get; set; }
 
-        public int TotalNumberOfItemsAvailable { get; set; }
+        public long TotalNumberOfItemsAvailable { get; set; }
     }
 }
