@@ -4,10 +4,13 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Http;
+using System.Reflection;
 using System.Threading.Tasks;
 using Dapper;
 using Gallerel.Model.Api.v4.LogDatabaseReport;
 using Gallerel.Model.Config;
+using Gallerel.WebApi.ApiControllers;
+using IBSS.Libraries.Utils.Helpers;
 using IBSS.Libraries.Core;
 using Mono.Data.Sqlite;
 using Newtonsoft.Json.Linq;
@@ -136,5 +139,21 @@ public class LogDatabaseTests
         Assert.Equal("UTF-8 text", Assert.Single((await Read(host.GetAsync("api/MessageEncodings"))).Reply.ToObject<List<MessageEncoding>>()).Name);
         Assert.Equal(new[] { "Base64", "UTF-8 text" },
             (await Read(host.GetAsync("api/MessageEncodings?includeDeleted=true&orderBy=Name"))).Reply.ToObject<List<MessageEncoding>>().Select(e => e.Name));
+    }
+
+    [Fact]
+    public async Task The_message_encoding_plugins_are_synced_into_the_table_once()
+    {
+        // List runs the sync only with the real server's HttpContext; here it is called as List calls it.
+        using var host = new WebApiHost(behindLicence: true);
+        await host.GetAsync("api/IsAlive");
+        var controller = new MessageEncodingsController();
+        var sync = typeof(MessageEncodingsController).GetMethod("GetEncodingPlugins", BindingFlags.NonPublic | BindingFlags.Instance);
+
+        for (int run = 0; run < 2; run++)
+            sync.Invoke(controller, new object[] { new LogAuditHelper("Web API", "MessageEncodingsController List") { CorrelationId = Guid.NewGuid() } });
+
+        var encoding = Assert.Single(controller.MessageEncodingManager.GetAll(true, -1, -1, "", ""));
+        Assert.Equal(("UTF-8 text", new Guid("0d7a4c2e-5b61-4e8f-9c3a-7e2f1b6d8a45")), (encoding.Name, encoding.PluginGUID.Value));
     }
 }
