@@ -8,11 +8,15 @@ namespace IBSS.Libraries.Core
     /// <summary>
     /// The log views.
     /// </summary>
-    public class LogViewManager : ConfigDatabaseManager
+    public class LogViewManager : ConfigItemManager<LogView>
     {
         public LogViewManager(string connectionString, string userName) : base(connectionString, userName)
         {
         }
+
+        protected override string Table => "LogView";
+
+        protected override string IdColumn => "LogViewId";
 
         /// <summary>
         /// The active log views that one of the roles may use, with their id and name only.

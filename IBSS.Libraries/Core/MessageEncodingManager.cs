@@ -20,6 +20,8 @@ namespace IBSS.Libraries.Core
 
         public int CountAll(bool includeDeleted, string filter) => CountItems(includeDeleted, filter);
 
+        public List<MessageEncoding> GetAll() => GetAll(false, -1, -1, "", "");
+
         public List<MessageEncoding> GetAll(bool includeDeleted, int numberOfItems, int page, string filter, string orderBy) => GetItems(includeDeleted, numberOfItems, page, filter, orderBy);
     }
 }

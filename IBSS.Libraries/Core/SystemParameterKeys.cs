@@ -18,6 +18,7 @@ namespace IBSS.Libraries.Core
         public const string ProductArtifactsPath = "ProductArtifactsPath";
         public const string SqlServer = "SqlServer";
         public const string ResendWebhookSettings = "ResendWebhookSettings";
+        public const string ResubmitContextValuesForActiveMQ = "ResubmitContextValuesForActiveMQ";
         public const string StylesheetScriptsEnabled = "StylesheetScriptsEnabled";
     }
 }

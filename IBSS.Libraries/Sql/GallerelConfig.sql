@@ -551,6 +551,20 @@ CREATE TABLE IF NOT EXISTS EndPointInService (
     PRIMARY KEY (EndPointId, ServiceId)
 );
 
+CREATE TABLE IF NOT EXISTS LogAudit (
+    LogAuditId INTEGER PRIMARY KEY AUTOINCREMENT,
+    LogDateTime DATETIME NOT NULL,
+    UserName TEXT,
+    Source TEXT,
+    Action TEXT,
+    Information TEXT,
+    Message TEXT,
+    Status INTEGER NOT NULL,
+    Level INTEGER NOT NULL,
+    CorrelationId UNIQUEIDENTIFIER,
+    Duration INTEGER
+);
+
 CREATE TABLE IF NOT EXISTS MessageEncoding (
     MessageEncodingId INTEGER PRIMARY KEY AUTOINCREMENT,
     PluginGUID UNIQUEIDENTIFIER,
@@ -764,6 +778,8 @@ INSERT OR IGNORE INTO SystemParameter ([Key], Value, DataType, Description, Crea
     ('DaysToKeepMessageEventsDefault', '90', 'Integer', 'Days a new log database keeps events', 'Installer', CURRENT_TIMESTAMP),
     ('DaysToKeepMessageDataDefault', '30', 'Integer', 'Days a new log database keeps message bodies', 'Installer', CURRENT_TIMESTAMP),
     ('DaysToKeepMessageContextDefault', '30', 'Integer', 'Days a new log database keeps context values', 'Installer', CURRENT_TIMESTAMP),
+    ('ResendWebhookSettings', '{"Enabled":false,"EditableURI":false,"ExtractContextValues":[],"Webhooks":[]}', 'Json', 'The webhooks events may be resent to', 'Installer', CURRENT_TIMESTAMP),
+    ('ResubmitContextValuesForActiveMQ', '[]', 'Json', 'Context values resent with a message to ActiveMQ', 'Installer', CURRENT_TIMESTAMP),
     ('HideAdditionalFieldValuesInLogViews', '{}', 'Json', 'Additional field values the log views hide', 'Installer', CURRENT_TIMESTAMP),
     -- the product's programs: this Web API and Web Client (scripts/site) and the stand-in of the others (stubs/ProductServices, port 8095)
     ('ProductArtifactsPath', '[{"Type":"LogAPI","Name":"Log API","Uri":"http://127.0.0.1:8095/LogAPI/"},{"Type":"WebAPI","Name":"Web API","Uri":"http://127.0.0.1:8091/"},{"Type":"WebClient","Name":"Web Client","Uri":"http://127.0.0.1:8092/"},{"Type":"LoggingService","Name":"Logging Service","Uri":"http://127.0.0.1:8095/LoggingService/"},{"Type":"MonitoringService","Name":"Monitoring Service","Uri":"http://127.0.0.1:8095/MonitoringService/"}]', 'Json', 'Where the product''s programs answer', 'Installer', CURRENT_TIMESTAMP);
@@ -807,12 +823,21 @@ INSERT OR IGNORE INTO EndPointType (EndPointTypeId, Name, Description, CreatedBy
     (1, 'FILE', 'A folder on a file system or share', 'Installer', CURRENT_TIMESTAMP),
     (2, 'FTP', 'An FTP server', 'Installer', CURRENT_TIMESTAMP),
     (3, 'HTTP', 'A web address', 'Installer', CURRENT_TIMESTAMP),
-    (4, 'MSMQ', 'A Microsoft Message Queue', 'Installer', CURRENT_TIMESTAMP),
-    (5, 'ActiveMQ', 'An ActiveMQ queue or topic', 'Installer', CURRENT_TIMESTAMP),
+    (10, 'MSMQ', 'A Microsoft Message Queue', 'Installer', CURRENT_TIMESTAMP),
+    (11, 'ActiveMQ', 'An ActiveMQ queue or topic', 'Installer', CURRENT_TIMESTAMP),
     (6, 'SQL', 'A database', 'Installer', CURRENT_TIMESTAMP),
     (7, 'SMTP', 'Mail', 'Installer', CURRENT_TIMESTAMP),
     (8, 'SOAP', 'A web service', 'Installer', CURRENT_TIMESTAMP),
     (9, 'REST', 'A REST API', 'Installer', CURRENT_TIMESTAMP);
+
+-- The predefined message encodings (MessageEncodingType); plugins add theirs.
+INSERT OR IGNORE INTO MessageEncoding (MessageEncodingId, Name, Description, CreatedBy, Created) VALUES
+    (1, 'UTF-8', 'Unicode, UTF-8', 'Installer', CURRENT_TIMESTAMP),
+    (2, 'UTF-16', 'Unicode, UTF-16', 'Installer', CURRENT_TIMESTAMP),
+    (3, 'US-ASCII', 'ASCII', 'Installer', CURRENT_TIMESTAMP),
+    (4, 'Windows-1252', 'Western European (Windows)', 'Installer', CURRENT_TIMESTAMP),
+    (5, 'ISO-8859-1', 'Western European (ISO)', 'Installer', CURRENT_TIMESTAMP),
+    (6, 'IBM037', 'EBCDIC', 'Installer', CURRENT_TIMESTAMP);
 
 -- The administrators' permissions: every part of the product, with creating and modifying repository items.
 INSERT OR IGNORE INTO Permission (PermissionId, ParentPermissionId, RoleId, ObjectType, Permitted, CreatedBy, Created) VALUES
@@ -850,7 +875,9 @@ INSERT OR IGNORE INTO Permission (PermissionId, ParentPermissionId, RoleId, Obje
     (32, 11, 0, 4601, 1, 'Installer', CURRENT_TIMESTAMP),
     (33, 12, 0, 4800, 1, 'Installer', CURRENT_TIMESTAMP),
     (34, 12, 0, 4801, 1, 'Installer', CURRENT_TIMESTAMP),
-    (35, NULL, 0, 10, 1, 'Installer', CURRENT_TIMESTAMP);
+    (35, NULL, 0, 10, 1, 'Installer', CURRENT_TIMESTAMP),
+    (36, 1, 0, 1102, 1, 'Installer', CURRENT_TIMESTAMP),
+    (37, 1, 0, 1103, 1, 'Installer', CURRENT_TIMESTAMP);
 
 -- The built-in custom field type (CustomFieldType.EmbeddedFile).
 INSERT OR IGNORE INTO CustomFieldType (CustomFieldTypeId, Name, Description, CreatedBy, Created) VALUES

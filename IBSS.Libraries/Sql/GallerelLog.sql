@@ -1,36 +1,54 @@
 -- Schema of a log database (one SQLite file per LogDatabase row of the configuration database,
 -- named by its Database). The Logging Service writes the events; the Web API reads them.
 
+-- An event is keyed by a GUID; its message (body and context) by the event's MessageGuid.
 CREATE TABLE IF NOT EXISTS Event (
-    EventId INTEGER PRIMARY KEY AUTOINCREMENT,
+    EventId UNIQUEIDENTIFIER PRIMARY KEY,
     LogDateTime DATETIME NOT NULL,
-    LogAgentId INTEGER,
+    LogAgentValueId INTEGER,
     EndPointId INTEGER,
+    EndPointName TEXT,
+    EndPointUri TEXT,
+    EndPointTypeId INTEGER NOT NULL DEFAULT 0,
+    EndPointDirection INTEGER NOT NULL DEFAULT -1,
+    EventDirection INTEGER,
     MessageTypeId INTEGER,
-    LogStatus INTEGER,
+    OriginalMessageTypeName TEXT,
+    MessageGuid UNIQUEIDENTIFIER,
+    LogStatus INTEGER NOT NULL DEFAULT 0,
     LogText TEXT,
-    ApplicationInterchangeId TEXT,
-    LocalInterchangeId TEXT,
+    ApplicationInterchangeId UNIQUEIDENTIFIER,
+    LocalInterchangeId UNIQUEIDENTIFIER,
+    ServiceInstanceActivityId UNIQUEIDENTIFIER,
+    EventNumber INTEGER,
+    SequenceNo INTEGER,
+    ProcessingMachineName TEXT,
+    ProcessName TEXT,
+    ProcessingModuleName TEXT,
+    ProcessingModuleType TEXT,
+    ProcessingTime DATETIME,
+    Size INTEGER NOT NULL DEFAULT 0,
     IsDeleted BOOLEAN NOT NULL DEFAULT 0
 );
 CREATE INDEX IF NOT EXISTS Event_LogDateTime ON Event (LogDateTime);
 
 CREATE TABLE IF NOT EXISTS MessageBody (
-    EventId INTEGER NOT NULL REFERENCES Event (EventId),
+    MessageGuid UNIQUEIDENTIFIER NOT NULL,
     ContentType TEXT,
     Body BLOB
 );
 
 CREATE TABLE IF NOT EXISTS ContextValue (
-    EventId INTEGER NOT NULL REFERENCES Event (EventId),
+    MessageGuid UNIQUEIDENTIFIER NOT NULL,
     ContextKey TEXT NOT NULL,
     Value TEXT
 );
 
 CREATE TABLE IF NOT EXISTS Comment (
     CommentId INTEGER PRIMARY KEY AUTOINCREMENT,
-    EventId INTEGER NOT NULL REFERENCES Event (EventId),
+    EventId UNIQUEIDENTIFIER NOT NULL REFERENCES Event (EventId),
     Text TEXT,
+    CorrelationId UNIQUEIDENTIFIER,
     CreatedBy TEXT, Created DATETIME
 );
 

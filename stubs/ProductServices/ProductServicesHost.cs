@@ -26,6 +26,7 @@ namespace Gallerel.Stubs.ProductServices
         private readonly HttpListener _listener = new HttpListener();
         private readonly ConcurrentDictionary<string, RemoteConfiguration> _agentConfigurations = new ConcurrentDictionary<string, RemoteConfiguration>();
         private readonly ConcurrentQueue<string> _received = new ConcurrentQueue<string>();
+        private readonly ConcurrentDictionary<string, string> _issuedTokens = new ConcurrentDictionary<string, string>();
 
         private ProductServicesHost(int port)
         {
@@ -33,7 +34,9 @@ namespace Gallerel.Stubs.ProductServices
         }
 
         /// <summary>
-        /// What was sent to the programs, one line per call ("POST /MonitoringService/SyncMonitorAgent {...}").
+        /// What was sent to the programs, one line per call ("POST /MonitoringService/SyncMonitorAgent {...}");
+        /// webhook calls also carry their Authorization header
+        /// ("POST /Webhook/orders Authorization: Bearer 3f2a... (issued to client x) {...}").
         /// </summary>
         public IEnumerable<string> Received => _received;
 
@@ -85,7 +88,8 @@ namespace Gallerel.Stubs.ProductServices
                     body = reader.ReadToEnd();
 
                 var segments = context.Request.Url.AbsolutePath.Trim('/').Split('/');
-                _received.Enqueue($"{context.Request.HttpMethod} {context.Request.Url.AbsolutePath} {body}");
+                string authorization = segments[0] == "Webhook" ? $"Authorization: {Authorization(context.Request)} " : "";
+                _received.Enqueue($"{context.Request.HttpMethod} {context.Request.Url.AbsolutePath} {authorization}{body}");
 
                 var (status, reply) = Answer(context.Request, segments, body);
                 Write(context.Response, status, reply is string text ? text : JsonConvert.SerializeObject(reply));
@@ -125,6 +129,8 @@ namespace Gallerel.Stubs.ProductServices
                     return values == null
                         ? (HttpStatusCode.NotImplemented, Failure("501", "Not Implemented", $"Search field expression type {expressionTest.SearchFieldExpressionTypeId} can't be tested"))
                         : (HttpStatusCode.OK, Items(new ExpressionTestResult { Expression = expressionTest.Expression, Values = values }));
+                case "LoggingService" when action == "ReindexEvents":
+                    return (HttpStatusCode.OK, Items(JArray.Parse(body).Select(e => $"Event {e["EventId"]} of log database {e["LogDatabaseId"]} queued for re-indexing").ToArray()));
                 case "LoggingService" when action == "SearchFieldResolveExpressions":
                     var resolve = JsonConvert.DeserializeObject<ResolveExpressions>(body);
                     var results = (resolve.Expressions ?? new List<string>()).Select(expression =>
@@ -135,6 +141,13 @@ namespace Gallerel.Stubs.ProductServices
                     return (HttpStatusCode.OK, Items(results));
                 case "MonitorAgent":
                     return Agent(request, segments.Length > 1 ? segments[1] : "", action, body);
+                case ".well-known" when action == "openid-configuration" && request.HttpMethod == "GET":
+                    string issuer = request.Url.GetLeftPart(UriPartial.Authority);
+                    return (HttpStatusCode.OK, new { issuer, token_endpoint = issuer + "/connect/token" });
+                case "connect" when action == "token" && request.HttpMethod == "POST":
+                    return Token(body);
+                case "Webhook" when segments.Length > 1 && request.HttpMethod == "POST":
+                    return (HttpStatusCode.OK, new { received = true, authorization = Authorization(request) });
                 case "Widget":
                     return (HttpStatusCode.OK, new { method = request.HttpMethod, path = request.Url.AbsolutePath, query = request.Url.Query, body });
             }
@@ -183,6 +196,41 @@ namespace Gallerel.Stubs.ProductServices
             }
 
             return (HttpStatusCode.NotFound, Failure("404", "Not Found", $"Monitoring agents have no {action}"));
+        }
+
+        /// <summary>
+        /// An OAuth2 token endpoint for the client-credentials grant: any non-empty client id and secret
+        /// get a fresh Bearer token, remembered with the client it was issued to.
+        /// </summary>
+        private (HttpStatusCode, object) Token(string body)
+        {
+            var form = body.Split('&').Select(p => p.Split(new[] { '=' }, 2))
+                .ToLookup(p => WebUtility.UrlDecode(p[0]), p => WebUtility.UrlDecode(p.Length > 1 ? p[1] : ""));
+            string grantType = form["grant_type"].FirstOrDefault(), clientId = form["client_id"].FirstOrDefault();
+            if (string.IsNullOrEmpty(grantType) || string.IsNullOrEmpty(clientId) || string.IsNullOrEmpty(form["client_secret"].FirstOrDefault()))
+                return (HttpStatusCode.BadRequest, new { error = "invalid_request" });
+            if (grantType != "client_credentials")
+                return (HttpStatusCode.BadRequest, new { error = "unsupported_grant_type" });
+
+            string token = Guid.NewGuid().ToString("N");
+            _issuedTokens[token] = clientId;
+            return (HttpStatusCode.OK, new { access_token = token, token_type = "Bearer", expires_in = 3600 });
+        }
+
+        /// <summary>
+        /// The Authorization header a webhook got ("(none)" without one); a Bearer token says whether
+        /// /connect/token issued it, and to which client.
+        /// </summary>
+        private string Authorization(HttpListenerRequest request)
+        {
+            string header = request.Headers["Authorization"];
+            if (string.IsNullOrEmpty(header))
+                return "(none)";
+            if (!header.StartsWith("Bearer ", StringComparison.OrdinalIgnoreCase))
+                return header;
+            return _issuedTokens.TryGetValue(header.Substring(7).Trim(), out string client)
+                ? $"{header} (issued to client {client})"
+                : $"{header} (not issued here)";
         }
 
         /// <summary>

@@ -4,13 +4,10 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Http;
-using System.Reflection;
 using System.Threading.Tasks;
 using Dapper;
 using Gallerel.Model.Api.v4.LogDatabaseReport;
 using Gallerel.Model.Config;
-using Gallerel.WebApi.ApiControllers;
-using IBSS.Libraries.Utils.Helpers;
 using IBSS.Libraries.Core;
 using Mono.Data.Sqlite;
 using Newtonsoft.Json.Linq;
@@ -31,7 +28,7 @@ public class LogDatabaseTests
         connection.Open();
         connection.Execute(LogDatabasesManager.LogSchema());
         foreach (var logDateTime in events)
-            connection.Execute("INSERT INTO Event (LogDateTime, LogText) VALUES (@logDateTime, 'Order received')", new { logDateTime });
+            connection.Execute("INSERT INTO Event (EventId, LogDateTime, LogText) VALUES (@eventId, @logDateTime, 'Order received')", new { eventId = Guid.NewGuid(), logDateTime });
     }
 
     private static LogDatabase NewLogDatabase(string database, bool archive = false) => new()
@@ -127,33 +124,17 @@ public class LogDatabaseTests
     }
 
     [Fact]
-    public async Task List_message_encodings()
+    public async Task List_message_encodings_with_the_plugins_synced_into_the_table_once()
     {
-        // The plugins are synced into the table from the host's request (HttpContext), which only the
-        // real server has; here the listing runs on rows put in the table.
         using var host = new WebApiHost(behindLicence: true);
         await host.GetAsync("api/IsAlive");
-        host.Sql("INSERT INTO MessageEncoding (PluginGUID, Name, Version) VALUES (@a, 'UTF-8 text', '1.0'), (@b, 'Base64', '1.0'); UPDATE MessageEncoding SET IsDeleted = 1 WHERE Name = 'Base64'",
-            new { a = Guid.NewGuid(), b = Guid.NewGuid() });
+        host.Sql("INSERT INTO MessageEncoding (PluginGUID, Name, Version, IsDeleted) VALUES (@guid, 'Base64', '1.0', 1)", new { guid = Guid.NewGuid() });
 
-        Assert.Equal("UTF-8 text", Assert.Single((await Read(host.GetAsync("api/MessageEncodings"))).Reply.ToObject<List<MessageEncoding>>()).Name);
-        Assert.Equal(new[] { "Base64", "UTF-8 text" },
-            (await Read(host.GetAsync("api/MessageEncodings?includeDeleted=true&orderBy=Name"))).Reply.ToObject<List<MessageEncoding>>().Select(e => e.Name));
-    }
-
-    [Fact]
-    public async Task The_message_encoding_plugins_are_synced_into_the_table_once()
-    {
-        // List runs the sync only with the real server's HttpContext; here it is called as List calls it.
-        using var host = new WebApiHost(behindLicence: true);
-        await host.GetAsync("api/IsAlive");
-        var controller = new MessageEncodingsController();
-        var sync = typeof(MessageEncodingsController).GetMethod("GetEncodingPlugins", BindingFlags.NonPublic | BindingFlags.Instance);
-
-        for (int run = 0; run < 2; run++)
-            sync.Invoke(controller, new object[] { new LogAuditHelper("Web API", "MessageEncodingsController List") { CorrelationId = Guid.NewGuid() } });
-
-        var encoding = Assert.Single(controller.MessageEncodingManager.GetAll(true, -1, -1, "", ""));
-        Assert.Equal(("UTF-8 text", new Guid("0d7a4c2e-5b61-4e8f-9c3a-7e2f1b6d8a45")), (encoding.Name, encoding.PluginGUID.Value));
+        await host.GetAsync("api/MessageEncodings");
+        var listed = (await Read(host.GetAsync("api/MessageEncodings"))).Reply.ToObject<List<MessageEncoding>>();
+        var plugin = Assert.Single(listed, e => e.PluginGUID != null);
+        Assert.Equal(("UTF-8 text", new Guid("0d7a4c2e-5b61-4e8f-9c3a-7e2f1b6d8a45")), (plugin.Name, plugin.PluginGUID.Value));
+        Assert.Contains("UTF-16", listed.Select(e => e.Name));
+        Assert.Contains("Base64", (await Read(host.GetAsync("api/MessageEncodings?includeDeleted=true&orderBy=Name"))).Reply.ToObject<List<MessageEncoding>>().Select(e => e.Name));
     }
 }

@@ -38,15 +38,6 @@ public sealed class ProductServicesTests : IDisposable
         _services.Dispose();
     }
 
-    private static int FreePort()
-    {
-        var listener = new TcpListener(IPAddress.Loopback, 0);
-        listener.Start();
-        int port = ((IPEndPoint)listener.LocalEndpoint).Port;
-        listener.Stop();
-        return port;
-    }
-
     private void PointArtifactsAt(int port) =>
         _host.Sql("UPDATE SystemParameter SET Value = replace(Value, '127.0.0.1:8095', @address) WHERE [Key] = 'ProductArtifactsPath'", new { address = $"127.0.0.1:{port}" });
 

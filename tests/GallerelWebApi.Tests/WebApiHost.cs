@@ -70,7 +70,7 @@ public sealed class WebApiHost : IDisposable
             Principal = userName == null ? null : new GenericPrincipal(new GenericIdentity(userName, "Negotiate"), new string[0])
         });
 
-        return new HttpMessageInvoker(_server).SendAsync(request, default);
+        return new HttpMessageInvoker(new WebRequestContext { InnerHandler = _server }).SendAsync(request, default);
     }
 
     public Task<HttpResponseMessage> GetAsync(string path, string userName = Administrator) => SendAsync(HttpMethod.Get, path, userName);
@@ -88,4 +88,44 @@ public sealed class WebApiHost : IDisposable
     }
 
     public void Dispose() => _server.Dispose();
+
+    /// <summary>
+    /// A free port on the loopback address.
+    /// </summary>
+    public static int FreePort()
+    {
+        var listener = new System.Net.Sockets.TcpListener(IPAddress.Loopback, 0);
+        listener.Start();
+        int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+        listener.Stop();
+        return port;
+    }
+
+    /// <summary>
+    /// The System.Web context of the request, as IIS or fastcgi-mono-server gives it, for the
+    /// actions that read the caller's address from it.
+    /// </summary>
+    private sealed class WebRequestContext : DelegatingHandler
+    {
+        private static readonly System.Reflection.FieldInfo ConfigSystem =
+            typeof(System.Configuration.ConfigurationManager).GetField("configSystem", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static);
+
+        protected override async Task<HttpResponseMessage> SendAsync(HttpRequestMessage request, System.Threading.CancellationToken cancellationToken)
+        {
+            // Mono swaps in its web configuration system with the first System.Web context; out of a
+            // web host that finds no Web.config, so the test process keeps its own (App.config).
+            var configSystem = ConfigSystem.GetValue(null);
+            System.Web.HttpContext.Current = new System.Web.HttpContext(
+                new System.Web.HttpRequest("", request.RequestUri.GetLeftPart(UriPartial.Path), request.RequestUri.Query.TrimStart('?')), new System.Web.HttpResponse(TextWriter.Null));
+            ConfigSystem.SetValue(null, configSystem);
+            try
+            {
+                return await base.SendAsync(request, cancellationToken);
+            }
+            finally
+            {
+                System.Web.HttpContext.Current = null;
+            }
+        }
+    }
 }

@@ -117,6 +117,11 @@ namespace Gallerel.WebApi.ApiControllers
         private AutoHealingManager _autoHealingManager;
         private AlarmManager _alarmManager;
         private ExternalInstanceManager _externalInstanceManager;
+        private LogSearchManager _logSearchManager;
+        private MessageManager _messageManager;
+        private EventManager _eventManager;
+        private CommentManager _commentManager;
+        private LogAuditManager _logAuditManager;
 
         internal SystemParameterManager SystemParameterManager => GetManager(ref _systemParameterManager);
 
@@ -191,6 +196,16 @@ namespace Gallerel.WebApi.ApiControllers
         internal AlarmManager AlarmManager => GetManager(ref _alarmManager);
 
         internal ExternalInstanceManager ExternalInstanceManager => GetManager(ref _externalInstanceManager);
+
+        internal LogSearchManager LogSearchManager => GetManager(ref _logSearchManager);
+
+        internal MessageManager MessageManager => GetManager(ref _messageManager);
+
+        internal EventManager EventManager => GetManager(ref _eventManager);
+
+        internal CommentManager CommentManager => GetManager(ref _commentManager);
+
+        internal LogAuditManager LogAuditManager => GetManager(ref _logAuditManager);
 
         internal UserManager UserManager => GetManager(ref _userManager);
 
@@ -284,6 +299,25 @@ namespace Gallerel.WebApi.ApiControllers
             CurrentUserIsAdministrator = roles.Any(r => r.RoleId == 0);
             CurrentUserPermissions = roles.Where(r => r.Permissions != null).SelectMany(r => r.Permissions).ToList();
             CurrentUserRepositoryPermissions = CurrentUserPermissions.Where(p => p.ObjectType == PermissionObjectTypes.Repository).ToList();
+        }
+
+        /// <summary>
+        /// Null when the log view exists and the current user may use it (an administrator, or a
+        /// user permitted that view); the view then holds the user's permissions. Otherwise the
+        /// response to give: 404 for an unknown or deleted view, 401 for one the user may not use.
+        /// </summary>
+        internal HttpResponseMessage GetLogViewIfUserHaveAccess(int logViewId, out LogView logView)
+        {
+            logView = LogViewManager.GetById(logViewId);
+
+            if (logView == null || logView.IsDeleted)
+                return Response_NotFound("404", "Not Found", $"No Log View with id {logViewId}");
+
+            if (!CurrentUserIsAdministrator && !Permission.IsPermitted(CurrentUserPermissions, PermissionObjectTypes.LogView, logViewId))
+                return Response_Unauthorized("401", "Unauthorized", $"You may not use the Log View with id {logViewId}");
+
+            logView.UserPermissions = CurrentUserPermissions;
+            return null;
         }
 
         #endregion

@@ -1,13 +1,11 @@
 using IBSS.Libraries.Api;
-using IBSS.Libraries.Common.Extensions;
 using IBSS.Libraries.Common.Generic;
 using IBSS.Libraries.Core;
 using Gallerel.Model.Api.v1_0;
-using Gallerel.Model.Api.v2;
 using Gallerel.Model.Api.v4.FlowEventDetails;
 using Gallerel.Model.Api.v4.MessageControl;
-using Gallerel.Model.Api.v4.MessageControl.Interfaces;
 using Gallerel.Model.Config;
+using Gallerel.Model.Config.Permissions;
 using Gallerel.Model.Config.SystemParameters;
 using Gallerel.Model.Core;
 using Gallerel.Model.Log;
@@ -21,7 +19,6 @@ using LazyCache;
 using Gallerel.WebApi.Extensions;
 using Gallerel.WebApi.Helper;
 using Gallerel.WebApi.Processes;
-using Gallerel.WebApi.Utils;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Concurrent;
@@ -38,6 +35,7 @@ using System.Threading.Tasks;
 using System.Web;
 using System.Web.Http;
 using System.Security.Cryptography;
+using EndPoint = Gallerel.Model.Config.EndPoint;
 
 namespace Gallerel.WebApi.ApiControllers
 {
@@ -197,7 +195,7 @@ namespace Gallerel.WebApi.ApiControllers
 
                     string auditMessage = $"User exported event with event id '{eventsToExport.Single().EventId}' in database '{logDatabase.Database}' on server '{logDatabase.Server}' referring to Log View with id {logViewId}{(containsBody ? " containing a body" : "")}";
 
-                    LogAuditManager.Save(logAuditHelper.CreateLog(auditMessage, LogAuditStatus.Success, LogAuditLevel.Info));
+                    LogAuditManager.Save(logAuditHelper.CreateLog(auditMessage, LogAuditStatus.Succeeded, LogAuditLevel.Information));
 
                     var response = Response_File(json.GenerateStreamFromString(), "application/json", $"event_{eventsToExport.Single().EventId}.json");
 
@@ -367,7 +365,7 @@ namespace Gallerel.WebApi.ApiControllers
             var auditLogMessage =
                 $"User started a Re-index operation of {eventsToResend.Count} Events(s)";
 
-            LogAuditManager.Save(logAuditHelper.CreateLog(auditLogMessage, LogAuditStatus.Pending, LogAuditLevel.Info));
+            LogAuditManager.Save(logAuditHelper.CreateLog(auditLogMessage, LogAuditStatus.Started, LogAuditLevel.Information));
 
             if (apiConnectionManager.IsAlive())
             {
@@ -511,14 +509,14 @@ namespace Gallerel.WebApi.ApiControllers
                     }
                 }
 
-                LogAuditManager.Save(logAuditHelper.CreateLog(sb.ToString(), LogAuditStatus.Success, LogAuditLevel.Info));
+                LogAuditManager.Save(logAuditHelper.CreateLog(sb.ToString(), LogAuditStatus.Succeeded, LogAuditLevel.Information));
 
                 EventManager.DeleteEvents(eventsToResend, logAuditHelper.CorrelationId.Value);
 
                 sb.Clear();
                 sb.AppendLine($"All {eventsToResend.Count} events where removed");
 
-                LogAuditManager.Save(logAuditHelper.CreateLog(sb.ToString(), LogAuditStatus.Success, LogAuditLevel.Info));
+                LogAuditManager.Save(logAuditHelper.CreateLog(sb.ToString(), LogAuditStatus.Succeeded, LogAuditLevel.Information));
 
                 foreach (EventItem eventItem in eventsToResend)
                 {
@@ -533,7 +531,7 @@ namespace Gallerel.WebApi.ApiControllers
                 sb.AppendLine(
                     $"Failed to remove one or more events, error: {ex.Message}");
 
-                LogAuditManager.Save(logAuditHelper.CreateLog(sb.ToString(), LogAuditStatus.Failed, LogAuditLevel.Info));
+                LogAuditManager.Save(logAuditHelper.CreateLog(sb.ToString(), LogAuditStatus.Failed, LogAuditLevel.Information));
 
                 return this.Response_Exception(ex, $"Failed to remove one or more events");
             }
@@ -562,7 +560,7 @@ namespace Gallerel.WebApi.ApiControllers
                     return logViewIfUserHaveAccessResult;
                 }
 
-                if (logView.IsPermitted(Permissions_EntityTypeDependent.PermissionObjectTypes.MonitorMessageControlResend) == false)
+                if (logView.IsPermitted(PermissionObjectTypes.LogView_Resend) == false)
                 {
                     return Response_BadRequest("400", "Bad Request", $"Resend operation is not allowed for you in this Log View");
                 }
@@ -1282,9 +1280,9 @@ namespace Gallerel.WebApi.ApiControllers
                     {"utf-8", MessageEncodingType.UTF8},
                     {"utf-16", MessageEncodingType.UTF16},
                     {"us-ascii", MessageEncodingType.ASCII},
-                    {"Windows-1252", MessageEncodingType.WINDOWS1252},
-                    {"iso-8859-1", MessageEncodingType.ISO88591},
-                    {"IBM037", MessageEncodingType.IBM037}
+                    {"Windows-1252", MessageEncodingType.Windows1252},
+                    {"iso-8859-1", MessageEncodingType.ISO8859_1},
+                    {"IBM037", MessageEncodingType.EBCDIC}
                 };
 
             MessageEncoding messageEncoding;
@@ -1386,7 +1384,7 @@ namespace Gallerel.WebApi.ApiControllers
                     return logViewIfUserHaveAccessResult;
                 }
 
-                if (logView.IsPermitted(Permissions_EntityTypeDependent.PermissionObjectTypes.MonitorMessageControlRepair) == false)
+                if (logView.IsPermitted(PermissionObjectTypes.LogView_Repair) == false)
                 {
                     return Response_BadRequest("400", "Bad Request", $"Repair of messages is not allowed for you in this Log View");
                 }
@@ -1444,7 +1442,7 @@ namespace Gallerel.WebApi.ApiControllers
                 {
                     string logMessage = $"Webhook not found from the pre-configured webhooks for uri '{messageDestination.Webhook.Uri}'";
 
-                    LogAuditManager.Save(logAuditHelper.CreateLog(logMessage, LogAuditStatus.Warning, LogAuditLevel.Info));
+                    LogAuditManager.Save(logAuditHelper.CreateLog(logMessage, LogAuditStatus.Warning, LogAuditLevel.Information));
 
                     log.Info(logMessage);
 
@@ -1534,7 +1532,7 @@ namespace Gallerel.WebApi.ApiControllers
 
                     CommentManager.Insert(comment, messageDestination.LogDatabaseId, logAuditHelper.CorrelationId);
                 }
-                LogAuditManager.Save(logAuditHelper.CreateLog($"Message for event '{eventId}' has been {type}. {result.Message}", LogAuditStatus.Success, LogAuditLevel.Info));
+                LogAuditManager.Save(logAuditHelper.CreateLog($"Message for event '{eventId}' has been {type}. {result.Message}", LogAuditStatus.Succeeded, LogAuditLevel.Information));
             }
             else
             {

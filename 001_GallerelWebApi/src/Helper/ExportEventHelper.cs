@@ -1,18 +1,7 @@
-using IBSS.Libraries.Common.Cache;
 using IBSS.Libraries.Contracts.LogRestApi;
-using Gallerel.Model.Api.v4.AppGroup;
 using Gallerel.Model.Api.v4.FlowEventDetails;
-using Gallerel.Model.Api.v4.FlowEventList;
-using Gallerel.Model.Api.v4.FlowGroup;
-using Gallerel.Model.Api.v4.LogAgentHistory;
-using Gallerel.Model.Api.v4.LogEvents;
-using Gallerel.Model.Api.v4.Views;
-using Gallerel.Model.Bam.View;
 using Gallerel.Model.Config;
 using Gallerel.Model.Log;
-using IBSS.Libraries.Utils.Converter;
-using IBSS.Libraries.Utils.Converter.Api;
-using Gallerel.WebApi.Configuration;
 using System;
 using System.Collections.Generic;
 

@@ -1,5 +1,3 @@
-using Gallerel.Model.Api.v1;
-using Gallerel.Model.Api.v2;
 using System;
 using System.Net;
 using System.IO;

@@ -1,3 +1,5 @@
+using Gallerel.Model.Config;
+
 namespace Gallerel.Model.Log;
 
 /// <summary>
@@ -6,4 +8,13 @@ namespace Gallerel.Model.Log;
 [Serializable]
 public class Event
 {
+    public Guid EventId { get; set; }
+    public DateTimeOffset LogDateTime { get; set; }
+    public Guid? MessageGuid { get; set; }
+    public Guid? LocalInterchangeId { get; set; }
+    public Guid? ApplicationInterchangeId { get; set; }
+    public long Size { get; set; }
+    public Direction EndpointDirection { get; set; }
+    public int? EventDirection { get; set; }
+    public string OriginalMessageTypeName { get; set; }
 }

@@ -26,6 +26,11 @@ namespace Gallerel.Model.Log
 		/// <summary>
 		/// Failed
 		/// </summary>
-		Failed
+		Failed,
+
+		/// <summary>
+		/// Done, with something to look at
+		/// </summary>
+		Warning
 	}
 }

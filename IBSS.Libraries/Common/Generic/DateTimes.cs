@@ -33,5 +33,13 @@ namespace IBSS.Libraries.Common.Generic
             var length = unit == Unit.Minute ? TimeSpan.FromMinutes(1) : unit == Unit.Hour ? TimeSpan.FromHours(1) : TimeSpan.FromDays(1);
             return start + length - TimeSpan.FromTicks(1);
         }
+
+        /// <summary>
+        /// The date in the culture's short date pattern, e.g. 2026-12-18 for sv-SE.
+        /// </summary>
+        public static string ToFormatedShortDate(this DateTime time, string cultureName)
+        {
+            return time.ToString("d", System.Globalization.CultureInfo.GetCultureInfo(cultureName));
+        }
     }
 }

@@ -8,7 +8,7 @@ namespace IBSS.Libraries.Common.Generic
         /// <summary>
         /// True when both strings are equal (ordinal), optionally ignoring case; two nulls are equal.
         /// </summary>
-        public static bool Compare(string a, string b, bool ignoreCase = false)
+        public static bool Compare(this string a, string b, bool ignoreCase = false)
         {
             return string.Equals(a, b, ignoreCase ? System.StringComparison.OrdinalIgnoreCase : System.StringComparison.Ordinal);
         }

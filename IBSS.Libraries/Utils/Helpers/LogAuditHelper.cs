@@ -1,5 +1,6 @@
 using System;
 using System.Diagnostics;
+using Gallerel.Model.Log;
 
 namespace IBSS.Libraries.Utils.Helpers
 {
@@ -27,8 +28,26 @@ namespace IBSS.Libraries.Utils.Helpers
 
         public string Information { get; }
 
-        public Guid CorrelationId { get; set; }
+        public Guid? CorrelationId { get; set; }
 
         public void StartTimer() => _timer.Restart();
+
+        /// <summary>
+        /// An audit log entry of this action, with the time it has taken so far.
+        /// </summary>
+        public LogAudit CreateLog(string message, LogAuditStatus status, LogAuditLevel level)
+        {
+            return new LogAudit
+            {
+                Source = Source,
+                Action = Action,
+                Information = Information,
+                Message = message,
+                Status = status,
+                Level = level,
+                CorrelationId = CorrelationId,
+                Duration = _timer.ElapsedMilliseconds
+            };
+        }
     }
 }

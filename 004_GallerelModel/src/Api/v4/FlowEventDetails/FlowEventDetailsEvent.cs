@@ -1,0 +1,34 @@
+using Gallerel.Model.Config;
+using Gallerel.Model.Log;
+
+namespace Gallerel.Model.Api.v4.FlowEventDetails;
+
+/// <summary>
+/// One event of a log database with all it was logged with; MessageType, EndPoint and Context are
+/// looked up when needed.
+/// </summary>
+[Serializable]
+public class FlowEventDetailsEvent : Event
+{
+    public int LogDatabaseId { get; set; }
+    public long AgentSourceId { get; set; }
+    public int MessageTypeId { get; set; }
+    public MessageType MessageType { get; set; }
+    public int EndpointId { get; set; }
+    public string EndpointName { get; set; }
+    public string EndpointUri { get; set; }
+    public int EndpointTypeId { get; set; }
+    public EndPoint EndPoint { get; set; }
+    public int LogStatusId { get; set; }
+    public string LogText { get; set; }
+    public Guid ServiceInstanceActivityId { get; set; }
+    public int? EventNumber { get; set; }
+    public long? SequenceNo { get; set; }
+    public string ProcessingMachineName { get; set; }
+    public string ProcessName { get; set; }
+    public string ProcessingModuleName { get; set; }
+    public string ProcessingModuleType { get; set; }
+    public DateTimeOffset? ProcessingTime { get; set; }
+    public int NumberOfMessageBodies { get; set; }
+    public Dictionary<string, object> Context { get; set; }
+}
