@@ -24,8 +24,7 @@ namespace IBSS.Libraries.Core
             using (var connection = LogDatabasesManager.OpenLog(logDatabase))
             {
                 return connection.Query<FlowEventDetailsEvent>(
-                    "SELECT e.*, @logDatabaseId AS LogDatabaseId, e.LogAgentValueId AS AgentSourceId, e.EndPointId AS EndpointId, e.EndPointName AS EndpointName, " +
-                    "e.EndPointUri AS EndpointUri, e.EndPointTypeId AS EndpointTypeId, e.EndPointDirection AS EndpointDirection, e.LogStatus AS LogStatusId, " +
+                    "SELECT e.*, @logDatabaseId AS LogDatabaseId, e.LogAgentValueId AS AgentSourceId, e.LogStatus AS LogStatusId, " +
                     "(SELECT COUNT(*) FROM MessageBody b WHERE b.MessageGuid = e.MessageGuid) AS NumberOfMessageBodies " +
                     "FROM Event e WHERE e.EventId = @eventId AND e.IsDeleted = 0",
                     new { eventId, logDatabaseId = logDatabase.LogDatabaseId }).SingleOrDefault();
