@@ -149,6 +149,7 @@ namespace IBSS.Libraries.Api
                 else
                 {
                     response.StatusCode = HttpStatusCode.ServiceUnavailable;
+                    response.Body = e.Message;
                 }
             }
 

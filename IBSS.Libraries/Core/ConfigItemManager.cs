@@ -90,8 +90,12 @@ namespace IBSS.Libraries.Core
                 values.Add("user", UserName);
                 values.Add("now", DateTime.UtcNow);
 
-                if (id.HasValue && connection.ExecuteScalar<int>($"SELECT COUNT(*) FROM {Table} WHERE {IdColumn} = @id", new { id }) > 0)
+                if (id.HasValue)
                 {
+                    // an update of an id that doesn't exist creates nothing (and gives null)
+                    if (connection.ExecuteScalar<int>($"SELECT COUNT(*) FROM {Table} WHERE {IdColumn} = @id", new { id }) == 0)
+                        return null;
+
                     values.Add("id", id);
                     connection.Execute($"UPDATE {Table} SET " + string.Concat(written.Select(c => $"[{c}] = @{c}, ")) +
                         $"ChangedBy = @user, Changed = @now WHERE {IdColumn} = @id", values, transaction);

@@ -145,6 +145,13 @@ namespace IBSS.Libraries.Core
                 {
                     case IncludeDeletedWhere deleted:
                         includeDeleted = deleted.IncludeDeleted;
+                        // of a related type: only the items related to one of its items (deleted ones too when included)
+                        if (deleted.Type != ItemType)
+                        {
+                            string related = RelatedTo(deleted.Type) ?? throw new ArgumentException($"{ItemType} items have no relation to {deleted.Type}");
+                            where.Add("(" + related.Replace("= @relatedId", $"IN (SELECT {deleted.Type}Id FROM [{deleted.Type}] WHERE IsDeleted = 0 OR @q{n})") + ")");
+                            parameters.Add($"q{n}", deleted.IncludeDeleted);
+                        }
                         break;
                     case ItemIdWhere item when item.Type == ItemType:
                         if (item.Id.HasValue)

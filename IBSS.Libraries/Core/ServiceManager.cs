@@ -93,6 +93,7 @@ namespace IBSS.Libraries.Core
             {
                 item.System = connection.QueryFirstOrDefault<Gallerel.Model.Config.System>(
                     "SELECT y.SystemId, y.Name, y.IsDeleted FROM System y JOIN Service s ON s.SystemId = y.SystemId WHERE s.ServiceId = @id", new { id = item.ServiceId });
+                item.TransportContracts = connection.Query<TransportContract>("SELECT * FROM TransportContract WHERE ServiceId = @id", new { id = item.ServiceId }).ToList();
             }
         }
 

@@ -35,6 +35,10 @@ public class EndPointTests
         Assert.True((await Read(host.GetAsync($"api/EndPoints/IsUnique?name=Orders%20in&uri={Uri.EscapeDataString(orders.URI)}&direction=Send&endPointTypeId=1&logAgentId="))).Reply.ToBolean());
         Assert.Equal("FILE", (await Read(host.GetAsync($"api/EndPoints/{orders.EndPointId}"))).Reply.ToObject<EndPoint>().EndPointType.Name);
 
+        // an update of an id that doesn't exist creates nothing
+        Assert.NotEqual(HttpStatusCode.OK, (await host.SendJsonAsync(HttpMethod.Put, "api/EndPoints/99", NewEndPoint("Refunds in", 1))).StatusCode);
+        Assert.Equal(2, (await Read(host.GetAsync("api/EndPoints"))).Reply.Collection.Items.Count);
+
         host.Sql("INSERT INTO LogPoint (LogPointId, EndPointId, Count) VALUES (1, @id, 12)", new { id = orders.EndPointId });
         Assert.Equal(12, Assert.Single((await Read(host.GetAsync($"api/EndPoints/{orders.EndPointId}/LogPoints"))).Reply.ToObject<List<LogPoint>>()).Count);
 

@@ -167,5 +167,10 @@ public sealed class ProductServicesTests : IDisposable
 
         Assert.Equal(HttpStatusCode.OK, response.StatusCode);
         Assert.Equal(("GET", "/Widget/orders", "?top=5"), ((string)echo["method"], (string)echo["path"], (string)echo["query"]));
+
+        // an address that doesn't answer: 503 with the connection failure's message
+        var refused = await _host.GetAsync("api/Widgets/ExternalApi?url=" + Uri.EscapeDataString($"http://127.0.0.1:{FreePort()}/"));
+        Assert.Equal(HttpStatusCode.ServiceUnavailable, refused.StatusCode);
+        Assert.NotEmpty(await refused.Content.ReadAsStringAsync());
     }
 }

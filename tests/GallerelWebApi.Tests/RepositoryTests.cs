@@ -75,6 +75,11 @@ public class RepositoryTests
             var month = DateTime.UtcNow.ToString("yyyy-MM-01");
             var perMonth = (await Read(host.GetAsync($"api/Services/ServicesPerMonth?fromDate={month}"))).Reply.ToObject<List<int>>();
             Assert.Equal(2, Assert.Single(perMonth));
+
+            // a service read by id carries its transport contracts, and a duplicate takes them over without their ids
+            Assert.Equal("Orders over HTTP", Assert.Single((await Read(host.GetAsync($"api/Services/{checkout.ServiceId}"))).Reply.ToObject<Service>().TransportContracts).Name);
+            var copy = await host.SendJsonAsync(HttpMethod.Post, $"api/Services/{checkout.ServiceId}/Duplicate", new { Name = "Checkout test" });
+            Assert.Equal(HttpStatusCode.Created, copy.StatusCode);
         }
     }
 
@@ -88,10 +93,14 @@ public class RepositoryTests
             Assert.Equal(("ERP", "Checkout"), (read.System.Name, read.Service.Name));
             Assert.Single((await Read(host.GetAsync($"api/Contracts?systemId={erp.SystemId}"))).Reply.Collection.Items);
             Assert.Empty((await Read(host.GetAsync($"api/Contracts?serviceId=999"))).Reply.Collection.Items);
-            Assert.Contains("Checkout", (await Read(host.GetAsync("api/Contracts/Services?filter=check"))).Reply.ToObject<List<Service>>().Select(s => s.Name));
-            Assert.Contains("ERP", (await Read(host.GetAsync("api/Contracts/Systems"))).Reply.ToObject<List<GallerelSystem>>().Select(s => s.Name));
+            // only the services and systems in a contract (Orders and Web shop are in none)
+            Assert.Equal(new[] { "Checkout" }, (await Read(host.GetAsync("api/Contracts/Services"))).Reply.ToObject<List<Service>>().Select(s => s.Name));
+            Assert.Empty((await Read(host.GetAsync("api/Contracts/Services?filter=ord"))).Reply.Collection.Items);
+            Assert.Equal(new[] { "ERP" }, (await Read(host.GetAsync("api/Contracts/Systems"))).Reply.ToObject<List<GallerelSystem>>().Select(s => s.Name));
 
             await host.SendAsync(HttpMethod.Delete, $"api/Contracts/{contract.ContractId}");
+            Assert.Empty((await Read(host.GetAsync("api/Contracts/Systems"))).Reply.Collection.Items);
+            Assert.Equal(new[] { "ERP" }, (await Read(host.GetAsync("api/Contracts/Systems?includeDeletedContracts=true"))).Reply.ToObject<List<GallerelSystem>>().Select(s => s.Name));
             var month = DateTime.UtcNow.ToString("yyyy-MM-01");
             Assert.Equal(0, Assert.Single((await Read(host.GetAsync($"api/Contracts/ContractsPerMonth?fromDate={month}"))).Reply.ToObject<List<int>>()));
         }

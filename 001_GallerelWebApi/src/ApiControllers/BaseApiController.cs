@@ -632,7 +632,7 @@ namespace Gallerel.WebApi.ApiControllers
             log.Error(message, response.Exception);
 
             return Response_Error(response.StatusCode == 0 ? HttpStatusCode.InternalServerError : response.StatusCode, ((int)response.StatusCode).ToString(), message,
-                string.Join("\r\n", new[] { response.Exception?.Message, response.Body }.Where(m => !string.IsNullOrEmpty(m))), null);
+                string.Join("\r\n", new[] { response.Exception?.Message, response.Body }.Where(m => !string.IsNullOrEmpty(m)).Distinct()), null);
         }
 
         /// <summary>
