@@ -72,6 +72,11 @@ namespace IBSS.Libraries.Api
         public ApiResponse GetRequest(string path) => Send("GET", path, null);
 
         /// <summary>
+        /// The object of the path's single-item reply: GET, or POST of the data when post.
+        /// </summary>
+        public T GetObject<T>(string path, object data, bool post) => Read<T>(post ? "POST" : "GET", path, data == null ? null : JsonConvert.SerializeObject(data));
+
+        /// <summary>
         /// The response to a POST of the text to the path (relative to the base address).
         /// </summary>
         public ApiResponse PostRequest(string path, string body) => Send("POST", path, body ?? string.Empty);

@@ -7,22 +7,46 @@ using Gallerel.Model.Config;
 namespace IBSS.Libraries.Core
 {
     /// <summary>
-    /// The roles and the permissions each role holds.
+    /// The roles, the permissions each role holds (a tree: children under ParentPermissionId) and
+    /// the users in each role.
     /// </summary>
-    public class RoleManager : ConfigDatabaseManager
+    public class RoleManager : ConfigItemManager<Role>
     {
         public RoleManager(string connectionString, string userName) : base(connectionString, userName)
         {
         }
 
+        protected override string Table => "Role";
+
+        protected override string IdColumn => "RoleId";
+
+        public int CountAll(string filter) => CountItems(true, filter);
+
+        public int CountAllActive(string filter) => CountItems(false, filter);
+
+        public List<Role> GetAll(int numberOfItems, int page, string filter, string orderBy) => GetItems(true, numberOfItems, page, filter, orderBy);
+
+        public List<Role> GetAllActive(int numberOfItems, int page, string filter, string orderBy) => GetItems(false, numberOfItems, page, filter, orderBy);
+
+        /// <summary>
+        /// The roles a new log or monitor view gets: those never denied a view, i.e. the built-in
+        /// administrators role (RoleId 0).
+        /// </summary>
+        public List<Role> GetDefaultRolesInViews() => GetItems(false, -1, -1, null, null, new List<string> { "RoleId = 0" });
+
         /// <summary>
         /// The roles linked to one item through a link table (e.g. UserInRole by UserId), each with
-        /// its permissions as a tree (children under ParentPermissionId).
+        /// its permissions.
         /// </summary>
         internal static List<Role> GetLinkedRoles(IDbConnection connection, string linkTable, string itemIdColumn, int itemId)
         {
             var roles = connection.Query<Role>($"SELECT r.* FROM Role r JOIN {linkTable} l ON l.RoleId = r.RoleId WHERE l.{itemIdColumn} = @itemId ORDER BY r.RoleId", new { itemId }).ToList();
+            FillPermissions(connection, roles);
+            return roles;
+        }
 
+        private static void FillPermissions(IDbConnection connection, List<Role> roles)
+        {
             foreach (var role in roles)
             {
                 var permissions = connection.Query<Permission>("SELECT * FROM Permission WHERE RoleId = @RoleId ORDER BY PermissionId", new { role.RoleId }).ToList();
@@ -32,8 +56,44 @@ namespace IBSS.Libraries.Core
 
                 role.Permissions = permissions.Where(p => p.ParentPermissionId == null).ToList();
             }
+        }
 
-            return roles;
+        protected override void Fill(IDbConnection connection, List<Role> items)
+        {
+            FillPermissions(connection, items);
+
+            foreach (var role in items)
+                role.Users = connection.Query<User>("SELECT u.* FROM User u JOIN UserInRole l ON l.UserId = u.UserId WHERE l.RoleId = @RoleId ORDER BY u.DomainUserName", new { role.RoleId }).ToList();
+        }
+
+        protected override void SaveLinks(IDbConnection connection, Role item, int id)
+        {
+            if (item.Permissions != null)
+            {
+                connection.Execute("DELETE FROM Permission WHERE RoleId = @id", new { id });
+                InsertPermissions(connection, item.Permissions, id, null);
+            }
+
+            if (item.Users != null)
+            {
+                connection.Execute("DELETE FROM UserInRole WHERE RoleId = @id", new { id });
+                connection.Execute("INSERT INTO UserInRole (UserId, RoleId) VALUES (@userId, @id)",
+                    item.Users.Where(u => u.UserId.HasValue).Select(u => u.UserId.Value).Distinct().Select(userId => new { id, userId }));
+            }
+        }
+
+        private void InsertPermissions(IDbConnection connection, List<Permission> permissions, int roleId, long? parentId)
+        {
+            foreach (var permission in permissions)
+            {
+                long permissionId = connection.ExecuteScalar<long>(
+                    "INSERT INTO Permission (ParentPermissionId, RoleId, ObjectType, ObjectId, Permitted, CreatedBy, Created) " +
+                    "VALUES (@parentId, @roleId, @ObjectType, @ObjectId, @Permitted, @user, CURRENT_TIMESTAMP); SELECT last_insert_rowid();",
+                    new { parentId, roleId, permission.ObjectType, permission.ObjectId, permission.Permitted, user = UserName });
+
+                if (permission.Permissions != null)
+                    InsertPermissions(connection, permission.Permissions, roleId, permissionId);
+            }
         }
     }
 }

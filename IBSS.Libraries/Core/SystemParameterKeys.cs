@@ -8,6 +8,7 @@ namespace IBSS.Libraries.Core
         public const string ProductKey = "ProductKey";
         public const string CustomerName = "CustomerName";
         public const string EnvironmentName = "EnvironmentName";
+        public const string EnvironmentColor = "EnvironmentColor";
         public const string UseActiveDirectoryGroups = "UseActiveDirectoryGroups";
         public const string UseContracts = "UseContracts";
         public const string AllowResubmit = "AllowResubmit";

@@ -769,6 +769,7 @@ INSERT OR IGNORE INTO SystemParameter ([Key], Value, DataType, Description, Crea
     ('ProductKey', '', 'String', 'The product key', 'Installer', CURRENT_TIMESTAMP),
     ('CustomerName', '', 'String', 'The customer name the product key is issued to', 'Installer', CURRENT_TIMESTAMP),
     ('EnvironmentName', '', 'String', 'The name of this environment', 'Installer', CURRENT_TIMESTAMP),
+    ('EnvironmentColor', '', 'String', 'The colour clients show this environment in', 'Installer', CURRENT_TIMESTAMP),
     ('UseActiveDirectoryGroups', 'false', 'Boolean', 'Give users the roles of their Active Directory groups', 'Installer', CURRENT_TIMESTAMP),
     ('MaintenanceMode', 'false', 'Boolean', 'The service is being updated', 'Installer', CURRENT_TIMESTAMP),
     ('UseContracts', 'false', 'Boolean', 'The repository uses contracts', 'Installer', CURRENT_TIMESTAMP),

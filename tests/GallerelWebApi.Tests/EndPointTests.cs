@@ -17,6 +17,7 @@ namespace GallerelWebApi.Tests;
 /// End points, their log points and metrics graph, and the custom field types of plugins, through
 /// their routes, behind the licence.
 /// </summary>
+[Collection("Plugins")]
 public class EndPointTests
 {
     private static EndPoint NewEndPoint(string name, int endPointTypeId) =>
@@ -75,9 +76,17 @@ public class EndPointTests
         await host.GetAsync("api/IsAlive");
         host.Sql("INSERT INTO CustomFieldType (CustomFieldTypeId, PluginGUID, Name, Settings, SettingsSchema) VALUES (100, @guid, 'Priority list', @settings, '{\"type\":\"object\"}')",
             new { guid = new Guid("6f1c9c55-0c3e-4f55-9a8e-3b1b2f7c6a10"), settings = "{\"Values\":[\"Low\",\"High\"],\"Description\":\"Priority\"}" });
-        File.WriteAllBytes(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Plugins", "broken.dll"), new byte[] { 1, 2, 3 });
+        string broken = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Plugins", "broken.dll");
+        File.WriteAllBytes(broken, new byte[] { 1, 2, 3 });
 
-        Assert.Equal(new[] { "Embedded file", "Priority list" }, (await Read(host.GetAsync("api/CustomFieldTypes"))).Reply.ToObject<List<CustomFieldType>>().Select(t => t.Name));
+        try
+        {
+            Assert.Equal(new[] { "Embedded file", "Priority list" }, (await Read(host.GetAsync("api/CustomFieldTypes"))).Reply.ToObject<List<CustomFieldType>>().Select(t => t.Name));
+        }
+        finally
+        {
+            File.Delete(broken);
+        }
 
         var defaults = (await Read(host.GetAsync("api/CustomFieldTypes/100/DefaultValues"))).Reply.ToObject<List<CustomValue>>();
         Assert.Equal(new[] { "Low", "High" }, defaults.Select(v => v.Value));

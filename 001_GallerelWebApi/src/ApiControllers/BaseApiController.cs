@@ -74,6 +74,7 @@ namespace Gallerel.WebApi.ApiControllers
 
         private SystemParameterManager _systemParameterManager;
         private UserManager _userManager;
+        private RoleManager _roleManager;
         private ActiveDirectoryGroupManager _activeDirectoryGroupManager;
         private UserNotificationManager _userNotificationManager;
         private MonitorViewManager _monitorViewManager;
@@ -208,6 +209,8 @@ namespace Gallerel.WebApi.ApiControllers
         internal LogAuditManager LogAuditManager => GetManager(ref _logAuditManager);
 
         internal UserManager UserManager => GetManager(ref _userManager);
+
+        internal RoleManager RoleManager => GetManager(ref _roleManager);
 
         internal ActiveDirectoryGroupManager ActiveDirectoryGroupManager => GetManager(ref _activeDirectoryGroupManager);
 
@@ -598,6 +601,11 @@ namespace Gallerel.WebApi.ApiControllers
         internal HttpResponseMessage Response_Unauthorized(string code, string title, string message, List<Error> errors = null)
         {
             return Response_Error(HttpStatusCode.Unauthorized, code, title, message, errors);
+        }
+
+        internal HttpResponseMessage Response_Forbidden(string code, string title, string message, List<Error> errors = null)
+        {
+            return Response_Error(HttpStatusCode.Forbidden, code, title, message, errors);
         }
 
         internal HttpResponseMessage Response_ServiceUnavailable(string code, string title, string message, List<Error> errors = null)

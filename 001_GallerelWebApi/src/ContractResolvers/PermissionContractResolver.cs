@@ -14,7 +14,7 @@ namespace Gallerel.WebApi.ContractResolvers
     {
         public static readonly PermissionContractResolver Instance = new PermissionContractResolver();
 
-        protected override JsonContract CreateContract(System.Type objectType)
+        protected override JsonContract CreateContract(global::System.Type objectType)
         {
             JsonContract contract = base.CreateContract(objectType);
 

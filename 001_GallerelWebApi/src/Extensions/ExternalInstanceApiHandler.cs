@@ -1,6 +1,6 @@
 using IBSS.Libraries.Api;
 using IBSS.Libraries.Common.Generic;
-using Gallerel.Model.Api.v1_0;
+using Gallerel.Model.Api.v5;
 
 namespace Gallerel.WebApi.Extensions
 {

@@ -1,4 +1,4 @@
-using Gallerel.Model.Api.v1_0;
+using Gallerel.Model.Api.v5;
 
 namespace Gallerel.WebApi.Extensions
 {

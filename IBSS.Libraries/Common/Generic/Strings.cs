@@ -20,5 +20,13 @@ namespace IBSS.Libraries.Common.Generic
         {
             return new System.IO.MemoryStream(System.Text.Encoding.UTF8.GetBytes(text ?? string.Empty));
         }
+
+        /// <summary>
+        /// The address with a '/' at its end.
+        /// </summary>
+        public static string AddEndingSlashIfNotExistsUri(string uri)
+        {
+            return uri.EndsWith("/") ? uri : uri + "/";
+        }
     }
 }
