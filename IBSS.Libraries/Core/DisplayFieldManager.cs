@@ -42,10 +42,40 @@ namespace IBSS.Libraries.Core
         }
 
         /// <summary>
-        /// Each field with what it shows.
+        /// The fields a log view has for one use (1 the fields it offers, 2 group by, 3 customized
+        /// columns, 4 search fields), in their order.
+        /// </summary>
+        public List<DisplayField> GetByLogViewId(int logViewId, int usage)
+        {
+            List<int> ids;
+            using (var connection = Open())
+                ids = connection.Query<int>("SELECT DisplayFieldId FROM DisplayFieldInLogView WHERE LogViewId = @logViewId AND Usage = @usage ORDER BY [Order]",
+                    new { logViewId, usage }).ToList();
+
+            return GetItems(false, -1, -1, null, null, new List<string> { "DisplayFieldId IN @ids" }, new DynamicParameters(new { ids }))
+                .OrderBy(f => ids.IndexOf(f.DisplayFieldId.Value)).ToList();
+        }
+
+        /// <summary>
+        /// The customized columns of a log view.
+        /// </summary>
+        public List<DisplayField> GetByMessageViewId(int messageViewId) => GetByLogViewId(messageViewId, 3);
+
+        /// <summary>
+        /// The fields a log view groups by.
+        /// </summary>
+        public List<DisplayField> GetLogViewGroupBy(int logViewId) => GetByLogViewId(logViewId, 2);
+
+        /// <summary>
+        /// Each field with what it shows; an event detail, search field or event comment with its
+        /// search field data type and the mathematical operators of that type.
         /// </summary>
         protected override void Fill(IDbConnection connection, List<DisplayField> items)
         {
+            var operators = connection.Query<MathematicalOperator>("SELECT * FROM MathematicalOperator ORDER BY DisplayOrder").ToList();
+            SearchFieldDataType DataType(int id) => new SearchFieldDataType { SearchFieldDataTypeId = id, Name = ((KnownSearchFieldDataTypes)id).ToString() };
+            List<MathematicalOperator> Operators(int id) => operators.Where(o => o.SearchFieldDataTypeId == id).ToList();
+
             foreach (var item in items)
             {
                 var refs = connection.QueryFirst<(int? EventDetailId, int? RepositoryId, int? SearchFieldId, int? EventCommentId, int? ResourceDetailId, int? ResourceDynamicValueId)>("SELECT EventDetailId, RepositoryId, SearchFieldId, EventCommentId, ResourceDetailId, ResourceDynamicValueId FROM DisplayField WHERE DisplayFieldId = @id", new { id = item.DisplayFieldId });
@@ -56,6 +86,27 @@ namespace IBSS.Libraries.Core
                 item.EventComment = Reference<EventComment>(connection, "EventComment", refs.EventCommentId);
                 item.ResourceDetail = Reference<ResourceDetail>(connection, "ResourceDetail", refs.ResourceDetailId);
                 item.ResourceDynamicValue = Reference<ResourceDynamicValue>(connection, "ResourceDynamicValue", refs.ResourceDynamicValueId);
+
+                if (item.SearchField != null)
+                {
+                    int type = connection.ExecuteScalar<int>("SELECT SearchFieldDataTypeId FROM SearchField WHERE SearchFieldId = @id", new { id = refs.SearchFieldId });
+                    item.SearchField.SearchFieldDataType = DataType(type);
+                    item.SearchField.MathematicalOperators = Operators(type);
+                }
+
+                if (item.EventDetail != null)
+                {
+                    int type = (int)item.EventDetail.GetKnownSearchFieldDataType();
+                    item.EventDetail.SearchFieldDataType = DataType(type);
+                    item.EventDetail.MathematicalOperators = Operators(type);
+                }
+
+                if (item.EventComment != null)
+                {
+                    int type = (int)item.EventComment.GetKnownSearchFieldDataType();
+                    item.EventComment.SearchFieldDataType = DataType(type);
+                    item.EventComment.MathematicalOperators = Operators(type);
+                }
             }
         }
 

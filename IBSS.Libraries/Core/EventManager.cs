@@ -16,7 +16,7 @@ namespace IBSS.Libraries.Core
         }
 
         /// <summary>
-        /// Deletes the events with their comments, message bodies and context values, one log
+        /// Deletes the events with their comments, search field values, message bodies and context values, one log
         /// database at a time, each in one transaction.
         /// </summary>
         public void DeleteEvents(List<EventItem> events, Guid correlationId)
@@ -31,6 +31,7 @@ namespace IBSS.Libraries.Core
                     var eventIds = eventsInLogDatabase.Select(e => e.EventId).ToList();
                     const string messageGuids = "(SELECT MessageGuid FROM Event WHERE EventId IN @eventIds AND MessageGuid IS NOT NULL)";
                     connection.Execute("DELETE FROM Comment WHERE EventId IN @eventIds", new { eventIds }, transaction);
+                    connection.Execute("DELETE FROM SearchFieldValue WHERE EventId IN @eventIds", new { eventIds }, transaction);
                     connection.Execute("DELETE FROM MessageBody WHERE MessageGuid IN " + messageGuids, new { eventIds }, transaction);
                     connection.Execute("DELETE FROM ContextValue WHERE MessageGuid IN " + messageGuids, new { eventIds }, transaction);
                     connection.Execute("DELETE FROM Event WHERE EventId IN @eventIds", new { eventIds }, transaction);

@@ -44,6 +44,15 @@ namespace IBSS.Libraries.Core
         /// </summary>
         public IEnumerable<Integration> GetAll() => WithParts(GetItems(false, -1, -1, null, null));
 
+        /// <summary>
+        /// The integration, with its services and contracts when withParts; null when there is none.
+        /// </summary>
+        public Integration GetById(int id, bool withParts)
+        {
+            var integration = GetById(id);
+            return integration == null || !withParts ? integration : WithParts(new List<Integration> { integration }).Single();
+        }
+
         public int CountAllBySystemId(int systemId, string filter) => CountItems(true, filter, new List<string> { OfSystem }, new DynamicParameters(new { systemId }));
 
         public int CountActiveBySystemId(int systemId, string filter) => CountItems(false, filter, new List<string> { OfSystem }, new DynamicParameters(new { systemId }));

@@ -29,6 +29,12 @@ namespace IBSS.Libraries.Core
         public IEnumerable<LogAgent> GetAllActive(int numberOfItems, int page, string filter, long? logAgentValueId, string orderBy) =>
             GetItems(false, numberOfItems, page, filter, orderBy, ValueIdCondition(logAgentValueId, out var parameters), parameters);
 
+        /// <summary>
+        /// The log agents that are not deleted and that the log view keeps to.
+        /// </summary>
+        public List<LogAgent> GetAllActiveByLogViewId(int logViewId) =>
+            GetItems(false, -1, -1, null, null, new List<string> { "LogAgentId IN (SELECT LogAgentId FROM LogAgentInLogView WHERE LogViewId = @logViewId)" }, new DynamicParameters(new { logViewId }));
+
         public LogAgent GetByLogAgentValueId(long logAgentValueId) => Get("LogAgentValueId = @logAgentValueId", new { logAgentValueId });
 
         private static List<string> ValueIdCondition(long? logAgentValueId, out DynamicParameters parameters)

@@ -32,6 +32,29 @@ namespace IBSS.Libraries.Core
         }
 
         /// <summary>
+        /// The message's body number bodyId (0 the first) with its content type, or null when the
+        /// log database holds no such body.
+        /// </summary>
+        public Tuple<byte[], string> GetMessageBody(Guid messageGuid, LogDatabase logDatabase, int bodyId)
+        {
+            using (var connection = LogDatabasesManager.OpenLog(logDatabase))
+            {
+                var body = connection.Query<(byte[] Body, string ContentType)>("SELECT Body, ContentType FROM MessageBody WHERE MessageGuid = @messageGuid ORDER BY rowid LIMIT 1 OFFSET @bodyId",
+                    new { messageGuid, bodyId }).FirstOrDefault();
+                return body.Body == null ? null : Tuple.Create(body.Body, body.ContentType);
+            }
+        }
+
+        /// <summary>
+        /// The message of the event (not deleted), or null.
+        /// </summary>
+        public Guid? GetMessageGuid(Guid eventId, LogDatabase logDatabase)
+        {
+            using (var connection = LogDatabasesManager.OpenLog(logDatabase))
+                return connection.ExecuteScalar<Guid?>("SELECT MessageGuid FROM Event WHERE EventId = @eventId AND IsDeleted = 0", new { eventId });
+        }
+
+        /// <summary>
         /// A reader of the message body, or null when the message has none.
         /// </summary>
         public StreamReader GetMessageBodyStream(Guid messageGuid, LogDatabase logDatabase)

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using Dapper;
 using Gallerel.Model.Config;
 using Gallerel.Model.Config.Types;
@@ -29,5 +30,31 @@ namespace IBSS.Libraries.Core
         public List<MessageType> GetAllByServiceId(int serviceId) => GetItems(true, -1, -1, null, null, new List<string> { OfService }, new DynamicParameters(new { relatedId = serviceId }));
 
         public List<MessageType> GetAllActiveByServiceId(int serviceId) => GetItems(false, -1, -1, null, null, new List<string> { OfService }, new DynamicParameters(new { relatedId = serviceId }));
+
+        /// <summary>
+        /// The search fields extracted from the message type's messages: those with an expression for
+        /// the message type or a global one, each with those expressions and its data type.
+        /// </summary>
+        public List<SearchField> GetSearchFields(int messageTypeId)
+        {
+            using (var connection = Open())
+            {
+                var expressions = connection.Query<SearchFieldExpression>(
+                    "SELECT x.* FROM SearchFieldExpression x WHERE x.IsGlobal = 1 OR x.SearchFieldExpressionId IN " +
+                    "(SELECT SearchFieldExpressionId FROM SearchFieldExpressionInMessageType WHERE MessageTypeId = @messageTypeId)", new { messageTypeId }).ToList();
+
+                var searchFields = connection.Query<SearchField>("SELECT * FROM SearchField WHERE IsDeleted = 0 AND SearchFieldId IN @ids ORDER BY Name",
+                    new { ids = expressions.Select(x => x.SearchFieldId).Distinct() }).ToList();
+
+                foreach (var searchField in searchFields)
+                {
+                    searchField.SearchFieldExpressions = expressions.Where(x => x.SearchFieldId == searchField.SearchFieldId).ToList();
+                    int type = connection.ExecuteScalar<int>("SELECT SearchFieldDataTypeId FROM SearchField WHERE SearchFieldId = @id", new { id = searchField.SearchFieldId });
+                    searchField.SearchFieldDataType = SearchFieldManager.GetAllSearchFieldDataTypes().FirstOrDefault(t => t.SearchFieldDataTypeId == type);
+                }
+
+                return searchFields;
+            }
+        }
     }
 }

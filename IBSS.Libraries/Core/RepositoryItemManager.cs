@@ -37,6 +37,14 @@ namespace IBSS.Libraries.Core
         protected abstract string RelatedTo(ConfigItemTypes type);
 
         /// <summary>
+        /// The items that are not deleted and that the log view (message view) keeps to (the link
+        /// table &lt;Table&gt;InLogView).
+        /// </summary>
+        public List<T> GetAllActiveByMessageViewId(int messageViewId) =>
+            GetItems(false, -1, -1, null, null, new List<string> { $"{IdColumn} IN (SELECT {IdColumn} FROM {Table}InLogView WHERE LogViewId = @messageViewId)" },
+                new DynamicParameters(new { messageViewId }));
+
+        /// <summary>
         /// Writes the item's relations to other items (after its row).
         /// </summary>
         protected virtual void SaveRelations(IDbConnection connection, T item, int id)

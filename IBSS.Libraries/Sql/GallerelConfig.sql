@@ -239,10 +239,67 @@ CREATE TABLE IF NOT EXISTS LogView (
     Description TEXT,
     WebSite TEXT,
     TimeIntervalConfigId INTEGER REFERENCES TimeIntervalConfig(TimeIntervalConfigId),
+    ShowLogText BOOLEAN NOT NULL DEFAULT 0, ShowSeqNo BOOLEAN NOT NULL DEFAULT 0,
+    SearchByProcessingStateAllowed BOOLEAN NOT NULL DEFAULT 0, SearchByLogStatusAllowed BOOLEAN NOT NULL DEFAULT 0,
+    SearchByLocalInterchangeIdAllowed BOOLEAN NOT NULL DEFAULT 0,
+    ShowIntegrations BOOLEAN NOT NULL DEFAULT 0, ShowSystems BOOLEAN NOT NULL DEFAULT 0, ShowServices BOOLEAN NOT NULL DEFAULT 0,
+    ShowContracts BOOLEAN NOT NULL DEFAULT 0, ShowTransportContracts BOOLEAN NOT NULL DEFAULT 0,
+    ShowMessageTypes BOOLEAN NOT NULL DEFAULT 0, ShowEndPoints BOOLEAN NOT NULL DEFAULT 0, ShowLogAgents BOOLEAN NOT NULL DEFAULT 0,
+    ShowRestrictedSearchFields BOOLEAN NOT NULL DEFAULT 0, ShowSearchFields BOOLEAN NOT NULL DEFAULT 0,
+    DisplaySearchFieldsCollapsed BOOLEAN NOT NULL DEFAULT 0, AutoStartSearch BOOLEAN NOT NULL DEFAULT 0,
+    LockGroupByFields BOOLEAN NOT NULL DEFAULT 0, GroupByLazyLoading BOOLEAN NOT NULL DEFAULT 0,
+    GroupDisplayCollapsed BOOLEAN NOT NULL DEFAULT 0, GroupDisplaySummary BOOLEAN NOT NULL DEFAULT 0,
+    GroupHeaderLastEvent BOOLEAN NOT NULL DEFAULT 1, GroupSortByDescending BOOLEAN NOT NULL DEFAULT 1,
+    GroupCountFrom INTEGER NOT NULL DEFAULT 0, GroupCountTo INTEGER NOT NULL DEFAULT 0,
+    ShowCustomizedColumns INTEGER NOT NULL DEFAULT 0,
+    DisplayFieldConfigurationId INTEGER REFERENCES DisplayFieldConfiguration(DisplayFieldConfigurationId),
     IsActive BOOLEAN NOT NULL DEFAULT 1,
     IsDeleted BOOLEAN NOT NULL DEFAULT 0,
     CreatedBy TEXT, Created DATETIME, ChangedBy TEXT, Changed DATETIME
 );
+
+-- The display fields of a log view by their use: 1 the fields it offers (AvailableDisplayFields),
+-- 2 GroupByFields, 3 CustomizedColumns, 4 AvailableSearchFields.
+CREATE TABLE IF NOT EXISTS DisplayFieldInLogView (
+    LogViewId INTEGER NOT NULL REFERENCES LogView(LogViewId),
+    DisplayFieldId INTEGER NOT NULL REFERENCES DisplayField(DisplayFieldId),
+    Usage INTEGER NOT NULL,
+    [Order] INTEGER NOT NULL DEFAULT 0,
+    PRIMARY KEY (LogViewId, DisplayFieldId, Usage)
+);
+
+-- The filters of a log view as trees of groups by their use: 1 Restrictions, 2 SearchFields,
+-- 3 PostGroupFilterGroups.
+CREATE TABLE IF NOT EXISTS FilterGroup (
+    FilterGroupId INTEGER PRIMARY KEY AUTOINCREMENT,
+    MessageViewId INTEGER NOT NULL REFERENCES LogView(LogViewId),
+    ParentFilterGroupId INTEGER REFERENCES FilterGroup(FilterGroupId),
+    Usage INTEGER NOT NULL,
+    LogicalOperatorId INTEGER NOT NULL DEFAULT 1,
+    DisplayOrder INTEGER NOT NULL DEFAULT 0,
+    RestrictionType INTEGER NOT NULL DEFAULT 0
+);
+
+CREATE TABLE IF NOT EXISTS Filter (
+    FilterId INTEGER PRIMARY KEY AUTOINCREMENT,
+    FilterGroupId INTEGER NOT NULL REFERENCES FilterGroup(FilterGroupId),
+    SearchFieldId INTEGER, EventDetailId INTEGER, EventCommentId INTEGER, ResourceDetailId INTEGER,
+    FilterType INTEGER NOT NULL,
+    LogicalOperatorId INTEGER NOT NULL DEFAULT 1,
+    MathematicalOperatorId INTEGER NOT NULL,
+    PostGroupOperatorId INTEGER NOT NULL DEFAULT 0,
+    DisplayOrder INTEGER NOT NULL DEFAULT 0,
+    Value TEXT,
+    Placeholder TEXT
+);
+
+-- The repository items a log view keeps to.
+CREATE TABLE IF NOT EXISTS MessageTypeInLogView (LogViewId INTEGER NOT NULL, MessageTypeId INTEGER NOT NULL, PRIMARY KEY (LogViewId, MessageTypeId));
+CREATE TABLE IF NOT EXISTS EndPointInLogView (LogViewId INTEGER NOT NULL, EndPointId INTEGER NOT NULL, PRIMARY KEY (LogViewId, EndPointId));
+CREATE TABLE IF NOT EXISTS ServiceInLogView (LogViewId INTEGER NOT NULL, ServiceId INTEGER NOT NULL, PRIMARY KEY (LogViewId, ServiceId));
+CREATE TABLE IF NOT EXISTS SystemInLogView (LogViewId INTEGER NOT NULL, SystemId INTEGER NOT NULL, PRIMARY KEY (LogViewId, SystemId));
+CREATE TABLE IF NOT EXISTS IntegrationInLogView (LogViewId INTEGER NOT NULL, IntegrationId INTEGER NOT NULL, PRIMARY KEY (LogViewId, IntegrationId));
+CREATE TABLE IF NOT EXISTS LogAgentInLogView (LogViewId INTEGER NOT NULL, LogAgentId INTEGER NOT NULL, PRIMARY KEY (LogViewId, LogAgentId));
 
 CREATE TABLE IF NOT EXISTS LogViewInRole (
     LogViewId INTEGER NOT NULL REFERENCES LogView(LogViewId),
@@ -384,9 +441,31 @@ CREATE TABLE IF NOT EXISTS SearchField (
     Name TEXT NOT NULL COLLATE NOCASE,
     DisplayName TEXT,
     Description TEXT,
+    WebSite TEXT,
+    ArtifactRenaming TEXT,
+    SearchFieldDataTypeId INTEGER NOT NULL DEFAULT 1,
     IsActive BOOLEAN NOT NULL DEFAULT 1,
     IsDeleted BOOLEAN NOT NULL DEFAULT 0,
     CreatedBy TEXT, Created DATETIME, ChangedBy TEXT, Changed DATETIME
+);
+
+-- How the Logging Service extracts a search field's values from the messages of some message types
+-- (or of all, when global).
+CREATE TABLE IF NOT EXISTS SearchFieldExpression (
+    SearchFieldExpressionId INTEGER PRIMARY KEY AUTOINCREMENT,
+    SearchFieldId INTEGER NOT NULL REFERENCES SearchField(SearchFieldId),
+    SearchFieldExpressionTypeId INTEGER NOT NULL DEFAULT 1,
+    Expression TEXT NOT NULL,
+    Description TEXT,
+    IsGlobal BOOLEAN NOT NULL DEFAULT 0,
+    SuppressWarnings BOOLEAN NOT NULL DEFAULT 0,
+    CreatedBy TEXT, Created DATETIME, ChangedBy TEXT, Changed DATETIME
+);
+
+CREATE TABLE IF NOT EXISTS SearchFieldExpressionInMessageType (
+    SearchFieldExpressionId INTEGER NOT NULL REFERENCES SearchFieldExpression(SearchFieldExpressionId),
+    MessageTypeId INTEGER NOT NULL REFERENCES MessageType(MessageTypeId),
+    PRIMARY KEY (SearchFieldExpressionId, MessageTypeId)
 );
 
 CREATE TABLE IF NOT EXISTS EventComment (

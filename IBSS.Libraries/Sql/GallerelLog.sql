@@ -28,6 +28,7 @@ CREATE TABLE IF NOT EXISTS Event (
     ProcessingModuleType TEXT,
     ProcessingTime DATETIME,
     Size INTEGER NOT NULL DEFAULT 0,
+    ProcessingState INTEGER NOT NULL DEFAULT 0,
     IsDeleted BOOLEAN NOT NULL DEFAULT 0
 );
 CREATE INDEX IF NOT EXISTS Event_LogDateTime ON Event (LogDateTime);
@@ -43,6 +44,14 @@ CREATE TABLE IF NOT EXISTS ContextValue (
     ContextKey TEXT NOT NULL,
     Value TEXT
 );
+
+-- The values the Logging Service extracts from an event's message for its search fields.
+CREATE TABLE IF NOT EXISTS SearchFieldValue (
+    EventId UNIQUEIDENTIFIER NOT NULL REFERENCES Event (EventId),
+    SearchFieldId INTEGER NOT NULL,
+    Value TEXT
+);
+CREATE INDEX IF NOT EXISTS SearchFieldValue_EventId ON SearchFieldValue (EventId);
 
 CREATE TABLE IF NOT EXISTS Comment (
     CommentId INTEGER PRIMARY KEY AUTOINCREMENT,

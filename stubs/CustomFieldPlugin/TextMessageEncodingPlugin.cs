@@ -1,5 +1,5 @@
 // Stand-in for a message encoding plugin of the product (outside code that can't be had): it names
-// one encoding, the plain text of UTF-8 messages, for the Web API to list.
+// one encoding, the plain text of UTF-8 messages, for the Web API to list and decode bodies with.
 using System;
 using IBSS.Libraries.Plugins.Core.MessageEncodingPlugin.Interfaces;
 
@@ -16,5 +16,7 @@ namespace Gallerel.Stubs.CustomFieldPlugin
         public string Version => typeof(TextMessageEncodingPlugin).Assembly.GetName().Version.ToString();
 
         public string Description => "Messages whose bodies are text in UTF-8";
+
+        public string Decode(byte[] message) => System.Text.Encoding.UTF8.GetString(message);
     }
 }

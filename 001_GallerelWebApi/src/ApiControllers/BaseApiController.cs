@@ -316,7 +316,10 @@ namespace Gallerel.WebApi.ApiControllers
             if (!CurrentUserIsAdministrator && !Permission.IsPermitted(CurrentUserPermissions, PermissionObjectTypes.LogView, logViewId))
                 return Response_Unauthorized("401", "Unauthorized", $"You may not use the Log View with id {logViewId}");
 
-            logView.UserPermissions = CurrentUserPermissions;
+            // an administrator may use every view, so the reply says so for this one
+            logView.UserPermissions = CurrentUserIsAdministrator
+                ? CurrentUserPermissions.Append(new Permission { ObjectType = PermissionObjectTypes.LogView, ObjectId = logViewId, Permitted = true }).ToList()
+                : CurrentUserPermissions;
             return null;
         }
 

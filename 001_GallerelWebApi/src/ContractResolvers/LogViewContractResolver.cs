@@ -1,4 +1,3 @@
-using Gallerel.Model.Api.v5;
 using Newtonsoft.Json.Serialization;
 using Gallerel.WebApi.JsonConverters;
 using Gallerel.WebApi.Models.JsonConverterOutput;

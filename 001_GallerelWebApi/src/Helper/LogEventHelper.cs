@@ -1,12 +1,9 @@
-using IBSS.Libraries.Common.Manager;
 using Gallerel.Model.Api.v4.FlowEventDetails;
 using Gallerel.Model.Config;
 using Gallerel.Model.Log;
-using IBSS.Libraries.Utils.Converter;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Log = IBSS.Libraries.Core.Log;
 
 namespace Gallerel.WebApi.Helper
 {
@@ -88,7 +85,7 @@ namespace Gallerel.WebApi.Helper
                 {
                     currentSearchField.SearchFieldState |= FlowEventDetailsSearchFieldState.HasValue;
                 }
-                else if (!currentSearchField.SearchFieldState.HasFlag(FlowEventDetailsSearchFieldState.Suppressed) && flowEvent.ProcessingState == ProcessingState.Success)
+                else if (!currentSearchField.SearchFieldState.HasFlag(FlowEventDetailsSearchFieldState.Suppressed) && flowEvent.ProcessingState == ProcessingState.Processed)
                 {
                     currentSearchField.SearchFieldState |= FlowEventDetailsSearchFieldState.IsEmpty;
                 }

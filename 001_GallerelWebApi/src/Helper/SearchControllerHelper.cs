@@ -221,8 +221,8 @@ namespace Gallerel.WebApi.Helper
                 // Services match by the id comparer, so a renamed cached service replaces the
                 // view's copy with the same id.
                 var serviceComparer = new Gallerel.Model.Config.Comparers.Service_Id_Comparer();
-                loadedServices = artifactRenamingServices.Intersect(logView.Services, serviceComparer).ToList();
-                var notLoadedServices = logView.Services.Except(artifactRenamingServices, serviceComparer).ToList();
+                loadedServices = artifactRenamingServices.Intersect<Service>(logView.Services, serviceComparer).ToList();
+                var notLoadedServices = logView.Services.Except<Service>(artifactRenamingServices, serviceComparer).ToList();
                 if (notLoadedServices != null && notLoadedServices.Count > 0)
                 {
                     // The (int) cast throws InvalidOperationException if ServiceId is a nullable
@@ -234,8 +234,8 @@ namespace Gallerel.WebApi.Helper
             else if (services != null)
             {
                 var serviceComparer = new Gallerel.Model.Config.Comparers.Service_Id_Comparer();
-                loadedServices = artifactRenamingServices.Intersect(services, serviceComparer).ToList();
-                var notLoadedServices = services.Except(artifactRenamingServices, serviceComparer).ToList();
+                loadedServices = artifactRenamingServices.Intersect<Service>(services, serviceComparer).ToList();
+                var notLoadedServices = services.Except<Service>(artifactRenamingServices, serviceComparer).ToList();
                 if (notLoadedServices != null && notLoadedServices.Count > 0)
                 {
                     notLoadedServices = notLoadedServices.Select(s => serviceManager.GetById((int)s.ServiceId)).ToList();

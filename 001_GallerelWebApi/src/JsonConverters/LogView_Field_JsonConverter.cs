@@ -98,7 +98,7 @@ namespace Gallerel.WebApi.JsonConverters
             }
 
             // ===== EventDetail
-            if (displayField.DisplayFieldType == DisplayFieldType.LogDetail)
+            if (displayField.DisplayFieldType == DisplayFieldType.EventDetail)
             {
                 // LogDetail is emitted under the EventDetail name, so clients key on EventDetail
                 // rather than the enum name.

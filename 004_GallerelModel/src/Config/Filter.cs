@@ -75,6 +75,7 @@ namespace Gallerel.Model.Config
         /// </summary>
         public int LogicalOperatorId { get; set; }
         public int MathematicalOperatorId { get; set; }
+        public int PostGroupOperatorId { get; set; }
 
         /// <summary>
         /// Excluded from JSON. The owning group is implied by nesting in FilterGroup.Filters and

@@ -61,6 +61,9 @@ namespace Gallerel.Model.Config
         public bool GroupByLazyLoading { get; set; }
         public bool GroupDisplayCollapsed { get; set; }
         public bool GroupDisplaySummary { get; set; }
+        public bool GroupHeaderLastEvent { get; set; } = true;
+        public bool GroupSortByDescending { get; set; } = true;
+        public GroupCountFilter GroupCountFilter { get; set; }
 
         public List<MessageType> MessageTypes { get; set; }
         public List<EndPoint> EndPoints { get; set; }
@@ -76,6 +79,7 @@ namespace Gallerel.Model.Config
         /// </summary>
         public List<FilterGroup> Restrictions { get; set; }
         public List<FilterGroup> SearchFields { get; set; }
+        public List<FilterGroup> PostGroupFilterGroups { get; set; }
         public List<DisplayField> AvailableSearchFields { get; set; }
 
         public List<ArtifactRenaming> ArtifactRenamings { get; set; }

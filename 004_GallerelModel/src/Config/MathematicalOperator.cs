@@ -21,6 +21,11 @@ namespace Gallerel.Model.Config
 
         public int DisplayOrder { get; set; }
 
+        /// <summary>
+        /// Compares a group (e.g. its number of events) rather than an event.
+        /// </summary>
+        public bool IsPostGroup { get; set; }
+
         public override ConfigItemTypes GetConfigItemType()
         {
             return ConfigItemTypes.MathematicalOperator;

@@ -34,5 +34,10 @@ namespace Gallerel.Model.Log
 		/// Counted
 		/// </summary>
 		Counted = 4,
+
+		/// <summary>
+		/// Ignored
+		/// </summary>
+		Ignored = 5,
 	}
 }

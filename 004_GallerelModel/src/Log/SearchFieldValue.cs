@@ -6,4 +6,6 @@ namespace Gallerel.Model.Log;
 [Serializable]
 public class SearchFieldValue
 {
+    public int SearchFieldId { get; set; }
+    public string Value { get; set; }
 }

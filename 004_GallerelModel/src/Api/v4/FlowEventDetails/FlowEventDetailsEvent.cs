@@ -29,6 +29,9 @@ public class FlowEventDetailsEvent : Event
     public string ProcessingModuleName { get; set; }
     public string ProcessingModuleType { get; set; }
     public DateTimeOffset? ProcessingTime { get; set; }
+    public ProcessingState ProcessingState { get; set; }
     public int NumberOfMessageBodies { get; set; }
+    public List<FlowEventDetailsSearchField> EventDetailsSearchFields { get; set; }
+    public List<Comment> Comments { get; set; }
     public Dictionary<string, object> Context { get; set; }
 }

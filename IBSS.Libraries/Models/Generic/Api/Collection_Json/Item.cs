@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 
 namespace IBSS.Libraries.Models.Generic.Api.Collection_Json
 {
@@ -10,5 +11,7 @@ namespace IBSS.Libraries.Models.Generic.Api.Collection_Json
         public Uri Href { get; set; }
 
         public object Data { get; set; }
+
+        public List<Link> Links { get; set; }
     }
 }

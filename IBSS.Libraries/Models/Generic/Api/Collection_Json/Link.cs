@@ -9,6 +9,8 @@ namespace IBSS.Libraries.Models.Generic.Api.Collection_Json
     {
         public string Rel { get; set; }
 
+        public string Name { get; set; }
+
         public Uri Href { get; set; }
     }
 }

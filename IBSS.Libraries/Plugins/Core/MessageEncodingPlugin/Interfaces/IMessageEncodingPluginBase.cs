@@ -14,5 +14,10 @@ namespace IBSS.Libraries.Plugins.Core.MessageEncodingPlugin.Interfaces
         string Version { get; }
 
         string Description { get; }
+
+        /// <summary>
+        /// The text of a message body in this encoding.
+        /// </summary>
+        string Decode(byte[] message);
     }
 }
