@@ -17,7 +17,7 @@ CREATE TABLE IF NOT EXISTS Event (
     MessageGuid UNIQUEIDENTIFIER,
     LogStatus INTEGER NOT NULL DEFAULT 0,
     LogText TEXT,
-    ApplicationInterchangeId UNIQUEIDENTIFIER,
+    ApplicationInterchangeId TEXT,
     LocalInterchangeId UNIQUEIDENTIFIER,
     ServiceInstanceActivityId UNIQUEIDENTIFIER,
     EventNumber INTEGER,
@@ -26,7 +26,7 @@ CREATE TABLE IF NOT EXISTS Event (
     ProcessName TEXT,
     ProcessingModuleName TEXT,
     ProcessingModuleType TEXT,
-    ProcessingTime DATETIME,
+    ProcessingTime INTEGER,
     Size INTEGER NOT NULL DEFAULT 0,
     ProcessingState INTEGER NOT NULL DEFAULT 0,
     IsDeleted BOOLEAN NOT NULL DEFAULT 0

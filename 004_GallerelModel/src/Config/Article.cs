@@ -96,6 +96,16 @@ public class Article : ConfigActiveDeletedItem
 	/// The Categories.
 	/// </value>
 	public List<Category> Categories { get; set; }
+
+	/// <summary>
+	/// The article's custom metadata values.
+	/// </summary>
+	public List<CustomMetaData> CustomMetaDatas { get; set; }
+
+	/// <summary>
+	/// How the Content is written.
+	/// </summary>
+	public ArticleContentType ContentType { get; set; }
 	/// <summary>
 	/// Gets or sets the IsRelatedByResource.
 	/// </summary>

@@ -9,5 +9,8 @@ public enum LogStatusCodeType
     Information = 1,
     Success = 2,
     Warning = 3,
-    Error = 4
+    Error = 4,
+    NotAllowed = 5,
+    ReIndexing = 6,
+    ExternalError = 7
 }

@@ -11,5 +11,6 @@ public enum RepositoryTypes
     MessageType = 4,
     EndPoint = 8,
     System = 16,
-    Contract = 32
+    Contract = 32,
+    Application = 64
 }

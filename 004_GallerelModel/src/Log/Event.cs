@@ -12,9 +12,16 @@ public class Event
     public DateTimeOffset LogDateTime { get; set; }
     public Guid? MessageGuid { get; set; }
     public Guid? LocalInterchangeId { get; set; }
-    public Guid? ApplicationInterchangeId { get; set; }
-    public long Size { get; set; }
+    public string ApplicationInterchangeId { get; set; }
+    public long? Size { get; set; }
     public Direction EndpointDirection { get; set; }
-    public int? EventDirection { get; set; }
+    public EventDirection? EventDirection { get; set; }
     public string OriginalMessageTypeName { get; set; }
+    public int LogStatusId { get; set; }
+    public LogStatusCode LogStatusCode { get; set; }
+    /// <summary>
+    /// How long the processing took (milliseconds).
+    /// </summary>
+    public int? ProcessingTime { get; set; }
+    public ProcessingState ProcessingState { get; set; }
 }

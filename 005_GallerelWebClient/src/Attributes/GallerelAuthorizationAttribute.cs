@@ -87,11 +87,11 @@ namespace Gallerel.WebClient.Attributes
             }
             else if (_protectionLevel == ProtectionLevels.LogViews)
             {
-                isPermitted = IsPermittedIfNotRedirect(filterContext, PermissionObjectTypes.Log);
+                isPermitted = IsPermittedIfNotRedirect(filterContext, PermissionObjectTypes.LogViews);
             }
             else if (_protectionLevel == ProtectionLevels.MonitorViews)
             {
-                isPermitted = IsPermittedIfNotRedirect(filterContext, PermissionObjectTypes.Monitor_Config);
+                isPermitted = IsPermittedIfNotRedirect(filterContext, PermissionObjectTypes.MonitorViews);
             }
             else if (_protectionLevel == ProtectionLevels.Repository)
             {

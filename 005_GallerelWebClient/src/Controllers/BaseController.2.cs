@@ -9,8 +9,6 @@ using System.Web.Mvc;
 using System.Web.Routing;
 
 using Flurl;
-using Flurl.Http;
-using Flurl.Http.Configuration;
 
 using IBSS.Libraries.Api;
 using IBSS.Libraries.Common.Generic;
@@ -26,7 +24,6 @@ using LazyCache;
 using Gallerel.Model;
 using Gallerel.WebClient.Common;
 using Gallerel.WebClient.Extensions;
-using Gallerel.WebClient.Models.Config;
 
 using Error = IBSS.Libraries.Models.Generic.Api.Collection_Json.Error;
 

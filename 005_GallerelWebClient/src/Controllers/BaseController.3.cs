@@ -6,7 +6,6 @@ using log4net;
 using LazyCache;
 using Newtonsoft.Json;
 using Gallerel.WebClient.Common;
-using Gallerel.WebClient.Configuration;
 using Gallerel.WebClient.Helpers;
 using Gallerel.WebClient.Models;
 using Gallerel.WebClient.Models.Error;

@@ -7,7 +7,6 @@ using Newtonsoft.Json;
 using Gallerel.WebClient.Attributes;
 using Gallerel.WebClient.Common;
 using Gallerel.WebClient.Models;
-using Gallerel.WebClient.Resources;
 using System.Collections.Generic;
 using System.Net.Http;
 using System.Net.Http.Formatting;
@@ -63,10 +62,10 @@ namespace Gallerel.WebClient.Controllers
     {
       // Each list holds only the metadata the current user is permitted to see for that object
       // type, fetched from its own endpoint.
-      var customMetaDatas = this.IsPermittedGetCustomMetaDatas("api/Integrations/CustomMetaDatas", PermissionObjectTypes.Integration);
-      var serviceCustomMetaDatas = this.IsPermittedGetCustomMetaDatas("api/Services/CustomMetaDatas", PermissionObjectTypes.Service);
-      var systemCustomMetaDatas = this.IsPermittedGetCustomMetaDatas("api/Systems/CustomMetaDatas", PermissionObjectTypes.System);
-      var contractCustomMetaDatas = this.IsPermittedGetCustomMetaDatas("api/Contracts/CustomMetaDatas", PermissionObjectTypes.Contract);
+      var customMetaDatas = this.IsPermittedGetCustomMetaDatas("api/Integrations/CustomMetaDatas", PermissionObjectTypes.Repository_Integrations);
+      var serviceCustomMetaDatas = this.IsPermittedGetCustomMetaDatas("api/Services/CustomMetaDatas", PermissionObjectTypes.Repository_Services);
+      var systemCustomMetaDatas = this.IsPermittedGetCustomMetaDatas("api/Systems/CustomMetaDatas", PermissionObjectTypes.Repository_Systems);
+      var contractCustomMetaDatas = this.IsPermittedGetCustomMetaDatas("api/Contracts/CustomMetaDatas", PermissionObjectTypes.Repository_Contracts);
 
       ViewBag.CustomMetaDataModel = JsonConvert.SerializeObject(customMetaDatas, _jSettings);
       ViewBag.ServiceCustomMetaDataModel = JsonConvert.SerializeObject(serviceCustomMetaDatas, _jSettings);
@@ -100,9 +99,9 @@ namespace Gallerel.WebClient.Controllers
     {
       // Unlike integrations, the system form loads no system-level list besides its own, only
       // service and contract metadata.
-      var customMetaDatas = this.IsPermittedGetCustomMetaDatas("api/Systems/CustomMetaDatas", PermissionObjectTypes.System);
-      var serviceCustomMetaDatas = this.IsPermittedGetCustomMetaDatas("api/Services/CustomMetaDatas", PermissionObjectTypes.Service);
-      var contractCustomMetaDatas = this.IsPermittedGetCustomMetaDatas("api/Contracts/CustomMetaDatas", PermissionObjectTypes.Contract);
+      var customMetaDatas = this.IsPermittedGetCustomMetaDatas("api/Systems/CustomMetaDatas", PermissionObjectTypes.Repository_Systems);
+      var serviceCustomMetaDatas = this.IsPermittedGetCustomMetaDatas("api/Services/CustomMetaDatas", PermissionObjectTypes.Repository_Services);
+      var contractCustomMetaDatas = this.IsPermittedGetCustomMetaDatas("api/Contracts/CustomMetaDatas", PermissionObjectTypes.Repository_Contracts);
 
       ViewBag.CustomMetaDataModel = JsonConvert.SerializeObject(customMetaDatas, _jSettings);
       ViewBag.ServiceCustomMetaDataModel = JsonConvert.SerializeObject(serviceCustomMetaDatas, _jSettings);

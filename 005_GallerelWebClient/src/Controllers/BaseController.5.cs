@@ -29,12 +29,12 @@ namespace Gallerel.WebClient.Controllers
         internal ViewResult EditService(int? id, bool showRelations)
         {
             // Metadata.
-            var serviceCustomMetaDatas = this.IsPermittedGetCustomMetaDatas("api/Services/CustomMetaDatas", PermissionObjectTypes.Services);
+            var serviceCustomMetaDatas = this.IsPermittedGetCustomMetaDatas("api/Services/CustomMetaDatas", PermissionObjectTypes.Repository_Services);
             // Each related kind goes through the same permission check as the service itself, with
             // the API path and permission type paired per kind.
-            var systemCustomMetaDatas = this.IsPermittedGetCustomMetaDatas("api/Systems/CustomMetaDatas", PermissionObjectTypes.Systems);
-            var integrationCustomMetaDatas = this.IsPermittedGetCustomMetaDatas("api/Integrations/CustomMetaDatas", PermissionObjectTypes.Integrations);
-            var contractCustomMetaDatas = this.IsPermittedGetCustomMetaDatas("api/Contracts/CustomMetaDatas", PermissionObjectTypes.Contracts);
+            var systemCustomMetaDatas = this.IsPermittedGetCustomMetaDatas("api/Systems/CustomMetaDatas", PermissionObjectTypes.Repository_Systems);
+            var integrationCustomMetaDatas = this.IsPermittedGetCustomMetaDatas("api/Integrations/CustomMetaDatas", PermissionObjectTypes.Repository_Integrations);
+            var contractCustomMetaDatas = this.IsPermittedGetCustomMetaDatas("api/Contracts/CustomMetaDatas", PermissionObjectTypes.Repository_Contracts);
 
             // Each metadata list is sent twice: as JSON in ViewBag for the page script, and as the
             // typed view model below; both come from the same call, so they always match.
@@ -67,12 +67,12 @@ namespace Gallerel.WebClient.Controllers
         internal ViewResult EditContract(int? id)
         {
             // Metadata.
-            var contractCustomMetaDatas = this.IsPermittedGetCustomMetaDatas("api/Contracts/CustomMetaDatas", PermissionObjectTypes.Contracts);
+            var contractCustomMetaDatas = this.IsPermittedGetCustomMetaDatas("api/Contracts/CustomMetaDatas", PermissionObjectTypes.Repository_Contracts);
             // The same four kinds are loaded as in EditService, in a different order; the order
             // only affects the sequence of API calls.
-            var integrationCustomMetaDatas = this.IsPermittedGetCustomMetaDatas("api/Integrations/CustomMetaDatas", PermissionObjectTypes.Integrations);
-            var systemCustomMetaDatas = this.IsPermittedGetCustomMetaDatas("api/Systems/CustomMetaDatas", PermissionObjectTypes.Systems);
-            var serviceCustomMetaDatas = this.IsPermittedGetCustomMetaDatas("api/Services/CustomMetaDatas", PermissionObjectTypes.Services);
+            var integrationCustomMetaDatas = this.IsPermittedGetCustomMetaDatas("api/Integrations/CustomMetaDatas", PermissionObjectTypes.Repository_Integrations);
+            var systemCustomMetaDatas = this.IsPermittedGetCustomMetaDatas("api/Systems/CustomMetaDatas", PermissionObjectTypes.Repository_Systems);
+            var serviceCustomMetaDatas = this.IsPermittedGetCustomMetaDatas("api/Services/CustomMetaDatas", PermissionObjectTypes.Repository_Services);
 
             // The contract's own metadata goes into CustomMetaDataModel, the key the service form
             // uses for service metadata, so each view reads its primary kind from that key.
@@ -87,9 +87,9 @@ namespace Gallerel.WebClient.Controllers
             // nulls, so the page script gets the same JSON shape as a loaded record and can bind
             // or push into its collections at once.
             ViewBag.SystemModel = JsonConvert.SerializeObject(new Gallerel.Model.Config.System() { Name = "", Description = "", WebSite = "", CustomFields = new List<CustomField>(), CustomMetaDatas = new List<CustomMetaData>() });
-            // Only the fields this form uses are seeded here; Direction starts as Direction.Unkown
+            // Only the fields this form uses are seeded here; Direction starts as Direction.Unknown
             // so a new related service carries no direction until one is chosen.
-            ViewBag.ServiceModel = JsonConvert.SerializeObject(new Service() { Name = "", Description = "", WebSite = "", Direction = Direction.Unkown, TransportContracts = new List<TransportContract>(), CustomFields = new List<CustomField>(), CustomMetaDatas = new List<CustomMetaData>() });
+            ViewBag.ServiceModel = JsonConvert.SerializeObject(new Service() { Name = "", Description = "", WebSite = "", Direction = Direction.Unknown, TransportContracts = new List<TransportContract>(), CustomFields = new List<CustomField>(), CustomMetaDatas = new List<CustomMetaData>() });
             // A null id means the form adds a new contract; the same null switches the breadcrumb
             // to "Add Contract".
             ViewBag.Id = id;

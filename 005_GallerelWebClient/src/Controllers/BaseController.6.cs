@@ -20,7 +20,7 @@ namespace Gallerel.WebClient.Controllers
 		internal ViewResult EditMessageType(int? id)
 		{
 			var customMetaDatas = IsPermittedGetCustomMetaDatas("api/MessageTypes/CustomMetaDatas",
-				PermissionObjectTypes.MessageType);
+				PermissionObjectTypes.Repository_MessageTypes);
 
 			// The list also builds the view model, so the form and its JSON share the permitted
 			// metadata.
@@ -39,7 +39,7 @@ namespace Gallerel.WebClient.Controllers
 		internal ViewResult EditEndPoint(int? id)
 		{
 			var customMetaDatas = IsPermittedGetCustomMetaDatas("api/EndPoints/CustomMetaDatas",
-				PermissionObjectTypes.EndPoint);
+				PermissionObjectTypes.Repository_EndPoints);
 
 			ViewBag.CustomMetaDataModel = JsonConvert.SerializeObject(customMetaDatas, _jSettings);
 			// A blank end point with empty strings and empty lists gives the form a complete model

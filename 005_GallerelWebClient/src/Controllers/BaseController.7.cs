@@ -16,23 +16,14 @@ namespace Gallerel.WebClient.Controllers
     using IBSS.Libraries.Models.Generic.ProductSecurity.IntegrationManager;
 
     using Gallerel.WebClient.Common;
-    using Gallerel.WebClient.Common.Permission;
     using Gallerel.WebClient.Models;
-    using Gallerel.WebClient.Models.Dashboard;
-    using Gallerel.WebClient.Models.ServiceOperationModels;
-    using Gallerel.WebClient.Models.Myq;
-    using Gallerel.WebClient.Models.Myq.Elemental;
-    using Gallerel.WebClient.Models.ReportingQueryDesigner;
 
     using Newtonsoft.Json;
     using Newtonsoft.Json.Linq;
     using LazyCache;
 
     using ICSharpCode.SharpZipLib.Zip;
-    using Gallerel.WebClient.Models.Settings;
-    using Gallerel.WebClient.Models.Dashboard.Components;
     using Gallerel.WebClient.Attributes;
-    using Gallerel.Model.InputOutput;
     using Gallerel.WebClient.Models.Search;
 
     /// <summary>
@@ -85,14 +76,14 @@ namespace Gallerel.WebClient.Controllers
             ViewBag.CustomMetaDataModel = JsonConvert.SerializeObject(new CustomMetaData()
             {
                 Name = "",
-                DataType = CustomMetaDataType.NvarcharMax,
+                DataType = CustomMetaDataType.TextField,
                 Description = "",
                 CustomValues = new List<CustomValue>()
             }, this._jSettings);
             ViewBag.CustomMetaData = JsonConvert.SerializeObject(new CustomMetaData()
             {
                 Name = "",
-                DataType = CustomMetaDataType.NvarcharMax,
+                DataType = CustomMetaDataType.TextField,
                 Description = "",
                 CustomValues = new List<CustomValue>()
             });

@@ -2,7 +2,6 @@ using IBSS.Libraries.Common.Generic;
 using Gallerel.Model;
 using Gallerel.Model.Config;
 using Gallerel.Model.Config.RepositoryParameters;
-using Gallerel.Model.ResponseObjects;
 using IBSS.Libraries.Models.Generic.ProductSecurity.IntegrationManager;
 using Newtonsoft.Json;
 using Gallerel.WebClient.Common;

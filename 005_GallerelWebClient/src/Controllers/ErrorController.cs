@@ -58,7 +58,7 @@ namespace Gallerel.WebClient.Controllers
                     // instead of seeing the error.
                     var json = GetData(Request, "api/settings");
 
-                    var dataSettings = json.ToObject<Gallerel.Model.Api.v1_0.Settings>();
+                    var dataSettings = json.ToObject<Gallerel.Model.Api.v5.Settings>();
 
                     if (dataSettings != null)
                     {

@@ -5,8 +5,6 @@ using System.Web;
 using System.Web.Mvc;
 using System.Web.Http;
 using System.Net;
-using Gallerel.WebClient.Models.ContentCatalog;
-using Syncfusion.Licensing;
 using System.Net.Http;
 using System.IO;
 using IBSS.Libraries.Api.Extensions;
@@ -36,7 +34,7 @@ namespace Gallerel.WebClient.Controllers
             ViewBag.DashboardIFrame = null;
 
             //Locate Plugins
-            string path = HttpContext.Current.ApplicationInstance.Server.MapPath("~/Plugins");
+            string path = System.Web.HttpContext.Current.ApplicationInstance.Server.MapPath("~/Plugins");
           
             string debugInformation = "Checking Dashboard Plugins folder (Home): '" + path+"'";
             _log.Debug(debugInformation);

@@ -11,7 +11,6 @@ using IBSS.Libraries.Api.Extensions;
 using IBSS.Libraries.Models.Generic.Artifacts;
 using IBSS.Libraries.Models.Generic.Api.Collection_Json;
 using Microsoft.Web.Administration;
-using Gallerel.WebClient.Models.ContentCatalog;
 using System.Web.Hosting;
 using System.Reflection;
 using System.Diagnostics;

@@ -1,27 +1,15 @@
 using Humanizer;
-using IBSS.Libraries.Api.ProductSecurity;
-using IBSS.Libraries.Api.ProductSecurity.v4;
 using IBSS.Libraries.Common.Generic;
-using Gallerel.Model.Api.ProductSecurity;
 using Gallerel.Model.Api.v4.FlowSearch;
 using Gallerel.Model.Config;
 using Gallerel.Model.Config.Interfaces;
 using Gallerel.Model.Config.Permissions;
-using Gallerel.Model.Config.UI;
 using IBSS.Libraries.Models.Generic.ProductSecurity.IntegrationManager;
-using IBSS.Libraries.Models.Views;
 using Microsoft.Web.Administration;
 using Newtonsoft.Json;
-using Gallerel.WebClient.Areas.API.Models;
-using Gallerel.WebClient.Configuration;
 using Gallerel.WebClient.Helpers;
-using Gallerel.WebClient.Helpers.ProductSecurity;
-using Gallerel.WebClient.Helpers.Repository;
-using Gallerel.WebClient.Helpers.Security;
 using Gallerel.WebClient.Models;
 using Gallerel.WebClient.Processes;
-using Gallerel.WebClient.Processes.Repository;
-using Gallerel.WebClient.Processes.Statistics;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -191,7 +179,7 @@ namespace Gallerel.WebClient.Extensions
 
 		public static MvcHtmlString CreateFilterInput(this HtmlHelper helper, int filterCount, SearchField searchField)
 		{
-			return CreateFilterInput(filterCount, new FlowSearchFilter() { Id = searchField.SearchFieldId.Value, Operator = FlowSearchLogicalOperator.And, Value = string.Empty, Type = FilterType.Simple, Order = 1, MathematicalOperatorId = searchField.MathematicalOperators.OrderBy(mo => mo.DisplayOrder).First().MathematicalOperatorId }, string.IsNullOrWhiteSpace(searchField.ArtifactRenaming) ? searchField.Name : searchField.ArtifactRenaming, searchField.Description);
+			return CreateFilterInput(filterCount, new FlowSearchFilter() { Id = searchField.SearchFieldId.Value, Operator = FlowSearchLogicalOperator.And, Value = string.Empty, Type = FilterType.SearchField, Order = 1, MathematicalOperatorId = searchField.MathematicalOperators.OrderBy(mo => mo.DisplayOrder).First().MathematicalOperatorId }, string.IsNullOrWhiteSpace(searchField.ArtifactRenaming) ? searchField.Name : searchField.ArtifactRenaming, searchField.Description);
 		}
 
 		private static MvcHtmlString CreateFilterInput(int filterCount, FlowSearchFilter filter, string placeholder, string description)
@@ -225,11 +213,11 @@ namespace Gallerel.WebClient.Extensions
 			{
 				sb.Append($"<input type=\"text\" class=\"form-control\" placeholder=\"{placeholder}\" title=\"{placeholder}\" ng-model=\"searchParameters.filters[{filterCount}].Value\" name=\"{filterModel}\" im-numeric=\"'int'\">");
 			}
-			else if (knownSearchFieldDataType == KnownSearchFieldDataTypes.Long)
+			else if (knownSearchFieldDataType == KnownSearchFieldDataTypes.LongInteger)
 			{
 				sb.Append($"<input type=\"text\" class=\"form-control\" placeholder=\"{placeholder}\" title=\"{placeholder}\" ng-model=\"searchParameters.filters[{filterCount}].Value\" name=\"{filterModel}\" im-numeric=\"'bigint'\">");
 			}
-			else if (knownSearchFieldDataType == KnownSearchFieldDataTypes.Real_Number)
+			else if (knownSearchFieldDataType == KnownSearchFieldDataTypes.RealNumberWith2Decimals)
 			{
 				sb.Append($"<input type=\"text\" class=\"form-control\" placeholder=\"{placeholder}\" title=\"{placeholder}\" ng-model=\"searchParameters.filters[{filterCount}].Value\" name=\"{filterModel}\" im-numeric=\"'realnumberwith2'\">");
 			}
@@ -241,18 +229,18 @@ namespace Gallerel.WebClient.Extensions
 			// Create Description
 			sb.Append($"<div class=\"small text-black-50\" style=\"overflow:hidden; height:22px\">Description: {AddNaIfIsNullOrWhiteSpace(description)}</div>");
 
-			if (knownSearchFieldDataType == KnownSearchFieldDataTypes.Integer || knownSearchFieldDataType == KnownSearchFieldDataTypes.Long || knownSearchFieldDataType == KnownSearchFieldDataTypes.Real_Number || knownSearchFieldDataType == KnownSearchFieldDataTypes.Decimal)
+			if (knownSearchFieldDataType == KnownSearchFieldDataTypes.Integer || knownSearchFieldDataType == KnownSearchFieldDataTypes.LongInteger || knownSearchFieldDataType == KnownSearchFieldDataTypes.RealNumberWith2Decimals || knownSearchFieldDataType == KnownSearchFieldDataTypes.Double)
 			{
 				sb.Append($"<div class=\"invalid-feedback\" ng-show=\"searchForm.{filterModel}.$error.imNumeric\">");
 				if (knownSearchFieldDataType == KnownSearchFieldDataTypes.Integer)
 				{
 					sb.Append("<span>Search value should be a Integer</span>");
 				}
-				else if (knownSearchFieldDataType == KnownSearchFieldDataTypes.Long)
+				else if (knownSearchFieldDataType == KnownSearchFieldDataTypes.LongInteger)
 				{
 					sb.Append("<span>Search value should be a Long Integer</span>");
 				}
-				else if (knownSearchFieldDataType == KnownSearchFieldDataTypes.Real_Number)
+				else if (knownSearchFieldDataType == KnownSearchFieldDataTypes.RealNumberWith2Decimals)
 				{
 					sb.Append("<span>Search value should be a number with max 2 decimals</span>");
 				}
@@ -273,13 +261,13 @@ namespace Gallerel.WebClient.Extensions
 			var backgroundClass = "";
 			switch (logStatusCodeType)
 			{
-				case LogStatusCodeType.Undefined:
+				case LogStatusCodeType.None:
 					backgroundClass = "bg-white";
 					break;
 				case LogStatusCodeType.Information:
 					backgroundClass = "bg-info";
 					break;
-				case LogStatusCodeType.Successful:
+				case LogStatusCodeType.Success:
 					backgroundClass = "bg-success";
 					break;
 				case LogStatusCodeType.Warning:
@@ -397,7 +385,7 @@ namespace Gallerel.WebClient.Extensions
         {
 			var repTypes = new List<RepositoryTypes>();
 
-			var menuOrder = (RepositoryParameters.RepositoryTypesOrder)helper.ViewBag.RepositoryOrder;
+			var menuOrder = (Gallerel.Model.Config.RepositoryParameters.RepositoryTypesOrder)helper.ViewBag.RepositoryOrder;
 
 			foreach (var kvp in menuOrder.Order)
 			{
@@ -405,42 +393,42 @@ namespace Gallerel.WebClient.Extensions
 
 				if (type == RepositoryTypes.Integration)
 				{
-					if (helper.IsPartActive(IntegrationManagerLight.Integration) && (ignoreIsPermitted || helper.IsPermitted(PermissionObjectTypes.IntegrationRead)))
+					if (helper.IsPartActive(IntegrationManagerLight.Integration) && (ignoreIsPermitted || helper.IsPermitted(PermissionObjectTypes.Repository_Integrations)))
 					{
 						repTypes.Add(type);
 					}
 				}
 				else if (type == RepositoryTypes.System)
 				{
-					if (helper.IsPartActive(IntegrationManagerLight.Connectivity) && (ignoreIsPermitted || helper.IsPermitted(PermissionObjectTypes.SystemRead)))
+					if (helper.IsPartActive(IntegrationManagerLight.Connectivity) && (ignoreIsPermitted || helper.IsPermitted(PermissionObjectTypes.Repository_Systems)))
 					{
 						repTypes.Add(type);
 					}
 				}
 				else if (type == RepositoryTypes.Service)
 				{
-					if (helper.IsPartActive(IntegrationManagerLight.Connectivity) && (ignoreIsPermitted || helper.IsPermitted(PermissionObjectTypes.ServiceRead)))
+					if (helper.IsPartActive(IntegrationManagerLight.Connectivity) && (ignoreIsPermitted || helper.IsPermitted(PermissionObjectTypes.Repository_Services)))
 					{
 						repTypes.Add(type);
 					}
 				}
 				else if (type == RepositoryTypes.Contract)
 				{
-					if (helper.ViewBag.UseContracts && helper.IsPartActive(IntegrationManagerLight.Connectivity) && (ignoreIsPermitted || helper.IsPermitted(PermissionObjectTypes.ContractRead)))
+					if (helper.ViewBag.UseContracts && helper.IsPartActive(IntegrationManagerLight.Connectivity) && (ignoreIsPermitted || helper.IsPermitted(PermissionObjectTypes.Repository_Contracts)))
 					{
 						repTypes.Add(type);
 					}
 				}
 				else if (type == RepositoryTypes.MessageType)
 				{
-					if (helper.IsPartActive(IntegrationManagerLight.Messaging) && (ignoreIsPermitted || helper.IsPermitted(PermissionObjectTypes.MessageTypeRead)))
+					if (helper.IsPartActive(IntegrationManagerLight.Messaging) && (ignoreIsPermitted || helper.IsPermitted(PermissionObjectTypes.Repository_MessageTypes)))
 					{
 						repTypes.Add(type);
 					}
 				}
 				else if (type == RepositoryTypes.EndPoint)
 				{
-					if (helper.IsPartActive(IntegrationManagerLight.Messaging) && (ignoreIsPermitted || helper.IsPermitted(PermissionObjectTypes.EndpointRead)))
+					if (helper.IsPartActive(IntegrationManagerLight.Messaging) && (ignoreIsPermitted || helper.IsPermitted(PermissionObjectTypes.Repository_EndPoints)))
 					{
 						repTypes.Add(type);
 					}
@@ -635,10 +623,10 @@ namespace Gallerel.WebClient.Extensions
 
 		public static bool IsPermittedViewLandscape(this HtmlHelper helper)
         {
-			return (IsPartActive(helper, IntegrationManagerLight.Integration) && helper.IsPermitted(PermissionObjectTypes.IntegrationRead) &&
-					IsPartActive(helper, IntegrationManagerLight.Connectivity) && helper.IsPermitted(PermissionObjectTypes.ServiceRead) &&
-					helper.IsPermitted(PermissionObjectTypes.SystemRead) &&
-					(!helper.ViewBag.UseContracts || helper.IsPermitted(PermissionObjectTypes.ContractRead)));
+			return (IsPartActive(helper, IntegrationManagerLight.Integration) && helper.IsPermitted(PermissionObjectTypes.Repository_Integrations) &&
+					IsPartActive(helper, IntegrationManagerLight.Connectivity) && helper.IsPermitted(PermissionObjectTypes.Repository_Services) &&
+					helper.IsPermitted(PermissionObjectTypes.Repository_Systems) &&
+					(!helper.ViewBag.UseContracts || helper.IsPermitted(PermissionObjectTypes.Repository_Contracts)));
 		}
 
 		private static List<(string, string)> GenerateShowIntegrationLandscapeButton(HtmlHelper helper, string controller, int id, string what)
@@ -710,11 +698,11 @@ namespace Gallerel.WebClient.Extensions
 
 			if (repositoryItem.GetType() == typeof(Integration))
 			{
-				if (helper.IsPartActive(IntegrationManagerLight.Integration) && helper.IsPermitted(PermissionObjectTypes.IntegrationRead))
+				if (helper.IsPartActive(IntegrationManagerLight.Integration) && helper.IsPermitted(PermissionObjectTypes.Repository_Integrations))
 				{
 					location = "Integration";
 					id = ((Integration)repositoryItem).IntegrationId;
-					wrap = helper.IsPermitted(PermissionObjectTypes.IntegrationModify);
+					wrap = helper.IsPermitted(PermissionObjectTypes.Repository_Integration_Modify);
 
 					if (helper.IsPermittedViewLandscape())
 					{
@@ -724,10 +712,10 @@ namespace Gallerel.WebClient.Extensions
 			}
 			else if (repositoryItem.GetType() == typeof(ISystem))
 			{
-				if (helper.IsPartActive(IntegrationManagerLight.Connectivity) && helper.IsPermitted(PermissionObjectTypes.SystemRead))
+				if (helper.IsPartActive(IntegrationManagerLight.Connectivity) && helper.IsPermitted(PermissionObjectTypes.Repository_Systems))
 				{
 					location = "System";
-					wrap = helper.IsPermitted(PermissionObjectTypes.SystemModify);
+					wrap = helper.IsPermitted(PermissionObjectTypes.Repository_System_Modify);
 					id = ((ISystem)repositoryItem).SystemId;
 
 					if (helper.ViewBag.Integrations != null && id != null)
@@ -738,10 +726,10 @@ namespace Gallerel.WebClient.Extensions
 			}
 			else if (repositoryItem.GetType() == typeof(Service))
 			{
-				if (helper.IsPartActive(IntegrationManagerLight.Connectivity) && helper.IsPermitted(PermissionObjectTypes.ServiceRead))
+				if (helper.IsPartActive(IntegrationManagerLight.Connectivity) && helper.IsPermitted(PermissionObjectTypes.Repository_Services))
 				{
 					location = "Service";
-					wrap = helper.IsPermitted(PermissionObjectTypes.ServiceModify);
+					wrap = helper.IsPermitted(PermissionObjectTypes.Repository_Service_Modify);
 					id = ((Service)repositoryItem).ServiceId;
 
 					if (helper.ViewBag.Integrations != null && id != null)
@@ -752,19 +740,19 @@ namespace Gallerel.WebClient.Extensions
 			}
 			else if (repositoryItem.GetType() == typeof(Contract))
 			{
-				if (helper.ViewBag.UseContracts && helper.IsPartActive(IntegrationManagerLight.Connectivity) && helper.IsPermitted(PermissionObjectTypes.ContractRead))
+				if (helper.ViewBag.UseContracts && helper.IsPartActive(IntegrationManagerLight.Connectivity) && helper.IsPermitted(PermissionObjectTypes.Repository_Contracts))
 				{
 					location = "Contract";
 					id = ((Contract)repositoryItem).ContractId;
-					wrap = helper.IsPermitted(PermissionObjectTypes.ContractModify);
+					wrap = helper.IsPermitted(PermissionObjectTypes.Repository_Contract_Modify);
 				}
 			}
 			else if (repositoryItem.GetType() == typeof(MessageType))
 			{
-				if (helper.IsPartActive(IntegrationManagerLight.Messaging) && helper.IsPermitted(PermissionObjectTypes.MessageTypeRead))
+				if (helper.IsPartActive(IntegrationManagerLight.Messaging) && helper.IsPermitted(PermissionObjectTypes.Repository_MessageTypes))
 				{
 					location = "MessageType";
-					wrap = helper.IsPermitted(PermissionObjectTypes.MessageTypeModify);
+					wrap = helper.IsPermitted(PermissionObjectTypes.Repository_MessageType_Modify);
 					id = ((MessageType)repositoryItem).MessageTypeId;
 
 					if (helper.ViewBag.Integrations != null && id != null)
@@ -775,10 +763,10 @@ namespace Gallerel.WebClient.Extensions
 			}
 			else if (repositoryItem.GetType() == typeof(Gallerel.Model.Config.EndPoint))
 			{
-				if (helper.IsPartActive(IntegrationManagerLight.Messaging) && helper.IsPermitted(PermissionObjectTypes.EndpointRead))
+				if (helper.IsPartActive(IntegrationManagerLight.Messaging) && helper.IsPermitted(PermissionObjectTypes.Repository_EndPoints))
 				{
 					location = "EndPoint";
-					wrap = helper.IsPermitted(PermissionObjectTypes.EndpointModify);
+					wrap = helper.IsPermitted(PermissionObjectTypes.Repository_EndPoint_Modify);
 					id = ((Gallerel.Model.Config.EndPoint)repositoryItem).EndPointId;
 
 					if (helper.ViewBag.Integrations != null && id != null)
@@ -1112,7 +1100,7 @@ namespace Gallerel.WebClient.Extensions
 
 		public static bool IsCheckboxVisible(this HtmlHelper helper, LogView logView, bool isPrintMode)
 		{
-			return !isPrintMode && (logView.IsPermitted(PermissionObjectTypes.ArchiveDelete) || logView.IsPermitted(PermissionObjectTypes.ArchiveAcknowledge));
+			return !isPrintMode && (logView.IsPermitted(PermissionObjectTypes.LogView_Resend) || logView.IsPermitted(PermissionObjectTypes.LogView_Repair));
 		}
 
 		/// <summary>
@@ -1152,10 +1140,10 @@ namespace Gallerel.WebClient.Extensions
 					ResourceId = r.ResourceId.HasValue ? r.ResourceId.Value : 0,
 					StatusCode = (int)r.StatusCode,
 					ExpectedStatusCode = (int)r.ExpectedStatusCode,
-					ExpectedOkStatusCode = r.ExpectedOkStatusCode.HasValue ? (int)r.ExpectedOkStatusCode.Value : (int)LogStatusCode.Success,
-					ExpectedWarningStatusCode = r.ExpectedWarningStatusCode.HasValue ? (int)r.ExpectedWarningStatusCode.Value : (int)LogStatusCode.Warning,
-					ExpectedErrorStatusCode = r.ExpectedErrorStatusCode.HasValue ? (int)r.ExpectedErrorStatusCode.Value : (int)LogStatusCode.Error,
-					ExpectedUnavailableStatusCode = r.ExpectedUnavailableStatusCode.HasValue ? (int)r.ExpectedUnavailableStatusCode.Value : (int)LogStatusCode.Unavailable,
+					ExpectedOkStatusCode = r.ExpectedOkStatusCode.HasValue ? (int)r.ExpectedOkStatusCode.Value : (int)MonitorStatusCode.OK,
+					ExpectedWarningStatusCode = r.ExpectedWarningStatusCode.HasValue ? (int)r.ExpectedWarningStatusCode.Value : (int)MonitorStatusCode.WARNING,
+					ExpectedErrorStatusCode = r.ExpectedErrorStatusCode.HasValue ? (int)r.ExpectedErrorStatusCode.Value : (int)MonitorStatusCode.ERROR,
+					ExpectedUnavailableStatusCode = r.ExpectedUnavailableStatusCode.HasValue ? (int)r.ExpectedUnavailableStatusCode.Value : (int)MonitorStatusCode.UNAVAILABLE,
 					r.UsingExpectedState
 				}));
 			}
@@ -1169,15 +1157,15 @@ namespace Gallerel.WebClient.Extensions
 		public static string NameViewEditUrl(this HtmlHelper helper, UrlHelper url, PermissionObjectTypes permission, string itemName, string angularId, string angularName, string angularTooltip = null, bool alignMiddle = true, bool button = false, bool noWrap = false, string location = null)
 		{
 			
-			var isMonitorStatus = (permission == PermissionObjectTypes.MonitoringRead || permission == PermissionObjectTypes.ResourceRead);
+			var isMonitorStatus = (permission == PermissionObjectTypes.MonitorViews || permission == PermissionObjectTypes.MonitorView);
 
 			if (location == null)
 			{
-				if (permission == PermissionObjectTypes.MonitoringRead)
+				if (permission == PermissionObjectTypes.MonitorViews)
 				{
 					location = "Log";
 				}
-				else if (permission == PermissionObjectTypes.ResourceRead)
+				else if (permission == PermissionObjectTypes.MonitorView)
 				{
 					location = "Monitor";
 				}
@@ -1187,7 +1175,7 @@ namespace Gallerel.WebClient.Extensions
 				}
 			}
 
-			var tableCss = (permission == PermissionObjectTypes.ResourceRead) ? "table-monitor-status-link" : "";
+			var tableCss = (permission == PermissionObjectTypes.MonitorView) ? "table-monitor-status-link" : "";
 			var inAdminMode = string.Equals(location, "Admin"); // Are in Admin-section of Gallerel.WebUI.
 			var url2Edit = (!isMonitorStatus && !inAdminMode) ? url.Action("", "Repository") + "/" + itemName + "/" + angularId + "/Edit" : 
 														          url.Action(itemName, "Admin") + "/" + angularId ;
@@ -1218,7 +1206,7 @@ namespace Gallerel.WebClient.Extensions
 				s += $"<a {attribute} class='btn btn-xxxs btn-light mr-1 {alignClass}' title='Edit' href='{url2Edit}'><i class='far fa-pen-to-square'></i></a>";
 			}
 
-			if (permission == PermissionObjectTypes.MonitoringRead)
+			if (permission == PermissionObjectTypes.MonitorViews)
 			{
 				angularName = "<span ng-show=\"messageView.LogViewId==0\"><i class=\"far fa-fw fa-crown\"></i></span> " + angularName;
 			}
@@ -1275,39 +1263,39 @@ namespace Gallerel.WebClient.Extensions
 		{
 			var repositoryTypes = CustomMetaDataRepositoryTypes.None;
 
-			if (helper.IsPermitted(PermissionObjectTypes.IntegrationRead))
+			if (helper.IsPermitted(PermissionObjectTypes.Repository_Integrations))
 			{
-				repositoryTypes = repositoryTypes | CustomMetaDataRepositoryTypes.Integration;
+				repositoryTypes = repositoryTypes | CustomMetaDataRepositoryTypes.Integrations;
 			}
 
-			if (helper.IsPermitted(PermissionObjectTypes.ServiceRead))
+			if (helper.IsPermitted(PermissionObjectTypes.Repository_Services))
 			{
-				repositoryTypes = repositoryTypes | CustomMetaDataRepositoryTypes.Service;
+				repositoryTypes = repositoryTypes | CustomMetaDataRepositoryTypes.Services;
 			}
 
-			if (helper.IsPermitted(PermissionObjectTypes.MessageTypeRead))
+			if (helper.IsPermitted(PermissionObjectTypes.Repository_MessageTypes))
 			{
-				repositoryTypes = repositoryTypes | CustomMetaDataRepositoryTypes.MessageType;
+				repositoryTypes = repositoryTypes | CustomMetaDataRepositoryTypes.MessageTypes;
 			}
 
-			if (helper.IsPermitted(PermissionObjectTypes.EndpointRead))
+			if (helper.IsPermitted(PermissionObjectTypes.Repository_EndPoints))
 			{
-				repositoryTypes = repositoryTypes | CustomMetaDataRepositoryTypes.Endpoint;
+				repositoryTypes = repositoryTypes | CustomMetaDataRepositoryTypes.EndPoints;
 			}
 
-			if (helper.IsPermitted(PermissionObjectTypes.SystemRead))
+			if (helper.IsPermitted(PermissionObjectTypes.Repository_Systems))
 			{
-				repositoryTypes = repositoryTypes | CustomMetaDataRepositoryTypes.System;
+				repositoryTypes = repositoryTypes | CustomMetaDataRepositoryTypes.Systems;
 			}
 
-			if (helper.IsPermitted(PermissionObjectTypes.ResourceRead))
+			if (helper.IsPermitted(PermissionObjectTypes.MonitorView))
 			{
 				repositoryTypes = repositoryTypes | CustomMetaDataRepositoryTypes.Resource;
 			}
 
-			if (helper.IsPermitted(PermissionObjectTypes.MonitorViewRead))
+			if (helper.IsPermitted(PermissionObjectTypes.MonitorViews))
 			{
-				repositoryTypes = repositoryTypes | CustomMetaDataRepositoryTypes.MonitorView;
+				repositoryTypes = repositoryTypes | CustomMetaDataRepositoryTypes.Monitor;
 			}
 
 			return (int)repositoryTypes;
@@ -1317,7 +1305,7 @@ namespace Gallerel.WebClient.Extensions
         {
 			return permissions.Any(p =>
 			{
-				if (p == PermissionObjectTypes.ContractRead && !helper.ViewBag.UseContracts)
+				if (p == PermissionObjectTypes.Repository_Contracts && !helper.ViewBag.UseContracts)
 				{
 					return false;
 				}

@@ -20,7 +20,7 @@ namespace Gallerel.WebClient.Helpers
 			{
 				// Overlay is white for any status other than NoStatus or Warning, and stays black
 				// when none is given.
-				if (logStatusCodeType != LogStatusCodeType.NoStatus && logStatusCodeType != LogStatusCodeType.Warning)
+				if (logStatusCodeType != LogStatusCodeType.None && logStatusCodeType != LogStatusCodeType.Warning)
 				{
 					iconOverlayColor = "white";
 				}
@@ -42,7 +42,7 @@ namespace Gallerel.WebClient.Helpers
 			}
 			// This is a separate if, not an else if, but each branch returns, so only one icon is
 			// ever built.
-			if (processingState == ProcessingState.ProcessedWithWarning)
+			if (processingState == ProcessingState.CompletedWithWarnings)
 			{
 				string colorAllowed = "warning";
 				string colorNotAllowed = "white";
@@ -56,7 +56,7 @@ namespace Gallerel.WebClient.Helpers
 
 				return string.Format("<span class=\"fa-layers n-icon-1-5\" title=\"{0}\"><i class=\"fas fa-triangle text-{1}-50\" data-fa-mask=\"far fa-gear\" data-fa-transform=\"shrink-3 right-5\" style=\"left: -0.25em;\"></i><i class=\"fas fa-triangle text-" + colorNotAllowed + "\" data-fa-transform=\"shrink-4 right-3\" style=\"top: 0.025em;\"></i><i class=\"fa fa-exclamation-triangle text-" + colorAllowed + "\" data-fa-transform=\"shrink-4 right-3\" style=\"top: 0.025em;\"></i></span>", GetProcessingStateText(processingState), iconOverlayColor);
 			}
-			else if (processingState == ProcessingState.ProcessingFailed)
+			else if (processingState == ProcessingState.Failed)
 			{
 				string colorAllowed = "danger";
 				string colorNotAllowed = "white";
@@ -83,7 +83,7 @@ namespace Gallerel.WebClient.Helpers
 				// Reindexing has two layers, so only the symbol colour changes.
 				return string.Format("<span class=\"fa-layers n-icon-1-5\" title=\"{0}\"><i class=\"fas fa-circle text-{1}-30\" data-fa-mask=\"far fa-gear\" data-fa-transform=\"shrink-3 right-6\" style=\"left: -0.25em;\"></i><i class=\"fas fa-sync-alt text-" + colorAllowed + "\" data-fa-transform=\"shrink-4 right-4\"></i></span>", GetProcessingStateText(processingState), iconOverlayColor);
 			}
-			else if (processingState == ProcessingState.CountedOnly)
+			else if (processingState == ProcessingState.Counted)
 			{
 				string colorAllowed = "black-50";
 
@@ -102,11 +102,11 @@ namespace Gallerel.WebClient.Helpers
 
 				return "Event processed";
 			}
-			else if (processingState == ProcessingState.ProcessedWithWarning)
+			else if (processingState == ProcessingState.CompletedWithWarnings)
 			{
 				return "Event processed with warnings";
 			}
-			else if (processingState == ProcessingState.ProcessingFailed)
+			else if (processingState == ProcessingState.Failed)
 			{
 
 				return "Event processing failed";
@@ -116,7 +116,7 @@ namespace Gallerel.WebClient.Helpers
 
 				return "Event is set to be reindexed";
 			}
-			else if (processingState == ProcessingState.CountedOnly)
+			else if (processingState == ProcessingState.Counted)
 			{
 
 				return "Event counted";
@@ -132,11 +132,11 @@ namespace Gallerel.WebClient.Helpers
 			{
 				return "Processed";
 			}
-			else if (processingState == ProcessingState.ProcessedWithWarning)
+			else if (processingState == ProcessingState.CompletedWithWarnings)
 			{
 				return "Completed With Warnings";
 			}
-			else if (processingState == ProcessingState.ProcessingFailed)
+			else if (processingState == ProcessingState.Failed)
 			{
 				return "Failed";
 			}
@@ -144,7 +144,7 @@ namespace Gallerel.WebClient.Helpers
 			{
 				return "Reindexing";
 			}
-			else if (processingState == ProcessingState.CountedOnly)
+			else if (processingState == ProcessingState.Counted)
 			{
 				return "Counted";
 			}

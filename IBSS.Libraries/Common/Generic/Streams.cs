@@ -20,5 +20,16 @@ namespace IBSS.Libraries.Common.Generic
             content.Position = 0;
             return content;
         }
+
+        /// <summary>
+        /// Copies what is left of the source into the destination, and puts the destination back at
+        /// its start when it can seek.
+        /// </summary>
+        public static void CopyTo(Stream source, Stream destination)
+        {
+            source.CopyTo(destination);
+            if (destination.CanSeek)
+                destination.Position = 0;
+        }
     }
 }

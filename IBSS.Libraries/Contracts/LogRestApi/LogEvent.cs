@@ -25,9 +25,9 @@ namespace IBSS.Libraries.Contracts.LogRestApi
         public string ProcessName { get; set; }
         public string ProcessingModuleName { get; set; }
         public string ProcessingModuleType { get; set; }
-        public Guid? ApplicationInterchangeId { get; set; }
+        public string ApplicationInterchangeId { get; set; }
         public Guid? LocalInterchangeId { get; set; }
-        public DateTimeOffset? ProcessingTime { get; set; }
+        public int? ProcessingTime { get; set; }
         public byte[] Body { get; set; }
         public IDictionary<string, string> Context { get; set; }
     }
