@@ -52,6 +52,10 @@ namespace IBSS.Libraries.Core
 
         public List<CustomField> GetCustomFieldsByEndPointId(int endPointId) => ForItem(CustomMetaDataRepositoryTypes.EndPoints, endPointId);
 
+        public List<CustomField> GetCustomFieldsByIntegrationId(int integrationId) => ForItem(CustomMetaDataRepositoryTypes.Integrations, integrationId);
+
+        public List<CustomField> GetCustomFieldsByMessageTypeId(int messageTypeId) => ForItem(CustomMetaDataRepositoryTypes.MessageTypes, messageTypeId);
+
         /// <summary>
         /// The custom fields the item picked values from, each with only the picked values.
         /// </summary>

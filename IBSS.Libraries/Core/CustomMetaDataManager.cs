@@ -89,6 +89,12 @@ namespace IBSS.Libraries.Core
 
         public List<CustomMetaData> GetCustomMetaDatasByEndPointId(int endPointId) => ForItem(CustomMetaDataRepositoryTypes.EndPoints, endPointId);
 
+        public List<CustomMetaData> GetCustomMetaDatasByIntegrationId(int integrationId) => ForItem(CustomMetaDataRepositoryTypes.Integrations, integrationId);
+
+        public List<CustomMetaData> GetCustomMetaDatasByMessageTypeId(int messageTypeId) => ForItem(CustomMetaDataRepositoryTypes.MessageTypes, messageTypeId);
+
+        public List<CustomMetaData> GetCustomMetaDatasByResourceId(int resourceId) => ForItem(CustomMetaDataRepositoryTypes.Resource, resourceId);
+
         /// <summary>
         /// The number of items of the repository types (matching the text filter and the custom
         /// metadata filters) that carry custom metadata.
@@ -158,20 +164,31 @@ namespace IBSS.Libraries.Core
         /// <summary>
         /// The custom metadata the item holds values for, each with those values.
         /// </summary>
-        private List<CustomMetaData> ForItem(CustomMetaDataRepositoryTypes repositoryType, int itemId)
-        {
-            return WithConnection(connection =>
-            {
-                var values = connection.Query<(int CustomMetaDataId, string Value)>(
-                    "SELECT CustomMetaDataId, Value FROM CustomMetaDataValue WHERE RepositoryType = @type AND ItemId = @itemId", new { type = (int)repositoryType, itemId }).ToList();
+        private List<CustomMetaData> ForItem(CustomMetaDataRepositoryTypes repositoryType, int itemId) => WithConnection(connection => ForItem(connection, repositoryType, itemId));
 
-                return values.GroupBy(v => v.CustomMetaDataId).Select(group =>
-                {
-                    var customMetaData = connection.QueryFirst<CustomMetaData>("SELECT * FROM CustomMetaData WHERE CustomMetaDataId = @id", new { id = group.Key });
-                    customMetaData.CustomValues = group.Select(v => new CustomValue { Value = v.Value }).ToList();
-                    return customMetaData;
-                }).ToList();
-            });
+        internal static List<CustomMetaData> ForItem(IDbConnection connection, CustomMetaDataRepositoryTypes repositoryType, int itemId)
+        {
+            var values = connection.Query<(int CustomMetaDataId, string Value)>(
+                "SELECT CustomMetaDataId, Value FROM CustomMetaDataValue WHERE RepositoryType = @type AND ItemId = @itemId", new { type = (int)repositoryType, itemId }).ToList();
+
+            return values.GroupBy(v => v.CustomMetaDataId).Select(group =>
+            {
+                var customMetaData = connection.QueryFirst<CustomMetaData>("SELECT * FROM CustomMetaData WHERE CustomMetaDataId = @id", new { id = group.Key });
+                customMetaData.CustomValues = group.Select(v => new CustomValue { Value = v.Value }).ToList();
+                return customMetaData;
+            }).ToList();
+        }
+
+        /// <summary>
+        /// Replaces the custom metadata values the item holds with those of the list.
+        /// </summary>
+        internal static void SaveForItem(IDbConnection connection, CustomMetaDataRepositoryTypes repositoryType, int id, List<CustomMetaData> customMetaDatas)
+        {
+            int type = (int)repositoryType;
+            connection.Execute("DELETE FROM CustomMetaDataValue WHERE RepositoryType = @type AND ItemId = @id", new { type, id });
+            connection.Execute("INSERT INTO CustomMetaDataValue (RepositoryType, ItemId, CustomMetaDataId, Value) VALUES (@type, @id, @customMetaDataId, @value)",
+                customMetaDatas.Where(m => m.CustomMetaDataId.HasValue && m.CustomValues != null)
+                    .SelectMany(m => m.CustomValues.Select(v => new { type, id, customMetaDataId = m.CustomMetaDataId.Value, value = v.Value })));
         }
 
         private T WithConnection<T>(Func<IDbConnection, T> query)

@@ -56,12 +56,7 @@ namespace IBSS.Libraries.Core
             }
 
             if (item.CustomMetaDatas != null)
-            {
-                connection.Execute("DELETE FROM CustomMetaDataValue WHERE RepositoryType = @type AND ItemId = @id", new { type, id });
-                connection.Execute("INSERT INTO CustomMetaDataValue (RepositoryType, ItemId, CustomMetaDataId, Value) VALUES (@type, @id, @customMetaDataId, @value)",
-                    item.CustomMetaDatas.Where(m => m.CustomMetaDataId.HasValue && m.CustomValues != null)
-                        .SelectMany(m => m.CustomValues.Select(v => new { type, id, customMetaDataId = m.CustomMetaDataId.Value, value = v.Value })));
-            }
+                CustomMetaDataManager.SaveForItem(connection, RepositoryType, id, item.CustomMetaDatas);
 
             SaveRelations(connection, item, id);
         }
@@ -103,6 +98,32 @@ namespace IBSS.Libraries.Core
             }
 
             return where;
+        }
+
+        /// <summary>
+        /// The number of items (with the deleted ones, or active only) matching the text filter (the
+        /// name alone when matchNameOnly) and the custom metadata filters.
+        /// </summary>
+        public int CountAll(string filter, List<CustomMetaDataFilter> customMetaDataFilters, bool matchNameOnly) => CountFiltered(true, filter, customMetaDataFilters, matchNameOnly);
+
+        public int CountAllActive(string filter, List<CustomMetaDataFilter> customMetaDataFilters, bool matchNameOnly) => CountFiltered(false, filter, customMetaDataFilters, matchNameOnly);
+
+        public IList<T> GetAll(int numberOfItems, int page, string filter, string orderBy, List<CustomMetaDataFilter> customMetaDataFilters, bool matchNameOnly) =>
+            GetFiltered(true, numberOfItems, page, filter, orderBy, customMetaDataFilters, matchNameOnly);
+
+        public IList<T> GetAllActive(int numberOfItems, int page, string filter, string orderBy, List<CustomMetaDataFilter> customMetaDataFilters, bool matchNameOnly) =>
+            GetFiltered(false, numberOfItems, page, filter, orderBy, customMetaDataFilters, matchNameOnly);
+
+        private int CountFiltered(bool includeDeleted, string filter, List<CustomMetaDataFilter> customMetaDataFilters, bool matchNameOnly)
+        {
+            var parameters = new DynamicParameters();
+            return CountItems(includeDeleted, matchNameOnly ? null : filter, Conditions(matchNameOnly ? filter : null, customMetaDataFilters, matchNameOnly, parameters), parameters);
+        }
+
+        private List<T> GetFiltered(bool includeDeleted, int numberOfItems, int page, string filter, string orderBy, List<CustomMetaDataFilter> customMetaDataFilters, bool matchNameOnly)
+        {
+            var parameters = new DynamicParameters();
+            return GetItems(includeDeleted, numberOfItems, page, matchNameOnly ? null : filter, orderBy, Conditions(matchNameOnly ? filter : null, customMetaDataFilters, matchNameOnly, parameters), parameters);
         }
 
         /// <summary>

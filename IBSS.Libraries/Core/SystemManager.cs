@@ -32,31 +32,9 @@ namespace IBSS.Libraries.Core
             }
         }
 
-        public int CountAll(string filter, List<CustomMetaDataFilter> customMetaDataFilters, bool matchNameOnly) => Count(true, filter, customMetaDataFilters, matchNameOnly);
-
-        public int CountAllActive(string filter, List<CustomMetaDataFilter> customMetaDataFilters, bool matchNameOnly) => Count(false, filter, customMetaDataFilters, matchNameOnly);
-
-        public IList<Gallerel.Model.Config.System> GetAll(int numberOfItems, int page, string filter, string orderBy, List<CustomMetaDataFilter> customMetaDataFilters, bool matchNameOnly) =>
-            Get(true, numberOfItems, page, filter, orderBy, customMetaDataFilters, matchNameOnly);
-
-        public IList<Gallerel.Model.Config.System> GetAllActive(int numberOfItems, int page, string filter, string orderBy, List<CustomMetaDataFilter> customMetaDataFilters, bool matchNameOnly) =>
-            Get(false, numberOfItems, page, filter, orderBy, customMetaDataFilters, matchNameOnly);
-
         /// <summary>
         /// The system of the service, or null.
         /// </summary>
         public Gallerel.Model.Config.System GetSystemByServiceId(int serviceId) => Get(RelatedTo(ConfigItemTypes.Service).Replace("@relatedId", "@serviceId"), new { serviceId });
-
-        private int Count(bool includeDeleted, string filter, List<CustomMetaDataFilter> customMetaDataFilters, bool matchNameOnly)
-        {
-            var parameters = new DynamicParameters();
-            return CountItems(includeDeleted, matchNameOnly ? null : filter, Conditions(matchNameOnly ? filter : null, customMetaDataFilters, matchNameOnly, parameters), parameters);
-        }
-
-        private List<Gallerel.Model.Config.System> Get(bool includeDeleted, int numberOfItems, int page, string filter, string orderBy, List<CustomMetaDataFilter> customMetaDataFilters, bool matchNameOnly)
-        {
-            var parameters = new DynamicParameters();
-            return GetItems(includeDeleted, numberOfItems, page, matchNameOnly ? null : filter, orderBy, Conditions(matchNameOnly ? filter : null, customMetaDataFilters, matchNameOnly, parameters), parameters);
-        }
     }
 }

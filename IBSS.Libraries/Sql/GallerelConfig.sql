@@ -174,6 +174,10 @@ CREATE TABLE IF NOT EXISTS Resource (
     StatusCode INTEGER NOT NULL DEFAULT 0,
     ErrorCode INTEGER NOT NULL DEFAULT 0,
     LogText TEXT,
+    ExpectedOkStatusCode INTEGER,
+    ExpectedWarningStatusCode INTEGER,
+    ExpectedErrorStatusCode INTEGER,
+    ExpectedUnavailableStatusCode INTEGER,
     IsDeleted BOOLEAN NOT NULL DEFAULT 0,
     CreatedBy TEXT, Created DATETIME, ChangedBy TEXT, Changed DATETIME
 );
@@ -649,6 +653,87 @@ CREATE TABLE IF NOT EXISTS ResourceInMonitorView (
     MonitorViewId INTEGER NOT NULL,
     ResourceId INTEGER NOT NULL,
     PRIMARY KEY (MonitorViewId, ResourceId)
+);
+
+-- A monitor view shows the resources picked one by one (ResourceInMonitorView) and those of its
+-- monitor agents, categories and applications, less the ones excluded from it (until a time, or for
+-- good): MonitorViewResource.
+CREATE TABLE IF NOT EXISTS MonitorAgentInMonitorView (
+    MonitorViewId INTEGER NOT NULL,
+    MonitorAgentId INTEGER NOT NULL,
+    PRIMARY KEY (MonitorViewId, MonitorAgentId)
+);
+
+CREATE TABLE IF NOT EXISTS CategoryInMonitorView (
+    MonitorViewId INTEGER NOT NULL,
+    CategoryId INTEGER NOT NULL,
+    PRIMARY KEY (MonitorViewId, CategoryId)
+);
+
+CREATE TABLE IF NOT EXISTS ApplicationInMonitorView (
+    MonitorViewId INTEGER NOT NULL,
+    ApplicationId INTEGER NOT NULL,
+    PRIMARY KEY (MonitorViewId, ApplicationId)
+);
+
+CREATE TABLE IF NOT EXISTS ResourceExcludedInMonitorView (
+    MonitorViewId INTEGER NOT NULL,
+    ResourceId INTEGER NOT NULL,
+    ExcludeNote TEXT,
+    ExcludeUntilDateTime DATETIME,
+    PRIMARY KEY (MonitorViewId, ResourceId)
+);
+
+CREATE VIEW IF NOT EXISTS MonitorViewResource AS
+    SELECT m.MonitorViewId, m.ResourceId FROM (
+        SELECT MonitorViewId, ResourceId FROM ResourceInMonitorView
+        UNION SELECT l.MonitorViewId, r.ResourceId FROM MonitorAgentInMonitorView l JOIN Resource r ON r.MonitorAgentId = l.MonitorAgentId
+        UNION SELECT l.MonitorViewId, r.ResourceId FROM CategoryInMonitorView l JOIN Resource r ON r.CategoryId = l.CategoryId
+        UNION SELECT l.MonitorViewId, r.ResourceId FROM ApplicationInMonitorView l JOIN Resource r ON r.ApplicationId = l.ApplicationId) m
+    WHERE NOT EXISTS (SELECT 1 FROM ResourceExcludedInMonitorView e WHERE e.MonitorViewId = m.MonitorViewId AND e.ResourceId = m.ResourceId
+        AND (e.ExcludeUntilDateTime IS NULL OR julianday(e.ExcludeUntilDateTime) > julianday('now')));
+
+CREATE TABLE IF NOT EXISTS IntegrationInMonitorView (
+    MonitorViewId INTEGER NOT NULL,
+    IntegrationId INTEGER NOT NULL,
+    PRIMARY KEY (MonitorViewId, IntegrationId)
+);
+
+CREATE TABLE IF NOT EXISTS ArticleTagInMonitorView (
+    MonitorViewId INTEGER NOT NULL,
+    ArticleTagId INTEGER NOT NULL,
+    PRIMARY KEY (MonitorViewId, ArticleTagId)
+);
+
+-- The changes of state of the resources, written by the Monitoring Service.
+CREATE TABLE IF NOT EXISTS MonitorEvent (
+    MonitorEventId INTEGER PRIMARY KEY AUTOINCREMENT,
+    ResourceId INTEGER NOT NULL REFERENCES Resource(ResourceId),
+    LogDateTime DATETIME NOT NULL,
+    StatusCode INTEGER NOT NULL,
+    ExpectedStatusCode INTEGER NOT NULL DEFAULT 0,
+    UsingExpectedState BOOLEAN NOT NULL DEFAULT 0,
+    ErrorCode INTEGER NOT NULL DEFAULT 0,
+    LogText TEXT
+);
+
+-- What an article is about: resources, or all the resources of categories or applications.
+CREATE TABLE IF NOT EXISTS ResourceInArticle (
+    ArticleId INTEGER NOT NULL REFERENCES Article(ArticleId),
+    ResourceId INTEGER NOT NULL,
+    PRIMARY KEY (ArticleId, ResourceId)
+);
+
+CREATE TABLE IF NOT EXISTS CategoryInArticle (
+    ArticleId INTEGER NOT NULL REFERENCES Article(ArticleId),
+    CategoryId INTEGER NOT NULL,
+    PRIMARY KEY (ArticleId, CategoryId)
+);
+
+CREATE TABLE IF NOT EXISTS ApplicationInArticle (
+    ArticleId INTEGER NOT NULL REFERENCES Article(ArticleId),
+    ApplicationId INTEGER NOT NULL,
+    PRIMARY KEY (ArticleId, ApplicationId)
 );
 
 CREATE TABLE IF NOT EXISTS TransportContract (

@@ -156,8 +156,9 @@ namespace Gallerel.Stubs.ProductServices
         }
 
         /// <summary>
-        /// A monitor agent: it keeps the configuration it is given (the key in X-ApiKey is required)
-        /// and sends its diagnostics (its configuration) compressed.
+        /// A monitor agent: it keeps the configuration it is given (the key in X-ApiKey is required),
+        /// sends its diagnostics (its configuration) compressed, and runs a download action on a
+        /// resource by sending, compressed, a text of what it was asked to run.
         /// </summary>
         private (HttpStatusCode, object) Agent(HttpListenerRequest request, string name, string action, string body)
         {
@@ -188,11 +189,14 @@ namespace Gallerel.Stubs.ProductServices
                     _agentConfigurations[name] = configuration;
                     return (HttpStatusCode.OK, Items(configuration));
                 case "DiagnosticsDownload":
-                    var text = Encoding.UTF8.GetBytes($"Monitoring Agent {name}{Environment.NewLine}Configuration: {configuration.Settings}");
-                    var compressed = new MemoryStream();
-                    using (var gzip = new GZipStream(compressed, CompressionMode.Compress, true))
-                        gzip.Write(text, 0, text.Length);
-                    return (HttpStatusCode.OK, Items(new Transfer { Name = $"{name}-diagnostics.txt", ContentType = "text/plain", Content = compressed.ToArray() }));
+                    return (HttpStatusCode.OK, Items(new Transfer { Name = $"{name}-diagnostics.txt", ContentType = "text/plain",
+                        Content = Compress($"Monitoring Agent {name}{Environment.NewLine}Configuration: {configuration.Settings}") }));
+                case "ExecuteDownloadAction" when request.HttpMethod == "POST":
+                    var run = JObject.Parse(body);
+                    string identifier = (string)run["Identifier"];
+                    return (HttpStatusCode.OK, Items(new Transfer { Name = $"{run["ResourceName"]}-{run["ActionName"]}.txt", ContentType = "text/plain",
+                        Content = Compress($"Monitoring Agent {name} ran {run["ActionName"]} on resource {run["ResourceName"]} ({run["ResourceId"]})" +
+                            (string.IsNullOrEmpty(identifier) ? "" : $" for {identifier}")) }));
             }
 
             return (HttpStatusCode.NotFound, Failure("404", "Not Found", $"Monitoring agents have no {action}"));
@@ -252,6 +256,15 @@ namespace Gallerel.Stubs.ProductServices
                 default:
                     return null;
             }
+        }
+
+        private static byte[] Compress(string text)
+        {
+            var bytes = Encoding.UTF8.GetBytes(text);
+            var compressed = new MemoryStream();
+            using (var gzip = new GZipStream(compressed, CompressionMode.Compress, true))
+                gzip.Write(bytes, 0, bytes.Length);
+            return compressed.ToArray();
         }
 
         private static ApiCollection Items(object data) =>

@@ -26,6 +26,7 @@ using Gallerel.Model.Config.Comparers;
 using Gallerel.Model.Config.Interfaces;
 using Gallerel.Model.Config.Types;
 using Gallerel.Model.Config.Permissions;
+using Gallerel.WebApi.Extensions;
 using Gallerel.WebApi.Filters;
 using LazyCache;
 using log4net;
@@ -122,6 +123,8 @@ namespace Gallerel.WebApi.ApiControllers
         private EventManager _eventManager;
         private CommentManager _commentManager;
         private LogAuditManager _logAuditManager;
+        private MonitorEventManager _monitorEventManager;
+        private ArticleManager _articleManager;
 
         internal SystemParameterManager SystemParameterManager => GetManager(ref _systemParameterManager);
 
@@ -206,6 +209,10 @@ namespace Gallerel.WebApi.ApiControllers
         internal CommentManager CommentManager => GetManager(ref _commentManager);
 
         internal LogAuditManager LogAuditManager => GetManager(ref _logAuditManager);
+
+        internal MonitorEventManager MonitorEventManager => GetManager(ref _monitorEventManager);
+
+        internal ArticleManager ArticleManager => GetManager(ref _articleManager);
 
         internal UserManager UserManager => GetManager(ref _userManager);
 
@@ -318,6 +325,52 @@ namespace Gallerel.WebApi.ApiControllers
 
             logView.UserPermissions = CurrentUserPermissions;
             return null;
+        }
+
+        /// <summary>
+        /// Null when the monitor view exists and the current user may see it (an administrator, or a
+        /// user with one of the view's roles), holds the permission on it when one is named, and the
+        /// view shows the resource when one is given; the view then holds the user's permissions.
+        /// Otherwise the response to give: 404 for an unknown view or a resource the view doesn't
+        /// show, 401 for a view the user may not see, 403 without the permission.
+        /// </summary>
+        internal HttpResponseMessage GetMonitorViewIfUserHaveAccess(int monitorViewId, out MonitorView monitorView,
+            PermissionObjectTypes permission = PermissionObjectTypes.None, int? resourceId = null)
+        {
+            monitorView = MonitorViewManager.GetById(monitorViewId);
+
+            if (monitorView == null)
+                return Response_NotFound("404", "Not Found", $"No Monitor View with id {monitorViewId}");
+
+            if (!CurrentUserIsAdministrator && !monitorView.IsUserAllowedAccess(currentUser))
+                return Response_Unauthorized("401", "Unauthorized", $"You may not use the Monitor View with id {monitorViewId}");
+
+            if (!CurrentUserIsAdministrator && permission != PermissionObjectTypes.None && !Permission.IsPermitted(CurrentUserPermissions, permission, monitorViewId))
+                return Response_Error(HttpStatusCode.Forbidden, "403", "Forbidden", $"You have no {permission} permission on the Monitor View with id {monitorViewId}", null);
+
+            if (resourceId.HasValue && !monitorView.IsResourceInMonitorView(ResourceManager, resourceId.Value))
+                return Response_NotFound("404", "Not Found", $"The Monitor View with id {monitorViewId} shows no Resource with id {resourceId}");
+
+            monitorView.UserPermissions = CurrentUserPermissions;
+            return null;
+        }
+
+        /// <summary>
+        /// Null when the resource exists and the user may reach it: through the monitor view, as
+        /// GetMonitorViewIfUserHaveAccess decides with the permission, or without a view as an
+        /// administrator (else 401).
+        /// </summary>
+        internal HttpResponseMessage GetResourceIfUserHaveAccess(int resourceId, int? monitorViewId, PermissionObjectTypes permission, out Resource resource)
+        {
+            resource = ResourceManager.GetById(resourceId);
+
+            if (resource == null)
+                return Response_NotFound("404", "Not Found", $"The provided Resource id '{resourceId}' does not match with any of the existing Resources.");
+
+            if (monitorViewId.HasValue)
+                return GetMonitorViewIfUserHaveAccess(monitorViewId.Value, out _, permission, resourceId);
+
+            return CurrentUserIsAdministrator ? null : Response_Unauthorized("401", "Unauthorized", "A Monitor View (monitorViewId) that shows the Resource must be given");
         }
 
         #endregion

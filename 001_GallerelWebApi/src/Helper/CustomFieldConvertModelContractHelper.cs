@@ -14,7 +14,7 @@ namespace Gallerel.WebApi.Helper
         /// Overload for logged events. Fields are updated in place and the same list instance is
         /// returned; null or empty input is returned as given.
         /// </summary>
-        internal static List<CustomField> ExtractCustomValuesFromPlugins(List<CustomField> customFields, Gallerel.Model.Api.v4.FlowEventDetails.FlowEventDetailsEvent flowEvent, IBSS.Libraries.Core.AuditManager auditManager, IBSS.Libraries.Utils.Helpers.LogAuditHelper logAuditHelper)
+        internal static List<CustomField> ExtractCustomValuesFromPlugins(List<CustomField> customFields, Gallerel.Model.Api.v4.FlowEventDetails.FlowEventDetailsEvent flowEvent, IBSS.Libraries.Core.LogAuditManager auditManager, IBSS.Libraries.Utils.Helpers.LogAuditHelper logAuditHelper)
         {
             if (customFields != null && customFields.Count > 0)
             {
@@ -25,7 +25,7 @@ namespace Gallerel.WebApi.Helper
             return customFields;
         }
 
-        internal static CustomField ExtractCustomValuesFromPlugin(this CustomField customField, Gallerel.Model.Api.v4.FlowEventDetails.FlowEventDetailsEvent flowEvent, IBSS.Libraries.Core.AuditManager auditManager, IBSS.Libraries.Utils.Helpers.LogAuditHelper logAuditHelper)
+        internal static CustomField ExtractCustomValuesFromPlugin(this CustomField customField, Gallerel.Model.Api.v4.FlowEventDetails.FlowEventDetailsEvent flowEvent, IBSS.Libraries.Core.LogAuditManager auditManager, IBSS.Libraries.Utils.Helpers.LogAuditHelper logAuditHelper)
         {
             if (customField != null)
             {
@@ -40,7 +40,7 @@ namespace Gallerel.WebApi.Helper
             return customField;
         }
 
-        private static CustomField ExtractFromPlugin(CustomField customField, Gallerel.Model.Api.v4.FlowEventDetails.FlowEventDetailsEvent flowEvent, IBSS.Libraries.Core.AuditManager auditManager, IBSS.Libraries.Utils.Helpers.LogAuditHelper logAuditHelper)
+        private static CustomField ExtractFromPlugin(CustomField customField, Gallerel.Model.Api.v4.FlowEventDetails.FlowEventDetailsEvent flowEvent, IBSS.Libraries.Core.LogAuditManager auditManager, IBSS.Libraries.Utils.Helpers.LogAuditHelper logAuditHelper)
         {
             try
             {
@@ -56,7 +56,7 @@ namespace Gallerel.WebApi.Helper
                     // The plugin folder is scanned on every call, once per custom field, and the
                     // load errors are logged and audited each time, so a field list of ten plugin
                     // fields repeats the scan and the error entries ten times.
-                    plugins = IBSS.Libraries.Common.Assemblies.Plugins.GetPluginsSafe<IBSS.Libraries.Plugins.Core.CustomFieldPlugin.Interfaces.ICustomFieldPluginBase>(GetAssemblyDirectory + @"\plugins\", out notLoadedPluginInstances, "*.dll");
+                    plugins = IBSS.Libraries.Common.Assemblies.Plugins.GetPluginsSafe<IBSS.Libraries.Plugins.Core.CustomFieldPlugin.Interfaces.ICustomFieldPluginBase>(Gallerel.WebApi.ApiControllers.BaseApiController.GetAssemblyPluginDirectory, out notLoadedPluginInstances, "*.dll");
                 }
 
                 LogNotLoadedPlugins(auditManager, logAuditHelper, notLoadedPluginInstances);
@@ -122,8 +122,7 @@ namespace Gallerel.WebApi.Helper
                     }
                 }
 
-                // The directory part of the assembly path, to which "\plugins\" is appended by the
-                // callers.
+                // The directory part of the assembly path.
                 return Path.GetDirectoryName(path);
             }
         }
@@ -256,7 +255,7 @@ namespace Gallerel.WebApi.Helper
         /// <summary>
         /// Overload for monitor views; same in-place update rules as the event overload.
         /// </summary>
-        internal static List<CustomField> ExtractCustomValuesFromPlugins(List<CustomField> customFields, Gallerel.Model.Config.MonitorView monitorView, IBSS.Libraries.Core.AuditManager auditManager, IBSS.Libraries.Utils.Helpers.LogAuditHelper logAuditHelper)
+        internal static List<CustomField> ExtractCustomValuesFromPlugins(List<CustomField> customFields, Gallerel.Model.Config.MonitorView monitorView, IBSS.Libraries.Core.LogAuditManager auditManager, IBSS.Libraries.Utils.Helpers.LogAuditHelper logAuditHelper)
         {
             if (customFields != null && customFields.Any())
             {
@@ -266,7 +265,7 @@ namespace Gallerel.WebApi.Helper
             return customFields;
         }
 
-        internal static CustomField ExtractCustomValuesFromPlugin(this CustomField customField, Gallerel.Model.Config.MonitorView monitorView, IBSS.Libraries.Core.AuditManager auditManager, IBSS.Libraries.Utils.Helpers.LogAuditHelper logAuditHelper)
+        internal static CustomField ExtractCustomValuesFromPlugin(this CustomField customField, Gallerel.Model.Config.MonitorView monitorView, IBSS.Libraries.Core.LogAuditManager auditManager, IBSS.Libraries.Utils.Helpers.LogAuditHelper logAuditHelper)
         {
             if (customField != null)
             {
@@ -279,7 +278,7 @@ namespace Gallerel.WebApi.Helper
             return customField;
         }
 
-        private static CustomField ExtractFromPlugin(CustomField customField, Gallerel.Model.Config.MonitorView monitorView, IBSS.Libraries.Core.AuditManager auditManager, IBSS.Libraries.Utils.Helpers.LogAuditHelper logAuditHelper)
+        private static CustomField ExtractFromPlugin(CustomField customField, Gallerel.Model.Config.MonitorView monitorView, IBSS.Libraries.Core.LogAuditManager auditManager, IBSS.Libraries.Utils.Helpers.LogAuditHelper logAuditHelper)
         {
             try
             {
@@ -289,7 +288,7 @@ namespace Gallerel.WebApi.Helper
 
                 using (WindowsIdentity.Impersonate(IntPtr.Zero))
                 {
-                    plugins = IBSS.Libraries.Common.Assemblies.Plugins.GetPluginsSafe<IBSS.Libraries.Plugins.Core.CustomFieldPlugin.Interfaces.ICustomFieldPluginBase>(GetAssemblyDirectory + @"\plugins\", out notLoadedPluginInstances, "*.dll");
+                    plugins = IBSS.Libraries.Common.Assemblies.Plugins.GetPluginsSafe<IBSS.Libraries.Plugins.Core.CustomFieldPlugin.Interfaces.ICustomFieldPluginBase>(Gallerel.WebApi.ApiControllers.BaseApiController.GetAssemblyPluginDirectory, out notLoadedPluginInstances, "*.dll");
                 }
 
                 LogNotLoadedPlugins(auditManager, logAuditHelper, notLoadedPluginInstances);
@@ -390,7 +389,7 @@ namespace Gallerel.WebApi.Helper
         /// <summary>
         /// Overload for repository items; same in-place update rules as the event overload.
         /// </summary>
-        internal static List<Gallerel.Model.Config.CustomField> ExtractCustomValuesFromPlugins(List<CustomField> customFields, Gallerel.Model.Config.Interfaces.IRepositoryItem repositoryItem, IBSS.Libraries.Core.AuditManager auditManager, IBSS.Libraries.Utils.Helpers.LogAuditHelper logAuditHelper)
+        internal static List<Gallerel.Model.Config.CustomField> ExtractCustomValuesFromPlugins(List<CustomField> customFields, Gallerel.Model.Config.Interfaces.IRepositoryItem repositoryItem, IBSS.Libraries.Core.LogAuditManager auditManager, IBSS.Libraries.Utils.Helpers.LogAuditHelper logAuditHelper)
         {
             if (customFields != null && customFields.Any())
             {
@@ -400,7 +399,7 @@ namespace Gallerel.WebApi.Helper
             return customFields;
         }
 
-        internal static Gallerel.Model.Config.CustomField ExtractCustomValuesFromPlugin(this Gallerel.Model.Config.CustomField customField, Gallerel.Model.Config.Interfaces.IRepositoryItem repositoryItem, IBSS.Libraries.Core.AuditManager auditManager, IBSS.Libraries.Utils.Helpers.LogAuditHelper logAuditHelper)
+        internal static Gallerel.Model.Config.CustomField ExtractCustomValuesFromPlugin(this Gallerel.Model.Config.CustomField customField, Gallerel.Model.Config.Interfaces.IRepositoryItem repositoryItem, IBSS.Libraries.Core.LogAuditManager auditManager, IBSS.Libraries.Utils.Helpers.LogAuditHelper logAuditHelper)
         {
             if (customField != null)
             {
@@ -413,7 +412,7 @@ namespace Gallerel.WebApi.Helper
             return customField;
         }
 
-        private static Gallerel.Model.Config.CustomField ExtractFromPlugin(Gallerel.Model.Config.CustomField customField, Gallerel.Model.Config.Interfaces.IRepositoryItem repositoryItem, IBSS.Libraries.Core.AuditManager auditManager, IBSS.Libraries.Utils.Helpers.LogAuditHelper logAuditHelper)
+        private static Gallerel.Model.Config.CustomField ExtractFromPlugin(Gallerel.Model.Config.CustomField customField, Gallerel.Model.Config.Interfaces.IRepositoryItem repositoryItem, IBSS.Libraries.Core.LogAuditManager auditManager, IBSS.Libraries.Utils.Helpers.LogAuditHelper logAuditHelper)
         {
             try
             {
@@ -423,7 +422,7 @@ namespace Gallerel.WebApi.Helper
 
                 using (WindowsIdentity.Impersonate(IntPtr.Zero))
                 {
-                    plugins = IBSS.Libraries.Common.Assemblies.Plugins.GetPluginsSafe<IBSS.Libraries.Plugins.Core.CustomFieldPlugin.Interfaces.ICustomFieldPluginBase>(GetAssemblyDirectory + @"\plugins\", out notLoadedPluginInstances, "*.dll");
+                    plugins = IBSS.Libraries.Common.Assemblies.Plugins.GetPluginsSafe<IBSS.Libraries.Plugins.Core.CustomFieldPlugin.Interfaces.ICustomFieldPluginBase>(Gallerel.WebApi.ApiControllers.BaseApiController.GetAssemblyPluginDirectory, out notLoadedPluginInstances, "*.dll");
                 }
 
                 LogNotLoadedPlugins(auditManager, logAuditHelper, notLoadedPluginInstances);
@@ -500,7 +499,7 @@ namespace Gallerel.WebApi.Helper
         /// Writes each failing plugin file to the log and to the audit trail once per call. Null
         /// input is a no-op.
         /// </summary>
-        private static void LogNotLoadedPlugins(IBSS.Libraries.Core.AuditManager auditManager, IBSS.Libraries.Utils.Helpers.LogAuditHelper logAuditHelper, List<IBSS.Libraries.Common.Assemblies.PluginLoadingError> notLoadedPluginInstances)
+        private static void LogNotLoadedPlugins(IBSS.Libraries.Core.LogAuditManager auditManager, IBSS.Libraries.Utils.Helpers.LogAuditHelper logAuditHelper, List<IBSS.Libraries.Common.Assemblies.PluginLoadingError> notLoadedPluginInstances)
         {
             if (notLoadedPluginInstances != null)
             {

@@ -14,7 +14,7 @@ namespace Gallerel.Model.Config;
 /// Article is made from two properties Title and Content
 /// </summary>
 [Serializable]
-public class Article : ConfigActiveDeletedItem
+public class Article : ConfigActiveDeletedItem, ICustomMetaDataItem
 {
 
 	/// <summary>
@@ -117,6 +117,7 @@ public class Article : ConfigActiveDeletedItem
 	/// The IsRelatedByApplication.
 	/// </value>
 	public bool? IsRelatedByApplication { get; set; }
+	public List<CustomMetaData> CustomMetaDatas { get; set; }
 	/// <summary>
 	/// Returns the Item´s repository item type
 	/// </summary>

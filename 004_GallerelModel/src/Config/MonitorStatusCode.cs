@@ -10,5 +10,9 @@ public enum MonitorStatusCode
     WARNING = 1,
     ERROR = 2,
     UNAVAILABLE = 3,
-    CONNECTION_ERROR = 4
+    CONNECTION_ERROR = 4,
+    /// <summary>
+    /// A view whose status nothing has set yet.
+    /// </summary>
+    NoOutboundErrors = 5
 }

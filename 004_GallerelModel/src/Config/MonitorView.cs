@@ -36,6 +36,11 @@ namespace Gallerel.Model.Config
         public List<ResourceExcluded> ExcludedResources { get; set; }
 
         public MonitorStatusCode? StatusCode {get; set;}
+
+        /// <summary>
+        /// The tags the view is found by.
+        /// </summary>
+        public List<ArticleTag> Tags { get; set; }
         
         public override int? GetItemId()
         {

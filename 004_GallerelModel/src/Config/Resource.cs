@@ -10,7 +10,7 @@ namespace Gallerel.Model.Config
     /// C# wrapper to ADO.NET table ResourceConfiguration and MonitorConfigurations
     /// </summary>
     [Serializable]
-    public class Resource : MonitorItem, IResource
+    public class Resource : MonitorItem, IResource, ICustomMetaDataItem
     {
         [Required]
         [StringLength(1024)]
@@ -183,6 +183,8 @@ namespace Gallerel.Model.Config
         public int ArticleCount { get; set; }
 
         public int? MonitorViewsCount { get; set; }
+
+        public List<CustomMetaData> CustomMetaDatas { get; set; }
 
         public override ConfigItemTypes GetConfigItemType() => ConfigItemTypes.Resource;
     }

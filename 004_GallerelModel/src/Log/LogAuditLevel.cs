@@ -36,6 +36,11 @@ namespace Gallerel.Model.Log
 		/// <summary>
 		/// Delete level that can be used by the LogLogic internal deletion process.
 		/// </summary>
-		DeleteInformation = 99
+		DeleteInformation = 99,
+
+		/// <summary>
+		/// Written whatever level the audit log keeps.
+		/// </summary>
+		LogAlwaysLevel = 100
 	}
 }

@@ -31,4 +31,9 @@ public class FlowEventDetailsEvent : Event
     public DateTimeOffset? ProcessingTime { get; set; }
     public int NumberOfMessageBodies { get; set; }
     public Dictionary<string, object> Context { get; set; }
+    public int? AgentCategoryId { get; set; }
+    public ProcessingState ProcessingState { get; set; }
+    public int? ReceiptStatusId { get; set; }
+    public long? ServiceInstanceSequenceNo { get; set; }
+    public List<FlowEventDetailsSearchField> EventDetailsSearchFields { get; set; }
 }

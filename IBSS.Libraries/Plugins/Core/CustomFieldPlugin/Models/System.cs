@@ -1,0 +1,20 @@
+using IBSS.Libraries.Plugins.Core.CustomFieldPlugin.Interfaces;
+
+namespace IBSS.Libraries.Plugins.Core.CustomFieldPlugin.Models
+{
+    /// <summary>
+    /// A repository system as a custom field plugin sees it.
+    /// </summary>
+    public class System : IRepositoryItem
+    {
+        public int SystemId { get; set; }
+
+        public string Name { get; set; }
+
+        public string Description { get; set; }
+
+        public string WebSite { get; set; }
+
+        public string ArtifactRenaming { get; set; }
+    }
+}
