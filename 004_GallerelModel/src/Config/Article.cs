@@ -14,7 +14,7 @@ namespace Gallerel.Model.Config;
 /// Article is made from two properties Title and Content
 /// </summary>
 [Serializable]
-public class Article : ConfigActiveDeletedItem
+public class Article : ConfigActiveDeletedItem, ICustomMetaDataItem
 {
 
 	/// <summary>
@@ -98,11 +98,6 @@ public class Article : ConfigActiveDeletedItem
 	public List<Category> Categories { get; set; }
 
 	/// <summary>
-	/// The article's custom metadata values.
-	/// </summary>
-	public List<CustomMetaData> CustomMetaDatas { get; set; }
-
-	/// <summary>
 	/// How the Content is written.
 	/// </summary>
 	public ArticleContentType ContentType { get; set; }
@@ -127,6 +122,7 @@ public class Article : ConfigActiveDeletedItem
 	/// The IsRelatedByApplication.
 	/// </value>
 	public bool? IsRelatedByApplication { get; set; }
+	public List<CustomMetaData> CustomMetaDatas { get; set; }
 	/// <summary>
 	/// Returns the Item´s repository item type
 	/// </summary>

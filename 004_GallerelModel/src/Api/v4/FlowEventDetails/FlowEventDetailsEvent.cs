@@ -38,4 +38,6 @@ public class FlowEventDetailsEvent : Event
     public List<FlowEventDetailsSearchField> EventDetailsSearchFields { get; set; }
     public List<Comment> Comments { get; set; }
     public Dictionary<string, object> Context { get; set; }
+    public int? AgentCategoryId { get; set; }
+    public int? ReceiptStatusId { get; set; }
 }

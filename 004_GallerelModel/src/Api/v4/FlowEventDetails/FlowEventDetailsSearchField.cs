@@ -24,6 +24,8 @@ public class FlowEventDetailsSearchField
 [Serializable]
 public class FlowEventDetailsSearchFieldValue
 {
+    public long SearchFieldValueId { get; set; }
+
     public string Value { get; set; }
 }
 
