@@ -62,9 +62,14 @@ public sealed class WebApiHost : IDisposable
         connection.Execute(sql, parameters);
     }
 
-    public Task<HttpResponseMessage> SendAsync(HttpMethod method, string path, string userName = Administrator, HttpContent content = null)
+    public Task<HttpResponseMessage> SendAsync(HttpMethod method, string path, string userName = Administrator, HttpContent content = null) =>
+        SendAsync(new HttpRequestMessage(method, "http://localhost/" + path) { Content = content }, userName);
+
+    /// <summary>
+    /// The request, signed in as the user (none when null).
+    /// </summary>
+    public Task<HttpResponseMessage> SendAsync(HttpRequestMessage request, string userName)
     {
-        var request = new HttpRequestMessage(method, "http://localhost/" + path) { Content = content };
         request.SetRequestContext(new HttpRequestContext
         {
             Principal = userName == null ? null : new GenericPrincipal(new GenericIdentity(userName, "Negotiate"), new string[0])

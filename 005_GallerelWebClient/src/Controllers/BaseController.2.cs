@@ -220,7 +220,7 @@ namespace Gallerel.WebClient.Controllers
 
                         // currentUser may still be unset here, because the exception can occur
                         // before settings are applied to it.
-                        requestContext.HttpContext.Response.Redirect(Url.Action("Index", "Error", new { UseLayout = true, Code = WebAPIError.Code, Exception = Flurl.Url.Encode(exception.ToString(), false), Title = "Unauthorized", Message = Flurl.Url.Encode(string.Format("{0}, web client user: {1}", WebAPIError.Message, currentUser), false) }));
+                        requestContext.HttpContext.Response.Redirect(Url.Action("Index", "Error", new { UseLayout = true, StatusCode = (int)httpStatusCode, ExceptionEncoded = Flurl.Url.Encode(exception.ToString(), false), Title = "Unauthorized", MessageEncoded = Flurl.Url.Encode(string.Format("{0}, web client user: {1}", WebAPIError.Message, currentUser), false) }));
 
                         // Returning null after the redirect skips base.BeginExecute, so the action
                         // never runs for this request.
@@ -228,13 +228,13 @@ namespace Gallerel.WebClient.Controllers
                     }
                     else if (httpStatusCode == HttpStatusCode.UpgradeRequired)
                     {
-                        requestContext.HttpContext.Response.Redirect(Url.Action("Index", "Error", new { UseLayout = true, Code = WebAPIError.Code, Exception = Flurl.Url.Encode(exception.ToString(), false), Title = "Product Key Invalid", Message = Flurl.Url.Encode(WebAPIError.Message, false) }));
+                        requestContext.HttpContext.Response.Redirect(Url.Action("Index", "Error", new { UseLayout = true, StatusCode = (int)httpStatusCode, ExceptionEncoded = Flurl.Url.Encode(exception.ToString(), false), Title = "Product Key Invalid", MessageEncoded = Flurl.Url.Encode(WebAPIError.Message, false) }));
 
                         return null;
                     }
                     else
                     {
-                        requestContext.HttpContext.Response.Redirect(Url.Action("Index", "Error", new { UseLayout = true, Code = WebAPIError.Code, Exception = Flurl.Url.Encode(exception.ToString(), false), Title = "An error occurred while communicating with the Web API", Message = Flurl.Url.Encode(WebAPIError.Message, false) }));
+                        requestContext.HttpContext.Response.Redirect(Url.Action("Index", "Error", new { UseLayout = true, StatusCode = (int)httpStatusCode, ExceptionEncoded = Flurl.Url.Encode(exception.ToString(), false), Title = "An error occurred while communicating with the Web API", MessageEncoded = Flurl.Url.Encode(WebAPIError.Message, false) }));
 
                         return null;
                     }
@@ -249,7 +249,7 @@ namespace Gallerel.WebClient.Controllers
             {
                 // A failure while starting the action is reported as 404 with a link back to the
                 // requested URL.
-                requestContext.HttpContext.Response.Redirect(Url.Action("Index", "Error", new { UseLayout = true, Code = 404, Exception = Flurl.Url.Encode(exception.ToString(), false), Title = "An error occurred executing the request please check the URL", Message = Flurl.Url.Encode(string.Format("<div>An error occurred executing the request please update the entered URL</div> <a href=\"{0}\">{1}</a>", Request.Url, Request.Url), false) }));
+                requestContext.HttpContext.Response.Redirect(Url.Action("Index", "Error", new { UseLayout = true, StatusCode = 404, ExceptionEncoded = Flurl.Url.Encode(exception.ToString(), false), Title = "An error occurred executing the request please check the URL", MessageEncoded = Flurl.Url.Encode(string.Format("<div>An error occurred executing the request please update the entered URL</div> <a href=\"{0}\">{1}</a>", Request.Url, Request.Url), false) }));
 
                 // Executes the request a second time after the redirect has been set.
                 return base.BeginExecute(requestContext, callback, state);

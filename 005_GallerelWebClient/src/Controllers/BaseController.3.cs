@@ -602,10 +602,10 @@ namespace Gallerel.WebClient.Controllers
 
             try
             {
-                // This expects the error response stream to be a MemoryStream, so the already-read
-                // body can be rewound to position 0. Any mismatch or parse failure lands in the
-                // catch.
-                var memoryStream = (MemoryStream)((HttpWebResponse)ex.Response).GetResponseStream();
+                // The error response's body is copied out (Mono does not buffer it in a
+                // MemoryStream). Any parse failure lands in the catch.
+                var memoryStream = new MemoryStream();
+                ((HttpWebResponse)ex.Response).GetResponseStream().CopyTo(memoryStream);
                 memoryStream.Position = 0;
                 output = new StreamReader(memoryStream).ReadToEnd();
 

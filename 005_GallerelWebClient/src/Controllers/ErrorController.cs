@@ -224,12 +224,10 @@ namespace Gallerel.WebClient.Controllers
             try
             {
 
-                // Assumes the response stream is a MemoryStream that can be rewound; any other
-                // stream type throws, and the catch below turns that into an empty Error.
-                var data = (MemoryStream)(ex.Response as HttpWebResponse).GetResponseStream();
-
-                // The body may already have been read once, so rewinding is needed or ReadToEnd
-                // returns an empty string.
+                // The error response's body is copied out (Mono does not buffer it in a
+                // MemoryStream); a failure lands in the catch below, which gives an empty Error.
+                var data = new MemoryStream();
+                (ex.Response as HttpWebResponse).GetResponseStream().CopyTo(data);
                 data.Position = 0;
                 var sr = new StreamReader(data);
                 var myStr = sr.ReadToEnd();

@@ -58,13 +58,13 @@ namespace Gallerel.WebClient.Controllers
                 new Dictionary<string, string>
                 {
                     {"MachineName", System.Environment.MachineName},
-                    {"InstallationPath", Path.GetDirectoryName(HostingEnvironment.ApplicationHost.GetPhysicalPath())},
-                    {"Site", HostingEnvironment.ApplicationHost.GetSiteName()},
+                    {"InstallationPath", Path.GetDirectoryName(HostingEnvironment.ApplicationPhysicalPath)},
+                    {"Site", HostingEnvironment.SiteName},
                     {
                         "ApplicationPool",
                         System.Environment.GetEnvironmentVariable("APP_POOL_ID", EnvironmentVariableTarget.Process)
                     },
-                    {"VirtualPath", HostingEnvironment.ApplicationHost.GetVirtualPath()},
+                    {"VirtualPath", HostingEnvironment.ApplicationVirtualPath},
                     {"BuildInformation", fileVersionInfo.ProductVersion}
                 };
 
@@ -132,12 +132,12 @@ namespace Gallerel.WebClient.Controllers
                             {
                                 Microsoft.Web.Administration.Configuration iisConfig = iisManager.GetApplicationHostConfiguration();
 
-                                string site = HostingEnvironment.ApplicationHost.GetSiteName() +
-                                              HostingEnvironment.ApplicationHost.GetVirtualPath();
+                                string site = HostingEnvironment.SiteName +
+                                              HostingEnvironment.ApplicationVirtualPath;
 
                                 try
                                 {
-                                    var siteId = HostingEnvironment.ApplicationHost.GetSiteID();
+                                    var siteId = HostingEnvironment.SiteName;
 
                                     Microsoft.Web.Administration.ConfigurationSection authenticationSection =
                                         iisConfig.GetSection(
