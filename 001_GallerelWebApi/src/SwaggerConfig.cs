@@ -5,7 +5,7 @@ using Swagger.Net;
 using Swagger.Net.Application;
 using System.Web.Http;
 using System.Web.Http.Description;
-using Gallerel.WebApi.App_Start.SwaggerGallerelStyle;
+using static Gallerel.WebApi.App_Start.SwaggerGallerelStyle;
 using Gallerel.WebApi.Filters;
 
 namespace Gallerel.WebApi

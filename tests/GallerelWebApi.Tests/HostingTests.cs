@@ -13,12 +13,12 @@ namespace GallerelWebApi.Tests;
 /// The Web API as scripts/site hosts it (fastcgi-mono-server4 behind nginx), licence in force; the
 /// script runs from a folder of its own, so its state and PIDs don't meet a site started by hand.
 /// </summary>
-public sealed class HostingTests : IDisposable
+public sealed class HostedSite : IDisposable
 {
     private readonly string _root = Path.Combine(Path.GetTempPath(), "gallerel-site-" + Guid.NewGuid().ToString("N"));
-    private readonly int _port = FreePort();
+    private readonly int _fcgiPort = FreePort();
 
-    public HostingTests()
+    public HostedSite()
     {
         string project = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../.."));
         Directory.CreateDirectory(Path.Combine(_root, "scripts"));
@@ -26,6 +26,8 @@ public sealed class HostingTests : IDisposable
         Run("ln", $"-s {project}/001_GallerelWebApi {_root}/001_GallerelWebApi");
         Assert.Equal(0, Run("bash", $"{_root}/scripts/site start webapi"));
     }
+
+    public int Port { get; } = FreePort();
 
     public void Dispose()
     {
@@ -36,12 +38,20 @@ public sealed class HostingTests : IDisposable
     private int Run(string command, string arguments)
     {
         var start = new ProcessStartInfo(command, arguments) { UseShellExecute = false };
-        start.EnvironmentVariables["WEBAPI_PORT"] = _port.ToString();
-        start.EnvironmentVariables["WEBAPI_FCGI_PORT"] = FreePort().ToString();
+        start.EnvironmentVariables["WEBAPI_PORT"] = Port.ToString();
+        start.EnvironmentVariables["WEBAPI_FCGI_PORT"] = _fcgiPort.ToString();
         using var process = Process.Start(start);
         process.WaitForExit();
         return process.ExitCode;
     }
+}
+
+public sealed class HostingTests : IDisposable
+{
+    private readonly HostedSite _site = new HostedSite();
+    private int _port => _site.Port;
+
+    public void Dispose() => _site.Dispose();
 
     [Fact]
     public async Task Output_cached_actions_are_not_kept_in_the_servers_cache()

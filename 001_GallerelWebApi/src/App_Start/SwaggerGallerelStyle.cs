@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Gallerel.Model.Code.Attributes;
 using Gallerel.Model.Log;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Converters;

@@ -125,7 +125,7 @@ namespace Gallerel.WebApi.Areas.HelpPage.Controllers
                 // message.
                 if (this.currentUser == null && mappedGroups.Count == 0)
                 {
-                    // The generated URL is discarded; the redirect below uses a relative path.
+                    // The generated URL is discarded; the redirect below goes to the site's Error page.
                     Url.Action("", "Error", new { 
                         statusCode = 400, 
                         title = "Unauthorized", 
@@ -134,7 +134,7 @@ namespace Gallerel.WebApi.Areas.HelpPage.Controllers
 
                     var message = "Unauthorized, User: " + currentUserName;
 
-                    requestContext.HttpContext.Response.Redirect("Error?statusCode=400&title=Unauthorized&message=" + Flurl.Url.Encode(message, false));
+                    requestContext.HttpContext.Response.Redirect("~/Error?statusCode=400&title=Unauthorized&message=" + Flurl.Url.Encode(message, false));
                 }
                 else if (this.currentUser == null)
                 {
@@ -169,7 +169,7 @@ namespace Gallerel.WebApi.Areas.HelpPage.Controllers
 
                 // Response.Redirect ends the response, so control should not reach the role checks
                 // below with a null user.
-                requestContext.HttpContext.Response.Redirect("Error?statusCode=400&title=Unauthorized&message=" + Flurl.Url.Encode(message, false) + "&useLayout=true");
+                requestContext.HttpContext.Response.Redirect("~/Error?statusCode=400&title=Unauthorized&message=" + Flurl.Url.Encode(message, false) + "&useLayout=true");
             }
 
             // Role id 0 marks an administrator; this is checked before deleted roles are removed,

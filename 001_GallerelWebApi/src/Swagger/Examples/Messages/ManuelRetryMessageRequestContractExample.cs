@@ -10,7 +10,7 @@ using Gallerel.Model.Generic;
 using IBSS.Libraries.Utils.Extensions;
 
 
-namespace Gallerel.WebApi.Swagger.Examples.Messages
+namespace Gallerel.WebApi.SwaggerExamples.Messages
 {
     [ExcludeGeneration]
 	public class ManuelRetryMessageRequestContractExample : IExampleProvider<ManuelRetryMessageRequestContract>

@@ -9,7 +9,7 @@ using Gallerel.Model.Generic;
 using IBSS.Libraries.Utils.Extensions;
 
 
-namespace Gallerel.WebApi.Swagger.Examples.Messages
+namespace Gallerel.WebApi.SwaggerExamples.Messages
 {
     [ExcludeGeneration]
 	public class ManuelRetryMessageRequestContractModelExample : IExampleProvider<ManuelRetryMessageRequestContractModel>
