@@ -7,6 +7,7 @@ namespace Gallerel.WebClient
         internal static void RegisterGlobalFilters(GlobalFilterCollection filters)
         {
             filters.Add(new HandleExceptionAttribute());
+            filters.Add(new Attributes.HttpContextCurrentFilter());
         }
     }
 }

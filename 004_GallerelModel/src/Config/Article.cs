@@ -128,4 +128,6 @@ public class Article : ConfigActiveDeletedItem, ICustomMetaDataItem
 	/// </summary>
 	/// <returns>The Item type <see cref="ConfigItemTypes"/></returns>         
 	public override ConfigItemTypes GetConfigItemType() => ConfigItemTypes.Article;
+
+	public CustomMetaDataRepositoryTypes GetCustomMetaDataRepositoryType() => CustomMetaDataRepositoryTypes.Article;
 }

@@ -187,6 +187,8 @@ namespace Gallerel.Model.Config
         public List<CustomMetaData> CustomMetaDatas { get; set; }
 
         public override ConfigItemTypes GetConfigItemType() => ConfigItemTypes.Resource;
+
+        public CustomMetaDataRepositoryTypes GetCustomMetaDataRepositoryType() => CustomMetaDataRepositoryTypes.Resource;
     }
 
     public class ResourceDataComparer : IEqualityComparer<Resource>

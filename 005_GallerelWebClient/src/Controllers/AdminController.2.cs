@@ -1,8 +1,8 @@
+using IBSS.Libraries.Common.Generic;
 using IBSS.Libraries.Models.Generic.Api.Collection_Json;
 using log4net;
 using Newtonsoft.Json;
 using Gallerel.WebClient.Attributes;
-using Gallerel.WebClient.Models.Baseline;
 using System;
 using System.Collections.Concurrent;
 using System.IO;

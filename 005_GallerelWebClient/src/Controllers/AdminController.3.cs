@@ -73,7 +73,7 @@ namespace Gallerel.WebClient.Controllers
                 return CreatePartialViewError500FromException(
                     ex, 
                     true, 
-                    "The diagnostics could not be downloaded. There are multiple reasons why not the diagnostics could be loaded. - Old agent version<br><ul><li>Timeout after 120 seconds</li><li>Monitoring Agent is down :(</li></ul>");
+                    "The diagnostics could not be downloaded. There are multiple reasons why not the diagnostics could be loaded. - Old agent version<br><ul><li>Timeout after 120 seconds</li><li>Monitoring Agent is down :(</li></ul>", null);
             }
         }
         public ActionResult MonitorAgentBackupConfigurationDownload(int id)
@@ -89,7 +89,7 @@ namespace Gallerel.WebClient.Controllers
             }
             catch (Exception ex)
             {
-                return CreatePartialViewError500FromException(ex, true, "Can not download the backup configuration. - Old agent version<br><ul><li>Timeout after 120 seconds</li><li>Monitoring Agent is down :(</li></ul>");
+                return CreatePartialViewError500FromException(ex, true, "Can not download the backup configuration. - Old agent version<br><ul><li>Timeout after 120 seconds</li><li>Monitoring Agent is down :(</li></ul>", null);
             }
         }
         #endregion
@@ -139,7 +139,7 @@ namespace Gallerel.WebClient.Controllers
         public ActionResult Stylesheet(int? id)
         {
             // A new stylesheet defaults to the HTML template type with no message types assigned.
-            ViewBag.StylesheetModel = JsonConvert.SerializeObject(new Stylesheet() { Name = "", Description = "", Template = "", TemplateType = StylesheetTemplateType.HTML, MessageTypes = new List<MessageType>() });
+            ViewBag.StylesheetModel = JsonConvert.SerializeObject(new Stylesheet() { Name = "", Description = "", Template = "", TemplateType = StylesheetTemplateType.Liquid, MessageTypes = new List<MessageType>() });
 
             ViewBag.Id = id;
 

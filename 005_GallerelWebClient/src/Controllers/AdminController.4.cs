@@ -9,19 +9,16 @@ using Gallerel.WebClient.Attributes;
 using Gallerel.WebClient.Extensions;
 using Gallerel.WebClient.Models;
 using Gallerel.WebClient.Models.Exceptions;
-using Gallerel.WebClient.Models.StandardTags;
 using Gallerel.WebClient.Processes;
 using DotLiquid;
 using Gallerel.Model.Config;
 using Newtonsoft.Json;
 using IBSS.Libraries.Common.Generic;
 using Gallerel.Model.Config.Permissions;
-using Gallerel.WebClient.Models.AlarmActionModules;
 using System.Text.RegularExpressions;
 
 namespace Gallerel.WebClient.Controllers
 {
-    [GallerelAuthorization(Attributes.ProtectionLevels.Administrator)]
     public partial class AdminController : BaseController
     {
         [HttpPost]
@@ -188,26 +185,26 @@ namespace Gallerel.WebClient.Controllers
                     {
                         new Permission
                         {
-                            ObjectType = PermissionObjectTypes.Messages,
+                            ObjectType = PermissionObjectTypes.MonitorView,
                             Permitted = true,
                             RoleId = roleId,
                             Permissions = new List<Permission>
                             {
                                 new Permission
                                 {
-                                    ObjectType = PermissionObjectTypes.MessagesAddMetaData,
+                                    ObjectType = PermissionObjectTypes.MonitorView_ViewRepository,
                                     Permitted = true,
                                     RoleId = roleId
                                 },
                                 new Permission
                                 {
-                                    ObjectType = PermissionObjectTypes.MessagesDownload,
+                                    ObjectType = PermissionObjectTypes.MonitorView_ExecuteActions,
                                     Permitted = true,
                                     RoleId = roleId
                                 },
                                 new Permission
                                 {
-                                    ObjectType = PermissionObjectTypes.MessagesViewMessageContent,
+                                    ObjectType = PermissionObjectTypes.MonitorView_ViewHistoricalEvents,
                                     Permitted = true,
                                     RoleId = roleId
                                 }

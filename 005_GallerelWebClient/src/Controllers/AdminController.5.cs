@@ -6,7 +6,6 @@ using Microsoft.CSharp.RuntimeBinder;
 using Newtonsoft.Json;
 using Gallerel.WebClient.Attributes;
 using Gallerel.WebClient.Models;
-using NUI.Library;
 using System;
 using System.Collections.Generic;
 using System.Threading;
@@ -56,12 +55,12 @@ namespace Gallerel.WebClient.Controllers
                     roleItem.Permissions = new List<Permission>() {
                 new Permission()
                     {
-                        ObjectType = Permissions.PermissionObjectTypes.LogView,
+                        ObjectType = Gallerel.Model.Config.Permissions.PermissionObjectTypes.LogView,
                         Permitted = true,
                         RoleId = RoleId,
                         Permissions = new List<Permission>()
                         {
-                            new Permission(){ ObjectType = Permissions.PermissionObjectTypes.ShowLogViewLinks, Permitted = true, RoleId = RoleId}
+                            new Permission(){ ObjectType = Gallerel.Model.Config.Permissions.PermissionObjectTypes.ShowLogViewLinks, Permitted = true, RoleId = RoleId}
                         }
                     }
                 };
@@ -241,13 +240,13 @@ namespace Gallerel.WebClient.Controllers
         }
 
         [GallerelActivePart(IBSS.Libraries.Models.Generic.ProductSecurity.IntegrationManager.IntegrationManagerLight.CommunicationPath)]
-        [GallerelAuthorization(ProtectionLevels.Repository_A, Permissions.PermissionObjectTypes.ShowAllCustomMetaDatas)]
+        [GallerelAuthorization(ProtectionLevels.Repository_A, Gallerel.Model.Config.Permissions.PermissionObjectTypes.Repository_CustomMetaDatas)]
         public PartialViewResult ResourceCustomMetaDataView(int id)
         {
             // The metadata partial gets the resource id, the ResourceInformation repository type
             // and the "resource" label. Access needs the ShowAllCustomMetaDatas permission from
             // the attributes above.
-            return PartialView("Log/CustomMetaDatas", new CustomMetaDataViewItemModel(id, CustomMetaDataRepositoryTypes.ResourceInformation, "resource", false));
+            return PartialView("Log/CustomMetaDatas", new CustomMetaDataViewItemModel(id, CustomMetaDataRepositoryTypes.Resource, "resource", false));
         }
 
         public ActionResult Resources()

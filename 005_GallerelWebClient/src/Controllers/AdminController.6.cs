@@ -123,7 +123,7 @@ namespace Gallerel.WebClient.Controllers
                 Content = "",
                 StartDate = DateTime.Today,
                 EndDate = DateTime.Today.EndOf(DateTimes.Unit.Day).StartOf(DateTimes.Unit.Second),
-                Status = UserNotificationStatus.Published,
+                Status = UserNotificationStatus.Information,
                 IsPromoted = false,
                 IsGlobal = false
             };

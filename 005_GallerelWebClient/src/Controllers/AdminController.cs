@@ -1,3 +1,4 @@
+using Gallerel.WebClient.Extensions;
 using Gallerel.Model.Config;
 using Gallerel.Model.Config.Permissions;
 using IBSS.Libraries.Models.Generic.Api.Collection_Json;
@@ -18,9 +19,8 @@ namespace Gallerel.WebClient.Controllers
     /// actions without one rely only on this.
     /// </summary>
     [GallerelAuthorization(ProtectionLevels.Administrator)]
-    public class AdminController : BaseController
+    public partial class AdminController : BaseController
     {
-        private static readonly log4net.ILog _log = log4net.LogManager.GetLogger(global::System.Reflection.MethodInfo.GetCurrentMethod().DeclaringType);
 
         /// <summary>
         /// Public, so MVC may also route to it as an action; the requestUri argument is passed
@@ -67,7 +67,7 @@ namespace Gallerel.WebClient.Controllers
         #region Articles
 
         [GallerelActivePart(IntegrationManagerLight.ArticleManager)]
-        [GallerelAuthorization(ProtectionLevels.Repository_A, PermissionObjectTypes.ArticleManager)]
+        [GallerelAuthorization(ProtectionLevels.Repository_A, PermissionObjectTypes.Repository_Articles)]
         public ActionResult Articles()
         {
             SetViewBagWithBreadcrumb("Articles");
@@ -76,7 +76,7 @@ namespace Gallerel.WebClient.Controllers
 
 
         [GallerelActivePart(IntegrationManagerLight.ArticleManager)]
-        [GallerelAuthorization(ProtectionLevels.Repository_AC, PermissionObjectTypes.ArticleManager)]
+        [GallerelAuthorization(ProtectionLevels.Repository_AC, PermissionObjectTypes.Repository_Articles)]
         public async Task<ActionResult> Article(int? id, int? resourceId = null, int? categoryId = null, int? applicationId = null)
         {
             // Editing is shared with the base controller; the optional ids are passed through
@@ -91,14 +91,14 @@ namespace Gallerel.WebClient.Controllers
         #region Contract
 
         [GallerelActivePart(IntegrationManagerLight.ServiceManager)]
-        [GallerelAuthorization(ProtectionLevels.Repository_AC, PermissionObjectTypes.ServiceManager_MessageManager_Content)]
+        [GallerelAuthorization(ProtectionLevels.Repository_AC, PermissionObjectTypes.Repository_Contracts)]
         public ActionResult Contract(int? id)
         {
             return EditContract(id);
         }
 
         [GallerelActivePart(IntegrationManagerLight.ServiceManager)]
-        [GallerelAuthorization(ProtectionLevels.Repository_A, PermissionObjectTypes.ServiceManager_MessageManager_Content)]
+        [GallerelAuthorization(ProtectionLevels.Repository_A, PermissionObjectTypes.Repository_Contracts)]
         public ActionResult Contracts()
         {
             SetViewBagWithBreadcrumb("Contracts");
@@ -111,14 +111,14 @@ namespace Gallerel.WebClient.Controllers
         #region Custom Field
 
         [GallerelActivePart(IntegrationManagerLight.ArticleManager)]
-        [GallerelAuthorization(ProtectionLevels.Repository_AC, PermissionObjectTypes.IM_MetaData_CustomField)]
+        [GallerelAuthorization(ProtectionLevels.Repository_AC, PermissionObjectTypes.Repository_CustomFields)]
         public ActionResult CustomField(int? id)
         {
             return EditCustomField(id);
         }
 
         [GallerelActivePart(IntegrationManagerLight.ArticleManager)]
-        [GallerelAuthorization(ProtectionLevels.Repository_A, PermissionObjectTypes.IM_MetaData_CustomField)]
+        [GallerelAuthorization(ProtectionLevels.Repository_A, PermissionObjectTypes.Repository_CustomFields)]
         public ActionResult CustomFields()
         {
             SetViewBagWithBreadcrumb("Custom Fields");
@@ -130,14 +130,14 @@ namespace Gallerel.WebClient.Controllers
         #region Custom MetaData
 
         [GallerelActivePart(IntegrationManagerLight.ArticleManager)]
-        [GallerelAuthorization(ProtectionLevels.Repository_AC, PermissionObjectTypes.IM_MetaData)]
+        [GallerelAuthorization(ProtectionLevels.Repository_AC, PermissionObjectTypes.Repository_CustomMetaDatas)]
         public ActionResult CustomMetaData(int? id)
         {
             return EditCustomMetaData(id);
         }
 
         [GallerelActivePart(IntegrationManagerLight.ArticleManager)]
-        [GallerelAuthorization(ProtectionLevels.Repository_A, PermissionObjectTypes.IM_MetaData)]
+        [GallerelAuthorization(ProtectionLevels.Repository_A, PermissionObjectTypes.Repository_CustomMetaDatas)]
         public ActionResult CustomMetaDatas()
         {
             SetViewBagWithBreadcrumb("Custom Metadata");
@@ -150,14 +150,14 @@ namespace Gallerel.WebClient.Controllers
 
 
         [GallerelActivePart(IntegrationManagerLight.BizTalkAdapterConfiguration)]
-        [GallerelAuthorization(ProtectionLevels.Repository_AC, PermissionObjectTypes.BAC_EndPoint)]
+        [GallerelAuthorization(ProtectionLevels.Repository_AC, PermissionObjectTypes.Repository_EndPoints)]
         public ActionResult EndPoint(int? id)
         {
             return EditEndPoint(id);
         }
 
         [GallerelActivePart(IntegrationManagerLight.BizTalkAdapterConfiguration)]
-        [GallerelAuthorization(ProtectionLevels.Repository_A, PermissionObjectTypes.BAC_EndPoint)]
+        [GallerelAuthorization(ProtectionLevels.Repository_A, PermissionObjectTypes.Repository_EndPoints)]
         public ActionResult EndPoints(string filter = null)
         {
             SetViewBagWithBreadcrumb("End Points");
@@ -174,7 +174,7 @@ namespace Gallerel.WebClient.Controllers
 
 
         [GallerelActivePart(IntegrationManagerLight.IntegrationManager)]
-        [GallerelAuthorization(ProtectionLevels.Repository_AC, PermissionObjectTypes.SM_Integration)]
+        [GallerelAuthorization(ProtectionLevels.Repository_AC, PermissionObjectTypes.Repository_Integrations)]
         public ActionResult Integration(int? id)
         {
 
@@ -182,7 +182,7 @@ namespace Gallerel.WebClient.Controllers
         }
 
         [GallerelActivePart(IntegrationManagerLight.IntegrationManager)]
-        [GallerelAuthorization(ProtectionLevels.Repository_A, PermissionObjectTypes.SM_Integration)]
+        [GallerelAuthorization(ProtectionLevels.Repository_A, PermissionObjectTypes.Repository_Integrations)]
         public ActionResult Integrations()
         {
             SetViewBagWithBreadcrumb("Integrations");
@@ -195,7 +195,7 @@ namespace Gallerel.WebClient.Controllers
         #region Message Type
 
         [GallerelActivePart(IntegrationManagerLight.BizTalkAdapterConfiguration)]
-        [GallerelAuthorization(ProtectionLevels.Repository_AC, PermissionObjectTypes.BizTalk_MessageType)]
+        [GallerelAuthorization(ProtectionLevels.Repository_AC, PermissionObjectTypes.Repository_MessageTypes)]
         public ActionResult MessageType(int? id)
         {
 
@@ -204,7 +204,7 @@ namespace Gallerel.WebClient.Controllers
         }
 
         [GallerelActivePart(IntegrationManagerLight.BizTalkAdapterConfiguration)]
-        [GallerelAuthorization(ProtectionLevels.Repository_A, PermissionObjectTypes.BizTalk_MessageType)]
+        [GallerelAuthorization(ProtectionLevels.Repository_A, PermissionObjectTypes.Repository_MessageTypes)]
         public ActionResult MessageTypes(string filter = "")
         {
             SetViewBagWithBreadcrumb("Message Types");
@@ -219,14 +219,14 @@ namespace Gallerel.WebClient.Controllers
 
 
         [GallerelActivePart(IntegrationManagerLight.ServiceManager)]
-        [GallerelAuthorization(ProtectionLevels.Repository_AC, PermissionObjectTypes.SM_Service)]
+        [GallerelAuthorization(ProtectionLevels.Repository_AC, PermissionObjectTypes.Repository_Services)]
         public ActionResult Service(int? id, bool showRelations = false)
         {
             return EditService(id, showRelations);
         }
 
         [GallerelActivePart(IntegrationManagerLight.ServiceManager)]
-        [GallerelAuthorization(ProtectionLevels.Repository_A, PermissionObjectTypes.SM_Service)]
+        [GallerelAuthorization(ProtectionLevels.Repository_A, PermissionObjectTypes.Repository_Services)]
         public ActionResult Services()
         {
             SetViewBagWithBreadcrumb("Services");
@@ -239,14 +239,14 @@ namespace Gallerel.WebClient.Controllers
         #region System
 
         [GallerelActivePart(IntegrationManagerLight.ServiceManager)]
-        [GallerelAuthorization(ProtectionLevels.Repository_AC, PermissionObjectTypes.SM_System)]
+        [GallerelAuthorization(ProtectionLevels.Repository_AC, PermissionObjectTypes.Repository_Systems)]
         public ActionResult System(int? id)
         {
             return EditSystem(id);
         }
 
         [GallerelActivePart(IntegrationManagerLight.ServiceManager)]
-        [GallerelAuthorization(ProtectionLevels.Repository_A, PermissionObjectTypes.SM_System)]
+        [GallerelAuthorization(ProtectionLevels.Repository_A, PermissionObjectTypes.Repository_Systems)]
         public ActionResult Systems()
         {
             SetViewBagWithBreadcrumb("Systems");
@@ -388,12 +388,12 @@ namespace Gallerel.WebClient.Controllers
                 {
                     new Permission()
                     {
-                        ObjectType = PermissionObjectTypes.IntegrationManager,
+                        ObjectType = PermissionObjectTypes.Repository_Integrations,
                         Permitted = true
                     },
                     new Permission()
                     {
-                        ObjectType = PermissionObjectTypes.BizTalkAdapterConfiguration,
+                        ObjectType = PermissionObjectTypes.Repository_EndPoints,
                         Permitted = true
                     }
                 }

@@ -9,6 +9,7 @@ namespace IBSS.Libraries.Common.Generic
     {
         public enum Unit
         {
+            Second,
             Minute,
             Hour,
             Day
@@ -19,7 +20,8 @@ namespace IBSS.Libraries.Common.Generic
         /// </summary>
         public static DateTime StartOf(this DateTime time, Unit unit)
         {
-            return unit == Unit.Minute ? new DateTime(time.Year, time.Month, time.Day, time.Hour, time.Minute, 0, time.Kind)
+            return unit == Unit.Second ? new DateTime(time.Year, time.Month, time.Day, time.Hour, time.Minute, time.Second, time.Kind)
+                : unit == Unit.Minute ? new DateTime(time.Year, time.Month, time.Day, time.Hour, time.Minute, 0, time.Kind)
                 : unit == Unit.Hour ? new DateTime(time.Year, time.Month, time.Day, time.Hour, 0, 0, time.Kind)
                 : time.Date;
         }
@@ -30,7 +32,7 @@ namespace IBSS.Libraries.Common.Generic
         public static DateTime EndOf(this DateTime time, Unit unit)
         {
             var start = StartOf(time, unit);
-            var length = unit == Unit.Minute ? TimeSpan.FromMinutes(1) : unit == Unit.Hour ? TimeSpan.FromHours(1) : TimeSpan.FromDays(1);
+            var length = unit == Unit.Second ? TimeSpan.FromSeconds(1) : unit == Unit.Minute ? TimeSpan.FromMinutes(1) : unit == Unit.Hour ? TimeSpan.FromHours(1) : TimeSpan.FromDays(1);
             return start + length - TimeSpan.FromTicks(1);
         }
 

@@ -22,6 +22,14 @@ namespace IBSS.Libraries.Common.Generic
         }
 
         /// <summary>
+        /// The text without a byte order mark at its start.
+        /// </summary>
+        public static string RemoveBom(this string text)
+        {
+            return text != null && text.Length > 0 && text[0] == '\uFEFF' ? text.Substring(1) : text;
+        }
+
+        /// <summary>
         /// The address with a '/' at its end.
         /// </summary>
         public static string AddEndingSlashIfNotExistsUri(string uri)

@@ -6,4 +6,11 @@ namespace Gallerel.Model.Config.Interfaces;
 public interface ICustomMetaDataItem
 {
     List<CustomMetaData> CustomMetaDatas { get; set; }
+
+    int? GetItemId();
+
+    /// <summary>
+    /// The kind of item as its custom metadata is stored for it.
+    /// </summary>
+    CustomMetaDataRepositoryTypes GetCustomMetaDataRepositoryType();
 }

@@ -67,6 +67,11 @@ public abstract class RepositoryItem : StandardItem, IRepositoryItem, ICustomMet
     /// case casts this to the type it was matched against, so the cast cannot fail. Example: a
     /// Service with ServiceId 7 returns 7.
     /// </summary>
+    /// <summary>
+    /// The repository types have the bit values of their custom metadata repository types.
+    /// </summary>
+    public CustomMetaDataRepositoryTypes GetCustomMetaDataRepositoryType() => (CustomMetaDataRepositoryTypes)GetItemType();
+
     public override int? GetItemId()
     {
         switch (GetItemType())

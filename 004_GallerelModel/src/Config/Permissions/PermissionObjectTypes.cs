@@ -74,6 +74,11 @@ namespace Gallerel.Model.Config.Permissions
 		LogView_ViewTransformedBody = 1104,
 
 		/// <summary>
+		/// Show the links of a log view's events to other views and items.
+		/// </summary>
+		ShowLogViewLinks = 1105,
+
+		/// <summary>
 		/// MonitorView MENU
 		/// </summary>
 		MonitorViews = 200,

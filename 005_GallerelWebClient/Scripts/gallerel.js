@@ -1,0 +1,106 @@
+// The Web Client's pages that load their data in the browser: a list of the items of a Web API
+// resource and a plain form for one item, both through the client's own proxy (api/{resource}).
+var gallerel = (function () {
+    function call(method, path, item) {
+        var api = (document.body.getAttribute('data-webclient-api') || '/') + 'api/';
+        var init = { method: method, credentials: 'same-origin', headers: { 'Accept': 'application/json' } };
+        if (item !== undefined) {
+            init.headers['Content-Type'] = 'application/json';
+            init.body = JSON.stringify(item);
+        }
+        return fetch(api + path, init).then(function (response) {
+            return response.text().then(function (text) {
+                var reply = text ? JSON.parse(text) : {};
+                var collection = reply.Collection || {};
+                if (!response.ok) {
+                    var error = collection.Error || { Message: response.statusText };
+                    var details = (collection.Items || []).map(function (i) { return i.Data && i.Data.Message; }).filter(Boolean);
+                    throw new Error(response.status + ' ' + (error.Title || '') + ': ' + error.Message + (details.length ? ' (' + details.join('; ') + ')' : ''));
+                }
+                return collection;
+            });
+        });
+    }
+
+    function text(value) {
+        var span = document.createElement('span');
+        span.textContent = value === null || value === undefined ? '' : (typeof value === 'object' ? JSON.stringify(value) : value);
+        return span.innerHTML;
+    }
+
+    function showError(element, error) {
+        element.querySelector('.message').textContent = error.message;
+    }
+
+    // Lists the items of the resource: columns (property names), the id property, the edit page
+    // (the item's id is appended), a filter, deleted items and pages of 25.
+    function list(element, resource, options) {
+        var page = 1;
+        element.innerHTML = '<p><input class="filter" placeholder="Filter"> <label><input type="checkbox" class="deleted"> Include deleted</label>' +
+            (options.editUrl ? ' <a href="' + options.editUrl + '">Add</a>' : '') + '</p><p class="message"></p><table></table>' +
+            '<p><button class="previous">Previous</button> <span class="page"></span> <button class="next">Next</button></p>';
+        function load() {
+            var query = resource + (resource.indexOf('?') < 0 ? '?' : '&') + 'numberOfItems=25&page=' + page +
+                '&filter=' + encodeURIComponent(element.querySelector('.filter').value) + '&includeDeleted=' + element.querySelector('.deleted').checked;
+            call('GET', query).then(function (collection) {
+                var rows = (collection.Items || []).map(function (i) {
+                    var item = i.Data, id = item[options.id];
+                    return '<tr>' + options.columns.map(function (c, n) {
+                        var value = text(item[c]);
+                        return '<td>' + (n === 0 && options.editUrl ? '<a href="' + options.editUrl + id + '">' + value + '</a>' : value) + '</td>';
+                    }).join('') + (item.IsDeleted ? '<td>deleted</td>' : '') + '</tr>';
+                });
+                element.querySelector('table').innerHTML = '<tr>' + options.columns.map(function (c) { return '<th>' + c + '</th>'; }).join('') + '</tr>' + rows.join('');
+                var pagination = collection.Pagination || { TotalNumberOfItemsAvailable: rows.length };
+                element.querySelector('.page').textContent = 'Page ' + page + ', ' + pagination.TotalNumberOfItemsAvailable + ' items';
+                element.querySelector('.message').textContent = '';
+            }).catch(function (error) { showError(element, error); });
+        }
+        element.querySelector('.filter').onchange = function () { page = 1; load(); };
+        element.querySelector('.deleted').onchange = load;
+        element.querySelector('.previous').onclick = function () { if (page > 1) { page--; load(); } };
+        element.querySelector('.next').onclick = function () { page++; load(); };
+        load();
+    }
+
+    // Edits one item of the resource (adds one when id is empty): its fields as inputs and all of
+    // it as JSON; save (PUT or POST), delete and restore.
+    function edit(element, resource, id, options) {
+        element.innerHTML = (options.fields || []).map(function (f) {
+            return '<p><label>' + f + '<br><input name="' + f + '" size="60"></label></p>';
+        }).join('') + '<p><label>All properties (JSON)<br><textarea class="json" rows="16" cols="100"></textarea></label></p>' +
+            '<p><button class="save">Save</button> <button class="delete">Delete</button> <button class="restore">Restore</button></p><p class="message"></p>';
+        var json = element.querySelector('.json');
+        function show(item) {
+            (options.fields || []).forEach(function (f) { element.querySelector('[name="' + f + '"]').value = item[f] === null || item[f] === undefined ? '' : item[f]; });
+            json.value = JSON.stringify(item, null, 2);
+        }
+        function item() {
+            var value = JSON.parse(json.value || '{}');
+            (options.fields || []).forEach(function (f) { value[f] = element.querySelector('[name="' + f + '"]').value; });
+            return value;
+        }
+        function done(message) { return function (collection) { element.querySelector('.message').textContent = message; return collection; }; }
+        if (id) {
+            call('GET', resource + '/' + id).then(function (collection) { show(collection.Items[0].Data); }).catch(function (error) { showError(element, error); });
+        } else {
+            show(options.template || {});
+        }
+        element.querySelector('.save').onclick = function () {
+            var request = id ? call('PUT', resource + '/' + id, item()) : call('POST', resource, item());
+            request.then(function (collection) {
+                var saved = collection.Items && collection.Items[0] && collection.Items[0].Data;
+                if (saved && typeof saved === 'object') { show(saved); if (!id && options.id) { id = saved[options.id]; } }
+                done('Saved')();
+            }).catch(function (error) { showError(element, error); });
+        };
+        element.querySelector('.delete').onclick = function () {
+            call('DELETE', resource + '/' + id).then(done('Deleted')).catch(function (error) { showError(element, error); });
+        };
+        element.querySelector('.restore').onclick = function () {
+            call('PUT', resource + '/' + id + '/Restore').then(done('Restored')).catch(function (error) { showError(element, error); });
+        };
+    }
+
+    return { call: call, list: list, edit: edit };
+})();
