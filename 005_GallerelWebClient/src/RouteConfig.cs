@@ -21,6 +21,8 @@ namespace Gallerel.WebClient
 				defaults: new { controller = "Repository", action = "Edit", item = UrlParameter.Optional, id = UrlParameter.Optional, name = UrlParameter.Optional, type = UrlParameter.Optional }
 			);
 
+			routes.MapMvcAttributeRoutes();
+
 			routes.MapRoute(
                 name: "Default",
                 url: "{controller}/{action}/{id}",

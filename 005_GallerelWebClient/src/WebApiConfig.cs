@@ -1,4 +1,5 @@
 using System.Web.Http;
+using Newtonsoft.Json;
 
 namespace Gallerel.WebClient
 {
@@ -11,6 +12,13 @@ namespace Gallerel.WebClient
         internal static void Register(HttpConfiguration config)
         {
             config.Formatters.Add(new StringInputFormatter());
+
+            // as the Web API's start sets them: the model's [Serializable] types are written by their properties
+            config.Formatters.JsonFormatter.SerializerSettings = new JsonSerializerSettings
+            {
+                DateTimeZoneHandling = DateTimeZoneHandling.Utc,
+                ReferenceLoopHandling = ReferenceLoopHandling.Ignore
+            };
 
             config.MapHttpAttributeRoutes();
 

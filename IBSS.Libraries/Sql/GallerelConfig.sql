@@ -87,6 +87,7 @@ CREATE TABLE IF NOT EXISTS MonitorView (
     Description TEXT,
     WebSite TEXT,
     StatusCode INTEGER,
+    LastStatusCodeChange DATETIME,
     IsActive BOOLEAN NOT NULL DEFAULT 1,
     IsDeleted BOOLEAN NOT NULL DEFAULT 0,
     CreatedBy TEXT, Created DATETIME, ChangedBy TEXT, Changed DATETIME

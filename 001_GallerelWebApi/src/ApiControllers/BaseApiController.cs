@@ -357,7 +357,10 @@ namespace Gallerel.WebApi.ApiControllers
             if (resourceId.HasValue && !monitorView.IsResourceInMonitorView(ResourceManager, resourceId.Value))
                 return Response_NotFound("404", "Not Found", $"The Monitor View with id {monitorViewId} shows no Resource with id {resourceId}");
 
-            monitorView.UserPermissions = CurrentUserPermissions;
+            // an administrator may use every view, so the reply says so for this one
+            monitorView.UserPermissions = CurrentUserIsAdministrator
+                ? CurrentUserPermissions.Append(new Permission { ObjectType = PermissionObjectTypes.MonitorView, ObjectId = monitorViewId, Permitted = true }).ToList()
+                : CurrentUserPermissions;
             return null;
         }
 

@@ -109,6 +109,11 @@ public class AutoHealing : StandardItem
 	public string ResultMessage { get; set; }
 
 	/// <summary>
+	/// Whether alerts on the resource wait while the auto healing makes its attempts.
+	/// </summary>
+	public bool PostponeAlerts { get; set; }
+
+	/// <summary>
 	/// Always returns the AutoHealingId value of the object
 	/// </summary>
 	/// <returns></returns>

@@ -38,6 +38,11 @@ namespace Gallerel.Model.Config
         public MonitorStatusCode? StatusCode {get; set;}
 
         /// <summary>
+        /// When the view's status code last changed.
+        /// </summary>
+        public DateTime? LastStatusCodeChange { get; set; }
+
+        /// <summary>
         /// The tags the view is found by.
         /// </summary>
         public List<ArticleTag> Tags { get; set; }

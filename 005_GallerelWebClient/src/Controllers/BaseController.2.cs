@@ -193,7 +193,7 @@ namespace Gallerel.WebClient.Controllers
                 ViewBag.RepositoryOrder = this.RepositoryOrder;
 
                 ViewBag.Controller = requestContext.RouteData.Values["controller"].ToString();
-                ViewBag.Action = requestContext.RouteData.Values["action"].ToString();
+                ViewBag.Action = requestContext.RouteData.Values["action"]?.ToString();
 
                 IsSupportingMermaid(requestContext);
             }

@@ -26,11 +26,10 @@ using DotLiquid;
 using System.IO;
 using System.IO.Compression;
 using System.Linq;
-using Gallerel.WebClient.Models.Text;
 using Hash = DotLiquid.Hash;
+using ProductSecurity = IBSS.Libraries.Models.Generic.ProductSecurity;
 using Gallerel.Model.Config.Permissions;
 using Gallerel.WebClient.Models.Error;
-using Gallerel.WebClient.Models.Mermaid;
 using Gallerel.WebClient.Models.Widget;
 
 namespace Gallerel.WebClient.Controllers
@@ -71,7 +70,7 @@ namespace Gallerel.WebClient.Controllers
 			return View(grapIdStatusCodeViewModel);
 		}
 
-		[Route("Monitor/{id}")]
+		[Route("Monitor/{id:int}")]
 		public async Task<ActionResult> MonitorView(int id)
 		{
 			try
@@ -92,10 +91,10 @@ namespace Gallerel.WebClient.Controllers
 				var monitorView = mvTask.Result
 					.ToObject<MonitorView>();
 
-				// Read permission is checked before the deleted flag, so a user without ReadTasks
+				// Read permission is checked before the deleted flag, so a user without MonitorView
 				// gets the 401 view even for a deleted monitor view, and only permitted users
 				// learn that it was deleted.
-				if(monitorView.IsPermitted(PermissionObjectTypes.ReadTasks))
+				if(monitorView.IsPermitted(PermissionObjectTypes.MonitorView))
 				{
 					if(monitorView.IsDeleted)
 					{
@@ -118,14 +117,14 @@ namespace Gallerel.WebClient.Controllers
 					{
 						new BreadcrumbNode("Monitor", "/Monitor")
 					};
-					textBreadCrumbs.Add(new BreadcrumbNode(monitorView.Name, $"/Monitor/MonitorView/{id}"));
+					textBreadCrumbs.Add(new BreadcrumbNode(monitorView.Name, $"/Monitor/{id}"));
 					ViewBag.Breadcrumb = BreadcrumbAttribute.ConvertBreadcrumb(textBreadCrumbs, WebClientUrl);
 
 					var displayFields = displayFieldsTask.Result
 						.ToObject<List<DisplayField>>();
 
 					// Load html if any
-					var pluginsFolder = System.Web.HttpContext.Current.ApplicationInstance.Server.MapPath("~/Plugins/MonitorViews");
+					var pluginsFolder = HttpContext.ApplicationInstance.Server.MapPath("~/Plugins/MonitorViews");
 					var msg = "Checking Monitor Views Plugins folder: '" + pluginsFolder + "'";
 					_log.Debug(msg);
 
@@ -182,7 +181,7 @@ namespace Gallerel.WebClient.Controllers
 						// Only three detail names are used: LogText and Name take their "Contains"
 						// operator, and StatusCode takes its "=" operator. If a name appears more
 						// than once, the last field seen wins.
-						if(displayField.DisplayFieldType == DisplayFieldType.ResourceDetails && displayField.ResourceDetail != null)
+						if(displayField.DisplayFieldType == DisplayFieldType.ResourceDetail && displayField.ResourceDetail != null)
 						{
 							if(displayField.ResourceDetail.Name == "LogText")
 							{
@@ -226,8 +225,8 @@ namespace Gallerel.WebClient.Controllers
 					string notificationsFields = $"{{ monitorViewIds:[{id}], alarmPluginIds: [] }}";
 
 					// Administrators always see the actions button. Other users see it when they
-					// hold any one of the four action permissions on this monitor view.
-					bool showActionsButton = CurrentUserIsAdministrator || (monitorView.IsPermitted(PermissionObjectTypes.ArchiveTasks) || monitorView.IsPermitted(PermissionObjectTypes.ReSendTask) || monitorView.IsPermitted(PermissionObjectTypes.UpdateTask) || monitorView.IsPermitted(PermissionObjectTypes.ReadTaskData));
+					// may execute actions on this monitor view.
+					bool showActionsButton = CurrentUserIsAdministrator || monitorView.IsPermitted(PermissionObjectTypes.MonitorView_ExecuteActions);
 
 					var model = new MonitorViewDetailsViewModel
 					{
@@ -237,16 +236,16 @@ namespace Gallerel.WebClient.Controllers
 						ShowActionsButton = showActionsButton
 					};
 
-					// PlainText and SpecificColumnsConfiguration each take their columns from a
+					// Advanced and DisplayFieldConfiguration each take their columns from a
 					// different property and sort them by Order. Any other setting falls back to
 					// six fixed ResourceDetails columns numbered 0 to 5, which are already in
 					// ascending order.
-					if(monitorView.ShowCustomizedColumns == CustomizedColumsConfigurationType.PlainText)
+					if(monitorView.ShowCustomizedColumns == CustomizedColumsConfigurationType.Advanced)
 					{
 						model.Columns = monitorView.CustomizedColumns.OrderBy(cc => cc.Order)
 							.ToList();
 					}
-					else if(monitorView.ShowCustomizedColumns == CustomizedColumsConfigurationType.SpecificColumnsConfiguration)
+					else if(monitorView.ShowCustomizedColumns == CustomizedColumsConfigurationType.DisplayFieldConfiguration)
 					{
 						model.Columns = monitorView.CustomizedColumnsDisplayFieldConfiguration.DisplayFields.OrderBy(cc => cc.Order)
 							.ToList();
@@ -260,37 +259,37 @@ namespace Gallerel.WebClient.Controllers
 								// The status column has an empty display name, so its header shows
 								// no text.
 								Order = 0,
-								DisplayFieldType = DisplayFieldType.ResourceDetails,
+								DisplayFieldType = DisplayFieldType.ResourceDetail,
 								ResourceDetail = new ResourceDetail { Name = "StatusCode", DisplayName = "" }
 							},
 							new DisplayField
 							{
 								Order = 1,
-								DisplayFieldType = DisplayFieldType.ResourceDetails,
+								DisplayFieldType = DisplayFieldType.ResourceDetail,
 								ResourceDetail = new ResourceDetail { Name = "Name", DisplayName = "Name" }
 							},
 							new DisplayField
 							{
 								Order = 2,
-								DisplayFieldType = DisplayFieldType.ResourceDetails,
+								DisplayFieldType = DisplayFieldType.ResourceDetail,
 								ResourceDetail = new ResourceDetail { Name = "MonitorAgent", DisplayName = "Monitoring Agent" }
 							},
 							new DisplayField
 							{
 								Order = 3,
-								DisplayFieldType = DisplayFieldType.ResourceDetails,
+								DisplayFieldType = DisplayFieldType.ResourceDetail,
 								ResourceDetail = new ResourceDetail { Name = "Category", DisplayName = "Category" }
 							},
 							new DisplayField
 							{
 								Order = 4,
-								DisplayFieldType = DisplayFieldType.ResourceDetails,
+								DisplayFieldType = DisplayFieldType.ResourceDetail,
 								ResourceDetail = new ResourceDetail { Name = "Application", DisplayName = "Application" }
 							},
 							new DisplayField
 							{
 								Order = 5,
-								DisplayFieldType = DisplayFieldType.ResourceDetails,
+								DisplayFieldType = DisplayFieldType.ResourceDetail,
 								ResourceDetail = new ResourceDetail { Name = "LogText", DisplayName = "Log Text" }
 							}
 						};
@@ -586,7 +585,7 @@ namespace Gallerel.WebClient.Controllers
 				new BreadcrumbNode("Monitor", "/Monitor")
 			};
 			if(monitorView != null)
-				textBreadCrumbs.Add(new BreadcrumbNode(monitorView.Name, $"/Monitor/MonitorView/{id}"));
+				textBreadCrumbs.Add(new BreadcrumbNode(monitorView.Name, $"/Monitor/{id}"));
 
 			return textBreadCrumbs;
 		}
