@@ -14,15 +14,15 @@ namespace IBSS.Libraries.Models.Generic.Api.Collection_Json
 
         /// <summary>
         /// The items' data as T: a list (JSON array) type gathers the data of every item (or takes the one item's
-        /// array as it is); any other type is the first item's data. No items give default(T).
+        /// array as it is); any other type is the first item's data. No items give an empty list, or default(T).
         /// </summary>
         public T ToObject<T>()
         {
             var items = Collection?.Items;
-            if (items == null || items.Count == 0)
-                return default;
-
             bool isList = JsonSerializer.CreateDefault().ContractResolver.ResolveContract(typeof(T)) is JsonArrayContract;
+            if (items == null || items.Count == 0)
+                return isList ? new JArray().ToObject<T>() : default;
+
             var first = ToToken(items[0].Data);
 
             if (isList && !(items.Count == 1 && first is JArray))
