@@ -102,5 +102,61 @@ var gallerel = (function () {
         };
     }
 
-    return { call: call, list: list, edit: edit };
+    // Lists the items of the resource (first 100 matching the filter) to choose from; Export reads
+    // each chosen one whole and has the client make the export file of the parcel type, then
+    // downloads it.
+    function exportItems(element, resource, type, options) {
+        element.innerHTML = '<p><input class="filter" placeholder="Filter"> <button class="export">Export</button></p><p class="message"></p><table></table>';
+        function load() {
+            call('GET', resource + '?numberOfItems=100&page=1&filter=' + encodeURIComponent(element.querySelector('.filter').value)).then(function (collection) {
+                element.querySelector('table').innerHTML = '<tr><th></th>' + options.columns.map(function (c) { return '<th>' + c + '</th>'; }).join('') + '</tr>' +
+                    (collection.Items || []).map(function (i) {
+                        var id = i.Data[options.id];
+                        return '<tr><td><input type="checkbox" value="' + id + '"' + (id === options.selected ? ' checked' : '') + '></td>' +
+                            options.columns.map(function (c) { return '<td>' + text(i.Data[c]) + '</td>'; }).join('') + '</tr>';
+                    }).join('');
+            }).catch(function (error) { showError(element, error); });
+        }
+        element.querySelector('.filter').onchange = load;
+        element.querySelector('.export').onclick = function () {
+            var ids = [].map.call(element.querySelectorAll('input:checked'), function (c) { return c.value; });
+            Promise.all(ids.map(function (id) { return call('GET', resource + '/' + id).then(function (c) { return c.Items[0].Data; }); })).then(function (items) {
+                var site = document.body.getAttribute('data-webclient-api') || '/';
+                return fetch(site + 'Export/Items?type=' + type, { method: 'POST', credentials: 'same-origin', headers: { 'Content-Type': 'application/json' }, body: JSON.stringify(items) });
+            }).then(function (response) {
+                return response.json().then(function (reply) {
+                    var collection = reply.Collection || {};
+                    if (!response.ok) { throw new Error(response.status + ': ' + ((collection.Error || {}).Message || response.statusText)); }
+                    element.querySelector('.message').textContent = 'Exported ' + ids.length + ' items';
+                    window.location.href = collection.Items[0].Href;
+                });
+            }).catch(function (error) { showError(element, error); });
+        };
+        load();
+    }
+
+    // Shows the items of an export file and adds each one (without its id) to the resource.
+    function importItems(element, resource, options) {
+        element.innerHTML = '<p><input type="file" class="file" accept=".json"> <button class="import">Import</button></p><p class="message"></p><table></table>';
+        var items = [];
+        element.querySelector('.file').onchange = function () {
+            var reader = new FileReader();
+            reader.onload = function () {
+                try { items = JSON.parse(reader.result); } catch (e) { items = []; showError(element, e); }
+                element.querySelector('table').innerHTML = '<tr>' + options.columns.map(function (c) { return '<th>' + c + '</th>'; }).join('') + '<th></th></tr>' +
+                    items.map(function (item) { return '<tr>' + options.columns.map(function (c) { return '<td>' + text(item[c]) + '</td>'; }).join('') + '<td></td></tr>'; }).join('');
+            };
+            reader.readAsText(this.files[0]);
+        };
+        element.querySelector('.import').onclick = function () {
+            var rows = element.querySelectorAll('tr');
+            items.forEach(function (item, n) {
+                var cell = rows[n + 1].lastChild;
+                delete item[options.id];
+                call('POST', resource, item).then(function () { cell.textContent = 'Imported'; }).catch(function (error) { cell.textContent = error.message; });
+            });
+        };
+    }
+
+    return { call: call, list: list, edit: edit, exportItems: exportItems, importItems: importItems };
 })();

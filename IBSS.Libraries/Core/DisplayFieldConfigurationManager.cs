@@ -33,6 +33,12 @@ namespace IBSS.Libraries.Core
         public void Delete(DisplayFieldConfiguration item) => Delete(item, Guid.Empty);
 
         /// <summary>
+        /// The configuration of a log view's customized columns (null when it has none).
+        /// </summary>
+        public DisplayFieldConfiguration GetByMessageViewId(int messageViewId) =>
+            Get("DisplayFieldConfigurationId = (SELECT DisplayFieldConfigurationId FROM LogView WHERE LogViewId = @messageViewId)", new { messageViewId });
+
+        /// <summary>
         /// The configurations for any of the view types asked for.
         /// </summary>
         private static List<string> ViewTypeCondition(DisplayFieldViewType viewType, out DynamicParameters parameters)

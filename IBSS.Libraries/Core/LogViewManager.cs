@@ -30,6 +30,13 @@ namespace IBSS.Libraries.Core
 
         private const string OfRoles = "LogViewId IN (SELECT LogViewId FROM LogViewInRole WHERE RoleId IN @roleIds) AND IsActive = 1";
 
+        /// <summary>
+        /// Nothing to drop: the manager keeps no copies, each read comes from the database.
+        /// </summary>
+        public void InvalidateCache()
+        {
+        }
+
         public int CountAll(bool includeDeleted, string filter) => CountItems(includeDeleted, filter);
 
         public List<LogView> GetAll(bool includeDeleted, int numberOfItems, int page, string filter, string orderBy) => GetItems(includeDeleted, numberOfItems, page, filter, orderBy);

@@ -35,6 +35,12 @@ namespace IBSS.Libraries.Core
         public List<Role> GetDefaultRolesInViews() => GetItems(false, -1, -1, null, null, new List<string> { "RoleId = 0" });
 
         /// <summary>
+        /// The roles (not deleted) that may use the log view.
+        /// </summary>
+        public List<Role> GetAllActiveByMessageViewId(int messageViewId) =>
+            GetItems(false, -1, -1, null, null, new List<string> { "RoleId IN (SELECT RoleId FROM LogViewInRole WHERE LogViewId = @messageViewId)" }, new DynamicParameters(new { messageViewId }));
+
+        /// <summary>
         /// The roles linked to one item through a link table (e.g. UserInRole by UserId), each with
         /// its permissions.
         /// </summary>

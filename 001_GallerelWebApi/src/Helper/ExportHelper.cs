@@ -1,6 +1,5 @@
 using IBSS.Libraries.Common;
 using IBSS.Libraries.Common.Cache;
-using IBSS.Libraries.Common.Manager;
 using Gallerel.Model.Config;
 using Gallerel.WebApi.ApiControllers;
 using System.Collections.Generic;
@@ -46,7 +45,7 @@ namespace Gallerel.WebApi.Helper
             // Attachment values are loaded again by id and sent as base64 with the raw bytes
             // cleared. FileChanged is set so that an import stores the file. CustomValueId must
             // have a value.
-            if (customField.ValueType.CustomFieldTypeId == (int)CustomFields.CustomFieldManager.CustomFieldType.AttachmentDisplay)
+            if (customField.ValueType.CustomFieldTypeId == CustomFieldType.EmbeddedFile)
             {
                 foreach (var customValue in customField.CustomValues)
                 {
@@ -159,7 +158,7 @@ namespace Gallerel.WebApi.Helper
             {
                 currentLogView.CustomizedColumns = DisplayFieldManager.GetByMessageViewId(logViewId);
             }
-            else if (currentLogView.ShowCustomizedColumns == CustomizedColumsConfigurationType.Config)
+            else if (currentLogView.ShowCustomizedColumns == CustomizedColumsConfigurationType.DisplayFieldConfiguration)
             {
                 currentLogView.CustomizedColumnsDisplayFieldConfiguration = DisplayFieldConfigurationManager.GetByMessageViewId(logViewId);
             }

@@ -1,10 +1,11 @@
 namespace Gallerel.Model.Config;
 
 /// <summary>
-/// Log severity, rising from None at 0 to Error at 4.
+/// Log severity, rising from None at 0 to Error at 4 (Unknown below them all).
 /// </summary>
 public enum LogStatusCodeType
 {
+    Unknown = -1,
     None = 0,
     Information = 1,
     Success = 2,

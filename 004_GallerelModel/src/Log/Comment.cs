@@ -10,5 +10,5 @@ public class Comment
     public Guid EventId { get; set; }
     public string Text { get; set; }
     public string CreatedBy { get; set; }
-    public DateTime? Created { get; set; }
+    public DateTime Created { get; set; }
 }

@@ -19,6 +19,12 @@ public class Event
     public string OriginalMessageTypeName { get; set; }
     public int LogStatusId { get; set; }
     public LogStatusCode LogStatusCode { get; set; }
+    public string LogText { get; set; }
+    public Guid? ServiceInstanceActivityId { get; set; }
+    public string ProcessingMachineName { get; set; }
+    public string ProcessName { get; set; }
+    public string ProcessingModuleName { get; set; }
+    public string ProcessingModuleType { get; set; }
     /// <summary>
     /// How long the processing took (milliseconds).
     /// </summary>

@@ -13,16 +13,14 @@ using Newtonsoft.Json;
 using Gallerel.WebClient.Processes;
 using IBSS.Libraries.Common.Generic;
 using System.Net.Http.Headers;
-using Gallerel.About;
 using CsvHelper.Configuration;
 using CsvHelper;
 using System.Globalization;
-using Gallerel.WebClient.WebApi.Helpers;
 using Gallerel.WebClient.Helpers;
 using Gallerel.WebClient.Extensions;
 using Gallerel.Model.Config.Interfaces;
-using Gallerel.WebClient.Models.EventLog;
 using Gallerel.Model.Api.v1_0;
+using Gallerel.Model.Api.v4.MessageControl;
 
 namespace Gallerel.WebClient.Controllers
 {

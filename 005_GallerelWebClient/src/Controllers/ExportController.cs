@@ -1,11 +1,15 @@
 using IBSS.Libraries.Api.Extensions;
 using IBSS.Libraries.Common.Generic;
+using IBSS.Libraries.Models.Generic.Api.Collection_Json;
 using Gallerel.Model.Parcels.Types;
 using Gallerel.WebClient.Attributes;
 using Gallerel.WebClient.Models;
 using System;
+using System.Collections.Generic;
 using System.IO;
+using System.Text;
 using System.Web.Mvc;
+using Newtonsoft.Json;
 
 namespace Gallerel.WebClient.Controllers
 {
@@ -31,6 +35,36 @@ namespace Gallerel.WebClient.Controllers
             }
 
             return View();
+        }
+
+        /// <summary>
+        /// The chosen items (the request's JSON list, as their own routes give them), complemented
+        /// by the Web API, as an export file kept 60 seconds for Download; answers the file's Href.
+        /// </summary>
+        [HttpPost]
+        public ActionResult Items(ParcelType type)
+        {
+            string items;
+            using (var reader = new StreamReader(Request.InputStream, Encoding.UTF8))
+                items = reader.ReadToEnd();
+
+            ApiCollection reply;
+            using (var stream = PostDataAsStream($"api/Export/{type}", items, out _))
+            using (var reader = new StreamReader(stream, Encoding.UTF8))
+                reply = JsonConvert.DeserializeObject<ApiCollection>(reader.ReadToEnd());
+
+            if (reply?.Collection == null || reply.Collection.Error != null)
+            {
+                Response.StatusCode = 400;
+                return Json(reply ?? new ApiCollection());
+            }
+
+            var file = Guid.NewGuid().ToString();
+            var data = JsonConvert.SerializeObject(reply.ToObject<List<object>>() ?? new List<object>(), Formatting.Indented);
+            new Cache().Add(file, new DownloadModel { Data = data, Filename = $"Export-{type}-{DateTime.Now:yyyy-MM-dd HHmmss}.json" }, CachePriority.Default, 60d);
+
+            var href = new Uri(new Uri(Request.Url, Url.Content("~/")), "Export/Download?file=" + file);
+            return Json(new ApiCollection { Collection = new Collection { Href = Request.Url, Items = new List<Item> { new Item { Href = href } } } });
         }
 
         [HttpGet]

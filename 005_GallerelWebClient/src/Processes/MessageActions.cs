@@ -1,16 +1,20 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Xml;
 using System.Xml.Linq;
 using System.Xml.Xsl;
+using Gallerel.WebClient.Models;
 using Gallerel.WebClient.Models.Exceptions;
+using ICSharpCode.SharpZipLib.Zip;
+using Newtonsoft.Json;
 
 namespace Gallerel.WebClient.Processes
 {
     /// <summary>
-    /// What the client does with a message body: the content type a stylesheet gives, and the body
-    /// transformed by a stylesheet.
+    /// What the client does with a message body: the content type a stylesheet gives, the body
+    /// transformed by a stylesheet, and bodies packed into a zip.
     /// </summary>
     public static class MessageActions
     {
@@ -83,6 +87,51 @@ namespace Gallerel.WebClient.Processes
             {
                 throw new TransformMessageException("The message could not be transformed: " + e.Message, e);
             }
+        }
+    
+
+        /// <summary>
+        /// A zip of the events: Events.json with their details, and each body that was found as a
+        /// file of its own (its original file name when asked for and known, else the event id).
+        /// </summary>
+        public static Stream MessagePackageStream(List<EventMessageBodyStream> streams, bool useOriginalFilenames)
+        {
+            var package = new MemoryStream();
+            using (var zip = new ZipOutputStream(package) { IsStreamOwner = false })
+            {
+                var names = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
+                void Add(string name, Action<Stream> write)
+                {
+                    string unique = name;
+                    for (int n = 2; !names.Add(unique); n++)
+                        unique = Path.GetFileNameWithoutExtension(name) + " (" + n + ")" + Path.GetExtension(name);
+                    zip.PutNextEntry(new ZipEntry(unique) { DateTime = DateTime.Now });
+                    write(zip);
+                    zip.CloseEntry();
+                }
+
+                string events = JsonConvert.SerializeObject(streams.Select(s => s.Event), Newtonsoft.Json.Formatting.Indented);
+                Add("Events.json", zip2 => { var bytes = System.Text.Encoding.UTF8.GetBytes(events); zip2.Write(bytes, 0, bytes.Length); });
+
+                foreach (var body in streams.Where(s => s.StreamReader != null))
+                {
+                    string name = useOriginalFilenames && !string.IsNullOrWhiteSpace(body.FileName) ? CleanFileName(body.FileName) : body.Event?.EventId.ToString() ?? Guid.NewGuid().ToString();
+                    using (body.StreamReader)
+                        Add(name, zip2 => body.StreamReader.BaseStream.CopyTo(zip2));
+                }
+            }
+
+            package.Position = 0;
+            return package;
+        }
+
+        /// <summary>
+        /// The name with each character that a file name can't hold replaced by "_".
+        /// </summary>
+        public static string CleanFileName(string fileName)
+        {
+            var invalid = Path.GetInvalidFileNameChars().Concat(new[] { ':', '*', '?', '"', '<', '>', '|', '\\' }).ToArray();
+            return new string(fileName.Select(c => invalid.Contains(c) ? '_' : c).ToArray());
         }
     }
 }

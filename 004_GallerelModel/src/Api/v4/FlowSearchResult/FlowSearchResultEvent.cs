@@ -29,6 +29,7 @@ public class FlowSearchResultGroupByEvent : FlowSearchResultEvent
 /// </summary>
 public class FlowSearchResultGroupBy
 {
+    public long GroupNumber { get; set; }
     public List<string> Values { get; set; }
     public List<FlowSearchResultGroupByEvent> Events { get; set; }
 }
