@@ -33,7 +33,7 @@ var gallerel = (function () {
     }
 
     // Lists the items of the resource: columns (property names), the id property, the edit page
-    // (the item's id is appended), a filter, deleted items and pages of 25.
+    // (the item's id is appended), a filter (options.filter to begin with), deleted items and pages of 25.
     function list(element, resource, options) {
         var page = 1;
         element.innerHTML = '<p><input class="filter" placeholder="Filter"> <label><input type="checkbox" class="deleted"> Include deleted</label>' +
@@ -60,6 +60,7 @@ var gallerel = (function () {
         element.querySelector('.deleted').onchange = load;
         element.querySelector('.previous').onclick = function () { if (page > 1) { page--; load(); } };
         element.querySelector('.next').onclick = function () { page++; load(); };
+        element.querySelector('.filter').value = options.filter || '';
         load();
     }
 

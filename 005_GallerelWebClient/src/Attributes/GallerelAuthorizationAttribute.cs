@@ -9,7 +9,8 @@ using Gallerel.Model.Config.Permissions;
 
 namespace Gallerel.WebClient.Attributes
 {
-    [AttributeUsage(AttributeTargets.Class | AttributeTargets.Method, Inherited = true, AllowMultiple = false)]
+    // Several may apply (a controller's and an action's): each must pass.
+    [AttributeUsage(AttributeTargets.Class | AttributeTargets.Method, Inherited = true, AllowMultiple = true)]
     public class GallerelAuthorizationAttribute : ActionFilterAttribute
     {
         private readonly ProtectionLevels _protectionLevel;

@@ -44,7 +44,9 @@ namespace Gallerel.WebClient.Controllers
         [HttpPost]
         public ActionResult Items(ParcelType type)
         {
+            // MVC's JSON value provider has read the body already: read it again from the start.
             string items;
+            Request.InputStream.Position = 0;
             using (var reader = new StreamReader(Request.InputStream, Encoding.UTF8))
                 items = reader.ReadToEnd();
 
