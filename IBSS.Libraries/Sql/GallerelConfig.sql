@@ -377,6 +377,7 @@ CREATE TABLE IF NOT EXISTS Stylesheet (
     Description TEXT,
     Template TEXT,
     TemplateType INTEGER NOT NULL DEFAULT 0,
+    RenderAsHTML BOOLEAN NOT NULL DEFAULT 0,
     IsActive BOOLEAN NOT NULL DEFAULT 1,
     IsDeleted BOOLEAN NOT NULL DEFAULT 0,
     CreatedBy TEXT, Created DATETIME, ChangedBy TEXT, Changed DATETIME

@@ -167,7 +167,8 @@ namespace Gallerel.WebApi.ApiControllers
                 headers[MinNumberOfEventsPerGroupHeader] = groups.Min(g => g.Count).ToString();
             }
 
-            var onPage = (flowSearch.NumberOfItems > 0 ? groups.Skip(flowSearch.NumberOfItems * (Math.Max(flowSearch.Page, 1) - 1)).Take(flowSearch.NumberOfItems) : groups).ToList();
+            int skip = flowSearch.NumberOfItems > 0 ? flowSearch.NumberOfItems * (Math.Max(flowSearch.Page, 1) - 1) : 0;
+            var onPage = (flowSearch.NumberOfItems > 0 ? groups.Skip(skip).Take(flowSearch.NumberOfItems) : groups).ToList();
             var collection = CreateCollection_MultiOk(new object[0]);
             collection.Pagination = new Pagination { Page = flowSearch.Page, NumberOfItems = flowSearch.NumberOfItems, TotalNumberOfItemsAvailable = groups.Count };
 
@@ -188,10 +189,11 @@ namespace Gallerel.WebApi.ApiControllers
             else
             {
                 var events = LogSearchManager.GetFlowEvents(onPage.SelectMany(rows => rows.Select(r => (r.EventId, r.LogDatabaseId))), search.LogDatabases);
-                collection.Items = onPage.Select(rows => new Item
+                collection.Items = onPage.Select((rows, i) => new Item
                 {
                     Data = new FlowSearchResultGroupBy
                     {
+                        GroupNumber = skip + i + 1,
                         Values = rows[0].Values,
                         Events = events.Where(e => rows.Any(r => r.EventId == e.EventId && r.LogDatabaseId == e.LogDatabaseId)).ToList()
                     }

@@ -28,6 +28,10 @@ namespace Gallerel.Model.Config
         public string Description { get; set; }
         public string Template { get; set; }
         public StylesheetTemplateType TemplateType { get; set; }
+        /// <summary>
+        /// Whether what the stylesheet makes of a message is shown as HTML (else as text).
+        /// </summary>
+        public bool RenderAsHTML { get; set; }
         public List<MessageType> MessageTypes { get; set; }
 
 

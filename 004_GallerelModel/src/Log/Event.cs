@@ -24,4 +24,10 @@ public class Event
     /// </summary>
     public int? ProcessingTime { get; set; }
     public ProcessingState ProcessingState { get; set; }
+    public string LogText { get; set; }
+    public Guid ServiceInstanceActivityId { get; set; }
+    public string ProcessingMachineName { get; set; }
+    public string ProcessName { get; set; }
+    public string ProcessingModuleName { get; set; }
+    public string ProcessingModuleType { get; set; }
 }

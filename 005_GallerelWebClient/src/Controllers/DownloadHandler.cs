@@ -13,16 +13,13 @@ using Newtonsoft.Json;
 using Gallerel.WebClient.Processes;
 using IBSS.Libraries.Common.Generic;
 using System.Net.Http.Headers;
-using Gallerel.About;
 using CsvHelper.Configuration;
 using CsvHelper;
 using System.Globalization;
-using Gallerel.WebClient.WebApi.Helpers;
 using Gallerel.WebClient.Helpers;
 using Gallerel.WebClient.Extensions;
 using Gallerel.Model.Config.Interfaces;
-using Gallerel.WebClient.Models.EventLog;
-using Gallerel.Model.Api.v1_0;
+using Gallerel.Model.Api.v4.MessageControl;
 
 namespace Gallerel.WebClient.Controllers
 {
@@ -649,7 +646,7 @@ namespace Gallerel.WebClient.Controllers
                         // Each comment property is written as one field, with one entry per
                         // comment joined by "|". The entries stay in the same order across the
                         // Created, CreatedBy and Text columns.
-                        data = string.Join("|", model.Event.Comments.Select(e => e.Created.ToUniversalTime().ToString("u")).ToList());
+                        data = string.Join("|", model.Event.Comments.Select(e => e.Created?.ToUniversalTime().ToString("u")).ToList());
                     }
                     else if (col.EventComment.Name == "CreatedBy")
                     {
@@ -804,7 +801,7 @@ namespace Gallerel.WebClient.Controllers
             // Log regular rows
             //
 
-            var idxstart = model.IndexStart;
+            var idxstart = (int)model.IndexStart;
 
             foreach (var evnt in model.Group.Events)
             {

@@ -2,6 +2,7 @@
 using Gallerel.Model.Api.v4.FlowSearch;
 using IBSS.Libraries.Models.Generic.Api.Collection_Json;
 using Gallerel.Model.Config;
+using Filter = Gallerel.Model.Config.Filter;
 using Gallerel.Model.Config.Comparers;
 using Gallerel.Model.Api.v4.FlowSearchResult;
 using Gallerel.Model.Api.v1_0;
@@ -11,15 +12,12 @@ using IBSS.Libraries.Api.Extensions;
 
 using Gallerel.Model.Config.Permissions;
 using Gallerel.Model.Api.v4.FlowEventDetails;
-using IBSS.Libraries.Models.Generic.Extensions.Collection_Json;
 using IBSS.Libraries.Models.Generic.ProductSecurity.IntegrationManager;
 using IBSS.Libraries.Common.Generic;
 
 using Gallerel.WebClient.Attributes;
 using Gallerel.WebClient.Exceptions;
 using Gallerel.WebClient.Models;
-using Gallerel.WebClient.Models.Admin;
-using Gallerel.WebClient.Models.Api;
 using Gallerel.WebClient.Models.Error;
 using Gallerel.WebClient.Helpers;
 using CsvHelper;
@@ -832,11 +830,11 @@ namespace Gallerel.WebClient.Controllers
 					GroupHeaderLastEvent = groupHeaderLastEvent
 				};
 
-				if (logView.ShowCustomizedColumns == CustomizedColumsConfigurationType.Used)
+				if (logView.ShowCustomizedColumns == CustomizedColumsConfigurationType.Advanced)
 				{
 					model.Columns = logView.CustomizedColumns.OrderBy(cc => cc.Order).ToList();
 				}
-				else if (logView.ShowCustomizedColumns == CustomizedColumsConfigurationType.FromMessageType)
+				else if (logView.ShowCustomizedColumns == CustomizedColumsConfigurationType.DisplayFieldConfiguration)
 				{
 					model.Columns = logView.CustomizedColumnsDisplayFieldConfiguration.DisplayFields.OrderBy(cc => cc.Order).ToList();
 				}
@@ -1766,7 +1764,7 @@ namespace Gallerel.WebClient.Controllers
 
 			// MSMQ
 			{
-				if (defaultMessageDestination.DestinationType == MessageDestinationType.MSMQ)
+				if (defaultMessageDestination.DestinationType == MessageDestinationType.Msmq)
 				{
 					sb.Append("{'DestinationType':1, Msmq: {Label: '" + JsonSafe(defaultMessageDestination.Msmq.Label) + "', Destination: '" + JsonSafe(defaultMessageDestination.Msmq.Destination) + "', Transactional: " + defaultMessageDestination.Msmq.Transactional.ToString().ToLower() + ", 'Encoding': 'utf-8', Body:''}}");
 				}
@@ -1782,7 +1780,7 @@ namespace Gallerel.WebClient.Controllers
 			{
 				string contextJson = "";
 
-				if (defaultMessageDestination.DestinationType == MessageDestinationType.ActiveMq)
+				if (defaultMessageDestination.DestinationType == MessageDestinationType.ActiveMQ)
 				{
 					if (defaultMessageDestination.ActiveMq.Context != null && defaultMessageDestination.ActiveMq.Context.Count > 0)
 					{

@@ -13,7 +13,7 @@ using System.Xml;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using IBSS.Libraries.Common.Generic;
-using Gallerel.Model.Api.v1_0;
+using Gallerel.Model.Api.v4.MessageControl;
 using IBSS.Libraries.Models.Generic.ProductSecurity.IntegrationManager;
 using IBSS.Libraries.Models.Generic.Api.Collection_Json;
 
@@ -342,7 +342,7 @@ namespace Gallerel.WebClient.Controllers
                                 try
                                 {
                                     // Test using XSLT transform
-                                    if (stylesheet.TemplateType == Gallerel.Model.Config.StylesheetTemplateType.Xslt)
+                                    if (stylesheet.TemplateType == Gallerel.Model.Config.StylesheetTemplateType.XSLT)
                                     {
                                         if (!probablyXml)
                                             m.Content = "<string>" + m.Content + "</string>";
@@ -402,7 +402,7 @@ namespace Gallerel.WebClient.Controllers
                                     return PartialView("Error/500TransformMessage", transformException);
                                 }
 
-                                if ((stylesheet.TemplateType == Gallerel.Model.Config.StylesheetTemplateType.Xslt) && (!probablyXml))
+                                if ((stylesheet.TemplateType == Gallerel.Model.Config.StylesheetTemplateType.XSLT) && (!probablyXml))
                                 {
                                     // xslt with text data has been transformed
                                     var regex = new System.Text.RegularExpressions.Regex(@"(\r\n|\r|\n)+");

@@ -31,7 +31,7 @@ namespace Gallerel.WebClient.Extensions
             {
                 artifactRenamingOrName = HttpUtility.HtmlEncode(displayField.EventDetail.DisplayName);
             }
-            else if (displayField.DisplayFieldType == DisplayFieldType.Resource)
+            else if (displayField.DisplayFieldType == DisplayFieldType.Repository)
             {
                 artifactRenamingOrName = HttpUtility.HtmlEncode(displayField.Repository.DisplayName);
             }
@@ -43,7 +43,7 @@ namespace Gallerel.WebClient.Extensions
             {
                 artifactRenamingOrName = HttpUtility.HtmlEncode(displayField.EventComment.DisplayName);
             }
-            else if (displayField.DisplayFieldType == DisplayFieldType.Custom)
+            else if (displayField.DisplayFieldType == DisplayFieldType.ResourceDetail)
             {
                 artifactRenamingOrName = HttpUtility.HtmlEncode(displayField.ResourceDetail.DisplayName);
             }

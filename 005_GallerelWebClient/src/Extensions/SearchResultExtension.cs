@@ -624,7 +624,7 @@ namespace Gallerel.WebClient.Extensions
             return result.LogAgent != null && CommonApiHelper.IsLogAgentBizTalkLogAgent(result.LogAgent.LogAgentValueId);
         }
 
-        internal static string MsToSec(int miliseconds, bool addTitle)
+        internal static string MsToSec(this int miliseconds, bool addTitle = false)
         {
             string returnValue = string.Empty;
             if (addTitle)
@@ -649,7 +649,7 @@ namespace Gallerel.WebClient.Extensions
             return returnValue;
         }
 
-        internal static string SizeToTGMK(long size, bool addTitle)
+        internal static string SizeToTGMK(long size, bool addTitle = false)
         {
             string returnValue = string.Empty;
             if (addTitle)

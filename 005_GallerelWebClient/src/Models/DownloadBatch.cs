@@ -1,7 +1,7 @@
 namespace Gallerel.WebClient.Models
 {
     using System.Collections.Generic;
-    using Gallerel.Model.Api.v1_0;
+    using Gallerel.Model.Api.v4.MessageControl;
     using Gallerel.Model.Config;
 
     /// <summary>

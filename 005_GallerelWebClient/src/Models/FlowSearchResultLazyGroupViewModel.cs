@@ -187,7 +187,7 @@ namespace Gallerel.WebClient.Models
                         bool isEnum = false;
                         // EventDetail is only read for EventSearchField, so other field types may
                         // leave it null.
-                        if (this.GroupByField[i].DisplayFieldType == DisplayFieldType.EventSearchField)
+                        if (this.GroupByField[i].DisplayFieldType == DisplayFieldType.EventDetail)
                         {
                             if (this.GroupByField[i].EventDetail.Name == "ProcessingState")
                             {
@@ -253,7 +253,7 @@ namespace Gallerel.WebClient.Models
                     }
 
                     bool isEnum = false;
-                    if (displayField.DisplayFieldType == DisplayFieldType.EventSearchField)
+                    if (displayField.DisplayFieldType == DisplayFieldType.EventDetail)
                     {
                         if (displayField.EventDetail.Name == "ProcessingState")
                         {
@@ -325,7 +325,7 @@ namespace Gallerel.WebClient.Models
                         {
                             // A field type not listed here adds no name, leaving only the
                             // separator and the value.
-                            if (displayField.DisplayFieldType == DisplayFieldType.EventSearchField)
+                            if (displayField.DisplayFieldType == DisplayFieldType.EventDetail)
                             {
                                 labels += HttpUtility.HtmlEncode(displayField.EventDetail.DisplayName);
                             }
@@ -333,7 +333,7 @@ namespace Gallerel.WebClient.Models
                             {
                                 labels += HttpUtility.HtmlEncode(displayField.SearchField.Name);
                             }
-                            else if (displayField.DisplayFieldType == DisplayFieldType.EventCommentField)
+                            else if (displayField.DisplayFieldType == DisplayFieldType.EventComment)
                             {
                                 labels += HttpUtility.HtmlEncode(displayField.EventComment.DisplayName);
                             }
@@ -389,7 +389,7 @@ namespace Gallerel.WebClient.Models
                     }
 
                     bool isEnum = false;
-                    if (displayField.DisplayFieldType == DisplayFieldType.EventSearchField)
+                    if (displayField.DisplayFieldType == DisplayFieldType.EventDetail)
                     {
                         if (displayField.EventDetail.Name == "ProcessingState")
                         {
@@ -437,7 +437,7 @@ namespace Gallerel.WebClient.Models
                     {
                         if (string.IsNullOrWhiteSpace(displayField.ArtifactRenaming))
                         {
-                            if (displayField.DisplayFieldType == DisplayFieldType.EventSearchField)
+                            if (displayField.DisplayFieldType == DisplayFieldType.EventDetail)
                             {
                                 labels += displayField.EventDetail.DisplayName;
                             }
@@ -445,7 +445,7 @@ namespace Gallerel.WebClient.Models
                             {
                                 labels += displayField.SearchField.Name;
                             }
-                            else if (displayField.DisplayFieldType == DisplayFieldType.EventCommentField)
+                            else if (displayField.DisplayFieldType == DisplayFieldType.EventComment)
                             {
                                 labels += displayField.EventComment.DisplayName;
                             }

@@ -50,7 +50,7 @@ namespace Gallerel.WebClient.Models
         /// </summary>
         public MvcHtmlString GroupStatusClass()
         {
-            var status = LogStatusCodeType.Default;
+            var status = LogStatusCodeType.None;
 
             foreach (var searchResult in SearchResult)
             {
@@ -63,7 +63,7 @@ namespace Gallerel.WebClient.Models
                 }
                 else if (searchResult.LogStatusId < 0)
                 {
-                    status = LogStatusCodeType.Fatal;
+                    status = LogStatusCodeType.Error;
                 }
                 else if (searchResult.LogStatusId > 0 && status < LogStatusCodeType.Success)
                 {
@@ -75,8 +75,7 @@ namespace Gallerel.WebClient.Models
             var cssClass = "";
             switch (status)
             {
-                case LogStatusCodeType.Unknown:
-                case LogStatusCodeType.Default:
+                case LogStatusCodeType.None:
                     cssClass = "bg-white";
                     break;
                 case LogStatusCodeType.Success:
@@ -88,7 +87,7 @@ namespace Gallerel.WebClient.Models
                 case LogStatusCodeType.Warning:
                     cssClass = "bg-warning";
                     break;
-                case LogStatusCodeType.Fatal:
+                case LogStatusCodeType.Error:
                     cssClass = "bg-danger";
                     break;
                 default:

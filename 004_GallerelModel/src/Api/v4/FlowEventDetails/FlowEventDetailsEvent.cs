@@ -19,8 +19,6 @@ public class FlowEventDetailsEvent : Event
     public string EndpointUri { get; set; }
     public int EndpointTypeId { get; set; }
     public EndPoint EndPoint { get; set; }
-    public string LogText { get; set; }
-    public Guid ServiceInstanceActivityId { get; set; }
     public int? EventNumber { get; set; }
     public long? SequenceNo { get; set; }
     public long? ServiceInstanceSequenceNo { get; set; }
@@ -30,10 +28,6 @@ public class FlowEventDetailsEvent : Event
     public List<Contract> Contracts { get; set; }
     public List<Integration> Integrations { get; set; }
     public List<Gallerel.Model.Config.System> Systems { get; set; }
-    public string ProcessingMachineName { get; set; }
-    public string ProcessName { get; set; }
-    public string ProcessingModuleName { get; set; }
-    public string ProcessingModuleType { get; set; }
     public int NumberOfMessageBodies { get; set; }
     public List<FlowEventDetailsSearchField> EventDetailsSearchFields { get; set; }
     public List<Comment> Comments { get; set; }

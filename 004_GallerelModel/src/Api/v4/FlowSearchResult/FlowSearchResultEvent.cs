@@ -25,10 +25,12 @@ public class FlowSearchResultGroupByEvent : FlowSearchResultEvent
 }
 
 /// <summary>
-/// The events that share the values of the group-by fields (Values in the order of the fields).
+/// The events that share the values of the group-by fields (Values in the order of the fields);
+/// GroupNumber is the group's place among all groups of the search (from 1).
 /// </summary>
 public class FlowSearchResultGroupBy
 {
+    public long GroupNumber { get; set; }
     public List<string> Values { get; set; }
     public List<FlowSearchResultGroupByEvent> Events { get; set; }
 }

@@ -5,6 +5,9 @@ namespace Gallerel.Model.Api.v4.MessageControl;
 /// </summary>
 public class EventItem
 {
+    public EventItem() { }
+    public EventItem(Guid eventId, int logDatabaseId) { EventId = eventId; LogDatabaseId = logDatabaseId; }
+
     public Guid EventId { get; set; }
     public int LogDatabaseId { get; set; }
     public string Comment { get; set; }

@@ -20,6 +20,7 @@ public class MessageDestination
 
 public enum MessageDestinationType
 {
+    None = -1,
     File = 0,
     Msmq = 1,
     ActiveMQ = 2,
