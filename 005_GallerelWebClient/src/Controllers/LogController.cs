@@ -1063,7 +1063,7 @@ namespace Gallerel.WebClient.Controllers
 					// each group's own search JSON is taken from its "next" events link.
 					if ((logView.LockGroupByFields && logView.GroupByLazyLoading) || (lazyLoading != null && lazyLoading.Value == true))
 					{
-						var resultLazyGroupBy = searchResultTask.Result.ApiCollection.ToObject<List<FlowSearchResultLazyGroupBy>>(out pagination);
+						var resultLazyGroupBy = searchResultTask.Result.ApiCollection.ToObject<List<FlowSearchResultLazyGroupBy>>(out pagination) ?? new List<FlowSearchResultLazyGroupBy>();
 
 						model.SearchResultLazyGroupBy = resultLazyGroupBy;
 						model.IsSearchResultGroupBy = true;
@@ -1095,7 +1095,7 @@ namespace Gallerel.WebClient.Controllers
 					}
 					else
 					{
-						var resultGroupBy = searchResultTask.Result.ApiCollection.ToObject<List<FlowSearchResultGroupBy>>(out pagination);
+						var resultGroupBy = searchResultTask.Result.ApiCollection.ToObject<List<FlowSearchResultGroupBy>>(out pagination) ?? new List<FlowSearchResultGroupBy>();
 
 						model.SearchResultGroupBy = resultGroupBy;
 						model.IsSearchResultGroupBy = true;
@@ -1118,7 +1118,7 @@ namespace Gallerel.WebClient.Controllers
 				}
 				else
 				{
-					var result = searchResultTask.Result.ApiCollection.ToObject<List<FlowSearchResultEvent>>(out pagination);
+					var result = searchResultTask.Result.ApiCollection.ToObject<List<FlowSearchResultEvent>>(out pagination) ?? new List<FlowSearchResultEvent>();
 
 					model.SearchResult = result;
 					model.IsSearchResultGroupBy = false;
