@@ -106,6 +106,13 @@ namespace Gallerel.WebApi.ApiControllers
                 flowEvent.EndPoint = EndPointManager.GetById(flowEvent.EndpointId);
                 flowEvent.Context = flowEvent.MessageGuid.HasValue ? MessageManager.GetMessageContext(flowEvent.MessageGuid.Value, logDatabase) : new Dictionary<string, object>();
                 flowEvent.Comments = LogSearchManager.GetComments(eventId, logDatabase);
+                // the event's repository items: its log agent, and the services of its end point with their integrations, systems and contracts
+                flowEvent.LogAgent = LogAgentManager.GetByLogAgentValueId(flowEvent.AgentSourceId);
+                flowEvent.Services = ServiceManager.GetAllLightByEndPointId(flowEvent.EndpointId).Select(s => ServiceManager.GetById(s.ServiceId.Value)).ToList();
+                flowEvent.Services.ForEach(s => s.Integrations = IntegrationManager.GetAllByServiceId(s.ServiceId.Value));
+                flowEvent.Integrations = flowEvent.Services.SelectMany(s => s.Integrations).GroupBy(i => i.IntegrationId).Select(g => g.First()).ToList();
+                flowEvent.Systems = flowEvent.Services.Where(s => s.System != null).GroupBy(s => s.System.SystemId).Select(g => g.First().System).ToList();
+                flowEvent.Contracts = flowEvent.Services.SelectMany(s => ContractManager.GetLightByService(s.ServiceId.Value)).ToList();
                 flowEvent.EventDetailsSearchFields = LogSearchManager.GetSearchFieldValues(eventId, logDatabase).GroupBy(v => v.SearchFieldId)
                     .Select(values => new FlowEventDetailsSearchField
                     {
