@@ -111,7 +111,7 @@ public class LogMessageTests
         var lines = (await csv.Content.ReadAsStringAsync()).Trim().Split(new[] { "\r\n", "\n" }, StringSplitOptions.None);
         Assert.Equal(("Log Date Time,State,Message Type,End Point,Direction,OrderId,Log Text", ".csv"), (lines[0], Path.GetExtension(csv.Content.Headers.ContentDisposition.FileName)));
         Assert.Contains("2025-12-30 08:00:00.000Z,OrderId: A1,61d,# 2", lines);
-        Assert.Contains("2026-03-01 09:30:00.000Z,Event processed,Order,,Unknown,A1,A1", lines);
+        Assert.Contains("2026-03-01 09:30:00.000Z,Event processed,Order,OrdersIn,Unknown,A1,A1", lines);
 
         // CSV pages: all events in pages of 5,000, or the pages from the search's own to the one asked for
         async Task<int> CsvRows(int page, string pages) =>
