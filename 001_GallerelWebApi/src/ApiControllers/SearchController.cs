@@ -106,6 +106,13 @@ namespace Gallerel.WebApi.ApiControllers
                 flowEvent.EndPoint = EndPointManager.GetById(flowEvent.EndpointId);
                 flowEvent.Context = flowEvent.MessageGuid.HasValue ? MessageManager.GetMessageContext(flowEvent.MessageGuid.Value, logDatabase) : new Dictionary<string, object>();
                 flowEvent.Comments = LogSearchManager.GetComments(eventId, logDatabase);
+                // the event's repository items: its log agent, and the services of its end point with their integrations, systems and contracts
+                flowEvent.LogAgent = LogAgentManager.GetByLogAgentValueId(flowEvent.AgentSourceId);
+                flowEvent.Services = ServiceManager.GetAllLightByEndPointId(flowEvent.EndpointId).Select(s => ServiceManager.GetById(s.ServiceId.Value)).ToList();
+                flowEvent.Services.ForEach(s => s.Integrations = IntegrationManager.GetAllByServiceId(s.ServiceId.Value));
+                flowEvent.Integrations = flowEvent.Services.SelectMany(s => s.Integrations).GroupBy(i => i.IntegrationId).Select(g => g.First()).ToList();
+                flowEvent.Systems = flowEvent.Services.Where(s => s.System != null).GroupBy(s => s.System.SystemId).Select(g => g.First().System).ToList();
+                flowEvent.Contracts = flowEvent.Services.SelectMany(s => ContractManager.GetLightByService(s.ServiceId.Value)).ToList();
                 flowEvent.EventDetailsSearchFields = LogSearchManager.GetSearchFieldValues(eventId, logDatabase).GroupBy(v => v.SearchFieldId)
                     .Select(values => new FlowEventDetailsSearchField
                     {
@@ -167,7 +174,8 @@ namespace Gallerel.WebApi.ApiControllers
                 headers[MinNumberOfEventsPerGroupHeader] = groups.Min(g => g.Count).ToString();
             }
 
-            var onPage = (flowSearch.NumberOfItems > 0 ? groups.Skip(flowSearch.NumberOfItems * (Math.Max(flowSearch.Page, 1) - 1)).Take(flowSearch.NumberOfItems) : groups).ToList();
+            int skip = flowSearch.NumberOfItems > 0 ? flowSearch.NumberOfItems * (Math.Max(flowSearch.Page, 1) - 1) : 0;
+            var onPage = (flowSearch.NumberOfItems > 0 ? groups.Skip(skip).Take(flowSearch.NumberOfItems) : groups).ToList();
             var collection = CreateCollection_MultiOk(new object[0]);
             collection.Pagination = new Pagination { Page = flowSearch.Page, NumberOfItems = flowSearch.NumberOfItems, TotalNumberOfItemsAvailable = groups.Count };
 
@@ -188,10 +196,11 @@ namespace Gallerel.WebApi.ApiControllers
             else
             {
                 var events = LogSearchManager.GetFlowEvents(onPage.SelectMany(rows => rows.Select(r => (r.EventId, r.LogDatabaseId))), search.LogDatabases);
-                collection.Items = onPage.Select(rows => new Item
+                collection.Items = onPage.Select((rows, i) => new Item
                 {
                     Data = new FlowSearchResultGroupBy
                     {
+                        GroupNumber = skip + i + 1,
                         Values = rows[0].Values,
                         Events = events.Where(e => rows.Any(r => r.EventId == e.EventId && r.LogDatabaseId == e.LogDatabaseId)).ToList()
                     }

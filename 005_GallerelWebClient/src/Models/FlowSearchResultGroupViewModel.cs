@@ -1,88 +1,45 @@
 namespace Gallerel.WebClient.Models
 {
-    using System;
-    using System.Collections.Generic;
     using System.Linq;
-    using IBSS.Libraries.Common.Generic;
     using Gallerel.Model.Api.v4.FlowSearchResult;
-    using Gallerel.Model.Config;
 
     /// <summary>
-    /// One group of a grouped flow search result with its events (FlowSearchResultLazyGroupViewModel
-    /// is the group without them). The group's values run in the order of GroupByField.
+    /// One group of a grouped flow search result with its events: the lazy group's header (size,
+    /// first and last log time, values) worked out from the events.
     /// </summary>
-    public class FlowSearchResultGroupViewModel
+    public class FlowSearchResultGroupViewModel : FlowSearchResultLazyGroupViewModel
     {
-        public int IndexStart { get; set; }
+        private FlowSearchResultGroupBy group;
 
-        public LogView LogView { get; set; }
-
-        public List<DisplayField> Columns { get; set; }
-
-        public FlowSearchResultGroupBy Group { get; set; }
-
-        public List<DisplayField> GroupByField { get; set; }
-
-        public bool? DisplayCollapsed { get; set; }
-
-        public bool? GroupHeaderLastEvent { get; set; }
-
-        public bool IsPrintMode { get; set; }
-
-        /// <summary>
-        /// When the group's first event was logged (its last when GroupHeaderLastEvent), in the
-        /// round-trip format; in UTC when universal.
-        /// </summary>
-        public string LogDateTimeOfFirstEvent(bool universal)
+        public new FlowSearchResultGroupBy Group
         {
-            var times = Group.Events.Select(e => e.LogDateTime).OrderBy(t => t).ToList();
-            if (times.Count == 0)
-                return string.Empty;
-
-            var time = GroupHeaderLastEvent == true ? times.Last() : times.First();
-            return (universal ? time.ToUniversalTime() : time).ToString("o");
-        }
-
-        /// <summary>
-        /// The time from the group's first to its last event ("N/A" for one event; the title keeps
-        /// all units, the text only the largest).
-        /// </summary>
-        public string GetGroupDurationTimeString(bool isTitle)
-        {
-            if (Group.Events.Count > 1)
+            get { return group; }
+            set
             {
-                TimeSpan span = Group.Events.Max(e => e.LogDateTime) - Group.Events.Min(e => e.LogDateTime);
-                return (isTitle ? span : TimeSpans.Floor(span, 1)).ToReadableString();
+                group = value;
+                base.Group = new FlowSearchResultLazyGroupBy
+                {
+                    Values = value.Values,
+                    NumberOfEvents = value.Events.Count,
+                    FirstLogDateTime = value.Events.Count > 0 ? value.Events.Min(e => e.LogDateTime) : default,
+                    LastLogDateTime = value.Events.Count > 0 ? value.Events.Max(e => e.LogDateTime) : default
+                };
             }
-
-            return isTitle ? "Not applicable since only one event exists in the group" : "N/A";
         }
 
         /// <summary>
-        /// The group-by fields with the group's values, e.g. "Message Type: Order | Direction: 1".
+        /// The group's log time (of its first event, or its last with GroupHeaderLastEvent); as
+        /// universal time in the form of the CSV rows when universalTime.
         /// </summary>
-        public string GetGroupNameValuesString()
+        public string LogDateTimeOfFirstEvent(bool universalTime)
         {
-            if (GroupByField == null || GroupByField.Count == 0)
-                return "N/A";
+            if (!universalTime)
+                return LogDateTimeOfFirstEvent();
 
-            return string.Join(" | ", GroupByField.Select((field, i) =>
-                FieldName(field) + ": " + (Group.Values != null && i < Group.Values.Count ? Group.Values[i] : string.Empty)));
-        }
+            var lazyGroup = base.Group;
+            var logDateTime = GroupHeaderLastEvent == true ? lazyGroup.LastLogDateTime : lazyGroup.FirstLogDateTime;
 
-        private static string FieldName(DisplayField field)
-        {
-            if (!string.IsNullOrWhiteSpace(field.ArtifactRenaming))
-                return field.ArtifactRenaming;
-
-            switch (field.DisplayFieldType)
-            {
-                case DisplayFieldType.EventDetail: return field.EventDetail?.DisplayName;
-                case DisplayFieldType.SearchField: return field.SearchField?.Name;
-                case DisplayFieldType.EventComment: return field.EventComment?.DisplayName;
-                case DisplayFieldType.Repository: return field.Repository?.DisplayName;
-                default: return string.Empty;
-            }
+            return logDateTime.ToUniversalTime().ToString("yyyy-MM-dd HH:mm:ss.fffZ");
         }
     }
 }

@@ -75,7 +75,6 @@ namespace Gallerel.WebClient.Models
             var cssClass = "";
             switch (status)
             {
-                case LogStatusCodeType.Unknown:
                 case LogStatusCodeType.None:
                     cssClass = "bg-white";
                     break;

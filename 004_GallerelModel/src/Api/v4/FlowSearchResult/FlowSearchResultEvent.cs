@@ -25,7 +25,8 @@ public class FlowSearchResultGroupByEvent : FlowSearchResultEvent
 }
 
 /// <summary>
-/// The events that share the values of the group-by fields (Values in the order of the fields).
+/// The events that share the values of the group-by fields (Values in the order of the fields);
+/// GroupNumber is the group's place among all groups of the search (from 1).
 /// </summary>
 public class FlowSearchResultGroupBy
 {
