@@ -33,11 +33,11 @@ var gallerel = (function () {
     }
 
     // Lists the items of the resource: columns (property names), the id property, the edit page
-    // (the item's id is appended), a filter, deleted items and pages of 25.
+    // (the item's id is appended; no Add link when add is false), a filter, deleted items and pages of 25.
     function list(element, resource, options) {
         var page = 1;
         element.innerHTML = '<p><input class="filter" placeholder="Filter"> <label><input type="checkbox" class="deleted"> Include deleted</label>' +
-            (options.editUrl ? ' <a href="' + options.editUrl + '">Add</a>' : '') + '</p><p class="message"></p><table></table>' +
+            (options.editUrl && options.add !== false ? ' <a href="' + options.editUrl + '">Add</a>' : '') + '</p><p class="message"></p><table></table>' +
             '<p><button class="previous">Previous</button> <span class="page"></span> <button class="next">Next</button></p>';
         function load() {
             var query = resource + (resource.indexOf('?') < 0 ? '?' : '&') + 'numberOfItems=25&page=' + page +
@@ -64,7 +64,7 @@ var gallerel = (function () {
     }
 
     // Edits one item of the resource (adds one when id is empty): its fields as inputs and all of
-    // it as JSON; save (PUT or POST), delete and restore.
+    // it as JSON; save (PUT, or POST with the query given), delete and restore.
     function edit(element, resource, id, options) {
         element.innerHTML = (options.fields || []).map(function (f) {
             return '<p><label>' + f + '<br><input name="' + f + '" size="60"></label></p>';
@@ -87,7 +87,7 @@ var gallerel = (function () {
             show(options.template || {});
         }
         element.querySelector('.save').onclick = function () {
-            var request = id ? call('PUT', resource + '/' + id, item()) : call('POST', resource, item());
+            var request = id ? call('PUT', resource + '/' + id, item()) : call('POST', resource + (options.query || ''), item());
             request.then(function (collection) {
                 var saved = collection.Items && collection.Items[0] && collection.Items[0].Data;
                 if (saved && typeof saved === 'object') { show(saved); if (!id && options.id) { id = saved[options.id]; } }

@@ -9,6 +9,8 @@ namespace Gallerel.WebClient
         {
             routes.IgnoreRoute("{resource}.axd/{*pathInfo}");
 
+            routes.MapMvcAttributeRoutes();
+
 			routes.MapRoute(
 				name: "AddService",
 				url: "Repository/{item}/add",

@@ -21,12 +21,15 @@ namespace Gallerel.WebClient.Controllers
 {
     public partial class AdminController : BaseController
     {
+        /// <summary>
+        /// The message transformed by the stylesheet: XSLT unless the template type says Liquid.
+        /// </summary>
         [HttpPost]
-        public ActionResult StylesheetPreviewXslt(List<string> values, bool renderAsHTML = true)
+        public ActionResult StylesheetPreviewXslt(List<string> values, bool renderAsHTML = true, StylesheetTemplateType templateType = StylesheetTemplateType.XSLT)
         {
             try
             {
-                // The first entry is always the XSLT template and the second the sample message.
+                // The first entry is always the template and the second the sample message.
                 // With fewer than two entries this throws, and the outer catch renders the generic
                 // 500 view.
                 var template = values[0];
@@ -50,19 +53,26 @@ namespace Gallerel.WebClient.Controllers
 
                     try
                     {
-                        // Non-XML input is wrapped in a single <string> element so the stylesheet
-                        // always receives a well-formed document with one root.
-                        if (!isXml)
+                        if (templateType == StylesheetTemplateType.Liquid)
                         {
-                            // if this is not Xml. Wrap it to XML
-                            result.Content = "<string>" + result.Content + "</string>";
+                            result.Content = MessageActions.TransformMessageLiquid(template, result.Content, GetStylesheetScriptsEnabled());
                         }
+                        else
+                        {
+                            // Non-XML input is wrapped in a single <string> element so the stylesheet
+                            // always receives a well-formed document with one root.
+                            if (!isXml)
+                            {
+                                // if this is not Xml. Wrap it to XML
+                                result.Content = "<string>" + result.Content + "</string>";
+                            }
 
-                        // The content type comes from the template and is set before the
-                        // transform. A transform failure then returns the error view instead, so
-                        // this value is not used.
-                        result.ContentType = MessageActions.GetContentType(template); // Get content type of the resulted content
-                        result.Content = MessageActions.TransformMessageXslt(template, result.Content, GetStylesheetScriptsEnabled());
+                            // The content type comes from the template and is set before the
+                            // transform. A transform failure then returns the error view instead, so
+                            // this value is not used.
+                            result.ContentType = MessageActions.GetContentType(template); // Get content type of the resulted content
+                            result.Content = MessageActions.TransformMessageXslt(template, result.Content, GetStylesheetScriptsEnabled());
+                        }
                     }
                     catch (TransformMessageStylesheetException ex)
                     {
@@ -105,11 +115,11 @@ namespace Gallerel.WebClient.Controllers
 
                     // For UI puposes, we need to make sure that content is formatted nice in HTML,
                     // So we will replace \n with <br /> for pre-formatted HTML
-                    if (!isXml)
+                    if (!isXml && templateType != StylesheetTemplateType.Liquid)
                     {
                         // Runs of line breaks collapse into a single <br />. For example,
                         // "a\r\n\r\nb" becomes "a<br />b". This applies to the transformed output,
-                        // but only when the original input was not XML.
+                        // but only when the original input was not XML and went through XSLT.
                         Regex newlineRegex = new Regex(@"(\r\n|\r|\n)+");
                         result.Content = newlineRegex.Replace(result.Content, "<br />");
                     }

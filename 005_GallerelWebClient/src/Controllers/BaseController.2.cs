@@ -193,7 +193,8 @@ namespace Gallerel.WebClient.Controllers
                 ViewBag.RepositoryOrder = this.RepositoryOrder;
 
                 ViewBag.Controller = requestContext.RouteData.Values["controller"].ToString();
-                ViewBag.Action = requestContext.RouteData.Values["action"].ToString();
+                // an attribute route (MVC 5.2) leaves the action to the action selector: no action value
+                ViewBag.Action = requestContext.RouteData.Values["action"]?.ToString();
 
                 IsSupportingMermaid(requestContext);
             }

@@ -160,7 +160,7 @@ namespace Gallerel.WebClient.Controllers
         /// <param name="requestUri">The request URI.</param>
         /// <param name="apiCollection">The collecction.</param>
         /// <returns></returns>
-        public bool GetDataWithRedirectOnError(string requestUri, out ApiCollection apiCollection)
+        internal bool GetDataWithRedirectOnError(string requestUri, out ApiCollection apiCollection)
         {
             try
             {
@@ -171,7 +171,7 @@ namespace Gallerel.WebClient.Controllers
             {
                 var errorController = new ErrorController();
                 var errorRouteData = new RouteData();
-                errorRouteData.Values.Add("controller", nameof(ErrorController).Replace("Controller", "").ToLower());
+                errorRouteData.Values.Add("controller", nameof(ErrorController).Replace("Controller", "")); // "Error", as its views folder is spelt (names are case-sensitive on Linux)
                 errorRouteData.Values.Add("action", "Index");
                 errorRouteData.Values.Add("exception", exception);
 
@@ -377,7 +377,7 @@ namespace Gallerel.WebClient.Controllers
             });
         }
 
-        public MemoryStream PostDataAsStream(string requestUri, string data, out Dictionary<string, string> headers)
+        internal MemoryStream PostDataAsStream(string requestUri, string data, out Dictionary<string, string> headers)
         {
             headers = new Dictionary<string, string>();
             var resultStream = new MemoryStream();
@@ -470,7 +470,7 @@ namespace Gallerel.WebClient.Controllers
             return (HttpWebResponse)request.GetResponse();
         }
 
-        public Stream GetDataAsStream(string requestUri, out string contentType, out string fileName, out int? gallerelLogDatabaseId)
+        internal Stream GetDataAsStream(string requestUri, out string contentType, out string fileName, out int? gallerelLogDatabaseId)
         {
             fileName = "";
 
@@ -913,7 +913,7 @@ namespace Gallerel.WebClient.Controllers
             
         }
 
-        public T GetCacheValue<T>(string key, Func<T> dataRetriever, TimeSpan cacheDuration)
+        internal T GetCacheValue<T>(string key, Func<T> dataRetriever, TimeSpan cacheDuration)
         {
             // With LazyCache, concurrent callers for the same key share one invocation of the
             // retriever. The value expires after cacheDuration.

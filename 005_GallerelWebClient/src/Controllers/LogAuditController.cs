@@ -1,4 +1,3 @@
-using Gallerel.Model.Base;
 using Gallerel.Model.Api.v4.LogAuditSearch;
 using Gallerel.Model.Log;
 using IBSS.Libraries.Models.Generic.Api.Collection_Json;

@@ -2,12 +2,13 @@ using System;
 using System.Net;
 using System.Threading.Tasks;
 using System.Web.Mvc;
-using IBSS.Libraries.Api.Collection_Json;
+using IBSS.Libraries.Models.Generic.Api.Collection_Json;
 using Gallerel.Model.Config;
 using log4net;
 
 namespace Gallerel.WebClient.Controllers
 {
+	[RoutePrefix("UserNotifications")]
 	public class UserNotificationsController : BaseController
 	{
 		internal static string RoutePrefix = "UserNotifications";

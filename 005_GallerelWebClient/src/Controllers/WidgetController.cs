@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using System.Threading.Tasks;
 using System.Web.Mvc;
-using IBSS.Libraries.Api.Collection_Json;
+using IBSS.Libraries.Models.Generic.Api.Collection_Json;
 using Gallerel.Model.Log;
 using Gallerel.WebClient.Models.Widget;
 

@@ -16,22 +16,22 @@ namespace Gallerel.WebClient.Extensions
         public static MvcHtmlString LogDateTimeWithUtcOffset(this LogAudit result, bool showMilliseconds)
         {
             if (showMilliseconds)
-                return new MvcHtmlString(result.Created.ToString("yyyy-MM-dd HH:mm:ss.fffzzz"));
+                return new MvcHtmlString(result.LogDateTime.ToString("yyyy-MM-dd HH:mm:ss.fffzzz"));
 
-            return new MvcHtmlString(result.Created.ToString("yyyy-MM-dd HH:mm:sszzz"));
+            return new MvcHtmlString(result.LogDateTime.ToString("yyyy-MM-dd HH:mm:sszzz"));
         }
 
         private static DateTimeOffset LogDateTimeLocal(this LogAudit result)
         {
-            return result.Created.ToLocalTime();
+            return result.LogDateTime.ToLocalTime();
         }
 
         /// <summary>
-        /// Converts to the server's local zone before formatting, so no offset is shown.
+        /// The Web API logs in its local time; formatted as it is, so no offset is shown.
         /// </summary>
         public static MvcHtmlString LocalLogDateTime(this LogAudit result)
         {
-            return new MvcHtmlString(result.Created.LocalDateTime.ToString("yyyy-MM-dd HH:mm:ss"));
+            return new MvcHtmlString(result.LogDateTime.ToString("yyyy-MM-dd HH:mm:ss"));
         }
 
         /// <summary>

@@ -1,16 +1,21 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Text.RegularExpressions;
 using System.Xml;
 using System.Xml.Linq;
 using System.Xml.Xsl;
+using DotLiquid;
+using Gallerel.WebClient.Extensions;
 using Gallerel.WebClient.Models.Exceptions;
+using Newtonsoft.Json.Linq;
 
 namespace Gallerel.WebClient.Processes
 {
     /// <summary>
     /// What the client does with a message body: the content type a stylesheet gives, and the body
-    /// transformed by a stylesheet.
+    /// transformed by an XSLT or a Liquid stylesheet.
     /// </summary>
     public static class MessageActions
     {
@@ -82,6 +87,51 @@ namespace Gallerel.WebClient.Processes
             catch (Exception e)
             {
                 throw new TransformMessageException("The message could not be transformed: " + e.Message, e);
+            }
+        }
+
+        /// <summary>
+        /// The body rendered by the Liquid stylesheet: the template reads the body as text (body) and,
+        /// when the body is JSON, as an object (message). Liquid runs no code; without scriptsEnabled
+        /// the script elements it writes are left out. A template that doesn't parse and a failing
+        /// render give their own exceptions.
+        /// </summary>
+        public static string TransformMessageLiquid(string template, string content, bool scriptsEnabled)
+        {
+            Template liquid;
+            try
+            {
+                liquid = Template.Parse(template);
+            }
+            catch (Exception e)
+            {
+                throw new TransformMessageStylesheetException("The stylesheet could not be loaded: " + e.Message, e);
+            }
+
+            var values = new Hash { ["body"] = content };
+            string result;
+            try
+            {
+                if (content != null && content.IsProbablyJson())
+                    values["message"] = ToLiquid(JToken.Parse(content));
+
+                result = liquid.Render(new RenderParameters(CultureInfo.InvariantCulture) { LocalVariables = values, ErrorsOutputMode = ErrorsOutputMode.Rethrow });
+            }
+            catch (Exception e)
+            {
+                throw new TransformMessageException("The message could not be transformed: " + e.Message, e);
+            }
+
+            return scriptsEnabled ? result : Regex.Replace(result, @"<script\b.*?(</script\s*>|$)", "", RegexOptions.IgnoreCase | RegexOptions.Singleline);
+        }
+
+        private static object ToLiquid(JToken token)
+        {
+            switch (token)
+            {
+                case JObject item: return Hash.FromDictionary(item.Properties().ToDictionary(p => p.Name, p => ToLiquid(p.Value)));
+                case JArray list: return list.Select(ToLiquid).ToList();
+                default: return ((JValue)token).Value;
             }
         }
     }
