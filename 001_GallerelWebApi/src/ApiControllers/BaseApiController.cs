@@ -119,6 +119,7 @@ namespace Gallerel.WebApi.ApiControllers
         private AutoHealingManager _autoHealingManager;
         private AlarmManager _alarmManager;
         private ExternalInstanceManager _externalInstanceManager;
+        private SearchFieldManager _searchFieldManager;
         private LogSearchManager _logSearchManager;
         private MessageManager _messageManager;
         private EventManager _eventManager;
@@ -200,6 +201,8 @@ namespace Gallerel.WebApi.ApiControllers
         internal AlarmManager AlarmManager => GetManager(ref _alarmManager);
 
         internal ExternalInstanceManager ExternalInstanceManager => GetManager(ref _externalInstanceManager);
+
+        internal SearchFieldManager SearchFieldManager => GetManager(ref _searchFieldManager);
 
         internal LogSearchManager LogSearchManager => GetManager(ref _logSearchManager);
 
