@@ -193,6 +193,7 @@ namespace Gallerel.WebClient.Controllers
                 ViewBag.RepositoryOrder = this.RepositoryOrder;
 
                 ViewBag.Controller = requestContext.RouteData.Values["controller"].ToString();
+                // an attribute route (MVC 5.2) leaves the action to the action selector: no action value
                 ViewBag.Action = requestContext.RouteData.Values["action"]?.ToString();
 
                 IsSupportingMermaid(requestContext);

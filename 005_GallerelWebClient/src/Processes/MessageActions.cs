@@ -96,8 +96,9 @@ namespace Gallerel.WebClient.Processes
         /// <summary>
         /// The body rendered by the Liquid template, which sees the body as text (`body`) and, when it
         /// is JSON or XML, as values (`message`: objects, arrays and elements by name; XML attributes
-        /// as '@name', element text as '#text'). Liquid runs no scripts, whatever scriptsEnabled says.
-        /// A template that doesn't parse and a failing render give their own exceptions.
+        /// as '@name', element text as '#text'). Liquid runs no code; without scriptsEnabled the script
+        /// elements it writes are left out. A template that doesn't parse and a failing render give their
+        /// own exceptions.
         /// </summary>
         public static string TransformMessageLiquid(string template, string content, bool scriptsEnabled)
         {
@@ -112,15 +113,19 @@ namespace Gallerel.WebClient.Processes
             }
 
             var values = new Dictionary<string, object> { { "body", content }, { "message", ToLiquid(ParseBody(content)) } };
+            string result;
 
             try
             {
-                return liquid.Render(new RenderParameters(CultureInfo.InvariantCulture) { LocalVariables = Hash.FromDictionary(values), RethrowErrors = true });
+                result = liquid.Render(new RenderParameters(CultureInfo.InvariantCulture) { LocalVariables = Hash.FromDictionary(values), RethrowErrors = true });
             }
             catch (Exception e)
             {
                 throw new TransformMessageException("The message could not be transformed: " + e.Message, e);
             }
+
+            // without scriptsEnabled the script elements the template writes are left out
+            return scriptsEnabled ? result : System.Text.RegularExpressions.Regex.Replace(result, @"<script\b.*?(</script\s*>|$)", "", System.Text.RegularExpressions.RegexOptions.IgnoreCase | System.Text.RegularExpressions.RegexOptions.Singleline);
         }
 
         private static JToken ParseBody(string content)
