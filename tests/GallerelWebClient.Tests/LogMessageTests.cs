@@ -142,8 +142,8 @@ public class LogMessageTests
         Assert.True(flow.Contains("2 events") && flow.IndexOf("2025-12-30 08:00") < flow.IndexOf("2026-03-01 09:30"));
 
         Assert.Contains("&lt;Order&gt;&lt;Id&gt;A1&lt;/Id&gt;&lt;/Order&gt;</pre>", (await site.Open(View(0))).Page);
-        Assert.Contains("<div class=\"stylesheet-content\"><h2>Order A1</h2></div>", (await site.Open(View(0, "&stylesheetId=1"))).Page);
-        Assert.Contains("<pre class=\"stylesheet-content\">Order B7: 21 characters</pre>", (await site.Open(View(3, "&stylesheetId=2"))).Page);
+        Assert.Contains("<h2>Order A1</h2>", (await site.Open(View(0, "&stylesheetId=1"))).Page);
+        Assert.Contains("<pre>Order B7: 21 characters</pre>", (await site.Open(View(3, "&stylesheetId=2"))).Page);
         var (failed, failedPage) = await site.Open(View(0, "&stylesheetId=3"));
         Assert.Equal((HttpStatusCode.InternalServerError, true, true), (failed, failedPage.Contains("The message could not be transformed"), failedPage.Contains("&lt;xsl:stylesheet</pre>")));
 
