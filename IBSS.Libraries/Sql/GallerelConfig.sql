@@ -693,6 +693,7 @@ CREATE TABLE IF NOT EXISTS [CustomMetaData] (
     Description TEXT,
     WebSite TEXT,
     RepositoryTypes INTEGER NOT NULL DEFAULT 0,
+    RepositoryTypesRequired INTEGER NOT NULL DEFAULT 0,
     DataType INTEGER NOT NULL DEFAULT 0,
     IsActive BOOLEAN NOT NULL DEFAULT 1,
     IsDeleted BOOLEAN NOT NULL DEFAULT 0,

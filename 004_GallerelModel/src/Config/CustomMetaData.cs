@@ -27,6 +27,10 @@ public class CustomMetaData : StandardItem
 	/// </value>
 	public CustomMetaDataRepositoryTypes RepositoryTypes { get; set; }
 	/// <summary>
+	/// The repository types whose items must have a value of the CustomMetaData.
+	/// </summary>
+	public CustomMetaDataRepositoryTypes RepositoryTypesRequired { get; set; }
+	/// <summary>
 	/// Gets or sets the CustomMetaDataType.
 	/// </summary>
 	/// <value>

@@ -45,6 +45,11 @@ namespace Gallerel.Model.Config
         public bool ShowServices { get; set; }
         public bool ShowContracts { get; set; }
         public bool ShowTransportContracts { get; set; }
+
+        /// <summary>
+        /// The tags the log view is marked with.
+        /// </summary>
+        public List<ArticleTag> Tags { get; set; }
         public bool ShowMessageTypes { get; set; }
         public bool ShowEndPoints { get; set; }
 

@@ -1,7 +1,6 @@
 namespace Gallerel.WebClient.Models
 {
     using Gallerel.Model.Api.v1_0;
-    using Gallerel.Model.Api.v2;
     using Gallerel.WebClient.Models.Modals.Contracts;
 
     /// <summary>

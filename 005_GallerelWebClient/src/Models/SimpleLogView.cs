@@ -3,7 +3,6 @@
 using System.Web;
 using System.Web.Mvc;
 using Gallerel.Model.Config;
-using Gallerel.Model.LogViewerLayout;
 using Gallerel.WebClient.Extensions;
 
 #endregion

@@ -1,4 +1,3 @@
-using Gallerel.Model.Security;
 using Gallerel.WebClient.Models.Modals.Contracts;
 
 namespace Gallerel.WebClient.Models.Modals

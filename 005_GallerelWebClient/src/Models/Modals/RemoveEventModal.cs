@@ -1,4 +1,3 @@
-using Gallerel.Model.Security;
 using System.Web.Mvc;
 using Gallerel.WebClient.Models.Modals.Contracts;
 

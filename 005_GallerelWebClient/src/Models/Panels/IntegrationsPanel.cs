@@ -1,7 +1,6 @@
 using Newtonsoft.Json;
 
 using Newtonsoft.Json.Linq;
-using Gallerel.Model.ProductSecurity.IntegrationManager;
 
 namespace Gallerel.WebClient.Models.Panels {
 	public class IntegrationsPanel : Gallerel.WebClient.Models.Panels.Contracts.EditWithArtifactRenaming {

@@ -1,4 +1,3 @@
-using IBSS.Libraries.Api.Contract.v1.BusinessEntities;
 using Gallerel.WebClient.Models.Panels.Contracts;
 
 namespace Gallerel.WebClient.Models.Panels

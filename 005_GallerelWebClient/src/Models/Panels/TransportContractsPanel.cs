@@ -1,6 +1,5 @@
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using Gallerel.Model.ProductSecurity.IntegrationManager;
 
 
 
