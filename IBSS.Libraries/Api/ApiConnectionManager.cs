@@ -3,6 +3,7 @@ using System.IO;
 using System.Net;
 using System.Text;
 using IBSS.Libraries.Api.Exceptions;
+using IBSS.Libraries.Common.Generic;
 using IBSS.Libraries.Models.Generic.Api.Collection_Json;
 using IBSS.Libraries.Models.Generic.Artifacts;
 using IBSS.Libraries.Models.Generic.AutoFields;
@@ -118,7 +119,7 @@ namespace IBSS.Libraries.Api
 
             try
             {
-                var target = string.IsNullOrEmpty(path) ? new Uri(_baseUri) : new Uri(new Uri(_baseUri.EndsWith("/") ? _baseUri : _baseUri + "/"), path);
+                var target = string.IsNullOrEmpty(path) ? new Uri(_baseUri) : new Uri(new Uri(Strings.AddEndingSlashIfNotExistsUri(_baseUri)), path);
                 var request = (HttpWebRequest)WebRequest.Create(target);
                 request.Method = method;
                 request.Timeout = Timeout * 1000;

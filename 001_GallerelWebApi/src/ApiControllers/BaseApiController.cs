@@ -466,7 +466,7 @@ namespace Gallerel.WebApi.ApiControllers
                     ? values.First()
                     : new Uri(Request.RequestUri, (RequestContext.VirtualPathRoot ?? "/").TrimEnd('/') + "/api/").AbsoluteUri;
 
-                return apiRoute.EndsWith("/") ? apiRoute : apiRoute + "/";
+                return Strings.AddEndingSlashIfNotExistsUri(apiRoute);
             }
         }
 

@@ -10,6 +10,7 @@ using System.Text;
 using System.Web;
 using System.Web.Http;
 using Gallerel.WebClient.Helpers;
+using IBSS.Libraries.Common.Generic;
 using IBSS.Libraries.Models.Generic.Api.Collection_Json;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
@@ -25,14 +26,7 @@ namespace Gallerel.WebClient.ApiControllers
     {
         private static readonly string[] PassedHeaders = { "Content-Type", "Content-Disposition", "ETag", "Transfer-Encoding", "Content-Length", "Server", "Date", "X-AspNet-Version", "X-Powered-By", "Cache-Control", "Pragma", "Expires" };
 
-        protected string WebApiBaseAddress
-        {
-            get
-            {
-                string address = ConfigurationManager.AppSettings["WebApiBaseAddress"];
-                return address.EndsWith("/") ? address : address + "/";
-            }
-        }
+        protected string WebApiBaseAddress => Strings.AddEndingSlashIfNotExistsUri(ConfigurationManager.AppSettings["WebApiBaseAddress"]);
 
         /// <summary>
         /// GET of the Web API's resource at this request's own path below the application
