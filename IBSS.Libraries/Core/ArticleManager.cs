@@ -12,7 +12,7 @@ namespace IBSS.Libraries.Core
     /// </summary>
     public class ArticleManager : ConfigItemManager<Article>
     {
-        private const string OfResource = "(ArticleId IN (SELECT ArticleId FROM ResourceInArticle WHERE ResourceId = @resourceId)" +
+        internal const string OfResource = "(ArticleId IN (SELECT ArticleId FROM ResourceInArticle WHERE ResourceId = @resourceId)" +
             " OR ArticleId IN (SELECT l.ArticleId FROM CategoryInArticle l JOIN Resource r ON r.CategoryId = l.CategoryId WHERE r.ResourceId = @resourceId)" +
             " OR ArticleId IN (SELECT l.ArticleId FROM ApplicationInArticle l JOIN Resource r ON r.ApplicationId = l.ApplicationId WHERE r.ResourceId = @resourceId))";
 
@@ -35,12 +35,12 @@ namespace IBSS.Libraries.Core
         public List<Article> GetAll(bool includeDeleted, int numberOfItems, int page, string filter, string orderBy) => GetItems(includeDeleted, numberOfItems, page, filter, orderBy);
 
         /// <summary>
-        /// The active articles about the resource, its category or its application, each saying which
-        /// of them it is about.
+        /// The articles about the resource, its category or its application, each saying which of
+        /// them it is about.
         /// </summary>
         public List<Article> GetAllByResourceId(int resourceId)
         {
-            var articles = GetItems(false, -1, -1, null, null, new List<string> { "IsActive = 1", OfResource }, new DynamicParameters(new { resourceId }));
+            var articles = GetItems(false, -1, -1, null, null, new List<string> { OfResource }, new DynamicParameters(new { resourceId }));
             using (var connection = Open())
             {
                 var resource = connection.QueryFirstOrDefault<(int? CategoryId, int? ApplicationId)>("SELECT CategoryId, ApplicationId FROM Resource WHERE ResourceId = @resourceId", new { resourceId });

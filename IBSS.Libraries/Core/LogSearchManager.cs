@@ -277,7 +277,7 @@ namespace IBSS.Libraries.Core
 
             if (type == typeof(double) && multiValued)
                 field = $"CAST({field} AS REAL)";
-            else if (comparison == "&" && multiValued)
+            else if ((comparison == "&" || type == typeof(long)) && multiValued)
                 field = $"CAST({field} AS INTEGER)";
 
             string Compare(string op) => op == "LIKE" ? $"{field} LIKE '%' || @{name} || '%'" : op == "&" ? $"({field} & @{name}) = @{name}" : $"{field} {op} @{name}";

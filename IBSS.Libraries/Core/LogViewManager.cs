@@ -3,6 +3,7 @@ using System.Data;
 using System.Linq;
 using Dapper;
 using Gallerel.Model.Config;
+using Gallerel.Model.Config.Permissions;
 
 namespace IBSS.Libraries.Core
 {
@@ -74,7 +75,7 @@ namespace IBSS.Libraries.Core
                 var row = connection.QuerySingle<(int? TimeIntervalConfigId, int? DisplayFieldConfigurationId, int GroupCountFrom, int GroupCountTo)>(
                     "SELECT TimeIntervalConfigId, DisplayFieldConfigurationId, GroupCountFrom, GroupCountTo FROM LogView WHERE LogViewId = @id", new { id });
 
-                view.Roles = RoleManager.GetLinkedRoles(connection, "LogViewInRole", "LogViewId", id);
+                view.Roles = RoleManager.GetViewRoles(connection, "LogViewInRole", "LogViewId", id, PermissionObjectTypes.LogView);
                 view.TimeIntervalConfig = row.TimeIntervalConfigId.HasValue ? new TimeIntervalConfigurationManager(ConnectionString, UserName).GetById(row.TimeIntervalConfigId.Value) : null;
                 view.CustomizedColumnsDisplayFieldConfiguration = row.DisplayFieldConfigurationId.HasValue
                     ? new DisplayFieldConfigurationManager(ConnectionString, UserName).GetById(row.DisplayFieldConfigurationId.Value) : null;
@@ -132,6 +133,7 @@ namespace IBSS.Libraries.Core
                 connection.Execute("DELETE FROM LogViewInRole WHERE LogViewId = @id", new { id });
                 connection.Execute("INSERT INTO LogViewInRole (LogViewId, RoleId) VALUES (@id, @roleId)",
                     item.Roles.Where(r => r.RoleId.HasValue).Select(r => r.RoleId.Value).Distinct().Select(roleId => new { id, roleId }));
+                RoleManager.SaveViewPermissions(connection, item.Roles, PermissionObjectTypes.LogView, id, UserName);
             }
 
             SaveFields(connection, id, FieldUsage.Available, item.AvailableDisplayFields);

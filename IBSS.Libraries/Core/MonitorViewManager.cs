@@ -4,6 +4,7 @@ using System.Data;
 using System.Linq;
 using Dapper;
 using Gallerel.Model.Config;
+using Gallerel.Model.Config.Permissions;
 
 namespace IBSS.Libraries.Core
 {
@@ -109,7 +110,7 @@ namespace IBSS.Libraries.Core
         }
 
         /// <summary>
-        /// Each view with its roles (and their permissions), what it shows, its integrations and tags.
+        /// Each view with its roles (and their permissions on it), what it shows, its integrations and tags.
         /// </summary>
         protected override void Fill(IDbConnection connection, List<MonitorView> items)
         {
@@ -119,7 +120,7 @@ namespace IBSS.Libraries.Core
                 List<T> Linked<T>(string table) => connection.Query<T>(
                     $"SELECT i.* FROM [{table}] i JOIN {table}InMonitorView l ON l.{table}Id = i.{table}Id WHERE l.MonitorViewId = @id ORDER BY i.Name", id).ToList();
 
-                view.Roles = RoleManager.GetLinkedRoles(connection, "MonitorViewInRole", "MonitorViewId", view.MonitorViewId.Value);
+                view.Roles = RoleManager.GetViewRoles(connection, "MonitorViewInRole", "MonitorViewId", view.MonitorViewId.Value, PermissionObjectTypes.MonitorView);
                 view.MonitorAgents = connection.Query<MonitorAgent>("SELECT a.MonitorAgentId, a.Name, a.Description, a.WebSite, a.Server, a.Environment, a.Version, a.AgentType " +
                     "FROM MonitorAgent a JOIN MonitorAgentInMonitorView l ON l.MonitorAgentId = a.MonitorAgentId WHERE l.MonitorViewId = @id ORDER BY a.Name", id).ToList();
                 view.Categories = Linked<Category>("Category");
@@ -149,6 +150,8 @@ namespace IBSS.Libraries.Core
             }
 
             Link("Role", item.Roles, r => r.RoleId, "MonitorViewInRole");
+            if (item.Roles != null)
+                RoleManager.SaveViewPermissions(connection, item.Roles, PermissionObjectTypes.MonitorView, id, UserName);
             Link("MonitorAgent", item.MonitorAgents, a => a.MonitorAgentId);
             Link("Category", item.Categories, c => c.CategoryId);
             Link("Application", item.Applications, a => a.ApplicationId);

@@ -137,7 +137,8 @@ namespace IBSS.Libraries.Core
         }
 
         /// <summary>
-        /// Sets on each resource its monitor agent, category and application (the agent without its connection).
+        /// Sets on each resource its monitor agent, category and application (the agent without its
+        /// connection) and the number of its articles.
         /// </summary>
         private static List<Resource> WithReferences(System.Data.IDbConnection connection, List<Resource> resources)
         {
@@ -155,6 +156,7 @@ namespace IBSS.Libraries.Core
                     "MonitorAgentId, Name, Description, WebSite, ArtifactRenaming, IsAlive, Server, Environment, Version, AgentType, IsDeleted");
                 resource.Category = Item<Category>("Category", reference.CategoryId);
                 resource.Application = Item<Application>("Application", reference.ApplicationId);
+                resource.ArticleCount = connection.ExecuteScalar<int>($"SELECT COUNT(*) FROM Article WHERE IsDeleted = 0 AND {ArticleManager.OfResource}", new { resourceId = resource.ResourceId });
             }
 
             return resources;

@@ -3,6 +3,7 @@ using System.Data;
 using System.Linq;
 using Dapper;
 using Gallerel.Model.Config;
+using Gallerel.Model.Config.Permissions;
 
 namespace IBSS.Libraries.Core
 {
@@ -77,7 +78,7 @@ namespace IBSS.Libraries.Core
             if (item.Permissions != null)
             {
                 connection.Execute("DELETE FROM Permission WHERE RoleId = @id", new { id });
-                InsertPermissions(connection, item.Permissions, id, null);
+                InsertPermissions(connection, item.Permissions, id, null, UserName);
             }
 
             if (item.Users != null)
@@ -88,17 +89,50 @@ namespace IBSS.Libraries.Core
             }
         }
 
-        private void InsertPermissions(IDbConnection connection, List<Permission> permissions, int roleId, long? parentId)
+        /// <summary>
+        /// The roles of a log or monitor view, each with its permissions on that view: the entries of
+        /// the view's object type for the view, wherever they stand in the role's tree.
+        /// </summary>
+        internal static List<Role> GetViewRoles(IDbConnection connection, string linkTable, string viewIdColumn, int viewId, PermissionObjectTypes viewType)
+        {
+            List<Permission> OnView(List<Permission> permissions) =>
+                permissions.SelectMany(p => p.ObjectType == viewType && p.ObjectId == viewId ? new List<Permission> { p } : OnView(p.Permissions)).ToList();
+
+            var roles = GetLinkedRoles(connection, linkTable, viewIdColumn, viewId);
+            roles.ForEach(r => r.Permissions = OnView(r.Permissions));
+            return roles;
+        }
+
+        /// <summary>
+        /// Stores the trees of the view's object type that the view's roles carry as their permissions
+        /// on the view (ObjectId the view's id); a role left off the view loses its permissions on it,
+        /// a role that carries no list keeps them.
+        /// </summary>
+        internal static void SaveViewPermissions(IDbConnection connection, List<Role> roles, PermissionObjectTypes viewType, int viewId, string userName)
+        {
+            connection.Execute("WITH RECURSIVE t(PermissionId) AS (SELECT PermissionId FROM Permission WHERE ObjectType = @viewType AND ObjectId = @viewId AND RoleId NOT IN @keep " +
+                "UNION SELECT p.PermissionId FROM Permission p JOIN t ON p.ParentPermissionId = t.PermissionId) DELETE FROM Permission WHERE PermissionId IN (SELECT PermissionId FROM t)",
+                new { viewType, viewId, keep = roles.Where(r => r.Permissions == null).Select(r => r.RoleId) });
+
+            foreach (var role in roles.Where(r => r.RoleId.HasValue && r.Permissions != null))
+            {
+                var trees = role.Permissions.Where(p => p.ObjectType == viewType).ToList();
+                trees.ForEach(p => p.ObjectId = viewId);
+                InsertPermissions(connection, trees, role.RoleId.Value, null, userName);
+            }
+        }
+
+        private static void InsertPermissions(IDbConnection connection, List<Permission> permissions, int roleId, long? parentId, string userName)
         {
             foreach (var permission in permissions)
             {
                 long permissionId = connection.ExecuteScalar<long>(
                     "INSERT INTO Permission (ParentPermissionId, RoleId, ObjectType, ObjectId, Permitted, CreatedBy, Created) " +
                     "VALUES (@parentId, @roleId, @ObjectType, @ObjectId, @Permitted, @user, CURRENT_TIMESTAMP); SELECT last_insert_rowid();",
-                    new { parentId, roleId, permission.ObjectType, permission.ObjectId, permission.Permitted, user = UserName });
+                    new { parentId, roleId, permission.ObjectType, permission.ObjectId, permission.Permitted, user = userName });
 
                 if (permission.Permissions != null)
-                    InsertPermissions(connection, permission.Permissions, roleId, permissionId);
+                    InsertPermissions(connection, permission.Permissions, roleId, permissionId, userName);
             }
         }
     }

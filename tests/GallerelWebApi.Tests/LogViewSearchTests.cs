@@ -178,6 +178,11 @@ public sealed class LogViewSearchTests : IDisposable
         Assert.Equal(3, await Count(Filter(3, OrderId, 2, "A1")));             // not equals: events without an A1 value
         Assert.Equal(3, await Count(Filter(3, OrderId, 3, "A")));              // contains
         Assert.Equal(2, await Count(Filter(3, Amount, 15, "50")));             // greater than, as numbers (250 and 99)
+        _host.Sql("INSERT INTO SearchField (SearchFieldId, Name, SearchFieldDataTypeId) VALUES (3, 'BerthNo', 2)");
+        using (var log = new SqliteConnection("Data Source=" + Path.Combine((string)AppDomain.CurrentDomain.GetData("DataDirectory"), "Log2026.db")))
+            log.Execute("INSERT INTO SearchFieldValue (EventId, SearchFieldId, Value) VALUES (@seven, 3, '7'), (@twelve, 3, '12')", new { seven = _events[2].EventId, twelve = _events[4].EventId });
+        Assert.Equal(2, await Count(Filter(3, 3, 7, "5")));                    // an integer field compares as numbers (7 and 12)
+        Assert.Equal(1, await Count(Filter(3, 3, 6, "10")));
         Assert.Equal(2, await Count(Filter(1, Interchange, 13, _interchange.ToString())));
         Assert.Equal(3, await Count(Filter(1, LogDateTime, 17, "2026-01-01T00:00:00Z")));
         Assert.Equal(1, await Count(Filter(4, CommentText, 1, "late")));

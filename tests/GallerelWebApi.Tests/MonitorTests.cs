@@ -9,6 +9,7 @@ using System.Text;
 using System.Threading.Tasks;
 using Gallerel.Model.Api.v4.LiveMonitor;
 using Gallerel.Model.Config;
+using Gallerel.Model.Config.Permissions;
 using Gallerel.Model.Log;
 using Gallerel.Stubs.ProductServices;
 using Newtonsoft.Json.Linq;
@@ -64,7 +65,8 @@ public sealed class MonitorTests : IDisposable
 
     /// <summary>
     /// The Operators role (id 1) with the user Operator, seeing the monitor views, on view 1 the
-    /// historical events and articles.
+    /// historical events and articles (added after the views: saving a view without the role takes
+    /// the role's permissions on it).
     /// </summary>
     private void AddOperator() => _host.Sql(@"INSERT INTO Role (RoleId, Name) VALUES (1, 'Operators');
         INSERT INTO User (UserId, Domain, Name, DomainUserName) VALUES (2, 'GALLEREL', 'Operator', 'GALLEREL\Operator'); INSERT INTO UserInRole VALUES (2, 1);
@@ -124,9 +126,9 @@ public sealed class MonitorTests : IDisposable
     [Fact]
     public async Task A_user_reads_only_the_views_of_its_roles_and_what_its_permissions_allow()
     {
-        AddOperator();
         var orders = await AddView("Orders", new { Applications = new[] { new { ApplicationId = 1 } } });
         var billing = await AddView("Billing", new { MonitorAgents = new[] { new { MonitorAgentId = 2 } } });
+        AddOperator();
         _host.Sql("INSERT INTO MonitorViewInRole VALUES (@id, 1)", new { id = orders.MonitorViewId });
 
         Assert.Equal(new[] { "Orders" }, await Names("api/MonitorViews", Operator));
@@ -137,6 +139,51 @@ public sealed class MonitorTests : IDisposable
         Assert.Equal(HttpStatusCode.Forbidden, (await _host.GetAsync($"api/Resources/2/ExecuteDownloadAction?monitorViewId={orders.MonitorViewId}&actionName=Peek", Operator)).StatusCode);
         Assert.Equal(HttpStatusCode.Forbidden, (await _host.SendJsonAsync(HttpMethod.Post, "api/MonitorViews", new { Name = "Mine" }, Operator)).StatusCode);
         Assert.Equal(HttpStatusCode.Forbidden, (await _host.GetAsync("api/Integrations", Operator)).StatusCode);
+    }
+
+    [Fact]
+    public async Task A_permission_on_one_view_holds_for_that_view_only()
+    {
+        var orders = await AddView("Orders", new { Applications = new[] { new { ApplicationId = 1 } } });
+        var all = await AddView("All", new { MonitorAgents = new[] { new { MonitorAgentId = 1 } } });
+        AddOperator();
+        _host.Sql("INSERT INTO MonitorViewInRole VALUES (@orders, 1), (@all, 1)", new { orders = orders.MonitorViewId, all = all.MonitorViewId });
+
+        Assert.Equal(HttpStatusCode.OK, (await _host.GetAsync($"api/MonitorViews/{orders.MonitorViewId}/MonitorEvents", Operator)).StatusCode);
+        Assert.Equal(HttpStatusCode.Forbidden, (await _host.GetAsync($"api/MonitorViews/{all.MonitorViewId}/MonitorEvents", Operator)).StatusCode);
+        Assert.Equal(HttpStatusCode.Forbidden, (await _host.GetAsync($"api/Articles/ListByResource?resourceId=2&monitorViewId={all.MonitorViewId}", Operator)).StatusCode);
+        var view = (await Read(_host.GetAsync($"api/MonitorViews/{all.MonitorViewId}", Operator))).Reply.ToObject<MonitorView>();
+        Assert.False(view.IsPermitted(PermissionObjectTypes.MonitorView) || view.IsPermitted(PermissionObjectTypes.MonitorView_ViewHistoricalEvents));
+    }
+
+    [Fact]
+    public async Task The_roles_a_view_page_gives_with_their_permissions_are_stored_for_that_view()
+    {
+        _host.Sql(@"INSERT INTO Role (RoleId, Name) VALUES (1, 'Operators');
+            INSERT INTO User (UserId, Domain, Name, DomainUserName) VALUES (2, 'GALLEREL', 'Operator', 'GALLEREL\Operator'); INSERT INTO UserInRole VALUES (2, 1);");
+        object Roles(PermissionObjectTypes view, PermissionObjectTypes child) => new[] { new { RoleId = 1, Permissions = new[] { new { ObjectType = view, Permitted = true, Permissions = new[] { new { ObjectType = child, Permitted = true } } } } } };
+        var monitorView = await Send<MonitorView>(HttpMethod.Post, "api/MonitorViews", new { Name = "Orders", Roles = Roles(PermissionObjectTypes.MonitorView, PermissionObjectTypes.MonitorView_ViewHistoricalEvents) });
+        var logView = await Send<LogView>(HttpMethod.Post, "api/LogViews", new { Name = "Orders", Roles = Roles(PermissionObjectTypes.LogView, PermissionObjectTypes.ShowLogViewLinks) });
+
+        Assert.Equal(HttpStatusCode.OK, (await _host.GetAsync($"api/MonitorViews/{monitorView.MonitorViewId}/MonitorEvents", Operator)).StatusCode);
+        Assert.Equal(HttpStatusCode.OK, (await _host.GetAsync($"api/LogViews/{logView.LogViewId}", Operator)).StatusCode);
+        var stored = (await Read(_host.GetAsync($"api/MonitorViews/{monitorView.MonitorViewId}"))).Reply.ToObject<MonitorView>().Roles.Single().Permissions.Single();
+        Assert.Equal((PermissionObjectTypes.MonitorView, monitorView.MonitorViewId), (stored.ObjectType, stored.ObjectId));
+
+        await Send<MonitorView>(HttpMethod.Put, $"api/MonitorViews/{monitorView.MonitorViewId}", new { Name = "Orders", Roles = new[] { new { RoleId = 0 } } });
+        await Send<LogView>(HttpMethod.Put, $"api/LogViews/{logView.LogViewId}", new { Name = "Orders", Roles = new object[0] });
+        Assert.Empty((await Read(_host.GetAsync("api/Roles/1"))).Reply.ToObject<Role>().Permissions);
+    }
+
+    [Fact]
+    public async Task A_deleted_view_is_given_but_its_content_is_not()
+    {
+        var view = await AddView("Orders", new { Applications = new[] { new { ApplicationId = 1 } } });
+        await _host.SendAsync(HttpMethod.Delete, $"api/MonitorViews/{view.MonitorViewId}");
+
+        Assert.True((await Read(_host.GetAsync($"api/MonitorViews/{view.MonitorViewId}"))).Reply.ToObject<MonitorView>().IsDeleted);
+        Assert.Equal(HttpStatusCode.NotFound, (await _host.GetAsync($"api/MonitorViews/{view.MonitorViewId}/Resources")).StatusCode);
+        Assert.Equal(HttpStatusCode.NotFound, (await _host.GetAsync($"api/Resources/2/MonitorEvents?monitorViewId={view.MonitorViewId}")).StatusCode);
     }
 
     [Fact]
@@ -193,8 +240,8 @@ public sealed class MonitorTests : IDisposable
     [Fact]
     public async Task Manage_articles_and_read_those_of_a_resource_through_a_view()
     {
-        AddOperator();
         var orders = await AddView("Orders", new { Applications = new[] { new { ApplicationId = 1 } } });
+        AddOperator();
         _host.Sql("INSERT INTO MonitorViewInRole VALUES (@id, 1)", new { id = orders.MonitorViewId });
 
         var queue = await Send<Article>(HttpMethod.Post, "api/Articles", new Article { Title = "Clearing the error queue", IsActive = true, Resources = new List<Resource> { new() { ResourceId = 2 } } });
@@ -210,6 +257,17 @@ public sealed class MonitorTests : IDisposable
 
         await _host.SendAsync(HttpMethod.Delete, $"api/Articles/{queue.ArticleId}");
         Assert.Equal(new[] { "Queues in general" }, (await Read(_host.GetAsync("api/Articles/ListByResource?resourceId=2"))).Reply.ToObject<List<Article>>().Select(a => a.Title));
+    }
+
+    [Fact]
+    public async Task An_article_added_with_the_fields_of_its_page_is_listed_and_counted_for_its_resource()
+    {
+        var view = await AddView("Orders", new { Applications = new[] { new { ApplicationId = 1 } } });
+        await Send<Article>(HttpMethod.Post, "api/Articles", new Article { Title = "Error queue overflowing", Content = "", ArticleTags = new List<ArticleTag>(), Resources = new List<Resource> { new() { ResourceId = 2 } } });
+
+        Assert.Equal("Error queue overflowing", Assert.Single((await Read(_host.GetAsync($"api/Articles/ListByResource?resourceId=2&monitorViewId={view.MonitorViewId}"))).Reply.ToObject<List<Article>>()).Title);
+        var resources = (await Read(_host.GetAsync($"api/MonitorViews/{view.MonitorViewId}/Resources"))).Reply.ToObject<List<LiveResource>>();
+        Assert.Equal(new[] { 1, 0 }, resources.Select(r => r.ArticleCount));
     }
 
     [Fact]

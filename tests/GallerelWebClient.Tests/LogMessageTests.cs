@@ -112,6 +112,12 @@ public class LogMessageTests
         Assert.Equal(("Log Date Time,State,Message Type,End Point,Direction,OrderId,Log Text", ".csv"), (lines[0], Path.GetExtension(csv.Content.Headers.ContentDisposition.FileName)));
         Assert.Contains("2025-12-30 08:00:00.000Z,OrderId: A1,61d,# 2", lines);
         Assert.Contains("2026-03-01 09:30:00.000Z,Event processed,Order,OrdersIn,Unknown,A1,A1", lines);
+        // lazy groups too: CSV and print list every group with its events
+        var lazyCsv = await site.Client.GetStringAsync(Search(new { From, GroupBy = new[] { new { Type = 3, Id = 1 } } }, "&lazyLoading=true&csv=-1&csvDelimeter=,"));
+        Assert.Equal(lines, lazyCsv.Trim().Split(new[] { "\r\n", "\n" }, StringSplitOptions.None));
+        async Task<int> PrintedTimes(string extra) => (await site.Open(Search(new { From, GroupBy = new[] { new { Type = 3, Id = 1 } } }, extra + "&print=-1"))).Page
+            .Split(new[] { "2025-12-30 08:00", "2025-12-31 09:00", "2026-03-0" }, StringSplitOptions.None).Length;
+        Assert.Equal(await PrintedTimes(""), await PrintedTimes("&lazyLoading=true"));
 
         // CSV pages: all events in pages of 5,000, or the pages from the search's own to the one asked for
         async Task<int> CsvRows(int page, string pages) =>
@@ -170,11 +176,12 @@ public class LogMessageTests
         }
 
         var started = DateTime.UtcNow;
-        string batch = await Batch(1, 0, 4);
+        string batch = await Batch(1, 0, 1, 2, 4);
         using (var zip = new ZipArchive(await site.Client.GetStreamAsync(batch)))
         {
-            // the event without a body is there with its details only
-            Assert.Equal(new[] { "A1.xml", $"event_{events[0].EventId}.json", $"event_{events[4].EventId}.json" }.OrderBy(n => n), zip.Entries.Select(e => e.FullName).OrderBy(n => n));
+            // three bodies (each response from the Web API open until the zip is made), and the event without a body with its details only
+            var names = zip.Entries.Select(e => e.FullName).ToList();
+            Assert.Equal((7, true), (names.Count, new[] { 0, 1, 2, 4 }.Select(n => $"event_{events[n].EventId}.json").Append("A1.xml").All(names.Contains)));
             Assert.Equal("C9", (string)JObject.Parse(new StreamReader(zip.GetEntry($"event_{events[4].EventId}.json").Open()).ReadToEnd())["LogText"]);
         }
 

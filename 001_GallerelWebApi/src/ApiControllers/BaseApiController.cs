@@ -339,22 +339,24 @@ namespace Gallerel.WebApi.ApiControllers
         /// <summary>
         /// Null when the monitor view exists and the current user may see it (an administrator, or a
         /// user with one of the view's roles), holds the permission on it when one is named, and the
-        /// view shows the resource when one is given; the view then holds the user's permissions.
-        /// Otherwise the response to give: 404 for an unknown view or a resource the view doesn't
-        /// show, 401 for a view the user may not see, 403 without the permission.
+        /// view shows the resource when one is given; the view then holds the user's permissions on it.
+        /// Otherwise the response to give: 404 for an unknown view, a deleted one (unless
+        /// includeDeleted) or a resource the view doesn't show, 401 for a view the user may not see, 403 without the permission.
         /// </summary>
         internal HttpResponseMessage GetMonitorViewIfUserHaveAccess(int monitorViewId, out MonitorView monitorView,
-            PermissionObjectTypes permission = PermissionObjectTypes.None, int? resourceId = null)
+            PermissionObjectTypes permission = PermissionObjectTypes.None, int? resourceId = null, bool includeDeleted = false)
         {
             monitorView = MonitorViewManager.GetById(monitorViewId);
 
-            if (monitorView == null)
+            if (monitorView == null || (monitorView.IsDeleted && !includeDeleted))
                 return Response_NotFound("404", "Not Found", $"No Monitor View with id {monitorViewId}");
 
             if (!CurrentUserIsAdministrator && !monitorView.IsUserAllowedAccess(currentUser))
                 return Response_Unauthorized("401", "Unauthorized", $"You may not use the Monitor View with id {monitorViewId}");
 
-            if (!CurrentUserIsAdministrator && permission != PermissionObjectTypes.None && !Permission.IsPermitted(CurrentUserPermissions, permission, monitorViewId))
+            var viewPermissions = PermissionsOnView(CurrentUserPermissions, monitorViewId);
+
+            if (!CurrentUserIsAdministrator && permission != PermissionObjectTypes.None && !Permission.IsPermitted(viewPermissions, permission, monitorViewId))
                 return Response_Error(HttpStatusCode.Forbidden, "403", "Forbidden", $"You have no {permission} permission on the Monitor View with id {monitorViewId}", null);
 
             if (resourceId.HasValue && !monitorView.IsResourceInMonitorView(ResourceManager, resourceId.Value))
@@ -362,10 +364,20 @@ namespace Gallerel.WebApi.ApiControllers
 
             // an administrator may use every view, so the reply says so for this one
             monitorView.UserPermissions = CurrentUserIsAdministrator
-                ? CurrentUserPermissions.Append(new Permission { ObjectType = PermissionObjectTypes.MonitorView, ObjectId = monitorViewId, Permitted = true }).ToList()
-                : CurrentUserPermissions;
+                ? viewPermissions.Append(new Permission { ObjectType = PermissionObjectTypes.MonitorView, ObjectId = monitorViewId, Permitted = true }).ToList()
+                : viewPermissions;
             return null;
         }
+
+        /// <summary>
+        /// The permissions on one monitor view: the tree without the entries for other monitor views
+        /// (and what lies under them), so a child permission counts only under the entry for this
+        /// view or a type-wide one.
+        /// </summary>
+        private static List<Permission> PermissionsOnView(List<Permission> permissions, int monitorViewId) =>
+            permissions?.Where(p => p.ObjectType != PermissionObjectTypes.MonitorView || !p.ObjectId.HasValue || p.ObjectId == monitorViewId)
+                .Select(p => new Permission { RoleId = p.RoleId, ObjectType = p.ObjectType, ObjectId = p.ObjectId, Permitted = p.Permitted, Permissions = PermissionsOnView(p.Permissions, monitorViewId) })
+                .ToList();
 
         /// <summary>
         /// Null when the resource exists and the user may reach it: through the monitor view, as

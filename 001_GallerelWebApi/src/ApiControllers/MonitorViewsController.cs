@@ -97,7 +97,7 @@ namespace Gallerel.WebApi.ApiControllers
         {
             try
             {
-                var denied = GetMonitorViewIfUserHaveAccess(id, out MonitorView monitorView);
+                var denied = GetMonitorViewIfUserHaveAccess(id, out MonitorView monitorView, includeDeleted: true);
                 if (denied != null)
                     return denied;
 
@@ -131,7 +131,7 @@ namespace Gallerel.WebApi.ApiControllers
         {
             try
             {
-                var denied = GetMonitorViewIfUserHaveAccess(id, out _);
+                var denied = GetMonitorViewIfUserHaveAccess(id, out _, includeDeleted: true);
                 if (denied != null)
                     return denied;
 

@@ -571,8 +571,9 @@ namespace Gallerel.WebClient.Controllers
 			while (keepGoing)
 			{
 				// Each page is a separate search round trip; the page number is advanced after the
-				// call so the next pass requests the following page of the same search.
-				var model = await this.FlowSearchInternal(pf.logViewId, JsonConvert.SerializeObject(pf.FlowSearchJson), pf.displayCollapsed, pf.displayGroupSummary, pf.lazyLoading);
+				// call so the next pass requests the following page of the same search. Groups are
+				// asked for with their events (not lazily): print and CSV list every event.
+				var model = await this.FlowSearchInternal(pf.logViewId, JsonConvert.SerializeObject(pf.FlowSearchJson), pf.displayCollapsed, pf.displayGroupSummary, false);
 
 				pf.FlowSearchJson.Page++;
 
@@ -1246,7 +1247,7 @@ namespace Gallerel.WebClient.Controllers
 						Name = $"Elapsed Time on this page",
 						Min = timeSpanMin != TimeSpan.MaxValue ? timeSpanMin.ToReadableString() : "N/A",
 						Max = timeSpanMax != TimeSpan.MinValue ? timeSpanMax.ToReadableString() : "N/A",
-						Avg = model.EventsCount != 0 ? (TimeSpan.FromMilliseconds(timeSpanSummarized.TotalMilliseconds / model.EventsCount).ToReadableString()) : "N/A"
+						Avg = model.Count != 0 ? (TimeSpan.FromMilliseconds(timeSpanSummarized.TotalMilliseconds / model.Count).ToReadableString()) : "N/A"
 					});
 
 					model.Statistics.Add(new FlowSearchStatisticViewModel()
