@@ -14,7 +14,7 @@ var gallerel = (function () {
                 var collection = reply.Collection || {};
                 if (!response.ok) {
                     var error = collection.Error || { Message: response.statusText };
-                    var details = (collection.Items || []).map(function (i) { return i.Data && i.Data.Message; }).filter(Boolean);
+                    var details = (collection.Items || []).map(function (i) { return i.Data && (i.Data.Title ? i.Data.Title + ': ' : '') + i.Data.Message; }).filter(Boolean);
                     throw new Error(response.status + ' ' + (error.Title || '') + ': ' + error.Message + (details.length ? ' (' + details.join('; ') + ')' : ''));
                 }
                 return collection;
@@ -65,23 +65,39 @@ var gallerel = (function () {
         load();
     }
 
-    // Edits one item of the resource (adds one when id is empty): its fields as inputs and all of
-    // it as JSON; save (PUT, or POST with the query given), delete and restore.
+    // Edits one item of the resource (adds one when id is empty): its fields (a path such as
+    // 'TransportContract.Name' for a property of a property) as inputs, those of options.lines as
+    // text areas, those of options.choices as a choice of the items of a resource
+    // ({ resource, id, name }), and all of it as JSON; options.prepare(item) completes the item
+    // before it is saved; save (PUT, or POST with the query given), delete and restore.
     function edit(element, resource, id, options) {
+        var choices = options.choices || {};
         element.innerHTML = (options.fields || []).map(function (f) {
-            return '<p><label>' + f + '<br><input name="' + f + '" size="60"></label></p>';
+            var input = choices[f] ? '<select name="' + f + '"><option value=""></option></select>' :
+                (options.lines || []).indexOf(f) >= 0 ? '<textarea name="' + f + '" rows="6" cols="60"></textarea>' : '<input name="' + f + '" size="60">';
+            return '<p><label>' + f + '<br>' + input + '</label></p>';
         }).join('') + '<p><label>All properties (JSON)<br><textarea class="json" rows="16" cols="100"></textarea></label></p>' +
             '<p><button class="save">Save</button> <button class="delete">Delete</button> <button class="restore">Restore</button></p><p class="message"></p>';
         var json = element.querySelector('.json');
+        function get(item, f) { return f.split('.').reduce(function (v, k) { return v === null || v === undefined ? v : v[k]; }, item); }
+        function set(item, f, value) { var keys = f.split('.'), last = keys.pop(); keys.reduce(function (v, k) { return v[k] = v[k] || {}; }, item)[last] = value; }
         function show(item) {
-            (options.fields || []).forEach(function (f) { element.querySelector('[name="' + f + '"]').value = item[f] === null || item[f] === undefined ? '' : item[f]; });
+            (options.fields || []).forEach(function (f) { var value = get(item, f); element.querySelector('[name="' + f + '"]').value = value === null || value === undefined ? '' : value; });
             json.value = JSON.stringify(item, null, 2);
         }
         function item() {
             var value = JSON.parse(json.value || '{}');
-            (options.fields || []).forEach(function (f) { value[f] = element.querySelector('[name="' + f + '"]').value; });
+            (options.fields || []).forEach(function (f) { set(value, f, element.querySelector('[name="' + f + '"]').value); });
+            if (options.prepare) { options.prepare(value); }
             return value;
         }
+        Object.keys(choices).forEach(function (f) {
+            var choice = choices[f], select = element.querySelector('[name="' + f + '"]');
+            call('GET', choice.resource + '?numberOfItems=-1&page=-1').then(function (collection) {
+                (collection.Items || []).forEach(function (i) { select.add(new Option(i.Data[choice.name], i.Data[choice.id])); });
+                select.value = get(JSON.parse(json.value || '{}'), f) || '';
+            }).catch(function (error) { showError(element, error); });
+        });
         function done(message) { return function (collection) { element.querySelector('.message').textContent = message; return collection; }; }
         if (id) {
             call('GET', resource + '/' + id).then(function (collection) { show(collection.Items[0].Data); }).catch(function (error) { showError(element, error); });

@@ -102,6 +102,18 @@ public class AdminPagesTests
     }
 
     [Fact]
+    public async Task A_user_added_with_the_fields_of_its_page_signs_in_as_its_domain_and_name()
+    {
+        using var api = await Api(Administrator, "SELECT 1");
+        using var site = new WebClientSite(api.Address);
+        using var browser = new Browser();
+
+        Assert.Equal("Saved", await browser.Save(site.Client.BaseAddress + "Admin/User", ("Domain", "CUSTOMS"), ("Name", "omar.haddad")));
+        var settings = (await Read(api.Host.GetAsync("api/settings", @"CUSTOMS\omar.haddad"))).Reply.ToObject<Newtonsoft.Json.Linq.JObject>();
+        Assert.Equal(@"CUSTOMS\omar.haddad", (string)settings["CurrentUser"]["DomainUserName"]);
+    }
+
+    [Fact]
     public async Task Stylesheet_previews_transform_the_message_and_run_no_scripts_unless_enabled()
     {
         using var api = await Api(Administrator, "SELECT 1");

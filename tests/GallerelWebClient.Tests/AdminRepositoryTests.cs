@@ -20,6 +20,18 @@ public class AdminRepositoryTests
     private static StringContent Json(string json) => new(json, Encoding.UTF8, "application/json");
 
     [Fact]
+    public async Task An_end_point_added_with_the_fields_of_its_page_is_stored_with_the_type_chosen()
+    {
+        using var api = new WebApiListener(behindLicence: true);
+        using var site = new WebClientSite(api.Address);
+        using var browser = new Browser();
+
+        Assert.Equal("Saved", await browser.Save(site.Client.BaseAddress + "Admin/EndPoint", ("Name", "Berth 4 gate"), ("EndPointType.EndPointTypeId", "2")));
+        var endPoint = (await Read(api.Host.GetAsync("api/EndPoints/1"))).Reply.ToObject<JObject>();
+        Assert.Equal(("Berth 4 gate", 2), ((string)endPoint["Name"], (int)endPoint["EndPointType"]["EndPointTypeId"]));
+    }
+
+    [Fact]
     public async Task Repository_pages_list_and_edit_their_items_and_add_one_without_an_id()
     {
         using var api = new WebApiListener(behindLicence: true);
