@@ -210,6 +210,10 @@ public sealed class LogViewSearchTests : IDisposable
 
         var (_, filtered) = await Read(FlowSearch(Search(groupBy: new[] { new { Type = 1, Id = State }, new { Type = 3, Id = OrderId } }, groupCountFilter: new { From = 2, To = 0 })));
         Assert.Equal((1L, "1|A1"), (filtered.Collection.Pagination.TotalNumberOfItemsAvailable, string.Join("|", filtered.ToObject<List<FlowSearchResultGroupBy>>().Single().Values)));
+
+        _host.Sql("UPDATE LogView SET LockGroupByFields = 1 WHERE LogViewId = 1; INSERT INTO DisplayFieldInLogView VALUES (1,3,2,0);");
+        var locked = (await Read(FlowSearch(Search(groupBy: new[] { new { Type = 1, Id = State } })))).Reply.ToObject<List<FlowSearchResultGroupBy>>();
+        Assert.Equal(new[] { "B7", "A1", "A1-b", "A2" }, locked.Select(g => g.Values.Single()));
     }
 
     [Fact]

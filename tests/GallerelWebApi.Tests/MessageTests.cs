@@ -232,13 +232,15 @@ public sealed class MessageTests : IDisposable
         _host.Sql(@"INSERT INTO User (UserId, Domain, Name, DomainUserName) VALUES (2, 'GALLEREL', 'Operator', 'GALLEREL\Operator'), (3, 'GALLEREL', 'Guest', 'GALLEREL\Guest');
                     INSERT INTO Role (RoleId, Name) VALUES (5, 'Operators'), (6, 'Guests'); INSERT INTO UserInRole VALUES (2, 5), (3, 6);
                     INSERT INTO Permission (PermissionId, ParentPermissionId, RoleId, ObjectType, ObjectId, Permitted) VALUES
-                        (100, NULL, 5, 100, NULL, 1), (101, NULL, 5, 110, 1, 1), (102, 101, 5, 1102, NULL, 1), (103, NULL, 6, 100, NULL, 1);");
+                        (100, NULL, 5, 100, NULL, 1), (101, NULL, 5, 110, 1, 1), (102, 101, 5, 1102, NULL, 1), (103, NULL, 6, 100, NULL, 1), (104, NULL, 5, 110, 2, 1);
+                    INSERT INTO LogView (LogViewId, Name) VALUES (2, 'Customs');");
         var resend = new[] { new MessageDestination { EventId = order, LogDatabaseId = 1 } };
         var repair = new MessageDestination { EventId = order, LogDatabaseId = 1, DestinationType = MessageDestinationType.File, File = new MessageToFile { Path = _folder, Filename = "r.xml", Body = new byte[1] } };
 
         Assert.Equal(HttpStatusCode.NotFound, (await Post("api/Message/Resend?logViewId=9", resend)).Status);
         Assert.Equal(HttpStatusCode.Unauthorized, (await Post("api/Message/Resend?logViewId=1", resend, @"GALLEREL\Guest")).Status);
         Assert.Equal(HttpStatusCode.OK, (await Post($"api/Message/Resend?logViewId=1&editedDestination={Uri.EscapeDataString(_folder)}", resend, @"GALLEREL\Operator")).Status);
+        Assert.Equal(HttpStatusCode.BadRequest, (await Post("api/Message/Resend?logViewId=2", resend, @"GALLEREL\Operator")).Status);
         Assert.Equal(HttpStatusCode.BadRequest, (await Post("api/Message/Repair?logViewId=1", repair, @"GALLEREL\Operator")).Status);
         Assert.Equal(HttpStatusCode.OK, (await Post("api/Message/Repair?logViewId=1", repair)).Status);
     }

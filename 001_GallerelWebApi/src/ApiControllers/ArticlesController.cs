@@ -48,7 +48,7 @@ namespace Gallerel.WebApi.ApiControllers
         }
 
         /// <summary>
-        /// The active articles about the resource, its category or its application. Through a monitor
+        /// The articles about the resource, its category or its application. Through a monitor
         /// view that shows the resource (monitorViewId) for a user permitted to view its articles (401
         /// when the user may not see the view); without a view for administrators only.
         /// </summary>

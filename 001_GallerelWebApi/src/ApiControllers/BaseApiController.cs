@@ -316,7 +316,7 @@ namespace Gallerel.WebApi.ApiControllers
 
         /// <summary>
         /// Null when the log view exists and the current user may use it (an administrator, or a
-        /// user permitted that view); the view then holds the user's permissions. Otherwise the
+        /// user permitted that view); the view then holds the user's permissions on it. Otherwise the
         /// response to give: 404 for an unknown or deleted view, 401 for one the user may not use.
         /// </summary>
         internal HttpResponseMessage GetLogViewIfUserHaveAccess(int logViewId, out LogView logView)
@@ -329,10 +329,12 @@ namespace Gallerel.WebApi.ApiControllers
             if (!CurrentUserIsAdministrator && !Permission.IsPermitted(CurrentUserPermissions, PermissionObjectTypes.LogView, logViewId))
                 return Response_Unauthorized("401", "Unauthorized", $"You may not use the Log View with id {logViewId}");
 
+            var viewPermissions = PermissionsOnView(CurrentUserPermissions, PermissionObjectTypes.LogView, logViewId);
+
             // an administrator may use every view, so the reply says so for this one
             logView.UserPermissions = CurrentUserIsAdministrator
-                ? CurrentUserPermissions.Append(new Permission { ObjectType = PermissionObjectTypes.LogView, ObjectId = logViewId, Permitted = true }).ToList()
-                : CurrentUserPermissions;
+                ? viewPermissions.Append(new Permission { ObjectType = PermissionObjectTypes.LogView, ObjectId = logViewId, Permitted = true }).ToList()
+                : viewPermissions;
             return null;
         }
 
@@ -354,7 +356,7 @@ namespace Gallerel.WebApi.ApiControllers
             if (!CurrentUserIsAdministrator && !monitorView.IsUserAllowedAccess(currentUser))
                 return Response_Unauthorized("401", "Unauthorized", $"You may not use the Monitor View with id {monitorViewId}");
 
-            var viewPermissions = PermissionsOnView(CurrentUserPermissions, monitorViewId);
+            var viewPermissions = PermissionsOnView(CurrentUserPermissions, PermissionObjectTypes.MonitorView, monitorViewId);
 
             if (!CurrentUserIsAdministrator && permission != PermissionObjectTypes.None && !Permission.IsPermitted(viewPermissions, permission, monitorViewId))
                 return Response_Error(HttpStatusCode.Forbidden, "403", "Forbidden", $"You have no {permission} permission on the Monitor View with id {monitorViewId}", null);
@@ -370,13 +372,13 @@ namespace Gallerel.WebApi.ApiControllers
         }
 
         /// <summary>
-        /// The permissions on one monitor view: the tree without the entries for other monitor views
-        /// (and what lies under them), so a child permission counts only under the entry for this
-        /// view or a type-wide one.
+        /// The permissions on one log or monitor view: the tree without the entries for other views of
+        /// that type (and what lies under them), so a child permission counts only under the entry for
+        /// this view or a type-wide one.
         /// </summary>
-        private static List<Permission> PermissionsOnView(List<Permission> permissions, int monitorViewId) =>
-            permissions?.Where(p => p.ObjectType != PermissionObjectTypes.MonitorView || !p.ObjectId.HasValue || p.ObjectId == monitorViewId)
-                .Select(p => new Permission { RoleId = p.RoleId, ObjectType = p.ObjectType, ObjectId = p.ObjectId, Permitted = p.Permitted, Permissions = PermissionsOnView(p.Permissions, monitorViewId) })
+        private static List<Permission> PermissionsOnView(List<Permission> permissions, PermissionObjectTypes viewType, int viewId) =>
+            permissions?.Where(p => p.ObjectType != viewType || !p.ObjectId.HasValue || p.ObjectId == viewId)
+                .Select(p => new Permission { PermissionId = p.PermissionId, RoleId = p.RoleId, ObjectType = p.ObjectType, ObjectId = p.ObjectId, Permitted = p.Permitted, Permissions = PermissionsOnView(p.Permissions, viewType, viewId) })
                 .ToList();
 
         /// <summary>

@@ -279,14 +279,14 @@ namespace Gallerel.WebApi.ApiControllers
 
             if (!flowSearch.IsPartOfGroup)
             {
-                if (flowSearch.GroupBy != null && flowSearch.GroupBy.Count > 0)
-                    search.GroupBy = flowSearch.GroupBy;
-                else if (logView.LockGroupByFields && logView.GroupByFields != null && logView.GroupByFields.Count > 0)
+                if (logView.LockGroupByFields && logView.GroupByFields != null && logView.GroupByFields.Count > 0)
                     search.GroupBy = logView.GroupByFields.Select(f => new FlowSearchGroupBy
                     {
                         Type = (FilterType)(int)f.DisplayFieldType,
                         Id = f.SearchField?.SearchFieldId ?? f.EventDetail?.EventDetailId ?? f.EventComment?.EventCommentId ?? 0
                     }).ToList();
+                else if (flowSearch.GroupBy != null && flowSearch.GroupBy.Count > 0)
+                    search.GroupBy = flowSearch.GroupBy;
             }
 
             return search;
