@@ -103,7 +103,7 @@ namespace Gallerel.WebApi.ApiControllers
                     // the page is fetched so the page can be checked against it.
                     numberOfApplications = ApplicationManager.CountAll(filter, monitorAgentIds);
                     // Only a non-empty filter makes the unfiltered count cost a second query.
-                    numberOfUnfilteredApplications = UnfilteredCount(true, filter, numberOfApplications);
+                    numberOfUnfilteredApplications = UnfilteredCount(true, filter, monitorAgentIds, numberOfApplications);
 
                     // When pagination is rejected, the empty list created above is returned with
                     // the real count rather than as an error.
@@ -114,7 +114,7 @@ namespace Gallerel.WebApi.ApiControllers
                 {
                     // Mirrors the branch above but counts and fetches only active applications.
                     numberOfApplications = ApplicationManager.CountAllActive(filter, monitorAgentIds);
-                    numberOfUnfilteredApplications = UnfilteredCount(false, filter, numberOfApplications);
+                    numberOfUnfilteredApplications = UnfilteredCount(false, filter, monitorAgentIds, numberOfApplications);
 
                     if (ValidPaginationGetAll(numberOfApplications, numberOfItems, page))
                         applications = ApplicationManager.GetAllActive(numberOfItems, page, filter, monitorAgentIds, orderBy);
@@ -136,17 +136,17 @@ namespace Gallerel.WebApi.ApiControllers
         /// <summary>
         /// Returns the total that the caller's filter would leave if the text filter were removed.
         /// </summary>
-        private int UnfilteredCount(bool includeDeleted, string filter, int totalNumberOfApplications)
+        private int UnfilteredCount(bool includeDeleted, string filter, string monitorAgentIds, int totalNumberOfApplications)
         {
-            // The already computed count is reused when filter is empty, even if monitorAgentIds
-            // narrowed it.
+            // The already computed count is reused when filter is empty; monitorAgentIds narrowed
+            // it as it narrows the recount below.
             if (string.IsNullOrEmpty(filter))
                 return totalNumberOfApplications;
             else
             {
-                // Passing null and "" drops both the text filter and the agent restriction. For
-                // example, with 40 active applications and a filter matching 3, this returns 40.
-                return (includeDeleted ? ApplicationManager.CountAll(null, "") : ApplicationManager.CountAllActive(null, ""));
+                // Passing null drops the text filter and keeps the agent restriction. For example,
+                // with 40 active applications of the agents and a filter matching 3, this returns 40.
+                return (includeDeleted ? ApplicationManager.CountAll(null, monitorAgentIds) : ApplicationManager.CountAllActive(null, monitorAgentIds));
             }
         }
 
