@@ -268,6 +268,11 @@ namespace Gallerel.WebApi.ApiControllers
 				// does not touch the instance the manager returned.
 				BPM bpm = JsonConvert.DeserializeObject<BPM>(JsonConvert.SerializeObject(BPMManager.GetById(id)));
 
+				if (bpm == null)
+				{
+					return this.Response_NotFound("404", "Not Found", $"The provided BPM id '{id}' does not match with any of the existing BPMs.");
+				}
+
 				bpm.Name = data.Name;
 				// Clearing the id makes Save treat the copy as a new BPM instead of overwriting
 				// the source.
@@ -364,8 +369,8 @@ namespace Gallerel.WebApi.ApiControllers
 					{
 							new Item()
 							{
-								// This reports Fail even after Restore returns without throwing.
-								Data = ActionStatus.Fail.ToString(),
+								// This reports Success once Restore returns without throwing.
+								Data = ActionStatus.Success.ToString(),
 							}
 					}
 				};
