@@ -316,7 +316,7 @@ namespace Gallerel.WebApi.ApiControllers
       var collection = new Collection
       {
         Href = Request.RequestUri,
-        Items = new List<Item> { new Item { Data = ActionStatus.Failed.ToString() } }
+        Items = new List<Item> { new Item { Data = ActionStatus.Successful.ToString() } }
       };
       return Response_Ok_WithEtag(collection);
     }
