@@ -374,9 +374,9 @@ namespace Gallerel.WebApi.ApiControllers
                     if (relatedIntegrations != null)
                     {
                         // Where() never returns null, so this branch always runs; with no matching
-                        // integration the count is 0 and the result is true, the same as when
-                        // several integrations use the pair.
-                        if (relatedIntegrations.Count() == 1 && relatedIntegrations.FirstOrDefault(i => i.IntegrationId == integrationId) != null)
+                        // integration the count is 0 and the result is false, the same as when
+                        // only this integration uses the pair.
+                        if (relatedIntegrations.Count() == 0 || (relatedIntegrations.Count() == 1 && relatedIntegrations.FirstOrDefault(i => i.IntegrationId == integrationId) != null))
                         {
                             // Edit self
                             isTranslationBeingUsed = false;
@@ -430,6 +430,8 @@ namespace Gallerel.WebApi.ApiControllers
                 // Looked up so a Contract keeping its own name, even with a different letter case,
                 // is not rejected as a duplicate of itself.
                 var original = this.ContractManager.GetById(id);
+                if (original == null)
+                    return base.Response_NotFound("404", "Not Found", $"The specified contract with id {id} did not match any of the existing Contracts.");
                 // Comparison ignores case under the current culture, e.g. "Orders" and "orders"
                 // count as the same name.
                 if (String.Compare(original.Name, data.Name, StringComparison.CurrentCultureIgnoreCase) == 0)
@@ -511,7 +513,7 @@ namespace Gallerel.WebApi.ApiControllers
             }
             catch (Exception ex)
             {
-                return base.Response_Exception(ex, $"Failed to create new Contract with name: '{data.Name}'");
+                return base.Response_Exception(ex, $"Failed to create new Contract with name: '{data?.Name}'");
             }
         }
 
