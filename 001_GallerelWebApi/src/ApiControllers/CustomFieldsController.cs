@@ -279,9 +279,15 @@ namespace Gallerel.WebApi.ApiControllers
             // the change.
             var guid = SequentialGuid.NewSequentialGuid();
 
-            // The field is looked up without deleted ones and passed straight on. For an unknown
-            // id the manager receives null, and this action has no try/catch around it.
-            CustomFieldManager.Delete(CustomFieldManager.GetById(id), guid);
+            // The field is looked up by id, deleted or not. An unknown id gives 404 before the
+            // manager is called.
+            CustomField theCustomField = CustomFieldManager.GetById(id);
+            if (theCustomField == null)
+            {
+                return this.Response_NotFound("404", "Not Found", string.Format("The provided Custom Field id '{0}' does not match with any of the existing Custom Fields.", id));
+            }
+
+            CustomFieldManager.Delete(theCustomField, guid);
 
             Collection success = new Collection()
             {
