@@ -176,8 +176,8 @@ namespace Gallerel.WebApi.ApiControllers
 
                     // A second count is only needed when the request narrows by type or text;
                     // otherwise the filtered count already equals the unfiltered one. Custom
-                    // metadata filters alone do not trigger it.
-                    if (repositoryTypes != CustomMetaDataRepositoryTypes.All || !String.IsNullOrEmpty(filter))
+                    // metadata filters also trigger it.
+                    if (repositoryTypes != CustomMetaDataRepositoryTypes.All || !String.IsNullOrEmpty(filter) || (customMetaDataFilters != null && customMetaDataFilters.Any()))
                     {
                         // When not all types are requested or filtering is applied.
                         if (customMetaDataFilters != null)
@@ -318,7 +318,14 @@ namespace Gallerel.WebApi.ApiControllers
 
             // The entity is fetched without the basic model or deleted custom values before being
             // passed to Delete.
-            CustomMetaDataManager.Delete(CustomMetaDataManager.GetById(id, false, false), seqGuid);
+            var customMetaData = CustomMetaDataManager.GetById(id, false, false);
+
+            if (customMetaData == null)
+            {
+                return Response_NotFound("404", "Not Found", String.Format("The provided Custom Metadata id '{0}' does not match with any of the existing Custom Metadata.", id));
+            }
+
+            CustomMetaDataManager.Delete(customMetaData, seqGuid);
 
             var returnCollection = new Collection()
             {
