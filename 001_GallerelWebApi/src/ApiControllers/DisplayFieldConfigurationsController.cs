@@ -236,9 +236,12 @@ namespace Gallerel.WebApi.ApiControllers
 		try
 		{
 			// The item is loaded before validation because its current name is needed below; an
-			// unknown id gives null here and the Name access then throws into the catch, returning
-			// 500 instead of 404.
+			// unknown id gives null here and is answered with 404.
 			var originalItem = DisplayFieldConfigurationManager.GetById( id );
+			if ( originalItem == null )
+			{
+				return Response_NotFound( "404", "Not Found", $"The provided Display Field Configuration id '{id}' does not match with any of the existing Display Field Configurations." );
+			}
 			// The route id overrides any id in the body, so the save always targets the addressed
 			// record.
 			data.DisplayFieldConfigurationId = id;
@@ -306,9 +309,12 @@ namespace Gallerel.WebApi.ApiControllers
 				return Response_BadRequest( "400", "Bad Request", "Input error(s)", validationResult );
 			}
 
-			// An unknown source id gives null here; serializing null yields a null copy and the
-			// Name assignment then throws into the catch.
+			// An unknown source id gives null here and is answered with 404.
 			var originalItem = DisplayFieldConfigurationManager.GetById( id );
+			if ( originalItem == null )
+			{
+				return Response_NotFound( "404", "Not Found", $"The provided Display Field Configuration id '{id}' does not match with any of the existing Display Field Configurations." );
+			}
 
 			//Copy by Serializing
 			var replicatedItem = JsonConvert.DeserializeObject<DisplayFieldConfiguration>( JsonConvert.SerializeObject( originalItem ) );
