@@ -70,7 +70,8 @@ public class RepositorySettingsTests
         Assert.Equal("Status", Assert.Single((await Read(host.GetAsync("api/DisplayFields?viewType=MonitorView"))).Reply.ToObject<List<DisplayField>>()).Name);
         Assert.Equal(2, (await Read(host.GetAsync("api/DisplayFields?viewType=All"))).Reply.Collection.Items.Count);
         var defaults = (await Read(host.GetAsync("api/DisplayFields/Default?viewType=MonitorView"))).Reply.ToObject<List<DisplayField>>();
-        Assert.Equal("StatusCode", Assert.Single(defaults).ResourceDetail.Name);
+        Assert.Equal(6, defaults.Count);
+        Assert.Equal("Status", defaults.Single(d => d.ResourceDetail.Name == "StatusCode").Name);
 
         var configuration = new DisplayFieldConfiguration { Name = "Operators", ViewType = DisplayFieldViewType.LogView, DisplayFields = logFields };
         var (created, reply) = await Read(host.SendJsonAsync(HttpMethod.Post, "api/DisplayFieldConfigurations", configuration));

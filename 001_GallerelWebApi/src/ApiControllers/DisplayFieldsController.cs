@@ -250,6 +250,7 @@ namespace Gallerel.WebApi.ApiControllers
 				// Match the order of display fields
 				foreach (DisplayField defaultItem in DefaultItems)
 				{
+					bool anyMatched = false;
 					// Every matching user field is added. If two user fields share a default's
 					// name, both are returned with the same Order.
 					foreach (DisplayField userCreatedItem in userItems)
@@ -289,12 +290,17 @@ namespace Gallerel.WebApi.ApiControllers
                             // default column sequence.
                             userCreatedItem.Order = defaultItem.Order;
 							userCreatedItems.Add(userCreatedItem);
+							anyMatched = true;
 
 						}
 					}
+					if (!anyMatched)
+					{
+						userCreatedItems.Add(defaultItem);
+					}
 				}
-                // The count is the number of matches, not the number of defaults, and can be lower
-                // or higher than the six defaults.
+                // The count is one per unmatched default plus every match, and can be higher
+                // than the six defaults.
                 return Response_Ok_WithEtag(CreateCollection_MultiOk_WithLinks(userCreatedItems, userCreatedItems.Count, -1, -1), null);
 			}
 			catch (Exception ex)
