@@ -47,6 +47,9 @@ namespace Gallerel.WebApi.ApiControllers
             // the window, paging and data source below.
             var notificationSearchJson = JsonConvert.DeserializeObject<NotificationSearchJson>(searchJson);
 
+            if (!notificationSearchJson.From.HasValue)
+                return Response_BadRequest("400", "Bad Request", "The search must give the start of the window (From).");
+
             // An open-ended search runs up to the current moment in UTC.
             if (!notificationSearchJson.To.HasValue)
                 notificationSearchJson.To = DateTimeOffset.UtcNow;
