@@ -286,7 +286,12 @@ namespace Gallerel.WebApi.ApiControllers
                 }
 
                 // Copy the domain
-                var newDomain = JsonConvert.DeserializeObject<Domain>(JsonConvert.SerializeObject(DomainManager.GetById(id)));
+                var sourceDomain = DomainManager.GetById(id);
+
+                if (sourceDomain is null)
+                    return Response_NotFound("404", "Not Found", $@"The provided Domain id '{id}' does not match with any of the existing Domains.");
+
+                var newDomain = JsonConvert.DeserializeObject<Domain>(JsonConvert.SerializeObject(sourceDomain));
                 ((StandardItem)newDomain).Name = data.Name;
                 // The id is cleared so that Save stores the copy as a new Domain rather than
                 // writing over the source Domain.
@@ -465,7 +470,7 @@ namespace Gallerel.WebApi.ApiControllers
                 // When an id is given, the name counts as available if it is that Domain's own
                 // current name or if no Domain uses it. Without an id, only the general
                 // availability check applies.
-                var result = id != null ? Strings.Compare(((StandardItem)DomainManager.GetById((int)id)).Name, name, true) || DomainManager.IsNameAvailable(name) : DomainManager.IsNameAvailable(name);
+                var result = id != null ? (DomainManager.GetById((int)id) is Domain existingDomain && Strings.Compare(((StandardItem)existingDomain).Name, name, true)) || DomainManager.IsNameAvailable(name) : DomainManager.IsNameAvailable(name);
 
                 var collection = new Collection();
                 List<Item> items = new List<Item> { new Item { Data = result } };
