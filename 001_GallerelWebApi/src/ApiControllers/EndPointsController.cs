@@ -119,7 +119,9 @@ namespace Gallerel.WebApi.ApiControllers
                     totalNumberOfItems = EndPointManager.CountAll(filter, direction, endPointType, source, allCustomMetaDataFilter);
                     // The unfiltered count is taken only after the filtered total, because it
                     // reuses that total when no ordinary filter is set.
-                    unfilteredNumberOfItems = UnfilteredCount(true, filter, direction, endPointType, source, totalNumberOfItems);
+                    unfilteredNumberOfItems = allCustomMetaDataFilter != null && allCustomMetaDataFilter.Count > 0
+                        ? EndPointManager.CountAll(null, null, null, null, null)
+                        : UnfilteredCount(true, filter, direction, endPointType, source, totalNumberOfItems);
 
                     // Rows are fetched only when the page fits the total. Otherwise an empty list
                     // is returned along with the real total.
@@ -132,7 +134,9 @@ namespace Gallerel.WebApi.ApiControllers
                 else
                 {
                     totalNumberOfItems = EndPointManager.CountAllActive(filter, direction, endPointType, source, allCustomMetaDataFilter);
-                    unfilteredNumberOfItems = UnfilteredCount(false, filter, direction, endPointType, source, totalNumberOfItems);
+                    unfilteredNumberOfItems = allCustomMetaDataFilter != null && allCustomMetaDataFilter.Count > 0
+                        ? EndPointManager.CountAllActive(null, null, null, null, null)
+                        : UnfilteredCount(false, filter, direction, endPointType, source, totalNumberOfItems);
 
                     if (ValidPaginationGetAll(totalNumberOfItems, numberOfItems, page))
                     {
@@ -204,7 +208,7 @@ namespace Gallerel.WebApi.ApiControllers
         /// <summary>
         /// This returns the count without the request filters, for the unfiltered-count header.
         /// When no text, direction, type or agent filter is set, the filtered total is reused and
-        /// no second query is made. A custom metadata filter alone does not trigger a second query.
+        /// no second query is made. With a custom metadata filter the caller counts again itself.
         /// </summary>
         private int UnfilteredCount(bool includeDeleted, string filter, Direction? direction, EndPointType endPointType, LogAgent logAgentSource, int totalNumberOfItems)
         {
@@ -397,9 +401,9 @@ namespace Gallerel.WebApi.ApiControllers
             }
             catch (Exception ex)
             {
-                // data.Name is read inside the catch. If data itself is null, this line throws
-                // again.
-                return Response_Exception(ex, "Failed to Add a new Endpoint " + data.Name);
+                // data.Name is read inside the catch. If data itself is null, the name is left
+                // empty.
+                return Response_Exception(ex, "Failed to Add a new Endpoint " + data?.Name);
             }
         }
 
