@@ -359,25 +359,32 @@ namespace Gallerel.WebApi.ApiControllers
         [HttpDelete]
         public HttpResponseMessage Delete(int id, Guid? correlationId = null)
         {
-            // The instance to delete is identified by a new ExternalInstance whose only set field
-            // is ExternalInstanceId.
-            ExternalInstanceManager.Delete(new ExternalInstance() { ExternalInstanceId = id }, correlationId ?? SequentialGuid.NewSequentialGuid());
-
-            Collection collection = new Collection()
+            try
             {
-                Href = Request.RequestUri,
-                Items = new List<Item>()
-                {
-                    new Item()
-                    {
-                        // Reports the name of ActionStatus.Deleted as the status string once
-                        // Delete has returned.
-                        Data = ActionStatus.Deleted.ToString()
-                    }
-                }
-            };
+                // The instance to delete is identified by a new ExternalInstance whose only set field
+                // is ExternalInstanceId.
+                ExternalInstanceManager.Delete(new ExternalInstance() { ExternalInstanceId = id }, correlationId ?? SequentialGuid.NewSequentialGuid());
 
-            return Response_Ok_WithEtag(collection);
+                Collection collection = new Collection()
+                {
+                    Href = Request.RequestUri,
+                    Items = new List<Item>()
+                    {
+                        new Item()
+                        {
+                            // Reports the name of ActionStatus.Deleted as the status string once
+                            // Delete has returned.
+                            Data = ActionStatus.Deleted.ToString()
+                        }
+                    }
+                };
+
+                return Response_Ok_WithEtag(collection);
+            }
+            catch (Exception ex)
+            {
+                return Response_Exception(ex, $"Could not delete External Instance {id}");
+            }
         }
 
         /// <summary>
