@@ -135,6 +135,12 @@ namespace Gallerel.WebApi.ApiControllers
 
             try
             {
+                HttpResponseMessage logViewIfUserHaveAccessResult = GetLogViewIfUserHaveAccess(logViewId, out LogView _);
+                if (logViewIfUserHaveAccessResult != null)
+                {
+                    return logViewIfUserHaveAccessResult;
+                }
+
                 LogDatabase logDatabase = LogDatabasesManager.GetById(logDatabaseId);
 
                 Dictionary<string, object> messageContext = MessageManager.GetMessageContext(messageId, logDatabase);
@@ -214,7 +220,7 @@ namespace Gallerel.WebApi.ApiControllers
                         }
                         readBytes = messageExportStream.ToArray();
 
-                        var response = Response_File(new MemoryStream(readBytes), "application/json", $"Gallerel_event_export_{DateTime.Now.ToFormatedShortDate("sv-SE")}.zip");
+                        var response = Response_File(new MemoryStream(readBytes), "application/zip", $"Gallerel_event_export_{DateTime.Now.ToFormatedShortDate("sv-SE")}.zip");
 
                         return response;
                     }
@@ -799,7 +805,7 @@ namespace Gallerel.WebApi.ApiControllers
                 }
 
                 // Display warning message for same destination files.
-                foreach (var sameDestinationMessages in response.Where(md => md.DestinationType == MessageDestinationType.File).GroupBy(md => Path.Combine(md.File.Path, md.File.Filename)))
+                foreach (var sameDestinationMessages in response.Where(md => md.DestinationType == MessageDestinationType.File).GroupBy(md => Path.Combine(md.File.Path ?? "", md.File.Filename ?? "")))
                 {
                     bool fileExists = File.Exists(sameDestinationMessages.Key);
 
@@ -1078,12 +1084,12 @@ namespace Gallerel.WebApi.ApiControllers
                     // No path and filename in selected context keys.
                     if (string.IsNullOrWhiteSpace(result.File.Filename) && string.IsNullOrWhiteSpace(result.File.Path))
                     {
-                        SetPathAndFilename(result, flowEvent.EndPoint.URI);
+                        SetPathAndFilename(result, flowEvent.EndPoint?.URI ?? flowEvent.EndpointUri ?? "");
                     }
                     else if (string.IsNullOrWhiteSpace(result.File.Filename))
                     {
                         result.File.Filename =
-                            LogEventsController.GetPhysicalIdFromPath(flowEvent.EndPoint.URI);
+                            LogEventsController.GetPhysicalIdFromPath(flowEvent.EndPoint?.URI ?? flowEvent.EndpointUri ?? "");
                     }
                     // Settting path seperatly, e.g. filename was found and path is not included.
                     else if (string.IsNullOrWhiteSpace(result.File.Path))
