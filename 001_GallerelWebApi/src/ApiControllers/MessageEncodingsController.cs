@@ -100,9 +100,9 @@ namespace Gallerel.WebApi.ApiControllers
 
             LogNotLoadedPlugins(logAuditHelper, loadingErrors);
 
-            // Only encodings that are not deleted and carry a PluginGUID take part in matching;
+            // Encodings that carry a PluginGUID, deleted ones included, take part in matching;
             // rows without a GUID are never touched.
-            List<MessageEncoding> allEncodings = MessageEncodingManager.GetAll(false, -1, -1, "", "");
+            List<MessageEncoding> allEncodings = MessageEncodingManager.GetAll(true, -1, -1, "", "");
             IEnumerable<MessageEncoding> savedPlugins = allEncodings.Where(sp => sp.PluginGUID.HasValue);
 
             var newPlugins = plugins.Where(ep => savedPlugins.All(sp => sp.PluginGUID != ep.PluginGUID));
