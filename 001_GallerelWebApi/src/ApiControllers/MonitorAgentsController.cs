@@ -489,9 +489,9 @@ namespace Gallerel.WebApi.ApiControllers
 
                 return Response_Ok_WithEtag(CreateCollection_SingleOk(response));
             }
-            catch
+            catch (Exception ex)
             {
-                return Response_NotFound("404", "Not Found", "Unable to get Monitoring Agent Remote Configuration");
+                return Response_Exception(ex, "Unable to get Monitoring Agent Remote Configuration");
             }
         }
 
@@ -638,7 +638,7 @@ namespace Gallerel.WebApi.ApiControllers
                 // The manager returns null for an unknown backup id, which is reported as a 404.
                 if (monitorAgentBackupConfiguration == null)
                 {
-                    return Response_NotFound("404", "Not Found", $"The provided Monitoring Agent Configuration Backup id '{id}' does not match with any of the existing Monitoring Agent Configuration Backup.");
+                    return Response_NotFound("404", "Not Found", $"The provided Monitoring Agent Configuration Backup id '{monitorAgentBackupConfigurationId}' does not match with any of the existing Monitoring Agent Configuration Backup.");
                 }
 
                 // A backup may only be restored onto the agent it was taken from, so that one
@@ -665,7 +665,7 @@ namespace Gallerel.WebApi.ApiControllers
                     return ManageMonitorAgentConfiguration(id, settings);
                 }
 
-                return Response_NotFound("404", "Not Found", $"No monitoring agent backup configuration available for the provided Monitoring Agent Configuration Backup id '{id}'.");
+                return Response_NotFound("404", "Not Found", $"No monitoring agent backup configuration available for the provided Monitoring Agent Configuration Backup id '{monitorAgentBackupConfigurationId}'.");
             }
             catch (Exception ex)
             {
@@ -712,7 +712,7 @@ namespace Gallerel.WebApi.ApiControllers
                     }
                     else
                     {
-                        return Response_BadRequest("400", "Bad Request", "The specified configuration setting's version does not match the current agent configuration version (" + currentConfig.Version + " != " + newConfig.Version);
+                        return Response_BadRequest("400", "Bad Request", "The specified configuration setting's version does not match the current agent configuration version (" + currentConfig?.Version + " != " + newConfig?.Version);
                     }
                 }
                 catch (ApiResponseException apiResponseException)
@@ -851,7 +851,7 @@ namespace Gallerel.WebApi.ApiControllers
                 }
                 else
                 {
-                    totalNumberOfResources = ResourceManager.CountAllActive(filter, statusCodes, monitorAgentIds, categoryIdsList, applicationIdsList, autoHealingStates, customMetaDataFilters, includeDeleted: true);
+                    totalNumberOfResources = ResourceManager.CountAllActive(filter, statusCodes, monitorAgentIds, categoryIdsList, applicationIdsList, autoHealingStates, customMetaDataFilters, includeDeleted: false);
                     unfilteredNumberOfResources = UnfilteredResourceCount(id, false, filter, statusCodes, categoryIdsList, applicationIdsList, autoHealingStates, totalNumberOfResources);
 
                     if (ValidPaginationGetAll(totalNumberOfResources, numberOfItems, page))
