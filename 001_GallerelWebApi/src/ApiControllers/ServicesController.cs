@@ -79,7 +79,9 @@ namespace Gallerel.WebApi.ApiControllers
                     // The unfiltered total goes into a response header next to the filtered total.
                     // For example, 40 services of which 7 match the filter give total 7 and a
                     // header of 40.
-                    totalNumberOfServices = this.UnfilteredCount(true, filter, direction, systemId, total);
+                    totalNumberOfServices = (customMetaDataFilters != null && customMetaDataFilters.Count > 0) || matchNameOnly
+                        ? ServiceManager.CountAll(null, null, null, null)
+                        : this.UnfilteredCount(true, filter, direction, systemId, total);
 
                     // Get Active and Deleted
                     if (ValidPaginationGetAll(total, numberOfItems, page))
@@ -95,7 +97,9 @@ namespace Gallerel.WebApi.ApiControllers
                     // Get count...
                     total = ServiceManager.CountAllActive(filter, direction, systemId, customMetaDataFilters, matchNameOnly);
 
-                    totalNumberOfServices = this.UnfilteredCount(false, filter, direction, systemId, total);
+                    totalNumberOfServices = (customMetaDataFilters != null && customMetaDataFilters.Count > 0) || matchNameOnly
+                        ? ServiceManager.CountAllActive(null, null, null, null)
+                        : this.UnfilteredCount(false, filter, direction, systemId, total);
 
                     // Only Active
                     if (ValidPaginationGetAll(total, numberOfItems, page))
@@ -132,7 +136,7 @@ namespace Gallerel.WebApi.ApiControllers
             var unfilteredNumberOfServices = 0;
 
             // Only filter, direction and systemId decide whether the filtered count can be reused.
-            // Metadata filters and matchNameOnly are not part of this check.
+            // With metadata filters or matchNameOnly the caller counts again itself.
             if (string.IsNullOrEmpty(filter) &&
                 direction == null &&
                 systemId == null)
@@ -464,9 +468,8 @@ namespace Gallerel.WebApi.ApiControllers
                     }
                 }
 
-                // The collection reports the number of items on this page as its total, not the
-                // value counted above.
-                return Response_Ok_WithEtag(CreateCollection_MultiOk(Integrations, Integrations.Count, page, numberOfItems), null);
+                // The collection reports the value counted above as its total.
+                return Response_Ok_WithEtag(CreateCollection_MultiOk(Integrations, total, page, numberOfItems), null);
             }
             catch (Exception ex)
             {
@@ -509,6 +512,16 @@ namespace Gallerel.WebApi.ApiControllers
                 bool nameAvailable;
 
                 var serviceBeforeUpdate = ServiceManager.GetById(id);
+
+                if (serviceBeforeUpdate == null)
+                {
+                    return
+                        Response_NotFound("404",
+                                          "Not Found",
+                                          string.Format(
+                                              "The provided service id '{0}' does not match with any of the existing services.",
+                                              id));
+                }
 
                 // Different Name, Check the service Name...
                 if (String.Compare(serviceBeforeUpdate.Name, data.Name, StringComparison.CurrentCultureIgnoreCase) == 0)
@@ -676,6 +689,16 @@ namespace Gallerel.WebApi.ApiControllers
 
                 // Get the Service before change.
                 var serviceToDuplicate = ServiceManager.GetById(id);
+
+                if (serviceToDuplicate == null)
+                {
+                    return
+                        Response_NotFound("404",
+                                          "Not Found",
+                                          string.Format(
+                                              "The provided service id '{0}' does not match with any of the existing services.",
+                                              id));
+                }
                                 
                 // Clone a New Service object
                 Service serviceClone = JsonConvert.DeserializeObject<Service>(
@@ -739,24 +762,43 @@ namespace Gallerel.WebApi.ApiControllers
         [HttpDelete]
         public HttpResponseMessage Delete(int id)
         {
-            // Generate sequential GUID
-            var batchRoot = (Guid)SequentialGuid.NewSequentialGuid();
-
-            ServiceManager.Delete(ServiceManager.GetById(id), batchRoot);
-
-            var collection = new Collection
+            try
             {
-                Href = Request.RequestUri,
-                Items =
-                    new List<Item>
-                                                                       {
-                                                                           new Item
-                                                                               {Data = ActionStatus.Deleted.ToString()}
-                                                                       }
-            };
+                // Generate sequential GUID
+                var batchRoot = (Guid)SequentialGuid.NewSequentialGuid();
 
-            // Collection
-            return Response_Ok_WithEtag(collection, null);
+                var serviceToDelete = ServiceManager.GetById(id);
+
+                if (serviceToDelete == null)
+                {
+                    return
+                        Response_NotFound("404",
+                                          "Not Found",
+                                          string.Format(
+                                              "The provided service id '{0}' does not match with any of the existing services.",
+                                              id));
+                }
+
+                ServiceManager.Delete(serviceToDelete, batchRoot);
+
+                var collection = new Collection
+                {
+                    Href = Request.RequestUri,
+                    Items =
+                        new List<Item>
+                                                                           {
+                                                                               new Item
+                                                                                   {Data = ActionStatus.Deleted.ToString()}
+                                                                           }
+                };
+
+                // Collection
+                return Response_Ok_WithEtag(collection, null);
+            }
+            catch (Exception ex)
+            {
+                return Response_Exception(ex, string.Format("Could not delete Service {0}", id));
+            }
         }
 
         /// <summary>
@@ -977,7 +1019,7 @@ namespace Gallerel.WebApi.ApiControllers
                     null,
                     new List<IQueryWhere>()
                     {
-                        new ItemWhere() { Type = ConfigItemTypes.System, Id = id},  
+                        new ItemWhere() { Type = ConfigItemTypes.Service, Id = id},  
                         includeDeletedQueryWhere
                     },
                     total);
