@@ -622,7 +622,7 @@ namespace Gallerel.WebApi.ApiControllers
                 {
                     // This only builds the server name for the log message; the failure is
                     // recorded on the configuration database entry and the overview carries on.
-                    var serverNameLog = serverName == "." ? serverName = IBSS.Libraries.Utils.IMDatabase.GetServerName(BaseApiController.GallerelConfigDatabaseConnectionString) : "localhost";
+                    var serverNameLog = serverName;
                     configDatabaseInfo.IsAlive = false;
                     log.Error($"Failed to get database information about configuration database '{serverNameLog}'", ex);
                     configDatabaseInfo.Information = new Information() { Errors = new Dictionary<string, string>(), Type = ArtifactType.SqlServer, Version = "UNKNOWN" };
