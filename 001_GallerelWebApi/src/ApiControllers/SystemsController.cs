@@ -204,9 +204,16 @@ namespace Gallerel.WebApi.ApiControllers
       // order.
       Guid changeId = (Guid)SequentialGuid.NewSequentialGuid();
 
-      // GetById returns null for an unknown id, and that null is passed straight to Delete. This
+      // GetById returns null for an unknown id, which gets a not-found response. This
       // action has no try/catch, so any exception escapes to the framework.
-      SystemManager.Delete(SystemManager.GetById(id), changeId);
+      Gallerel.Model.Config.System system = SystemManager.GetById(id);
+
+      if (system == null)
+        return this.Response_NotFound("404",
+          "Not Found",
+          string.Format("The provided System id '{0}' does not match with any of the existing Systems.", id));
+
+      SystemManager.Delete(system, changeId);
 
       Collection collection = new Collection
       {
