@@ -183,22 +183,18 @@ namespace Gallerel.WebApi.ApiControllers
                 var timeInterval = TimeIntervalManager.Save(data, correlationId.Value);
 
                 //Koppla timeInterval om det finns med i parametern och inte redan är kopplat
-                try
-                {
-                    if (timeIntervalConfigurationId.HasValue)
-                    {                        
-                        var timeIntervalConfiguration = TimeIntervalConfigurationManager.GetById(timeIntervalConfigurationId.Value);
-                        // The link is added only when the configuration exists and does not
-                        // already hold an interval with this id; an unknown configuration id is
-                        // ignored without an error.
-                        if (timeIntervalConfiguration != null && !timeIntervalConfiguration.TimeIntervals.Any(ti => ti.TimeIntervalId == timeInterval.TimeIntervalId))
-                        {
-                            timeIntervalConfiguration.TimeIntervals.Add(timeInterval);
-                            TimeIntervalConfigurationManager.Save(timeIntervalConfiguration, correlationId.Value);
-                        }
+                if (timeIntervalConfigurationId.HasValue)
+                {                        
+                    var timeIntervalConfiguration = TimeIntervalConfigurationManager.GetById(timeIntervalConfigurationId.Value);
+                    // The link is added only when the configuration exists and does not
+                    // already hold an interval with this id; an unknown configuration id is
+                    // ignored without an error.
+                    if (timeIntervalConfiguration != null && !timeIntervalConfiguration.TimeIntervals.Any(ti => ti.TimeIntervalId == timeInterval.TimeIntervalId))
+                    {
+                        timeIntervalConfiguration.TimeIntervals.Add(timeInterval);
+                        TimeIntervalConfigurationManager.Save(timeIntervalConfiguration, correlationId.Value);
                     }
                 }
-                catch { }
 
                 return Response_Created(CreateCollection_SingleOk(timeInterval));
             }
