@@ -22,7 +22,7 @@ namespace Gallerel.WebApi.ApiControllers
         [ActionName("ExternalApi")]
         [HttpGet]
         [SwaggerResponse(HttpStatusCode.OK, Description = "Will return same as external API")]
-        [GallerelAuthorization(ProtectionLevels.Authenticated)]
+        [GallerelAuthorization(ProtectionLevels.Administrator)]
         public HttpResponseMessage ExternalApiGet(string url)
         {
             var connectionManager = new ApiConnectionManager(new ApiConnection(url, "test"));
@@ -39,7 +39,7 @@ namespace Gallerel.WebApi.ApiControllers
         [ActionName("ExternalApi")]
         [HttpPost]
         [SwaggerResponse(HttpStatusCode.OK, Description = "Will return same as external API")]
-        [GallerelAuthorization(ProtectionLevels.Authenticated)]
+        [GallerelAuthorization(ProtectionLevels.Administrator)]
         public HttpResponseMessage ExternalApiPost([FromBody] string body, string url)
         {
             var connectionManager = new ApiConnectionManager(new ApiConnection(url, "test"));
@@ -56,7 +56,7 @@ namespace Gallerel.WebApi.ApiControllers
         [ActionName("ExternalApi")]
         [HttpPut]
         [SwaggerResponse(HttpStatusCode.OK, Description = "Will return same as external API")]
-        [GallerelAuthorization(ProtectionLevels.Authenticated)]
+        [GallerelAuthorization(ProtectionLevels.Administrator)]
         public HttpResponseMessage ExternalApiPut([FromBody] string body, string url)
         {
             var connectionManager = new ApiConnectionManager(new ApiConnection(url, "test"));
