@@ -100,8 +100,9 @@ namespace Gallerel.WebApi.Areas.HelpPage.Controllers
                     }
                 }
             }
-            catch
+            catch (Exception e)
             {
+                log.Error("Could not read the Active Directory groups setting for user " + currentUserName, e);
             }
 
             this.currentUser = UserManager.GetByFullName(currentUserName, false);
@@ -172,9 +173,8 @@ namespace Gallerel.WebApi.Areas.HelpPage.Controllers
                 requestContext.HttpContext.Response.Redirect("~/Error?statusCode=400&title=Unauthorized&message=" + Flurl.Url.Encode(message, false) + "&useLayout=true");
             }
 
-            // Role id 0 marks an administrator; this is checked before deleted roles are removed,
-            // so a deleted id 0 role still counts.
-            this.currentUserIsAdmin = this.currentUser.Roles.Any(r => r.RoleId == 0);
+            // Role id 0 marks an administrator; a deleted id 0 role does not count.
+            this.currentUserIsAdmin = this.currentUser.Roles.Any(r => r.RoleId == 0 && !r.IsDeleted);
 
             if (this.currentUser.Roles.Any(r => r.IsDeleted))
             {
