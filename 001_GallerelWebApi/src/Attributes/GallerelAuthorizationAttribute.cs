@@ -104,9 +104,9 @@ namespace Gallerel.WebApi.Attributes
                             Message = "No access! User must be authenticated!"
                         };
 
-                        // Only the response is set here and execution continues. A later step can
-                        // overwrite this 401 with a 403, or return early and leave it in place.
+                        // The response is set here and no further checks run.
                         RedirectUnauthorized(actionContext, baseController, authError);
+                        return;
                     }
 
                     // Exact equality, so any extra flag combined with Authenticated falls through
