@@ -18,7 +18,7 @@ namespace Gallerel.WebApi.Extensions
             {
                 AllowAnyMethod = true,
                 AllowAnyHeader = true,
-                SupportsCredentials = true,
+                SupportsCredentials = false,
                 AllowAnyOrigin = true
             };
         }
