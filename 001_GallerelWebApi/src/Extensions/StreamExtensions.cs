@@ -31,7 +31,7 @@ namespace Gallerel.WebApi.Extensions
                         {
                             xw.WriteNode(reader, false);
                         }
-                        while (reader.Read());
+                        while (!reader.EOF);
 
                         output = sw.ToString();
 
