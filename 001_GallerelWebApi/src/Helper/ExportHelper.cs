@@ -367,11 +367,13 @@ namespace Gallerel.WebApi.Helper
 
             foreach (var logAgent in logAgents)
             {
-                complementedLogAgents.Add(logAgent);
-
                 if (logAgent.LogStatusCodes == null)
                 {
                     complementedLogAgents.Add(LogAgentManager.GetById(logAgent.LogAgentId.Value));
+                }
+                else
+                {
+                    complementedLogAgents.Add(logAgent);
                 }
             }
 
