@@ -43,7 +43,7 @@ namespace Gallerel.WebApi.Helper
         {
             if (endPointUri.ToLower().StartsWith("net.msmq://"))
             {
-                return endPointUri.Substring("net.msmq://".Length - 1);
+                return endPointUri.Substring("net.msmq://".Length);
             }
 
             return endPointUri;
