@@ -57,6 +57,7 @@ namespace Gallerel.WebApi.Helper
             {
                 // Disposing the context reverts the pool thread to its own identity before it is
                 // reused.
+                using (impersonatedUser)
                 using (impersonatedUser.Impersonate())
                 {
                     // ToList forces the query inside the impersonation scope; a deferred sequence
@@ -73,6 +74,7 @@ namespace Gallerel.WebApi.Helper
             WindowsIdentity impersonatedUser = WindowsIdentity.GetCurrent();
             List<Gallerel.Model.Config.System> systems = await Task<List<Gallerel.Model.Config.System>>.Factory.StartNew(() =>
             {
+                using (impersonatedUser)
                 using (impersonatedUser.Impersonate())
                 {
                     return systemManager.GetAllActiveByMessageViewId(logViewId).ToList();
@@ -87,6 +89,7 @@ namespace Gallerel.WebApi.Helper
             WindowsIdentity impersonatedUser = WindowsIdentity.GetCurrent();
             List<Service> services = await Task<List<Service>>.Factory.StartNew(() =>
             {
+                using (impersonatedUser)
                 using (impersonatedUser.Impersonate())
                 {
                     return serviceManager.GetAllActiveByMessageViewId(logViewId).ToList();
@@ -100,6 +103,7 @@ namespace Gallerel.WebApi.Helper
             WindowsIdentity impersonatedUser = WindowsIdentity.GetCurrent();
             List<EndPoint> endPoints = await Task<List<EndPoint>>.Factory.StartNew(() =>
             {
+                using (impersonatedUser)
                 using (impersonatedUser.Impersonate())
                 {
                     return endPointManager.GetAllActiveByMessageViewId(logViewId).ToList();
@@ -113,6 +117,7 @@ namespace Gallerel.WebApi.Helper
             WindowsIdentity impersonatedUser = WindowsIdentity.GetCurrent();
             List<MessageType> messageTypes = await Task<List<MessageType>>.Factory.StartNew(() =>
             {
+                using (impersonatedUser)
                 using (impersonatedUser.Impersonate())
                 {
                     return messageTypeManager.GetAllActiveByMessageViewId(logViewId).ToList();
@@ -126,6 +131,7 @@ namespace Gallerel.WebApi.Helper
             WindowsIdentity impersonatedUser = WindowsIdentity.GetCurrent();
             List<LogAgent> logAgents = await Task<List<LogAgent>>.Factory.StartNew(() =>
             {
+                using (impersonatedUser)
                 using (impersonatedUser.Impersonate())
                 {
                     // This manager's method takes a log view id, and Cast is needed to turn its
