@@ -29,8 +29,9 @@ namespace Gallerel.WebApi.Helper
         public static async Task<string> GetAccessTokenAsync(ClientCredentialsAuth authentication)
 
         {
-            client.DefaultRequestHeaders.Add("Accept", "application/json");
-            var responseOpenId = await client.GetAsync(authentication.OpenIdEndpointConfiguration);
+            var openIdRequest = new HttpRequestMessage(HttpMethod.Get, authentication.OpenIdEndpointConfiguration);
+            openIdRequest.Headers.Add("Accept", "application/json");
+            var responseOpenId = await client.SendAsync(openIdRequest);
             responseOpenId.EnsureSuccessStatusCode();
             var openIdConfigurationJson = await responseOpenId.Content.ReadAsStringAsync();
             var openIdResponse = JsonConvert.DeserializeObject<OpenIdConnectConfiguration>(openIdConfigurationJson);
@@ -50,7 +51,9 @@ namespace Gallerel.WebApi.Helper
                 new KeyValuePair<string, string>("client_secret", authentication.ClientSecret)
             });
 
-            var response = await client.PostAsync(tokenEndpoint, requestContent);
+            var tokenRequest = new HttpRequestMessage(HttpMethod.Post, tokenEndpoint) { Content = requestContent };
+            tokenRequest.Headers.Add("Accept", "application/json");
+            var response = await client.SendAsync(tokenRequest);
 
             response.EnsureSuccessStatusCode();
 
