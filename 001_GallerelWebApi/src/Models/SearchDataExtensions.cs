@@ -34,10 +34,10 @@ namespace Gallerel.WebApi.Models
         /// <param name="searchData">Object to remove empty search fields from.</param>
         internal static void ClearEmptySearchFields(this SearchData searchData)
         {
-            // Keeps every field whose SearchValue is not the literal two-quote string "''". ToList
-            // builds a new list that replaces the old one.
+            // Keeps every field whose SearchValue is neither the literal two-quote string "''" nor
+            // an empty string. ToList builds a new list that replaces the old one.
             IEnumerable<SearchFieldConfiguration> searchFields = searchData.SearchFields.ToList().Where(s =>
-                s.SearchValue != "''" || s.SearchValue == string.Empty);
+                s.SearchValue != "''" && s.SearchValue != string.Empty);
 
             searchData.SearchFields = searchFields.ToList();
         }
