@@ -224,9 +224,11 @@ namespace Gallerel.WebApi.Processes
                 //Build Request
                 byte[] requestData = UTF8Encoding.UTF8.GetBytes(data);
                 request.ContentLength = requestData.Length;
-                Stream requeststream = await request.GetRequestStreamAsync();
-                requeststream.Write(requestData, 0, requestData.Length);
-                requeststream.Close();
+                using (Stream requeststream = await request.GetRequestStreamAsync())
+                {
+                    requeststream.Write(requestData, 0, requestData.Length);
+                    requeststream.Close();
+                }
 
                 //Send Request
                 WebResponse response = await request.GetResponseAsync();
@@ -245,6 +247,7 @@ namespace Gallerel.WebApi.Processes
             }
             catch (Exception e)
             {
+                (e as WebException)?.Response?.Close();
                 _log.Error("Could not send the message to Webhook. Exception: ", e);
                 result.Message = e.Message;
                 result.StatusOk = false;
