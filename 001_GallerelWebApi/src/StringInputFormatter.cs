@@ -22,7 +22,7 @@ public class StringInputFormatter : MediaTypeFormatter
         return false;
     }
 
-    public override Task<object> ReadFromStreamAsync(
+    public override async Task<object> ReadFromStreamAsync(
         Type type,
         Stream stream,
         System.Net.Http.HttpContent content,
@@ -30,7 +30,7 @@ public class StringInputFormatter : MediaTypeFormatter
     {
         using (var streamReader = new StreamReader(stream, Encoding.UTF8))
         {
-            return streamReader.ReadToEndAsync().ContinueWith(x => (object)x.Result);
+            return await streamReader.ReadToEndAsync();
         }
     }
 }
