@@ -170,7 +170,15 @@ namespace Gallerel.DAL
                 sqlCommand.Connection = sqlConnection;
 
                 // Disposing the command on return leaves the reader and its connection usable.
-                return sqlCommand.ExecuteReader(System.Data.CommandBehavior.CloseConnection);
+                try
+                {
+                    return sqlCommand.ExecuteReader(System.Data.CommandBehavior.CloseConnection);
+                }
+                catch
+                {
+                    sqlConnection.Dispose();
+                    throw;
+                }
             }
         }
 
