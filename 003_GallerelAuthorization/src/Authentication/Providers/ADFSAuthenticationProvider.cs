@@ -116,17 +116,15 @@ namespace Gallerel.Authorization.Authentication.Providers
 
                     options.Authority = authenticationConfiguration.ADFS.Authority;
 
-                    // Tokens must be signed, have the listed issuer, and be for the API base
-                    // address as audience. The signing key is built from the configured string's
-                    // UTF-8 bytes.
+                    // Tokens must be signed with the identity provider's published keys, have the
+                    // listed issuer, and be for the API base address as audience.
                     options.TokenValidationParameters = new TokenValidationParameters
                     {
                         ValidIssuer = authenticationConfiguration.ADFS.ValidIssuer,
                         ValidAudiences = new List<string>() { authenticationConfiguration.WebAPI.WebAPIBaseAddressADFS }, // WebAPI Base address used as Resource-parameter
                         RequireSignedTokens = true,
                         ValidateAudience = true,
-                        ValidateIssuerSigningKey = true,
-                        IssuerSigningKey = new Microsoft.IdentityModel.Tokens.SymmetricSecurityKey(Encoding.UTF8.GetBytes(authenticationConfiguration.ADFS.IssuerSigningKey))
+                        ValidateIssuerSigningKey = true
                     };
 
                     // This handler currently reads the context and changes nothing, so validated
