@@ -13,6 +13,6 @@ namespace Gallerel.Authorization.DAL.Abstractions
         /// Gets or sets whether the item is active or not.
         /// </summary>
         [DefaultValue(true)]
-        public bool IsActive { get; set; }
+        public bool IsActive { get; set; } = true;
     }
 }
