@@ -155,9 +155,10 @@ namespace Gallerel.Authorization.DAL
             {
                 var adg = this.Query("cnfg_ActiveDirectoryGroups_Update", parameters).SingleOrDefault();
 
-                // With an empty list, the delete step removes nothing and every role on the group
-                // is sent to the insert procedure.
-                List<Role> oldRoles = new List<Role>();
+                // The stored roles are read so the delete step removes dropped links and the
+                // insert step skips links that already exist.
+                var storedGroup = this.SelectById(activeDirectoryGroup.ActiveDirectoryGroupId.Value);
+                List<Role> oldRoles = storedGroup?.Roles?.ToList() ?? new List<Role>();
 
                 this.DeleteRolesInActiveDirectoryGroup(activeDirectoryGroup, oldRoles, correlationId);
 
