@@ -28,7 +28,16 @@ namespace Gallerel.Authorization.DAL
             DynamicParameters p = new DynamicParameters();
             p.Add("@permissionId", permissionId);
 
-            return Query(p, "cnfg_Permissions_SelectById").SingleOrDefault();
+            List<Permission> permissions;
+
+            using (var conn = base.GetSqlConnection())
+            {
+                permissions = conn.Query<Permission>("cnfg_Permissions_SelectById", p, commandType: System.Data.CommandType.StoredProcedure).ToList();
+            }
+
+            var selected = permissions.FirstOrDefault(fg => fg.PermissionId == permissionId);
+
+            return SetRecursiveChildrenPermissions(permissions, selected?.ParentPermissionId).SingleOrDefault();
         }
 
         public List<Permission> SelectByRole(Role role)
@@ -102,7 +111,7 @@ namespace Gallerel.Authorization.DAL
                 SetRoleId(role.Permissions, role.RoleId.Value);
 
                 //Set object type and id
-                foreach (var permission in role.Permissions)
+                foreach (var permission in GetAllPermissions(role.Permissions))
                 {
                     permission.ObjectType = objectType;
                     permission.ObjectId = objectId;
