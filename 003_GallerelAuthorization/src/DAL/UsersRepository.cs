@@ -171,9 +171,9 @@ namespace Gallerel.Authorization.DAL
             {
                 this.Query("cnfg_Users_Update", p).SingleOrDefault();
 
-                // The old role list is empty, so nothing is deleted and every role in the user is
-                // inserted again.
-                var oldRoles = new List<Role>();
+                // The stored role list is read back so removed roles are unlinked and only new
+                // roles are inserted.
+                var oldRoles = this.SelectById(user.UserId.Value)?.Roles?.ToList() ?? new List<Role>();
 
                 this.DeleteRolesInUser(user, oldRoles, correlationId);
                 this.InsertOrUpdateRolesInUser(user, oldRoles, correlationId);
