@@ -66,16 +66,21 @@ public class ActiveDirectoryGroup_DataComparer : IEqualityComparer<ActiveDirecto
 	/// <returns></returns>
 	public int GetHashCode(ActiveDirectoryGroup obj)
 	{
-		// The hash uses DomainGroupName and roles in list order, whereas Equals compares Name
-		// without the domain and ignores role order.
-		var stringForHash = $"{obj.DomainGroupName}{(obj.Description ?? "")}";
+		// The hash uses the same Name, Description and role set (ignoring order and duplicates)
+		// that Equals compares.
+		var stringComparer = StringComparer.CurrentCulture;
+		var hash = (obj.Name is null ? 0 : stringComparer.GetHashCode(obj.Name)) * 397
+			^ (obj.Description is null ? 0 : stringComparer.GetHashCode(obj.Description));
 
 		if (obj.Roles != null)
-			foreach (var item in obj.Roles)
+		{
+			var roleIdComparer = new Role_NameComparer();
+			foreach (var item in obj.Roles.Distinct(roleIdComparer))
 			{
-				stringForHash += item.Name;
+				hash ^= roleIdComparer.GetHashCode(item);
 			}
+		}
 
-		return stringForHash.GetHashCode();
+		return hash;
 	}
 }
