@@ -52,12 +52,14 @@ public class Article_Data_Comparer : IEqualityComparer<Model.Config.Article>
 
             // Hash the content of each collection
             var artCompare = new Model.Config.Comparers.ArticleTag_Name_Comparer();
-            // Tags are folded in collection order. Two articles that Equals treats as equal but
-            // that list their tags in a different order can hash differently.
-            foreach (var item in obj.ArticleTags)
+            // Distinct tags are summed, so tag order and duplicates do not change the hash,
+            // matching how Equals compares tags.
+            var tagHash = 0;
+            foreach (var item in obj.ArticleTags.Distinct(artCompare))
             {
-                hash = (hash * prime) ^ artCompare.GetHashCode(item);
+                tagHash += artCompare.GetHashCode(item);
             }
+            hash = (hash * prime) ^ tagHash;
 
             hash = (hash * prime) ^ (obj.Content != null ? obj.Content.GetHashCode() : -2);
             hash = (hash * prime) ^ obj.IsDeleted.GetHashCode();
