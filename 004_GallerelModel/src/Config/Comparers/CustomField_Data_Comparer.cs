@@ -74,12 +74,13 @@ public class CustomField_Data_Comparer : Standard_Data_Comparer<Model.Config.Cus
 
             // Hash the content of each collection
             var customValueComparer = new Model.Config.Comparers.CustomValue_Data_Comparer(true);
-            // Values are folded in collection order, so the same set listed in a different order
-            // can hash differently.
-            foreach (var item in obj.CustomValues)
+            // Values are combined as a set, so order and duplicates do not change the hash.
+            var setHash = 0;
+            foreach (var item in obj.CustomValues.Distinct(customValueComparer))
             {
-                hash = (hash * prime) ^ customValueComparer.GetHashCode(item);
+                setHash ^= customValueComparer.GetHashCode(item);
             }
+            hash = (hash * prime) ^ setHash;
 
             return hash;
         }
