@@ -41,12 +41,13 @@ public class CustomField_InItem_Comparer : Standard_UniqueName_Comparer<Model.Co
 
             // Hash the content of each collection
             var customValueComparer = new Model.Config.Comparers.CustomValue_SelectedValue_Comparer();
-            // Values are folded in collection order, so reordered but equal fields can hash
-            // differently.
-            foreach (var item in obj.CustomValues)
+            // Distinct values are summed, so order and duplicates do not change the hash.
+            var valuesHash = 0;
+            foreach (var item in obj.CustomValues.Distinct(customValueComparer))
             {
-                hash = (hash * prime) ^ customValueComparer.GetHashCode(item);
+                valuesHash += customValueComparer.GetHashCode(item);
             }
+            hash = (hash * prime) ^ valuesHash;
 
             return hash;
         }
