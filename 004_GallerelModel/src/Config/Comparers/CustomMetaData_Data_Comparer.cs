@@ -53,12 +53,13 @@ public class CustomMetaData_Data_Comparer : Standard_Data_Comparer<Model.Config.
 
             // Hash the content of each collection
             var customValueComparer = new Model.Config.Comparers.CustomValue_Data_Comparer(false);
-            // Values are folded in collection order, so reordered but equal metadata can hash
-            // differently.
-            foreach (var item in obj.CustomValues)
+            // Distinct values are summed, so order and duplicates do not change the hash.
+            var valuesHash = 0;
+            foreach (var item in obj.CustomValues.Distinct(customValueComparer))
             {
-                hash = (hash * prime) ^ customValueComparer.GetHashCode(item);
+                valuesHash += customValueComparer.GetHashCode(item);
             }
+            hash = (hash * prime) ^ valuesHash;
 
             return hash;
         }
