@@ -41,11 +41,11 @@ public class CustomMetaData_InItem_Comparer : Standard_UniqueName_Comparer<Model
 
             // Hash the content of each collection
             var customValueComparer = new Model.Config.Comparers.CustomValue_SelectedValue_Comparer();
-            // Values are folded in collection order, so reordered but equal metadata can hash
-            // differently.
-            foreach (var item in obj.CustomValues)
+            // Distinct values are folded order-independently, so reordered or repeated but equal
+            // metadata hashes the same.
+            foreach (var item in obj.CustomValues.Distinct(customValueComparer))
             {
-                hash = (hash * prime) ^ customValueComparer.GetHashCode(item);
+                hash ^= customValueComparer.GetHashCode(item) * prime;
             }
 
             return hash;
