@@ -74,18 +74,18 @@ public class Integration_Data_Comparer : Repository_Data_Comparer, IEqualityComp
 
             //Services
             Standard_UniqueName_Comparer serviceComparer = new Standard_UniqueName_Comparer();
-            foreach (Service source in obj.Services)
+            foreach (Service source in obj.Services.Distinct(serviceComparer))
             {
-                // Multiplying by 16777619 and then XOR-ing mixes each element hash into the
-                // running value, for example h = h * 16777619 ^ e.
-                hashCode = hashCode * (int)16777619 ^ serviceComparer.GetHashCode(source);
+                // XOR-ing each distinct element hash into the running value keeps the result
+                // independent of order and repeated entries, for example h = h ^ e.
+                hashCode ^= serviceComparer.GetHashCode(source);
             }
 
             //Contracts
             Standard_UniqueName_Comparer contractComparer = new Standard_UniqueName_Comparer();
-            foreach (Contract stylesheet in obj.Contracts)
+            foreach (Contract stylesheet in obj.Contracts.Distinct(contractComparer))
             {
-                hashCode = hashCode * (int)16777619 ^ contractComparer.GetHashCode(stylesheet);
+                hashCode ^= contractComparer.GetHashCode(stylesheet);
             }
 
             return hashCode;
