@@ -58,8 +58,8 @@ namespace Gallerel.Model.Config.Comparers
         /// <returns></returns>
         public int GetHashCode(LogAgent obj)
         {
-            // The hash chain is base hash, then value id, then each status code hash, with every
-            // step mixed through the 16777619 multiplier.
+            // The hash chain is base hash, then value id, then an order-free hash of the distinct
+            // status codes, with every step mixed through the 16777619 multiplier.
             if (obj != null)
             {
                 int hashCode = base.GetHashCode(obj);
@@ -67,10 +67,12 @@ namespace Gallerel.Model.Config.Comparers
 
                 //Status Code
                 LogStatusCode_Data_Comparer statusCodeComparer = new LogStatusCode_Data_Comparer();
-                foreach (LogStatusCode statusCode in obj.LogStatusCodes)
+                int statusCodesHash = 0;
+                foreach (int statusCodeHash in obj.LogStatusCodes.Select(s => statusCodeComparer.GetHashCode(s)).Distinct())
                 {
-                    hashCode = hashCode * (int)16777619 ^ statusCodeComparer.GetHashCode(statusCode);
+                    statusCodesHash ^= statusCodeHash;
                 }
+                hashCode = hashCode * (int)16777619 ^ statusCodesHash;
 
                 return hashCode;
             }
