@@ -19,6 +19,11 @@ namespace Gallerel.Model.Config.Comparers
                 return true;
             }
 
+            if (x == null || y == null)
+            {
+                return false;
+            }
+
             if (x.ParentPermissionId != y.ParentPermissionId)
             {
                 return false;
