@@ -160,10 +160,14 @@ public class Repository_Data_Comparer : Standard_Data_Comparer, IEqualityCompare
             //Custom Fields
             if (obj is { CustomFields: not null })
             {
-                foreach (CustomField customField in obj.CustomFields)
+                CustomField_InItem_Comparer customFieldComparer = new CustomField_InItem_Comparer();
+                int customFieldsHash = 0;
+                foreach (CustomField customField in obj.CustomFields.Distinct(customFieldComparer))
                 {
-                    hashCode = hashCode * (int)16777619 ^ customField.GetHashCode();
+                    customFieldsHash ^= customFieldComparer.GetHashCode(customField);
                 }
+
+                hashCode = hashCode * (int)16777619 ^ customFieldsHash;
             }
 
             return hashCode;
