@@ -71,7 +71,7 @@ public class Resource_Unique_Comparer : IEqualityComparer<IResource>
             // field, wrapping silently inside unchecked.
             var hashcode = -2128831035;
 
-            hashcode = (hashcode * 16777619) ^ obj.Name.ToLower().GetHashCode();
+            hashcode = (hashcode * 16777619) ^ (obj.Name != null ? obj.Name.ToLower().GetHashCode() : -1);
 
             hashcode = (hashcode * 16777619) ^ obj.MonitorAgent.MonitorAgentId.GetHashCode();
 
