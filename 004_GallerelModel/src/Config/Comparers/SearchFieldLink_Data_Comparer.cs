@@ -19,6 +19,11 @@ namespace Gallerel.Model.Config.Comparers
                 return false;
             }
 
+            if (x == null || y == null)
+            {
+                return x == null && y == null;
+            }
+
             if (x.Order != y.Order)
             {
                 return false;
