@@ -95,27 +95,33 @@ namespace Gallerel.Model.Config.Comparers
                 StandardNoneIsDeleted_UniqueName_Comparer transportComp = new StandardNoneIsDeleted_UniqueName_Comparer();
 
                 // Tranports.
-                foreach (TransportContract transportContract in obj.TransportContracts)
+                int transportHash = 0;
+                foreach (int contractHash in obj.TransportContracts.Select(t => transportComp.GetHashCode(t)).Distinct())
                 {
-                    hashCode = hashCode * (int)16777619 ^ transportComp.GetHashCode(transportContract);
+                    transportHash ^= contractHash;
                 }
+                hashCode = hashCode * (int)16777619 ^ transportHash;
 
                 // Relations
                 Standard_UniqueName_Comparer comp = new Standard_UniqueName_Comparer();
 
+                // Inbound and outbound relations are each hashed as a set, then mixed one after
+                // another into the same running value.
                 //inbound
-                foreach (Service relation in obj.ServiceRelationsInbound)
+                int inboundHash = 0;
+                foreach (int relationHash in obj.ServiceRelationsInbound.Select(r => comp.GetHashCode(r)).Distinct())
                 {
-                    // Inbound and outbound relations are hashed one after another into the same
-                    // running value.
-                    hashCode = hashCode * (int)16777619 ^ comp.GetHashCode(relation);
+                    inboundHash ^= relationHash;
                 }
+                hashCode = hashCode * (int)16777619 ^ inboundHash;
 
                 //outbound
-                foreach (Service relation in obj.ServiceRelationsOutbound)
+                int outboundHash = 0;
+                foreach (int relationHash in obj.ServiceRelationsOutbound.Select(r => comp.GetHashCode(r)).Distinct())
                 {
-                    hashCode = hashCode * (int)16777619 ^ comp.GetHashCode(relation);
+                    outboundHash ^= relationHash;
                 }
+                hashCode = hashCode * (int)16777619 ^ outboundHash;
 
                 return hashCode;
             }
