@@ -20,9 +20,9 @@ namespace Gallerel.Model.Config.Comparers
                 return true;
             }
 
-            if (x == null && y == null)
+            if (x == null || y == null)
             {
-                return true;
+                return false;
             }
 
             if (string.Compare(x.Name, y.Name, false) != 0)
