@@ -71,18 +71,22 @@ public class TransportContract_Data_Comparer : StandardNoneIsDeleted_Data_Compar
             Standard_UniqueName_Comparer comp = new Standard_UniqueName_Comparer();
 
             //Message Types
-            foreach (MessageType c in obj.MessageTypes)
+            int messageTypesHash = 0;
+            foreach (MessageType c in obj.MessageTypes.Distinct(comp))
             {
-                hashCode = hashCode * (int)16777619 ^ comp.GetHashCode(c);
+                messageTypesHash ^= comp.GetHashCode(c);
             }
+            hashCode = hashCode * (int)16777619 ^ messageTypesHash;
 
             EndPoint_Unique_Comparer endPointComparer = new EndPoint_Unique_Comparer();
 
             //End Points
-            foreach (EndPoint endPoint in obj.EndPoints)
+            int endPointsHash = 0;
+            foreach (EndPoint endPoint in obj.EndPoints.Distinct(endPointComparer))
             {
-                hashCode = hashCode * (int)16777619 ^ endPointComparer.GetHashCode(endPoint);
+                endPointsHash ^= endPointComparer.GetHashCode(endPoint);
             }
+            hashCode = hashCode * (int)16777619 ^ endPointsHash;
 
             return hashCode;
         }
