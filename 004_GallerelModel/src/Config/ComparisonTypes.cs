@@ -146,18 +146,20 @@ namespace Gallerel.Model.Config
             // Description null maps to empty here, though Equals treats null and empty as
             // different; equal roles still hash alike.
             string teamHashCodes = string.Format("{0}{1}", obj.Name, obj.Description ?? "");
+            int usersHash = 0;
 
             if (obj.Users is not null)
             {
-                foreach (User user in obj.Users)
+                User_DomainUserNameComparer userNameComparer = new User_DomainUserNameComparer();
+                foreach (User user in obj.Users.Distinct(userNameComparer))
                 {
                     // Active Directory groups are left out of the hash; equal roles still agree on
                     // it, only collisions grow.
-                    teamHashCodes += user.DomainUserName; //different users gives different hashcode
+                    usersHash ^= userNameComparer.GetHashCode(user); //the order of users does not change the hashcode
                 }
             }
 
-            return teamHashCodes.GetHashCode();
+            return teamHashCodes.GetHashCode() ^ usersHash;
         }
 
     }
