@@ -118,10 +118,10 @@ public class TransportContractRequiredAttribute : ValidationAttribute
 	/// </returns>
 	protected override ValidationResult IsValid(object value, ValidationContext validationContext)
 	{
-		// Reported against the display name, so the message reads the same as the standard
-		// required check.
+		// Reported against the member name, so the error attaches to the field, with the same
+		// message as the standard required check.
 		if (value is null)
-			return new ValidationResult("The TransportContract field is required.", new List<string> { validationContext.DisplayName });
+			return new ValidationResult("The TransportContract field is required.", new List<string> { validationContext.MemberName });
 
 		// Validate the transport contract.
 		EntityValidationResult result = EntityValidator.Validate<TransportContract>((TransportContract)value);
