@@ -64,7 +64,7 @@ namespace Gallerel.Model.Config
             {
                 // First tries the current typed layout. Stored text "null" yields a null list with
                 // true.
-                integrationLandscapePositions = JsonConvert.DeserializeObject<List<IntegrationLandscapePosition>>(this.Positions);
+                integrationLandscapePositions = JsonConvert.DeserializeObject<List<IntegrationLandscapePosition>>(this.Positions, new JsonSerializerSettings { MissingMemberHandling = MissingMemberHandling.Error });
 
                 return true;
             }
@@ -158,11 +158,11 @@ namespace Gallerel.Model.Config
                                             // Expects "properties" to be an array of single-member
                                             // objects. For example, [{"color":"red"}] gives
                                             // Properties["color"] = "red".
-                                            if (property.HasValues)
+                                            if (property.Value.HasValues)
                                             {
                                                 integrationLandscapePosition.Properties = new Dictionary<string, string>();
 
-                                                var childProperty = property.First;
+                                                var childProperty = property.Value.First;
 
                                                 do
                                                 {
