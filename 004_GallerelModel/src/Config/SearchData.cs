@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Globalization;
 
 using Gallerel.Model.Log;
 
@@ -602,8 +603,8 @@ namespace Gallerel.Model.Config {
 			else if ((string.Compare(item.SearchField.SearchFieldDataType.Name, "Long Integer") == 0) && long.TryParse(item.SearchValue, out convertLongValue)) {
 				nullReplacement = (convertLongValue + langOffsetOperator).ToString();
 			}
-			else if ((string.Compare(item.SearchField.SearchFieldDataType.Name, "Real number with 2 decimals") == 0) && float.TryParse(item.SearchValue, out convertFloatValue)) {
-				nullReplacement = (convertFloatValue + langOffsetOperator).ToString();
+			else if ((string.Compare(item.SearchField.SearchFieldDataType.Name, "Real number with 2 decimals") == 0) && float.TryParse(item.SearchValue, NumberStyles.Float, CultureInfo.InvariantCulture, out convertFloatValue)) {
+				nullReplacement = (convertFloatValue + langOffsetOperator).ToString(CultureInfo.InvariantCulture);
 			}
 
 			return string.Format("ISNULL(UDFV{0}.[Value], {1})", item.SearchField.SearchFieldId.Value, nullReplacement);
