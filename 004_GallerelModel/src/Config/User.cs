@@ -286,18 +286,20 @@ public class User_DataComparer : IEqualityComparer<User>
 
     public int GetHashCode(User obj)
     {
-        // Builds one string from DomainUserName, Description and MailAddress, where a null field
-        // adds nothing, then appends each role's Name before hashing.
-        var hash = string.Format("{0}{1}{2}", obj.DomainUserName, obj.Description ?? "", obj.MailAddress ?? "");
+        // Builds one string from Name, Description and MailAddress, where a null field adds
+        // nothing, then combines the distinct roles' hashes independently of their order.
+        var hash = string.Format("{0}{1}{2}", obj.Name, obj.Description ?? "", obj.MailAddress ?? "");
+        var roleHash = 0;
 
         if (obj.Roles != null)
         {
-            foreach (var role in obj.Roles)
+            var duplicates = new Role_NameComparer();
+            foreach (var role in obj.Roles.Distinct(duplicates))
             {
-                hash += role.Name;
+                roleHash ^= duplicates.GetHashCode(role);
             }
         }
 
-        return hash.GetHashCode();
+        return hash.GetHashCode() ^ roleHash;
     }
 }
