@@ -270,6 +270,7 @@ namespace Gallerel.WebClient.ApiControllers
             // appended.
             uri = uri.addToUriIfNotNullOrEmpty("page", page);
             uri = uri.addToUriIfNotNullOrEmpty("numberOfItems", numberOfItems);
+            uri = uri.addToUriIfNotNullOrEmpty("orderBy", orderBy);
 
             var apiObject = GetData(uri);
 
