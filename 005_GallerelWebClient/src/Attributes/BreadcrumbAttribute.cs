@@ -153,7 +153,7 @@ namespace Gallerel.WebClient.Attributes
 							oWebClientUrl = oWebClientUrl.Substring(0, oWebClientUrl.Length - 1);
 
 						var link = oWebClientUrl + breadcrumbNode.Link;
-						breadcrumbBuilder.AppendFormat("<li class=\"breadcrumb-item\"><a href=\"{0}\">{1}</a></li>", link,
+						breadcrumbBuilder.AppendFormat("<li class=\"breadcrumb-item\"><a href=\"{0}\">{1}</a></li>", HttpUtility.HtmlAttributeEncode(link),
 							HttpUtility.HtmlEncode(breadcrumbNode.Name));
 					}
 				}
