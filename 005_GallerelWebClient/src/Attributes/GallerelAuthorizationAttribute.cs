@@ -79,6 +79,7 @@ namespace Gallerel.WebClient.Attributes
                     if (!controller.CurrentUserIsAdministrator)
                     {
                         RedirectUnauthorizedAdministrator(filterContext, controller);
+                        isPermitted = false;
                     }
                     else
                     {
