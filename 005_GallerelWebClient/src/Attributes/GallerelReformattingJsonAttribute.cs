@@ -1,3 +1,4 @@
+using Newtonsoft.Json;
 using Newtonsoft.Json.Serialization;
 
 using Gallerel.WebClient.Attributes.Formatting.Formatters;
@@ -49,16 +50,23 @@ namespace Gallerel.WebClient.Attributes
 
             if (content != null && content.Formatter is JsonMediaTypeFormatter)
             {
+                var formatter = CopyFormatter((JsonMediaTypeFormatter)content.Formatter);
                 //all the attributes to apply
                 foreach (var type in _formatterTypes)
                 {
                     var settings = new IMCustomeFormatterApplier(type);
-                    settings.Apply((JsonMediaTypeFormatter)content.Formatter);
+                    settings.Apply(formatter);
                 }
                 // Rebuilds the content from the same object type, value and formatter so the
                 // response is written with the changed settings.
-                actionExecutedContext.Response.Content = new ObjectContent(content.ObjectType, content.Value, (JsonMediaTypeFormatter)content.Formatter);
+                actionExecutedContext.Response.Content = new ObjectContent(content.ObjectType, content.Value, formatter);
             }
+        }
+
+        // A copy of the negotiated formatter, so the shared global formatter keeps its settings.
+        private static JsonMediaTypeFormatter CopyFormatter(JsonMediaTypeFormatter source)
+        {
+            return new JsonMediaTypeFormatter { SerializerSettings = new JsonSerializerSettings(source.SerializerSettings) };
         }
 
         public override Task OnActionExecutedAsync(HttpActionExecutedContext actionExecutedContext, CancellationToken cancellationToken)
