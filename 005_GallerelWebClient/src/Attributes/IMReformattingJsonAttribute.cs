@@ -48,12 +48,13 @@ namespace Gallerel.WebClient.Attributes {
 
 			var original = actionExecutedContext.Response.Content as ObjectContent;
 			if (original != null && (original.Formatter is JsonMediaTypeFormatter)) {
+				var jsonFormatter = new JsonMediaTypeFormatter { SerializerSettings = new Newtonsoft.Json.JsonSerializerSettings(((JsonMediaTypeFormatter)original.Formatter).SerializerSettings) };
 				foreach (var formatter in _formatterTypes) {
 					// Apply the given formatter using the IMCustomeFormatterApplier
 					var resultFormatter = new IMCustomeFormatterApplier(formatter);
-					resultFormatter.Apply((JsonMediaTypeFormatter)original.Formatter);
+					resultFormatter.Apply(jsonFormatter);
 				}
-				actionExecutedContext.Response.Content = new ObjectContent(original.ObjectType, original.Value, (JsonMediaTypeFormatter)original.Formatter);
+				actionExecutedContext.Response.Content = new ObjectContent(original.ObjectType, original.Value, jsonFormatter);
 			}
 		}
 
