@@ -64,7 +64,7 @@ namespace Gallerel.WebClient.Controllers
                             if (!isXml)
                             {
                                 // if this is not Xml. Wrap it to XML
-                                result.Content = "<string>" + result.Content + "</string>";
+                                result.Content = "<string>" + global::System.Security.SecurityElement.Escape(result.Content) + "</string>";
                             }
 
                             // The content type comes from the template and is set before the
