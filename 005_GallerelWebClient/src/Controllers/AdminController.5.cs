@@ -201,11 +201,11 @@ namespace Gallerel.WebClient.Controllers
             #region Metadatas for resource
             // Custom metadata is only loaded and serialized for administrators. For other users
             // ResourceCustomMetaDataModel is never set, and the view must handle that.
-            if (this.CurrentUserIsAdministrator == true)
+            if (this.CurrentUserIsAdministrator == true && resource != null)
             {
                 ApiCollection resourceCustomMetaDatasItems = this.GetData($"api/Resources/CustomMetaDatas");
-                // resource is used without a null check here, yet the breadcrumb below allows for
-                // null. An administrator opening a missing resource fails at this line.
+                // resource is known to be non-null here; the breadcrumb below also allows for
+                // null. A missing resource skips this metadata block.
                 resource.CustomMetaDatas = resourceCustomMetaDatasItems.ToObject<List<CustomMetaData>>();
 
                 // Dates go out as ISO strings in UTC, and reference loops are skipped so that
