@@ -102,13 +102,13 @@ namespace Gallerel.WebClient.Controllers
                         if (branding.Logo != null && branding.Logo.Length > 0)
                         {
                             // re-create logo.png
-                            var logofile = new BinaryWriter(new FileStream(Path.Combine(stylesBasePath, "logo.png"), FileMode.OpenOrCreate, FileAccess.Write));
+                            var logofile = new BinaryWriter(new FileStream(Path.Combine(stylesBasePath, "logo.png"), FileMode.Create, FileAccess.Write));
                             logofile.Write(branding.Logo);
                             logofile.Close();
                         }
                         if (branding.Icon != null && branding.Icon.Length > 0)
                         {
-                            var icofile = new BinaryWriter(new FileStream(Path.Combine(stylesBasePath, "favicon.ico"), FileMode.OpenOrCreate, FileAccess.Write));
+                            var icofile = new BinaryWriter(new FileStream(Path.Combine(stylesBasePath, "favicon.ico"), FileMode.Create, FileAccess.Write));
                             icofile.Write(branding.Icon);
                             icofile.Close();
                         }
@@ -192,7 +192,7 @@ namespace Gallerel.WebClient.Controllers
                     }
 
                     var responseAddedStatusCode = false;
-                    if (((WebException)exception).Response.GetType() == typeof(HttpWebResponse))
+                    if (((WebException)exception).Response is HttpWebResponse)
                     {
                         var statusCode = ((HttpWebResponse)((WebException)exception).Response).StatusCode;
                         if (statusCode == HttpStatusCode.Unauthorized)
@@ -404,12 +404,14 @@ namespace Gallerel.WebClient.Controllers
             catch (WebException ex)
             {
                 response = (HttpWebResponse)ex.Response;
+                if (response == null)
+                    return resultStream;
                 var statusCode = response.StatusCode;
             }
 
-            // A ContentLength of -1, meaning the length was not sent, or of 0 gives an empty
-            // stream. Only bodies with a declared positive length are copied.
-            if (response.ContentLength > 0)
+            // A ContentLength of 0 gives an empty stream. Bodies with a declared positive length
+            // or an unknown length (-1) are copied.
+            if (response.ContentLength != 0)
                 Streams.CopyTo(response.GetResponseStream(), resultStream);
 
             response.Close();
@@ -836,6 +838,9 @@ namespace Gallerel.WebClient.Controllers
             if (!useLayout)
             {
                 errorModel.NoLayout = true;
+            }
+            else
+            {
                 ViewBag.UseLayout = true;
             }
 
