@@ -345,7 +345,7 @@ namespace Gallerel.WebClient.Controllers
                                     if (stylesheet.TemplateType == Gallerel.Model.Config.StylesheetTemplateType.XSLT)
                                     {
                                         if (!probablyXml)
-                                            m.Content = "<string>" + m.Content + "</string>";
+                                            m.Content = "<string>" + System.Security.SecurityElement.Escape(m.Content) + "</string>";
                                         
                                         m.ContentType = MessageActions.GetContentType(stylesheet.Template);
                                         m.Content = MessageActions.TransformMessageXslt(stylesheet.Template, m.Content, scriptsEnabled);
