@@ -75,7 +75,7 @@ namespace Gallerel.WebClient.Extensions
             string result;
             if (count > 0)
             {
-                result = $"<span class=\"informational-alt-title\" data-toggle=\"popover\" data-html=\"true\" title=\"Size\" data-content=\"Value exists for {count} of {flowSearchEvents.Count()}<br />Min: {SearchResultExtension.SizeToTGMK(min, true).Replace("\"","&quot;")}<br />Max: {SearchResultExtension.SizeToTGMK(max, true).Replace("\"", "&quot;")}<br />Average: {SearchResultExtension.SizeToTGMK((int)sum / count, true).Replace("\"", "&quot;")}<br />Total: {SearchResultExtension.SizeToTGMK((int)sum, true).Replace("\"", "&quot;")}\" data-trigger=\"hover\">{SearchResultExtension.SizeToTGMK((int)sum / count, false)}</span>";
+                result = $"<span class=\"informational-alt-title\" data-toggle=\"popover\" data-html=\"true\" title=\"Size\" data-content=\"Value exists for {count} of {flowSearchEvents.Count()}<br />Min: {SearchResultExtension.SizeToTGMK(min, true).Replace("\"","&quot;")}<br />Max: {SearchResultExtension.SizeToTGMK(max, true).Replace("\"", "&quot;")}<br />Average: {SearchResultExtension.SizeToTGMK(sum / count, true).Replace("\"", "&quot;")}<br />Total: {SearchResultExtension.SizeToTGMK(sum, true).Replace("\"", "&quot;")}\" data-trigger=\"hover\">{SearchResultExtension.SizeToTGMK(sum / count, false)}</span>";
             }
             else
             {
@@ -109,7 +109,7 @@ namespace Gallerel.WebClient.Extensions
             string result;
             if (count > 0)
             {
-                result = $"<span class=\"informational-alt-title\" data-toggle=\"popover\" data-html=\"true\" title=\"Processing Time\" data-content=\"Value exists for {count} of {flowSearchEvents.Count()}<br />Min: {SearchResultExtension.MsToSec(min, true).Replace("\"", "&quot;")}<br />Max: {SearchResultExtension.MsToSec(max, true).Replace("\"", "&quot;")}<br />Average: {SearchResultExtension.MsToSec((int)sum / count, true).Replace("\"", "&quot;")}<br />Total: {SearchResultExtension.MsToSec((int)sum, true).Replace("\"", "&quot;")}\" data-trigger=\"hover\">{SearchResultExtension.MsToSec((int)sum / count, false)}</span>";
+                result = $"<span class=\"informational-alt-title\" data-toggle=\"popover\" data-html=\"true\" title=\"Processing Time\" data-content=\"Value exists for {count} of {flowSearchEvents.Count()}<br />Min: {SearchResultExtension.MsToSec(min, true).Replace("\"", "&quot;")}<br />Max: {SearchResultExtension.MsToSec(max, true).Replace("\"", "&quot;")}<br />Average: {SearchResultExtension.MsToSec((int)(sum / count), true).Replace("\"", "&quot;")}<br />Total: {SearchResultExtension.MsToSec((int)sum, true).Replace("\"", "&quot;")}\" data-trigger=\"hover\">{SearchResultExtension.MsToSec((int)(sum / count), false)}</span>";
             }
             else
             {
