@@ -17,6 +17,7 @@ using System.Linq;
 using System.Net;
 using System.Reflection;
 using System.Text;
+using System.Text.RegularExpressions;
 using System.Web;
 using System.Web.Mvc;
 using System.Web.Optimization;
@@ -1112,7 +1113,7 @@ namespace Gallerel.WebClient.Extensions
 		{
 			if (article.Content != null && article.ContentType == ArticleContentType.Html)
 			{
-				return new MvcHtmlString(article.Content.Replace("<script", "&lt;script").Replace("</script>", "&lt;/script&gt;").Replace("</script", "&lt;/script"));
+				return new MvcHtmlString(NeutraliseArticleHtml(article.Content));
 			}
 			else if (article.Content != null && article.ContentType == ArticleContentType.Markdown)
 			{
@@ -1122,6 +1123,12 @@ namespace Gallerel.WebClient.Extensions
 			{
 				return new MvcHtmlString("N/A");
 			}
+		}
+
+		private static string NeutraliseArticleHtml(string html)
+		{
+			html = Regex.Replace(html, @"<(/?script)", "&lt;$1", RegexOptions.IgnoreCase);
+			return Regex.Replace(html, @"(?<=<[^>]*[\s/""'])on\w+\s*=", "data-$0", RegexOptions.IgnoreCase);
 		}
 
 		/// <summary>
