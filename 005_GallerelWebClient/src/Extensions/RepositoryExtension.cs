@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Web;
 using System.Web.Mvc;
 
@@ -73,9 +74,19 @@ namespace Gallerel.WebClient.Extensions
             // Wraps the name in a link opening a new tab only when WebSite is set; whitespace-only
             // WebSite still counts as set here.
             if (!string.IsNullOrEmpty(item.WebSite))
-                name = $"<a href=\"{HttpUtility.HtmlEncode(item.WebSite)}\" target=\"_blank\">{name} <sup><i class=\"far fa-external-link\"></i></sup></a>";
+                name = $"<a href=\"{HttpUtility.HtmlEncode(SafeWebSiteUrl(item.WebSite))}\" target=\"_blank\">{name} <sup><i class=\"far fa-external-link\"></i></sup></a>";
 
             return new MvcHtmlString(name);
+        }
+
+        // Browsers skip white space and control characters in a URL, so "java\tscript:" is still a
+        // script URL: such a web site links nowhere.
+        private static string SafeWebSiteUrl(string url)
+        {
+            string compact = new string(url.Where(c => !char.IsWhiteSpace(c) && !char.IsControl(c)).ToArray());
+            if (compact.StartsWith("javascript:", StringComparison.OrdinalIgnoreCase) || compact.StartsWith("vbscript:", StringComparison.OrdinalIgnoreCase))
+                return "#";
+            return url;
         }
 
         /// <summary>
@@ -93,7 +104,7 @@ namespace Gallerel.WebClient.Extensions
 
 
             if (!string.IsNullOrEmpty(item.WebSite))
-                name = $"<a href=\"{HttpUtility.HtmlEncode(item.WebSite)}\" target=\"_blank\">{name} <sup><i class=\"far fa-external-link\"></i></sup></a>";
+                name = $"<a href=\"{HttpUtility.HtmlEncode(SafeWebSiteUrl(item.WebSite))}\" target=\"_blank\">{name} <sup><i class=\"far fa-external-link\"></i></sup></a>";
 
             return new MvcHtmlString(name);
         }
@@ -101,7 +112,7 @@ namespace Gallerel.WebClient.Extensions
         public static MvcHtmlString FormatWebSite(this IRepositoryItem item)
         {
             if (!string.IsNullOrEmpty(item.WebSite))
-                return new MvcHtmlString(string.Concat($"<div class='repository-item-other'><span title='Web Site'><i class='far fa-fw fa-globe'></i></span> <a href=\"{HttpUtility.HtmlEncode(item.WebSite)}\" target=\"_blank\">{HttpUtility.HtmlEncode(item.WebSite)} <sup><i class=\"far fa-external-link\"></i></sup></a>", "</div>"));
+                return new MvcHtmlString(string.Concat($"<div class='repository-item-other'><span title='Web Site'><i class='far fa-fw fa-globe'></i></span> <a href=\"{HttpUtility.HtmlEncode(SafeWebSiteUrl(item.WebSite))}\" target=\"_blank\">{HttpUtility.HtmlEncode(item.WebSite)} <sup><i class=\"far fa-external-link\"></i></sup></a>", "</div>"));
 
             return new MvcHtmlString(string.Empty);
         }
