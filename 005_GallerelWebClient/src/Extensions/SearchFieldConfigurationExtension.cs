@@ -1,3 +1,4 @@
+using System.Globalization;
 using System.Web;
 using System.Web.Mvc;
 
@@ -8,7 +9,7 @@ namespace Gallerel.WebClient.Extensions
     public static class SearchFieldConfigurationExtension
     {
         /// <summary>
-        /// Returns a script literal: numeric types pass the raw text through only when it parses,
+        /// Returns a script literal: numeric types pass the value through only when it parses,
         /// otherwise the literal null; every other type becomes a quoted, script-escaped string.
         /// </summary>
         public static MvcHtmlString SearchValueToJsonFriendly(this SearchFieldConfiguration searchFieldConfiguration)
@@ -37,7 +38,7 @@ namespace Gallerel.WebClient.Extensions
                 // decimal separator.
                 float value;
                 if (float.TryParse(searchFieldConfiguration.SearchValue, out value))
-                    searchValue = searchFieldConfiguration.SearchValue;
+                    searchValue = value.ToString("R", CultureInfo.InvariantCulture);
                 else
                     searchValue = null;
             }
