@@ -90,7 +90,7 @@ namespace Gallerel.WebClient.Extensions
             encoding = Encoding.Default;
             output = string.Empty;
 
-            var originalPosition = input.Position;
+            var originalPosition = input.CanSeek ? input.Position : 0;
 
             try
             {
@@ -108,12 +108,12 @@ namespace Gallerel.WebClient.Extensions
                     {
                         xmlTextWriter.Formatting = Formatting.Indented;
 
-                        // The do-while writes the node already positioned by the first Read before
-                        // advancing, so the first node is not skipped.
-                        do
+                        // The loop writes the node already positioned by the first Read, and WriteNode
+                        // advances the reader itself, so no node is skipped.
+                        while (!reader.EOF)
                         {
                             xmlTextWriter.WriteNode(reader, false);
-                        } while (reader.Read());
+                        }
 
                         output = stringWritter.ToString();
                         return true;
