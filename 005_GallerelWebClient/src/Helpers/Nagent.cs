@@ -60,7 +60,7 @@ namespace Gallerel.WebClient.Helpers
 		/// <returns>The converted message response.</returns>
 		private T To<T>(Stream stream)
 		{
-			// ApiData returns null for an empty body or a failed read, and the StreamReader
+			// ApiData returns null for an empty body, and the StreamReader
 			// constructor then throws ArgumentNullException.
 			using (StreamReader sr = new StreamReader(stream))
 			using (JsonReader reader = new JsonTextReader(sr))
@@ -150,6 +150,7 @@ namespace Gallerel.WebClient.Helpers
 			{
 				// Impersonating inside the task makes UseDefaultCredentials send the caller's
 				// Windows credentials.
+				using (impersonatedUser)
 				using (impersonatedUser.Impersonate())
 				{
 					return this.Get<T>();
@@ -269,6 +270,8 @@ namespace Gallerel.WebClient.Helpers
 				}
 				catch (Exception)
 				{
+					response.Close();
+					throw;
 				}
 			}
 
