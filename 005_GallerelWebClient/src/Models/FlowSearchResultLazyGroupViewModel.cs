@@ -265,9 +265,9 @@ namespace Gallerel.WebClient.Models
                                 // realNames is true. The result is the same as with ||.
                                 if (string.IsNullOrWhiteSpace(displayField.ArtifactRenaming) | realNames)
                                 {
-                                    // The DisplayName of an enum field is appended without
-                                    // encoding, while the non-enum branch below encodes it.
-                                    labels += displayField.EventDetail.DisplayName;
+                                    // The DisplayName of an enum field is encoded, as in the
+                                    // non-enum branch below.
+                                    labels += HttpUtility.HtmlEncode(displayField.EventDetail.DisplayName);
                                 }
                                 else
                                 {
@@ -297,7 +297,7 @@ namespace Gallerel.WebClient.Models
 
                                 if (string.IsNullOrWhiteSpace(displayField.ArtifactRenaming) | realNames)
                                 {
-                                    labels += displayField.EventDetail.DisplayName;
+                                    labels += HttpUtility.HtmlEncode(displayField.EventDetail.DisplayName);
                                 }
                                 else
                                 {
