@@ -190,14 +190,13 @@ namespace Gallerel.WebClient.Models
                     messageTypeId = -1;
                 }
 
-                // If MessageType is null, reading its name here fails, so events without a type
-                // cannot reach this line safely.
+                // If MessageType is null, the group has no name.
                 if (!groups.ContainsKey(messageTypeId))
                 {
                     groups.Add(messageTypeId, new TimelineGroup
                     {
                         Id = j++,
-                        Content = item.MessageType.ArtifactRenamingOrNameAsString()
+                        Content = item.MessageType?.ArtifactRenamingOrNameAsString()
                     });
                 }
 
