@@ -23,9 +23,9 @@ namespace Gallerel.WebClient.Models.Parts
         {
             string editableValue = Editable ? "true" : "false";
             string bpmIdValue = string.Empty;
-            if (!BpmId.HasValue)
+            if (!BpmId.HasValue && string.IsNullOrEmpty(NgModel))
             {
-                // With no BpmId, null is passed even if NgModel is set.
+                // With neither BpmId nor NgModel, null is passed.
                 bpmIdValue = "null";
             }
             else
