@@ -16,18 +16,23 @@ namespace Gallerel.WebClient.Models.Parts.Filters
 
         private long Counter = 0;
 
+        private readonly object _counterLock = new object();
+
         /// <summary>
         /// After the value passes 10000 it restarts from 1, so ids can repeat across a long-running
         /// process.
         /// </summary>
         public long GetNext()
         {
-            if (Counter > 10000)
+            lock (_counterLock)
             {
-                Counter = 0;
-            }
+                if (Counter > 10000)
+                {
+                    Counter = 0;
+                }
 
-            return System.Threading.Interlocked.Increment(ref Counter);
+                return System.Threading.Interlocked.Increment(ref Counter);
+            }
         }
     }
 
