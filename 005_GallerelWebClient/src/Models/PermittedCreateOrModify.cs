@@ -208,9 +208,10 @@ namespace Gallerel.WebClient.Models
         {
             get
             {
-                // This is built without any permission check, straight from the fields. An
+                // This is built from the permission-aware getters, so a missing permission gives
+                // "false". An
                 // expression that was never set is concatenated as empty, e.g. ng-show=" || x".
-                return MvcHtmlString.Create("ng-show=\"" + this.ngShowCreate + " || " + this.ngShowModify + "\"");
+                return MvcHtmlString.Create("ng-show=\"" + this.NgShowCreate + " || " + this.NgShowModify + "\"");
             }
         }
 
