@@ -1125,7 +1125,7 @@ namespace Gallerel.WebClient.Extensions
 			}
 		}
 
-		private static string NeutraliseArticleHtml(string html)
+		internal static string NeutraliseArticleHtml(string html)
 		{
 			html = Regex.Replace(html, @"<(/?script)", "&lt;$1", RegexOptions.IgnoreCase);
 			return Regex.Replace(html, @"(?<=<[^>]*[\s/""'])on\w+\s*=", "data-$0", RegexOptions.IgnoreCase);

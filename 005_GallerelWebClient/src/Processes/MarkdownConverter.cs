@@ -44,8 +44,8 @@ namespace Gallerel.WebClient.Processes
 
             html = html.Replace("<table class=\"table\">", "<table class=\"table table-striped\">");
 
-            // For few safety add entities.
-            html = html.Replace("<script", "&lt;script").Replace("</script>", "&lt;/script&gt;").Replace("</script", "&lt;/script");
+            // For few safety add entities, as for HTML articles.
+            html = Extensions.HtmlExtensions.NeutraliseArticleHtml(html);
 
             return html;
         }
