@@ -25,12 +25,11 @@ public class StringInputFormatter : MediaTypeFormatter
 		return false;
 	}
 
-	public override Task<object> ReadFromStreamAsync(Type type, Stream stream, HttpContent content, IFormatterLogger formatterLogger)
+	public override async Task<object> ReadFromStreamAsync(Type type, Stream stream, HttpContent content, IFormatterLogger formatterLogger)
 	{
 		using (var streamReader = new StreamReader(stream, Encoding.UTF8))
 		{
-			return streamReader.ReadToEndAsync()
-				.ContinueWith<object>(x => x.Result);
+			return await streamReader.ReadToEndAsync();
 		}
 	}
 }
