@@ -121,7 +121,7 @@ namespace Gallerel.WebApi.ApiControllers
         {
           // All - Including deleted
           totalNumberOfCategories = CategoryManager.CountAll(filter, monitorAgentIds);
-          unfilteredNumberOfCategories = UnfilteredCount(true, filter, totalNumberOfCategories);
+          unfilteredNumberOfCategories = UnfilteredCount(true, filter, monitorAgentIds, totalNumberOfCategories);
 
           // When the page check fails, items stays the empty list made above. The reply is still
           // 200 with the real total, so callers get an empty page rather than an error.
@@ -132,7 +132,7 @@ namespace Gallerel.WebApi.ApiControllers
         {
           // Only active items
           totalNumberOfCategories = CategoryManager.CountAllActive(filter, monitorAgentIds);
-          unfilteredNumberOfCategories = UnfilteredCount(false, filter, totalNumberOfCategories);
+          unfilteredNumberOfCategories = UnfilteredCount(false, filter, monitorAgentIds, totalNumberOfCategories);
 
           if (ValidPaginationGetAll(totalNumberOfCategories, numberOfItems, page))
             items = CategoryManager.GetAllActive(numberOfItems, page, filter, monitorAgentIds, orderBy); // page as current page
@@ -152,10 +152,10 @@ namespace Gallerel.WebApi.ApiControllers
 
     /// <summary>
     /// Reuses the filtered total when no filter text was given, which saves a second query.
-    /// Otherwise it counts again with a null filter and an empty agent id list. Example: filter
-    /// "abc" matching 4 of 30 active categories gives a total of 4 and an unfiltered count of 30.
+    /// Otherwise it counts again with a null filter and the same agent ids. Example: filter "abc"
+    /// matching 4 of the agents' 30 active categories gives a total of 4 and an unfiltered count of 30.
     /// </summary>
-    private int UnfilteredCount(bool includeDeleted, string filter, int totalNumberOfCategories)
+    private int UnfilteredCount(bool includeDeleted, string filter, string monitorAgentIds, int totalNumberOfCategories)
     {
       int unfilteredNumberOfCategories;
       // IsNullOrEmpty treats a filter of only spaces as a real filter, so that case triggers the
@@ -166,11 +166,11 @@ namespace Gallerel.WebApi.ApiControllers
       }
       else if (includeDeleted)
       {
-        unfilteredNumberOfCategories = CategoryManager.CountAll(null, "");
+        unfilteredNumberOfCategories = CategoryManager.CountAll(null, monitorAgentIds);
       }
       else
       {
-        unfilteredNumberOfCategories = CategoryManager.CountAllActive(null, "");
+        unfilteredNumberOfCategories = CategoryManager.CountAllActive(null, monitorAgentIds);
       }
       return unfilteredNumberOfCategories;
     }

@@ -73,7 +73,7 @@ namespace Gallerel.WebApi.ApiControllers
 
                     // Total for the unfiltered-count header, taken before paging so it does not
                     // depend on the page asked for.
-                    totalNumberOfItems = this.UnfilteredCount(true, filter, numberOfContracts);
+                    totalNumberOfItems = this.UnfilteredCount(true, filter, customMetaDataFilters, numberOfContracts);
 
                     // Out-of-range paging leaves the list empty, but the counts are still sent
                     // back.
@@ -86,7 +86,7 @@ namespace Gallerel.WebApi.ApiControllers
                 {
                     numberOfContracts = this.ContractManager.CountAllActive(filter, systemId, serviceId, customMetaDataFilters);
 
-                    totalNumberOfItems = this.UnfilteredCount(false, filter, numberOfContracts);
+                    totalNumberOfItems = this.UnfilteredCount(false, filter, customMetaDataFilters, numberOfContracts);
 
                     if (base.ValidPaginationGetAll(numberOfContracts, numberOfItems, page))
                     {
@@ -117,15 +117,15 @@ namespace Gallerel.WebApi.ApiControllers
         }
 
         /// <summary>
-        /// With no name filter the filtered count is already the full total, which saves a second
+        /// With no name or metadata filter the filtered count is already the full total, which saves a second
         /// count query. Otherwise the total is counted without the name filter and without the
         /// system, service and metadata filters.
         /// </summary>
-        private int UnfilteredCount(bool includeDeleted, string filter, int totalNumberOfContracts)
+        private int UnfilteredCount(bool includeDeleted, string filter, List<CustomMetaDataFilter> customMetaDataFilters, int totalNumberOfContracts)
         {
             int totalNumberOfItems;
 
-            if (String.IsNullOrEmpty(filter))
+            if (String.IsNullOrEmpty(filter) && (customMetaDataFilters == null || customMetaDataFilters.Count == 0))
             {
                 totalNumberOfItems = totalNumberOfContracts;
             }
@@ -582,7 +582,7 @@ namespace Gallerel.WebApi.ApiControllers
             }
             catch (Exception ex)
             {
-                return base.Response_Exception(ex, $"Failed to duplicate Contract with id {id} and name '{data.Name}'");
+                return base.Response_Exception(ex, $"Failed to duplicate Contract with id {id} and name '{data?.Name}'");
             }
         }
 

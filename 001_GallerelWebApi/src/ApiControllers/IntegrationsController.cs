@@ -39,7 +39,7 @@ namespace Gallerel.WebApi.ApiControllers
                 bool deleted = includeDeleted == true;
 
                 int total = deleted ? IntegrationManager.CountAll(filter, customMetaDataFilters, matchNameOnly) : IntegrationManager.CountAllActive(filter, customMetaDataFilters, matchNameOnly);
-                int unfiltered = string.IsNullOrEmpty(filter) ? total : deleted ? IntegrationManager.CountAll(null, null, false) : IntegrationManager.CountAllActive(null, null, false);
+                int unfiltered = string.IsNullOrEmpty(filter) && (customMetaDataFilters == null || customMetaDataFilters.Count == 0) ? total : deleted ? IntegrationManager.CountAll(null, null, false) : IntegrationManager.CountAllActive(null, null, false);
 
                 IList<Integration> items = new List<Integration>();
                 if (ValidPaginationGetAll(total, numberOfItems, page))

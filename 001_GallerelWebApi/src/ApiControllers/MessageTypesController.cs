@@ -39,7 +39,7 @@ namespace Gallerel.WebApi.ApiControllers
                 bool deleted = includeDeleted == true;
 
                 int total = deleted ? MessageTypeManager.CountAll(filter, customMetaDataFilters, matchNameOnly) : MessageTypeManager.CountAllActive(filter, customMetaDataFilters, matchNameOnly);
-                int unfiltered = string.IsNullOrEmpty(filter) ? total : deleted ? MessageTypeManager.CountAll(null, null, false) : MessageTypeManager.CountAllActive(null, null, false);
+                int unfiltered = string.IsNullOrEmpty(filter) && (customMetaDataFilters == null || customMetaDataFilters.Count == 0) ? total : deleted ? MessageTypeManager.CountAll(null, null, false) : MessageTypeManager.CountAllActive(null, null, false);
 
                 IList<MessageType> items = new List<MessageType>();
                 if (ValidPaginationGetAll(total, numberOfItems, page))

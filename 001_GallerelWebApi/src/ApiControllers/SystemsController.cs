@@ -60,7 +60,7 @@ namespace Gallerel.WebApi.ApiControllers
           // Both counts are taken before paging, so the totals and the header stay correct even
           // when the page is out of range and the list stays empty.
           totalNumberOfSystems = SystemManager.CountAll(filter, customMetaDataFilters, matchNameOnly);
-          unfilteredTotalNumberOfItems = this.UnfilteredCount(true, filter, totalNumberOfSystems);
+          unfilteredTotalNumberOfItems = this.UnfilteredCount(true, filter, customMetaDataFilters, totalNumberOfSystems);
 
           // Fetches rows only when the requested page fits the total. Otherwise the empty list
           // from above is returned with the real totals.
@@ -70,7 +70,7 @@ namespace Gallerel.WebApi.ApiControllers
         else
         {
           totalNumberOfSystems = SystemManager.CountAllActive(filter, customMetaDataFilters, matchNameOnly);
-          unfilteredTotalNumberOfItems = this.UnfilteredCount(false, filter, totalNumberOfSystems);
+          unfilteredTotalNumberOfItems = this.UnfilteredCount(false, filter, customMetaDataFilters, totalNumberOfSystems);
 
           if (this.ValidPaginationGetAll(totalNumberOfSystems, numberOfItems, page))
             systems = SystemManager.GetAllActive(numberOfItems, page, filter, orderBy, customMetaDataFilters, matchNameOnly);
@@ -96,12 +96,12 @@ namespace Gallerel.WebApi.ApiControllers
 
     /// <summary>
     /// Returns the count without the text filter, for the unfiltered-items header. With an empty
-    /// filter, the filtered count already equals it, so no second query runs. The unfiltered count
-    /// also drops the custom-metadata filters and name-only matching.
+    /// filter and no custom-metadata filters, the filtered count already equals it, so no second
+    /// query runs. The unfiltered count also drops the custom-metadata filters and name-only matching.
     /// </summary>
-    private int UnfilteredCount(bool includeDeleted, string filter, int totalNumberOfItems)
+    private int UnfilteredCount(bool includeDeleted, string filter, List<CustomMetaDataFilter> customMetaDataFilters, int totalNumberOfItems)
     {
-      return string.IsNullOrEmpty(filter)
+      return string.IsNullOrEmpty(filter) && (customMetaDataFilters == null || customMetaDataFilters.Count == 0)
         ? totalNumberOfItems
         : includeDeleted
           ? SystemManager.CountAll(null, null, false)
