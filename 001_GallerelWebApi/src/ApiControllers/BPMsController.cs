@@ -450,9 +450,8 @@ namespace Gallerel.WebApi.ApiControllers
 				{
 					var BPM = BPMManager.GetById(id.Value);
 
-					// If no BPM has this id, reading its Name throws and the catch returns the
-					// exception response.
-					available = Strings.Compare(BPM.Name, name, true) || BPMManager.IsNameAvailable(name);
+					// If no BPM has this id, only the general availability check applies.
+					available = (BPM != null && Strings.Compare(BPM.Name, name, true)) || BPMManager.IsNameAvailable(name);
 				}
 				else
 				{

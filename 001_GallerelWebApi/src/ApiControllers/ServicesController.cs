@@ -209,7 +209,7 @@ namespace Gallerel.WebApi.ApiControllers
                     if (integrationServices != null)
                     {
                         // Only the actual Integration 
-                        if (integrationServices.Count() == 1 && integrationServices.FirstOrDefault(i => i.IntegrationId == integrationId) != null)
+                        if (integrationServices.Count() == 0 || (integrationServices.Count() == 1 && integrationServices.FirstOrDefault(i => i.IntegrationId == integrationId) != null))
                         {
                             result = false;
                         }
