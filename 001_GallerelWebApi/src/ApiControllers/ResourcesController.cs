@@ -163,9 +163,10 @@ namespace Gallerel.WebApi.ApiControllers
         }
 
         /// <summary>
-        /// A page of the resource's changes of state, newest first, logged from fromDate to toDate
-        /// (each bound only when given). Through a monitor view that shows the resource (monitorViewId)
-        /// for a user permitted to view its historical events; without one for administrators only.
+        /// A page of the resource's changes of state, newest first unless orderBy is "LogDateTime asc",
+        /// logged from fromDate to toDate (each bound only when given). Through a monitor view that shows
+        /// the resource (monitorViewId) for a user permitted to view its historical events; without one
+        /// for administrators only.
         /// </summary>
         [Route("{id:int}/MonitorEvents")]
         [HttpGet]
@@ -174,7 +175,7 @@ namespace Gallerel.WebApi.ApiControllers
         [SwaggerResponse(HttpStatusCode.OK, Type = typeof(IEnumerable<MonitorEvent>))]
         [SwaggerResponse(HttpStatusCode.Unauthorized, Type = typeof(Error))]
         [SwaggerResponse(HttpStatusCode.NotFound, Type = typeof(Error))]
-        public HttpResponseMessage MonitorEvents(int id, int? monitorViewId = null, string fromDate = null, string toDate = null, int numberOfItems = 25, int page = 1)
+        public HttpResponseMessage MonitorEvents(int id, int? monitorViewId = null, string fromDate = null, string toDate = null, string orderBy = null, int numberOfItems = 25, int page = 1)
         {
             try
             {
@@ -182,7 +183,7 @@ namespace Gallerel.WebApi.ApiControllers
                 if (denied != null)
                     return denied;
 
-                return MonitorViewsController.MonitorEventsPage(this, null, id, fromDate, toDate, null, numberOfItems, page);
+                return MonitorViewsController.MonitorEventsPage(this, null, id, fromDate, toDate, orderBy, numberOfItems, page);
             }
             catch (Exception ex)
             {
