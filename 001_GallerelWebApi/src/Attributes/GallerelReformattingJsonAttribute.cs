@@ -52,17 +52,19 @@ namespace Gallerel.WebApi.Attributes
             // through unchanged.
             if (content != null && content.Formatter is System.Net.Http.Formatting.JsonMediaTypeFormatter)
             {
+                // A copy of the negotiated formatter, so the shared global formatter keeps its settings.
+                var formatter = new System.Net.Http.Formatting.JsonMediaTypeFormatter { SerializerSettings = new Newtonsoft.Json.JsonSerializerSettings(((System.Net.Http.Formatting.JsonMediaTypeFormatter)content.Formatter).SerializerSettings) };
                 // Resolvers are applied in array order, so a later one can override an earlier
                 // one.
                 foreach (IContractResolver formatterType in _formatterTypes)
                 {
                     IMCustomeFormatterApplier applier = new IMCustomeFormatterApplier(formatterType);
-                    applier.Apply((System.Net.Http.Formatting.JsonMediaTypeFormatter)content.Formatter);
+                    applier.Apply(formatter);
                 }
 
-                // The content is rebuilt so the response is serialized with the formatter as
-                // changed above.
-                actionExecutedContext.Response.Content = new System.Net.Http.ObjectContent(content.ObjectType, content.Value, (System.Net.Http.Formatting.JsonMediaTypeFormatter)content.Formatter);
+                // The content is rebuilt so the response is serialized with the copy as changed
+                // above.
+                actionExecutedContext.Response.Content = new System.Net.Http.ObjectContent(content.ObjectType, content.Value, formatter);
             }
             
         }
