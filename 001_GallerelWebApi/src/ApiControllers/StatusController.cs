@@ -168,7 +168,7 @@ namespace Gallerel.WebApi.ApiControllers
                 // The current Windows identity is captured here, on the request thread, because
                 // the work below runs on other threads that would otherwise lose the caller's
                 // identity.
-                var impersonatedUser = System.Security.Principal.WindowsIdentity.GetCurrent();
+                using var impersonatedUser = System.Security.Principal.WindowsIdentity.GetCurrent();
 
                 var cacheKey = currentUser.UserId.HasValue ? string.Format("api/status/get?userId={0}", currentUser.UserId.Value) : "api/status/get?domainUserName=" + currentUser.DomainUserName;
                 // The summary is cached for ten seconds per user, keyed by user id when present
@@ -566,7 +566,7 @@ namespace Gallerel.WebApi.ApiControllers
         {
             try
             {
-                var impersonatedUser = System.Security.Principal.WindowsIdentity.GetCurrent();
+                using var impersonatedUser = System.Security.Principal.WindowsIdentity.GetCurrent();
 
                 //* Get the SqlServer.
                 var gallerelServer = SystemParameterManager.GetByKey(SystemParameterKeys.ProductArtifactsPath);

@@ -355,6 +355,7 @@ namespace Gallerel.WebClient.Controllers
 
             return await Task<ApiCollectionAndHeaders>.Factory.StartNew(() =>
             {
+                using (impersonatedUser)
                 using (impersonatedUser.Impersonate())
                 {
                     return GetDataAndHeaders(requestUri);
@@ -370,6 +371,7 @@ namespace Gallerel.WebClient.Controllers
 
             return await Task<ApiCollection>.Factory.StartNew(() =>
             {
+                using (impersonatedUser)
                 using (impersonatedUser.Impersonate())
                 {
                     return GetData(requestUri);

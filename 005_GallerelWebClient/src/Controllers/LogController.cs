@@ -320,6 +320,7 @@ namespace Gallerel.WebClient.Controllers
 			return await Task<LogView>.Factory.StartNew(() =>
 			{
 				// need to impersonate to fetch the config from the API
+				using (impersonatedUser)
 				using (impersonatedUser.Impersonate())
 				{
 					// Fetch Log View

@@ -249,15 +249,17 @@ namespace Gallerel.WebClient.Helpers
 			catch (WebException web)
 			{
 				// On an HTTP error the status and body still come from the error response. Without
-				// a response, as on a connect failure, this throws NullReferenceException.
+				// a response, as on a connect failure, the error is passed on.
+				if (web.Response == null)
+					throw;
 				response = (HttpWebResponse)web.Response;
 				eTag = response.Headers.Get("ETag");
 				statusCode = response.StatusCode;
 			}
 
-			// A body is read only when Content-Length is positive, so a chunked response or one of
-			// unknown length (-1) returns null.
-			if (response.ContentLength > 0)
+			// A Content-Length of 0 returns null. Bodies with a declared positive length or an
+			// unknown length (-1), as a chunked response, are read.
+			if (response.ContentLength != 0)
 			{
 				try
 				{
