@@ -49,5 +49,6 @@ public class ComparerTests
         Assert.True(comparer.Equals(NewContract("FTP", "Anna", "Bo"), NewContract("FTP", "Anna", "Bo")));
         Assert.False(comparer.Equals(NewContract("FTP", "Anna"), NewContract("HTTP", "Anna")));
         Assert.False(comparer.Equals(NewContract("FTP", "Anna"), NewContract("FTP", "anna")));
+        Assert.Single(new[] { NewContract("FTP", "Anna", "Bo"), NewContract("FTP", "Bo", "Anna") }.Distinct(comparer));
     }
 }

@@ -47,7 +47,7 @@ public class AdministrationTests
         orders.Name = "ORDERS";
         Assert.Equal("ORDERS", (await Read(host.SendJsonAsync(HttpMethod.Put, $"api/Categories/{orders.CategoryId}", orders))).Reply.ToObject<Category>().Name);
 
-        await host.SendAsync(HttpMethod.Delete, $"api/Categories/{orders.CategoryId}");
+        Assert.Equal("Successful", (await Read(host.SendAsync(HttpMethod.Delete, $"api/Categories/{orders.CategoryId}"))).Reply.ToObject<string>());
         Assert.Equal(2, (await Read(host.GetAsync("api/Categories"))).Reply.Collection.Items.Count);
         Assert.Equal(3, (await Read(host.GetAsync("api/Categories?includeDeleted=true"))).Reply.Collection.Items.Count);
         await host.SendAsync(HttpMethod.Put, $"api/Categories/{orders.CategoryId}/Restore");
@@ -71,6 +71,7 @@ public class AdministrationTests
         Assert.False((await Read(host.GetAsync("api/Applications/IsNameAvailable?name=erp"))).Reply.ToBolean());
         Assert.True((await Read(host.GetAsync("api/Applications/1/IsNameAvailable?name=erp"))).Reply.ToBolean());
         Assert.Equal(HttpStatusCode.BadRequest, (await host.GetAsync("api/Applications/IsNameAvailable?name=")).StatusCode);
+        Assert.Equal("1", (await host.GetAsync("api/Applications?monitorAgentIds=3&filter=none")).Headers.GetValues("X-Unfiltered-Number-Of-Items").Single());
     }
 
     [Fact]

@@ -194,6 +194,9 @@ public sealed class MessageTests : IDisposable
             new[] { first, second, elsewhere }.Select(e => new MessageDestination { EventId = e, LogDatabaseId = 1 }))).Data;
         Assert.Equal("File already exists at the specified path, and 1 file will be written to the same path", (string)destinations[0]["Warning"]);
         Assert.Equal("Destination path does not exist", (string)destinations[2]["Warning"]);
+        // an event of an end point that isn't configured, without a file name in its context
+        var unknownEndPoint = AddEvent(9, "<Order/>", new Dictionary<string, string>());
+        Assert.Equal(HttpStatusCode.OK, (await Post("api/Message/Destinations?logViewId=1", new[] { new MessageDestination { EventId = unknownEndPoint, LogDatabaseId = 1 } })).Status);
 
         EnableWebhook();
         var settings = (await Read(_host.GetAsync("api/Message/GetResendWebhookSettings"))).Reply.ToObject<ResendWebhookSettings>();

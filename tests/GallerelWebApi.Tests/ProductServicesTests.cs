@@ -172,5 +172,9 @@ public sealed class ProductServicesTests : IDisposable
         var refused = await _host.GetAsync("api/Widgets/ExternalApi?url=" + Uri.EscapeDataString($"http://127.0.0.1:{FreePort()}/"));
         Assert.Equal(HttpStatusCode.ServiceUnavailable, refused.StatusCode);
         Assert.NotEmpty(await refused.Content.ReadAsStringAsync());
+
+        // a user who is not an administrator may not use the proxy
+        _host.Sql(@"INSERT INTO User (Domain, Name, DomainUserName) VALUES ('GALLEREL', 'Operator', 'GALLEREL\Operator')");
+        Assert.Equal(HttpStatusCode.Forbidden, (await _host.GetAsync("api/Widgets/ExternalApi?url=" + Uri.EscapeDataString(Url("Widget/orders?top=5")), @"GALLEREL\Operator")).StatusCode);
     }
 }

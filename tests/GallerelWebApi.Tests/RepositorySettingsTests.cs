@@ -123,5 +123,9 @@ public class RepositorySettingsTests
 
         host.Sql("INSERT INTO LogStatusCode (LogAgentId, LogStatus, Description) VALUES (@id, 0, 'OK'), (@id, 1, 'Failed')", new { id = agent.LogAgentId });
         Assert.Equal("Failed", Assert.Single((await Read(host.GetAsync($"api/LogAgents/{agent.LogAgentId}/LogStatusCodes?logStatus=1"))).Reply.ToObject<List<LogStatusCode>>()).Description);
+
+        // an agent chosen without its status codes is exported once
+        var exported = (await Read(host.SendJsonAsync(HttpMethod.Post, "api/Export/LOGAGENT", new[] { new LogAgent { LogAgentId = agent.LogAgentId, Name = "BizTalk", LogAgentValueId = 42 } }))).Reply.ToObject<List<LogAgent>>();
+        Assert.Equal(agent.LogAgentId, Assert.Single(exported).LogAgentId);
     }
 }

@@ -80,6 +80,10 @@ public class RepositoryTests
             Assert.Equal("Orders over HTTP", Assert.Single((await Read(host.GetAsync($"api/Services/{checkout.ServiceId}"))).Reply.ToObject<Service>().TransportContracts).Name);
             var copy = await host.SendJsonAsync(HttpMethod.Post, $"api/Services/{checkout.ServiceId}/Duplicate", new { Name = "Checkout test" });
             Assert.Equal(HttpStatusCode.Created, copy.StatusCode);
+
+            // an unknown service is not found for an edit or a delete
+            Assert.Equal(HttpStatusCode.NotFound, (await host.SendJsonAsync(HttpMethod.Put, "api/Services/999", new Service { Name = "Nowhere", Direction = Direction.Send })).StatusCode);
+            Assert.Equal(HttpStatusCode.NotFound, (await host.SendAsync(HttpMethod.Delete, "api/Services/999")).StatusCode);
         }
     }
 

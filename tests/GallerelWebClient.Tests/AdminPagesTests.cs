@@ -124,6 +124,8 @@ public class AdminPagesTests
         // a message that isn't XML is wrapped in <string>, and its line breaks shown as such
         var text = await (await Preview(site, string.Format(Xslt, "", "string"), "a\nb", 0, renderAsHtml: false)).Content.ReadAsStringAsync();
         Assert.Contains("&gt;a&lt;br /&gt;b&lt;/h1&gt;</pre>", text);
+        var markup = await Preview(site, string.Format(Xslt, "", "string"), "1 < 2 & 3", 0);
+        Assert.Equal((HttpStatusCode.OK, true), (markup.StatusCode, (await markup.Content.ReadAsStringAsync()).Contains(">1 &lt; 2 &amp; 3</h1>")));
 
         var liquid = await Preview(site, "<h1>Order {{ message.Order.Id }}</h1><script>alert(1)</script><p>{{ body | size }}</p>", "{\"Order\":{\"Id\":43}}", 1);
         Assert.Equal((HttpStatusCode.OK, "<h1>Order 43</h1><p>19</p>"), (liquid.StatusCode, (await liquid.Content.ReadAsStringAsync()).Trim()));

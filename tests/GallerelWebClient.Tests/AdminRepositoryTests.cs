@@ -51,6 +51,7 @@ public class AdminRepositoryTests
         var resource = (await site.Open("Admin/Resource/1")).Page;
         Assert.Equal((true, true), (resource.Contains("Resource Queue orders"), resource.Contains("<h2>Custom metadata</h2>")));
         Assert.Contains("'Resources/1/MonitorEvents'", (await site.Open("Admin/Resource/1?tab=history")).Page);
+        Assert.Equal(HttpStatusCode.OK, (await site.Open("Admin/Resource/9")).Status);
         foreach (var page in new[] { "Admin/Category/1", "Admin/Tags", "Admin/CustomMetaDatas", "Admin/Integration", "Admin/Service/1?showRelations=true" })
             Assert.Equal((page, HttpStatusCode.OK), (page, (await site.Open(page)).Status));
 

@@ -88,6 +88,7 @@ public class MonitorPagesTests
         Assert.Equal(new[] { "ok" }, await Events($"{id}/Resources/2/MonitorEvents?toDate=2026-03-01T09:00:00Z"));
         Assert.Empty(await Events($"{id}/MonitorEvents?fromDate=2027-01-01T00:00:00Z"));
         Assert.Equal(new[] { "12 waiting", "ok" }, await Events("Resources/2/MonitorEvents"));
+        Assert.Equal(new[] { "ok", "12 waiting" }, await Events("Resources/2/MonitorEvents?orderBy=LogDateTime%20asc"));
 
         var list = await site.Client.GetAsync("localapi/MonitorViews");
         var view = (JObject)JObject.Parse(await list.Content.ReadAsStringAsync())["Collection"]["Items"].Single()["Data"];
