@@ -664,9 +664,9 @@ namespace Gallerel.WebApi.ApiControllers
             return Response_Error(HttpStatusCode.NotFound, code, title, message, errors);
         }
 
-        internal HttpResponseMessage Response_BadRequest(string code, string title, string for400, List<Error> errors = null)
+        internal HttpResponseMessage Response_BadRequest(string code, string title, string message, List<Error> errors = null)
         {
-            return Response_Error(HttpStatusCode.BadRequest, code, title, for400, errors);
+            return Response_Error(HttpStatusCode.BadRequest, code, title, message, errors);
         }
 
         internal HttpResponseMessage Response_InternalServerError(string code, string title, string message, List<Error> errors = null)

@@ -322,7 +322,7 @@ namespace Gallerel.WebApi.ApiControllers
                 // One 400 response carries the whole collected error list; nothing is saved while
                 // any error exists.
                 if (errors.Count > 0)
-                    return Response_BadRequest("400", "Bad Request", for400: "Input error(s)", errors);
+                    return Response_BadRequest("400", "Bad Request", message: "Input error(s)", errors);
 
                 // Each save gets a correlation id: the caller's when supplied, otherwise a freshly
                 // generated sequential Guid.
@@ -385,7 +385,7 @@ namespace Gallerel.WebApi.ApiControllers
 
                 // Nothing is saved while any error exists, mirroring Add.
                 if (errors.Count > 0)
-                    return Response_BadRequest("400", "Bad Request", for400: "Input error(s)", errors);
+                    return Response_BadRequest("400", "Bad Request", message: "Input error(s)", errors);
 
 
                 // The return value of Save is discarded; the response reports only a status, not
@@ -507,7 +507,7 @@ namespace Gallerel.WebApi.ApiControllers
                 // Null, empty and whitespace-only names are rejected before any lookup is made.
                 if (string.IsNullOrWhiteSpace(name))
                 {
-                    return Response_BadRequest("400", "Bad Request", for400: $"name must be set");
+                    return Response_BadRequest("400", "Bad Request", message: $"name must be set");
                 }
 
                 // This starts as false so the manager lookup runs unless the id branch proves the
