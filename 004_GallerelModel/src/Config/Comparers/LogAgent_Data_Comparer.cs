@@ -63,7 +63,7 @@ namespace Gallerel.Model.Config.Comparers
             if (obj != null)
             {
                 int hashCode = base.GetHashCode(obj);
-                hashCode = hashCode * (int)16777619 ^ obj.LogAgentValueId.GetHashCode();
+                hashCode = hashCode * 16777619 ^ obj.LogAgentValueId.GetHashCode();
 
                 //Status Code
                 LogStatusCode_Data_Comparer statusCodeComparer = new LogStatusCode_Data_Comparer();
@@ -72,7 +72,7 @@ namespace Gallerel.Model.Config.Comparers
                 {
                     statusCodesHash ^= statusCodeHash;
                 }
-                hashCode = hashCode * (int)16777619 ^ statusCodesHash;
+                hashCode = hashCode * 16777619 ^ statusCodesHash;
 
                 return hashCode;
             }

@@ -60,9 +60,9 @@ public class MessageType_Data_Comparer : Repository_Data_Comparer, IEqualityComp
 
             // A missing count contributes -1, -2 or -3, so null and 0 days give different inputs
             // to the hash.
-            hashCode = (hashCode * (int)16777619) ^ (obj.DaysToKeepEvents.HasValue ? obj.DaysToKeepEvents.GetHashCode() : -1);
-            hashCode = (hashCode * (int)16777619) ^ (obj.DaysToKeepBodies.HasValue ? obj.DaysToKeepBodies.GetHashCode() : -2);
-            hashCode = (hashCode * (int)16777619) ^ (obj.DaysToKeepContext.HasValue ? obj.DaysToKeepContext.GetHashCode() : -3);
+            hashCode = (hashCode * 16777619) ^ (obj.DaysToKeepEvents.HasValue ? obj.DaysToKeepEvents.GetHashCode() : -1);
+            hashCode = (hashCode * 16777619) ^ (obj.DaysToKeepBodies.HasValue ? obj.DaysToKeepBodies.GetHashCode() : -2);
+            hashCode = (hashCode * 16777619) ^ (obj.DaysToKeepContext.HasValue ? obj.DaysToKeepContext.GetHashCode() : -3);
             return hashCode;
         }
 

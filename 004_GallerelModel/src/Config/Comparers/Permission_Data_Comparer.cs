@@ -64,10 +64,10 @@ namespace Gallerel.Model.Config.Comparers
                 // A missing ParentPermissionId seeds the hash with -1. Missing RoleId and ObjectId
                 // both contribute -2.
                 int hashCode = (obj.ParentPermissionId.HasValue ? obj.ParentPermissionId.GetHashCode() : -1);
-                hashCode = (hashCode * (int)16777619) ^ (obj.RoleId.HasValue ? obj.RoleId.GetHashCode() : -2);
-                hashCode = (hashCode * (int)16777619) ^ (obj.ObjectType.GetHashCode());
-                hashCode = (hashCode * (int)16777619) ^ (obj.ObjectId.HasValue ? obj.ObjectId.GetHashCode() : -2);
-                hashCode = (hashCode * (int)16777619) ^ (obj.Permitted.GetHashCode());
+                hashCode = (hashCode * 16777619) ^ (obj.RoleId.HasValue ? obj.RoleId.GetHashCode() : -2);
+                hashCode = (hashCode * 16777619) ^ (obj.ObjectType.GetHashCode());
+                hashCode = (hashCode * 16777619) ^ (obj.ObjectId.HasValue ? obj.ObjectId.GetHashCode() : -2);
+                hashCode = (hashCode * 16777619) ^ (obj.Permitted.GetHashCode());
 
                 return hashCode;
             }

@@ -152,7 +152,7 @@ public class Repository_Data_Comparer : Standard_Data_Comparer, IEqualityCompare
             // This mirrors the flag in Equals. A null ArtifactRenaming contributes -1.
             if (_includeArtifactRenaming)
             {
-                hashCode = (hashCode * (int)16777619) ^ (obj.ArtifactRenaming != null
+                hashCode = (hashCode * 16777619) ^ (obj.ArtifactRenaming != null
                                    ? obj.ArtifactRenaming.GetHashCode()
                                    : -1);
             }
@@ -167,7 +167,7 @@ public class Repository_Data_Comparer : Standard_Data_Comparer, IEqualityCompare
                     customFieldsHash ^= customFieldComparer.GetHashCode(customField);
                 }
 
-                hashCode = hashCode * (int)16777619 ^ customFieldsHash;
+                hashCode = hashCode * 16777619 ^ customFieldsHash;
             }
 
             return hashCode;

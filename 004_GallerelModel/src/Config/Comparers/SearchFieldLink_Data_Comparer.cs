@@ -43,7 +43,7 @@ namespace Gallerel.Model.Config.Comparers
             {
                 int hashCode = base.GetHashCode(obj);
                 // Order is folded in last, on top of the base hash.
-                return (hashCode * (int)16777619) ^ (obj.Order.GetHashCode());
+                return (hashCode * 16777619) ^ (obj.Order.GetHashCode());
             }
 
             return 0;

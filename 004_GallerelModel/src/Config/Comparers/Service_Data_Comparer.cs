@@ -100,7 +100,7 @@ namespace Gallerel.Model.Config.Comparers
                 {
                     transportHash ^= contractHash;
                 }
-                hashCode = hashCode * (int)16777619 ^ transportHash;
+                hashCode = hashCode * 16777619 ^ transportHash;
 
                 // Relations
                 Standard_UniqueName_Comparer comp = new Standard_UniqueName_Comparer();
@@ -113,7 +113,7 @@ namespace Gallerel.Model.Config.Comparers
                 {
                     inboundHash ^= relationHash;
                 }
-                hashCode = hashCode * (int)16777619 ^ inboundHash;
+                hashCode = hashCode * 16777619 ^ inboundHash;
 
                 //outbound
                 int outboundHash = 0;
@@ -121,7 +121,7 @@ namespace Gallerel.Model.Config.Comparers
                 {
                     outboundHash ^= relationHash;
                 }
-                hashCode = hashCode * (int)16777619 ^ outboundHash;
+                hashCode = hashCode * 16777619 ^ outboundHash;
 
                 return hashCode;
             }

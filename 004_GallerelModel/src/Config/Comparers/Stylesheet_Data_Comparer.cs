@@ -60,9 +60,9 @@ namespace Gallerel.Model.Config.Comparers
                 // A null Name, Description or Template contributes -1, -2 or -3, so which field is
                 // null changes the hash.
                 int hashCode = (obj.Name != null ? obj.Name.GetHashCode() : -1);
-                hashCode = (hashCode * (int)16777619) ^ (obj.Description != null ? obj.Description.GetHashCode() : -2);
-                hashCode = (hashCode * (int)16777619) ^ (obj.Template != null ? obj.Template.GetHashCode() : -3);
-                hashCode = (hashCode * (int)16777619) ^ (obj.TemplateType.GetHashCode());
+                hashCode = (hashCode * 16777619) ^ (obj.Description != null ? obj.Description.GetHashCode() : -2);
+                hashCode = (hashCode * 16777619) ^ (obj.Template != null ? obj.Template.GetHashCode() : -3);
+                hashCode = (hashCode * 16777619) ^ (obj.TemplateType.GetHashCode());
 
                 return hashCode;
             }

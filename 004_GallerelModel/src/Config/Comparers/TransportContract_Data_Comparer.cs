@@ -76,7 +76,7 @@ public class TransportContract_Data_Comparer : StandardNoneIsDeleted_Data_Compar
             {
                 messageTypesHash ^= comp.GetHashCode(c);
             }
-            hashCode = hashCode * (int)16777619 ^ messageTypesHash;
+            hashCode = hashCode * 16777619 ^ messageTypesHash;
 
             EndPoint_Unique_Comparer endPointComparer = new EndPoint_Unique_Comparer();
 
@@ -86,7 +86,7 @@ public class TransportContract_Data_Comparer : StandardNoneIsDeleted_Data_Compar
             {
                 endPointsHash ^= endPointComparer.GetHashCode(endPoint);
             }
-            hashCode = hashCode * (int)16777619 ^ endPointsHash;
+            hashCode = hashCode * 16777619 ^ endPointsHash;
 
             return hashCode;
         }
