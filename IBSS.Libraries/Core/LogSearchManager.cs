@@ -260,7 +260,7 @@ namespace IBSS.Libraries.Core
         {
             string joined = null;
             foreach (var item in (items ?? Enumerable.Empty<(int, int, string)>()).Where(i => i.Condition != null).OrderBy(i => i.Order))
-                joined = joined == null ? $"({item.Condition})" : $"({joined} {(item.Operator == 2 ? "OR" : "AND")} ({item.Condition}))";
+                joined = joined == null ? $"({item.Condition})" : $"({joined} {(item.Operator == (int)FlowSearchLogicalOperator.Or ? "OR" : "AND")} ({item.Condition}))";
             return joined;
         }
 
