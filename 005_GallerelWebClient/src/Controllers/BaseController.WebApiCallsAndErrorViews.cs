@@ -143,8 +143,7 @@ namespace Gallerel.WebClient.Controllers
 
                 try
                 {
-                    var aResult = webclient.DownloadString(url);
-                    return aResult;
+                    return webclient.DownloadString(url);
                 }
                 finally
                 {
