@@ -153,7 +153,7 @@ namespace Gallerel.WebApi.ApiControllers
 
                 // Uses are limited to config items tied to the current user's roles; duplicates
                 // across roles are collapsed first.
-                var configItemIds = ConfigItemExtension.GetUniqueItemIds((IEnumerable<IConfigItem>)currentUser.Roles);
+                var configItemIds = ConfigItemExtension.GetUniqueItemIds(currentUser.Roles);
 
                 // With no permitted types left, both counts stay 0 and an empty page is returned
                 // instead of querying.

@@ -223,7 +223,7 @@ namespace Gallerel.WebApi.ApiControllers
                 errors = ValidateItem(data);
 
                 // Duplicate names?
-                if (!DomainManager.IsNameAvailable(((StandardItem)data).Name))
+                if (!DomainManager.IsNameAvailable(data.Name))
                 {
                     errors.Add(new Error { Title = "Domain name", Message = "The Domain name is already in use" });
                 }
@@ -292,7 +292,7 @@ namespace Gallerel.WebApi.ApiControllers
                     return Response_NotFound("404", "Not Found", $@"The provided Domain id '{id}' does not match with any of the existing Domains.");
 
                 var newDomain = JsonConvert.DeserializeObject<Domain>(JsonConvert.SerializeObject(sourceDomain));
-                ((StandardItem)newDomain).Name = data.Name;
+                newDomain.Name = data.Name;
                 // The id is cleared so that Save stores the copy as a new Domain rather than
                 // writing over the source Domain.
                 newDomain.DomainId = null;
@@ -347,9 +347,9 @@ namespace Gallerel.WebApi.ApiControllers
                 var errors = ValidateItem(data);
 
                 // Duplicate names?
-                if (!Strings.Compare(((StandardItem)existingDomain).Name, ((StandardItem)data).Name, true))
+                if (!Strings.Compare(existingDomain.Name, data.Name, true))
                 {
-                    if (!DomainManager.IsNameAvailable(((StandardItem)data).Name))
+                    if (!DomainManager.IsNameAvailable(data.Name))
                         errors.Add(new Error { Title = "Domain name", Message = "The Domain name is already in use" });
                 }
 
@@ -470,7 +470,7 @@ namespace Gallerel.WebApi.ApiControllers
                 // When an id is given, the name counts as available if it is that Domain's own
                 // current name or if no Domain uses it. Without an id, only the general
                 // availability check applies.
-                var result = id != null ? (DomainManager.GetById((int)id) is Domain existingDomain && Strings.Compare(((StandardItem)existingDomain).Name, name, true)) || DomainManager.IsNameAvailable(name) : DomainManager.IsNameAvailable(name);
+                var result = id != null ? (DomainManager.GetById((int)id) is Domain existingDomain && Strings.Compare(existingDomain.Name, name, true)) || DomainManager.IsNameAvailable(name) : DomainManager.IsNameAvailable(name);
 
                 var collection = new Collection();
                 List<Item> items = new List<Item> { new Item { Data = result } };

@@ -187,7 +187,7 @@ namespace Gallerel.WebApi.ApiControllers
                 Collection data = new Collection()
                 {
                     Href = Request.RequestUri,
-                    Items = new List<Item>() { new Item() { Data = ((ActionStatus) ActionStatus.Successful).ToString() } }
+                    Items = new List<Item>() { new Item() { Data = ActionStatus.Successful.ToString() } }
                 };
 
                 return Response_Ok_WithEtag(data);
@@ -278,7 +278,7 @@ namespace Gallerel.WebApi.ApiControllers
                 Collection collectionData = new Collection()
                 {
                     Href = Request.RequestUri,
-                    Items = new List<Item>() { new Item() { Data = ((ActionStatus) ActionStatus.Successful).ToString() } }
+                    Items = new List<Item>() { new Item() { Data = ActionStatus.Successful.ToString() } }
                 };
 
                 return Response_Ok_WithEtag(collectionData);
@@ -360,7 +360,7 @@ namespace Gallerel.WebApi.ApiControllers
                 Collection data = new Collection()
                 {
                     Href = Request.RequestUri,
-                    Items = new List<Item>() { new Item() { Data = ((ActionStatus) ActionStatus.Successful).ToString() } }
+                    Items = new List<Item>() { new Item() { Data = ActionStatus.Successful.ToString() } }
                 };
 
                 return Response_Ok_WithEtag(data);

@@ -959,7 +959,7 @@ namespace Gallerel.WebApi.ApiControllers
             {
                 // Deleted agents are refused before the Monitoring Service is contacted. A missing
                 // agent gives a 400 here, not a 404.
-                MonitorAgent existingMonitorAgent = MonitorAgentManager.GetById(id: (int)id, true);
+                MonitorAgent existingMonitorAgent = MonitorAgentManager.GetById(id: id, true);
 
                 if (existingMonitorAgent == null)
                     return Response_BadRequest("400", "Bad Request", "Monitoring Agent does not exist.");

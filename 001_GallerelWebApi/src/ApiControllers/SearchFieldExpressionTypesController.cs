@@ -104,7 +104,7 @@ namespace Gallerel.WebApi.ApiControllers
                     return this.Response_NotFound("404", "Not Found", $"The Search Field Expression with id '{expressionTest.SearchFieldExpressionTypeId}' was not found");
 
                 // test expression using LOG API
-                var manager = new ApiConnectionManager(((Gallerel.Model.Config.Interfaces.Parameter)SystemParameterManager.GetByKey(IBSS.Libraries.Core.SystemParameterKeys.ProductArtifactsPath)).Value.GetArtifactFromJsonString(ArtifactTypes.LoggingService)) { Timeout = 2 };
+                var manager = new ApiConnectionManager(SystemParameterManager.GetByKey(IBSS.Libraries.Core.SystemParameterKeys.ProductArtifactsPath).Value.GetArtifactFromJsonString(ArtifactTypes.LoggingService)) { Timeout = 2 };
 
                 // Ping to se if service is alive
                 if (manager.IsAlive())
@@ -215,7 +215,7 @@ namespace Gallerel.WebApi.ApiControllers
                 }
 
                 // Execute expression using LOG API
-                var manager = new ApiConnectionManager(((Gallerel.Model.Config.Interfaces.Parameter)SystemParameterManager.GetByKey(IBSS.Libraries.Core.SystemParameterKeys.ProductArtifactsPath)).Value.GetArtifactFromJsonString(ArtifactTypes.LoggingService));
+                var manager = new ApiConnectionManager(SystemParameterManager.GetByKey(IBSS.Libraries.Core.SystemParameterKeys.ProductArtifactsPath).Value.GetArtifactFromJsonString(ArtifactTypes.LoggingService));
 
                 // Ping to se if service is alive
                 if (manager.IsAlive())

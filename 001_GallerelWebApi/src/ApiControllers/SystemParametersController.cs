@@ -242,7 +242,7 @@ namespace Gallerel.WebApi.ApiControllers
           foreach (string cacheKey in cached_objects.ObjectCache.Select(kvp => kvp.Key))
           {
             log.Info("cacheKey:" + cacheKey);
-            cached_objects.ObjectCache.Remove((string)cacheKey);
+            cached_objects.ObjectCache.Remove(cacheKey);
           }
 
           log.Info("Clear cache for file locks DONE!");

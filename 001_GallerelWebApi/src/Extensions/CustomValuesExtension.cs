@@ -13,7 +13,7 @@ namespace Gallerel.WebApi.Extensions
                 {
                     if (field.CustomValues != null)
                     {
-                        if (field.ValueType.CustomFieldTypeId == (int)CustomFieldType.EmbeddedFile)
+                        if (field.ValueType.CustomFieldTypeId == CustomFieldType.EmbeddedFile)
                         {
                             foreach (var value in field.CustomValues)
                             {

@@ -71,7 +71,7 @@ namespace Gallerel.WebApi.Helper
                 EventNumber = e.EventNumber,
 
                 LogText = e.LogText,
-                LogStatus = (int)e.LogStatusId,
+                LogStatus = e.LogStatusId,
                 SequenceNo = e.SequenceNo,
                 ProcessingMachineName = e.ProcessingMachineName,
                 ProcessName = e.ProcessName,

@@ -17,8 +17,7 @@ namespace Gallerel.WebApi.Models
         /// <param name="view">View to copy objects from.</param>
         internal static void CopyRepository(this SearchData searchData, LogView view)
         {
-            // The cast throws InvalidCastException if the view is not a MessageView.
-            searchData.Integrations = ((MessageView)view).Integrations.Where(i => !i.IsDeleted).ToList();
+            searchData.Integrations = view.Integrations.Where(i => !i.IsDeleted).ToList();
             // Every list keeps only entries not flagged IsDeleted, so deleted items never reach
             // search data.
             searchData.Systems = view.Systems.Where(i => !i.IsDeleted).ToList();

@@ -72,7 +72,7 @@ namespace Gallerel.WebClient.Controllers
                 Name = "",
                 Description = ""
             };
-            ((MessageView)logViewModel).Roles = roles;
+            logViewModel.Roles = roles;
             // Empty lists rather than null, so the serialized model hands the client arrays it can
             // add to.
             logViewModel.MessageTypes = new List<MessageType>();
@@ -170,7 +170,7 @@ namespace Gallerel.WebClient.Controllers
             // ToObject returns null.
             var app = GetData($"api/Applications/{id}").ToObject<Application>();
 
-            ViewBag.Breadcrumb = BreadcrumbAttribute.ConvertBreadcrumb(GetBreadCrumb("Applications", "/Admin/Applications", app != null ? ((MonitorItem)app).Name : null), WebClientUrl);
+            ViewBag.Breadcrumb = BreadcrumbAttribute.ConvertBreadcrumb(GetBreadCrumb("Applications", "/Admin/Applications", app != null ? app.Name : null), WebClientUrl);
 
             return View();
         }
@@ -221,7 +221,7 @@ namespace Gallerel.WebClient.Controllers
             #endregion
 
             // With no resource, the last breadcrumb entry gets a null name.
-            ViewBag.Breadcrumb = BreadcrumbAttribute.ConvertBreadcrumb(GetBreadCrumb("Resources", "/Admin/Resources", resource != null ? ((MonitorItem)resource).Name : null), WebClientUrl);
+            ViewBag.Breadcrumb = BreadcrumbAttribute.ConvertBreadcrumb(GetBreadCrumb("Resources", "/Admin/Resources", resource != null ? resource.Name : null), WebClientUrl);
 
             #region Activate tabs, if any
             // Only "history" can be activated from the query string. Any other tab value goes to

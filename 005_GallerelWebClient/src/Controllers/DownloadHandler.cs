@@ -533,7 +533,7 @@ namespace Gallerel.WebClient.Controllers
                     }
                     else if (col.EventDetail.Name == "EndPointDirection")
                     {
-                        data = NameHelper.GetDirectionText((Direction)model.Event.EndpointDirection);
+                        data = NameHelper.GetDirectionText(model.Event.EndpointDirection);
                     }
                     else if (col.EventDetail.Name == "EventDirection")
                     {

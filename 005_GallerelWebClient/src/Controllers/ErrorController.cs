@@ -143,7 +143,7 @@ namespace Gallerel.WebClient.Controllers
                     Response.StatusCode = 400;
                     Response.AddHeader("X-XSS-Protection", "0");
 
-                    model.StatusCode = (int)400;
+                    model.StatusCode = 400;
                     model.Title = "Error Page";
                     model.Message = "This is an error page, unknown error or you trying to go to this page directly";
                     ViewBag.UseLayout = true;
@@ -164,7 +164,7 @@ namespace Gallerel.WebClient.Controllers
             Response.StatusCode = statusCode;
             Response.AddHeader("X-XSS-Protection", "0");
 
-            model.StatusCode = (int)statusCode;
+            model.StatusCode = statusCode;
 
             if (useLayout != null) ViewBag.UseLayout = useLayout;
 

@@ -53,7 +53,7 @@ namespace Gallerel.WebClient.Controllers
             try
             {
                 //Create Log Audit Json Object
-                LogAuditSearchJson logAuditJson = (LogAuditSearchJson) JsonConvert.DeserializeObject<LogAuditSearchJson>(searchJson);
+                LogAuditSearchJson logAuditJson = JsonConvert.DeserializeObject<LogAuditSearchJson>(searchJson);
 
                 //Get Data
                 string searchString =

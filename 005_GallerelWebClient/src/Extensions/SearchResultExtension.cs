@@ -722,7 +722,7 @@ namespace Gallerel.WebClient.Extensions
             //If its file type
             String httpString;
             string url = "";
-            if (customvalue.ValueType.CustomFieldTypeId == (int)CustomFieldType.EmbeddedFile)
+            if (customvalue.ValueType.CustomFieldTypeId == CustomFieldType.EmbeddedFile)
             {
                 url = urlHelper.Action("File", "CustomValues", new { customValueId = customvalue.CustomValueId.Value });
 

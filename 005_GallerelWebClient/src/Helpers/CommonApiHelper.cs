@@ -105,7 +105,7 @@ namespace Gallerel.WebClient.Helpers
 			Cache cache = new Cache();
 
 			// Fetch from cache, or save execution time by caching.
-			var logAgent = (object)cache.Get(cacheKey);
+			var logAgent = cache.Get(cacheKey);
 			if (logAgent == null)
 			{
 				// Setup connection manager
@@ -125,13 +125,13 @@ namespace Gallerel.WebClient.Helpers
 				// unknown ids hit the API on every call.
 				if (logAgent != null)
 				{
-					cache.Add(cacheKey, (object)logAgent, CachePriority.Normal, 120);
+					cache.Add(cacheKey, logAgent, CachePriority.Normal, 120);
 				}
 				else
 				{
 					// A plain object placeholder makes the type check below fail, so an unknown
 					// agent yields false.
-					logAgent = (object)new object();
+					logAgent = new object();
 				}
 			}
 

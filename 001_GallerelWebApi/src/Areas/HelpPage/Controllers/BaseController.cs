@@ -83,7 +83,7 @@ namespace Gallerel.WebApi.Areas.HelpPage.Controllers
                 // the cache entry expires.
                 this._useActiveDirectoryGroups =
                     _cache.GetOrAdd("BaseApiController_UseActiveDirectoryGroups", () =>
-                        bool.Parse(((Parameter)SystemParameterManager.GetByKey(SystemParameterKeys.UseActiveDirectoryGroups)).Value));
+                        bool.Parse(SystemParameterManager.GetByKey(SystemParameterKeys.UseActiveDirectoryGroups).Value));
 
                 if (this._useActiveDirectoryGroups)
                 {

@@ -26,8 +26,8 @@ namespace Gallerel.WebApi.Areas.HelpPage.Controllers
         {
             var systemParameterManager = new SystemParameterManager(ConfigurationManager.ConnectionStrings["GallerelConfigDatabase"].ConnectionString, "");
 
-            ViewBag.customerName = ((Parameter)systemParameterManager.GetByKey(SystemParameterKeys.CustomerName)).Value;
-            ViewBag.environmentName = ((Parameter)systemParameterManager.GetByKey(SystemParameterKeys.EnvironmentName)).Value;
+            ViewBag.customerName = systemParameterManager.GetByKey(SystemParameterKeys.CustomerName).Value;
+            ViewBag.environmentName = systemParameterManager.GetByKey(SystemParameterKeys.EnvironmentName).Value;
         }
 
         /// <summary>
