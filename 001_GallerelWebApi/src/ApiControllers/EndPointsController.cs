@@ -119,9 +119,7 @@ namespace Gallerel.WebApi.ApiControllers
                     totalNumberOfItems = EndPointManager.CountAll(filter, direction, endPointType, source, allCustomMetaDataFilter);
                     // The unfiltered count is taken only after the filtered total, because it
                     // reuses that total when no ordinary filter is set.
-                    unfilteredNumberOfItems = allCustomMetaDataFilter != null && allCustomMetaDataFilter.Count > 0
-                        ? EndPointManager.CountAll(null, null, null, null, null)
-                        : UnfilteredCount(true, filter, direction, endPointType, source, totalNumberOfItems);
+                    unfilteredNumberOfItems = UnfilteredCount(true, filter, direction, endPointType, source, allCustomMetaDataFilter, totalNumberOfItems);
 
                     // Rows are fetched only when the page fits the total. Otherwise an empty list
                     // is returned along with the real total.
@@ -134,9 +132,7 @@ namespace Gallerel.WebApi.ApiControllers
                 else
                 {
                     totalNumberOfItems = EndPointManager.CountAllActive(filter, direction, endPointType, source, allCustomMetaDataFilter);
-                    unfilteredNumberOfItems = allCustomMetaDataFilter != null && allCustomMetaDataFilter.Count > 0
-                        ? EndPointManager.CountAllActive(null, null, null, null, null)
-                        : UnfilteredCount(false, filter, direction, endPointType, source, totalNumberOfItems);
+                    unfilteredNumberOfItems = UnfilteredCount(false, filter, direction, endPointType, source, allCustomMetaDataFilter, totalNumberOfItems);
 
                     if (ValidPaginationGetAll(totalNumberOfItems, numberOfItems, page))
                     {
@@ -207,13 +203,13 @@ namespace Gallerel.WebApi.ApiControllers
 
         /// <summary>
         /// This returns the count without the request filters, for the unfiltered-count header.
-        /// When no text, direction, type or agent filter is set, the filtered total is reused and
-        /// no second query is made. With a custom metadata filter the caller counts again itself.
+        /// When no text, direction, type, agent or custom metadata filter is set, the filtered total
+        /// is reused and no second query is made.
         /// </summary>
-        private int UnfilteredCount(bool includeDeleted, string filter, Direction? direction, EndPointType endPointType, LogAgent logAgentSource, int totalNumberOfItems)
+        private int UnfilteredCount(bool includeDeleted, string filter, Direction? direction, EndPointType endPointType, LogAgent logAgentSource, List<CustomMetaDataFilter> allCustomMetaDataFilter, int totalNumberOfItems)
         {
             int unfilteredNumberOfItems;
-            if (string.IsNullOrEmpty(filter) && direction == null && endPointType == null && logAgentSource == null)
+            if (string.IsNullOrEmpty(filter) && direction == null && endPointType == null && logAgentSource == null && (allCustomMetaDataFilter == null || allCustomMetaDataFilter.Count == 0))
             {
                 unfilteredNumberOfItems = totalNumberOfItems;
             }

@@ -79,9 +79,7 @@ namespace Gallerel.WebApi.ApiControllers
                     // The unfiltered total goes into a response header next to the filtered total.
                     // For example, 40 services of which 7 match the filter give total 7 and a
                     // header of 40.
-                    totalNumberOfServices = (customMetaDataFilters != null && customMetaDataFilters.Count > 0) || matchNameOnly
-                        ? ServiceManager.CountAll(null, null, null, null)
-                        : this.UnfilteredCount(true, filter, direction, systemId, total);
+                    totalNumberOfServices = this.UnfilteredCount(true, filter, direction, systemId, customMetaDataFilters, matchNameOnly, total);
 
                     // Get Active and Deleted
                     if (ValidPaginationGetAll(total, numberOfItems, page))
@@ -97,9 +95,7 @@ namespace Gallerel.WebApi.ApiControllers
                     // Get count...
                     total = ServiceManager.CountAllActive(filter, direction, systemId, customMetaDataFilters, matchNameOnly);
 
-                    totalNumberOfServices = (customMetaDataFilters != null && customMetaDataFilters.Count > 0) || matchNameOnly
-                        ? ServiceManager.CountAllActive(null, null, null, null)
-                        : this.UnfilteredCount(false, filter, direction, systemId, total);
+                    totalNumberOfServices = this.UnfilteredCount(false, filter, direction, systemId, customMetaDataFilters, matchNameOnly, total);
 
                     // Only Active
                     if (ValidPaginationGetAll(total, numberOfItems, page))
@@ -130,16 +126,18 @@ namespace Gallerel.WebApi.ApiControllers
             }
         }
 
-        private int UnfilteredCount(bool includeDeleted, string filter, Gallerel.Model.Config.Direction? direction, int? systemId, int totalNumberOfServices)
+        private int UnfilteredCount(bool includeDeleted, string filter, Gallerel.Model.Config.Direction? direction, int? systemId, List<CustomMetaDataFilter> customMetaDataFilters, bool matchNameOnly, int totalNumberOfServices)
         {
             // Get count for unfiltered list of Services
             var unfilteredNumberOfServices = 0;
 
-            // Only filter, direction and systemId decide whether the filtered count can be reused.
-            // With metadata filters or matchNameOnly the caller counts again itself.
+            // The filtered count is reused only when no filter, direction, systemId, metadata filter
+            // or matchNameOnly is set.
             if (string.IsNullOrEmpty(filter) &&
                 direction == null &&
-                systemId == null)
+                systemId == null &&
+                (customMetaDataFilters == null || customMetaDataFilters.Count == 0) &&
+                !matchNameOnly)
             {
                 unfilteredNumberOfServices = totalNumberOfServices;
             }
