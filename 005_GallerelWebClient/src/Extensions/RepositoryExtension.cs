@@ -81,7 +81,7 @@ namespace Gallerel.WebClient.Extensions
 
         // Browsers skip white space and control characters in a URL, so "java\tscript:" is still a
         // script URL: such a web site links nowhere.
-        private static string SafeWebSiteUrl(string url)
+        internal static string SafeWebSiteUrl(string url)
         {
             string compact = new string(url.Where(c => !char.IsWhiteSpace(c) && !char.IsControl(c)).ToArray());
             if (compact.StartsWith("javascript:", StringComparison.OrdinalIgnoreCase) || compact.StartsWith("vbscript:", StringComparison.OrdinalIgnoreCase))

@@ -233,9 +233,9 @@ namespace Gallerel.WebClient.Extensions
             }
 
             return new MvcHtmlString(
-                "<span class=\"align-middle\" title=\"" + result.MessageType?.Description + "\">"
-                + result.MessageType?.ArtifactRenaming + "</span>"
-                + "<span class=\"ml-2 text-wrap break-word font-weight-normal ng-binding badge badge-secondary text-left\"><span class='fa-layers n-icon-1-5'><i class='far fa-font' data-fa-transform='shrink-6 left-8'></i><i class='fas fa-arrow-alt-right' data-fa-transform='shrink-8'></i><i class='far fa-bold' data-fa-transform='shrink-6 right-8'></i></span>" + result.MessageType?.Name + "</span>");
+                "<span class=\"align-middle\" title=\"" + HttpUtility.HtmlEncode(result.MessageType?.Description) + "\">"
+                + HttpUtility.HtmlEncode(result.MessageType?.ArtifactRenaming) + "</span>"
+                + "<span class=\"ml-2 text-wrap break-word font-weight-normal ng-binding badge badge-secondary text-left\"><span class='fa-layers n-icon-1-5'><i class='far fa-font' data-fa-transform='shrink-6 left-8'></i><i class='fas fa-arrow-alt-right' data-fa-transform='shrink-8'></i><i class='far fa-bold' data-fa-transform='shrink-6 right-8'></i></span>" + HttpUtility.HtmlEncode(result.MessageType?.Name) + "</span>");
         }
 
         public static MvcHtmlString MessageTypeName(this FlowEventDetailsEvent result)
@@ -380,7 +380,7 @@ namespace Gallerel.WebClient.Extensions
 
         public static string LogText(this FlowEventDetailsEvent result, int numberOfMaxChars, string suffix = "...")
         {
-            string logText = result.LogText;
+            string logText = result.LogText ?? "";
             if (logText.Count() > numberOfMaxChars)
             {
                 return logText.Substring(0, numberOfMaxChars - 1) + suffix;
@@ -743,7 +743,7 @@ namespace Gallerel.WebClient.Extensions
 
                 if (!String.IsNullOrEmpty(customvalue.WebSite))
                 {
-                    url = customvalue.WebSite;
+                    url = HttpUtility.HtmlEncode(RepositoryExtension.SafeWebSiteUrl(customvalue.WebSite));
                     httpString = "<a target=\"_blank\" href=\"" + url + "\">" + httpString + " <sup><i class=\"far fa-external-link\"></i></sup></a>";
                 }
                 else
