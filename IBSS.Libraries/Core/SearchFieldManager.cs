@@ -91,12 +91,12 @@ namespace IBSS.Libraries.Core
         public static int CountAllActiveSearchFieldExpressionTypes(string filter) => Matching(true, filter).Count();
 
         /// <summary>
-        /// A page of the expression types (only the active ones when asked) whose name or description
-        /// holds the filter; a page size or page of -1 gives all.
+        /// A page of the expression types (the deleted and inactive ones too when asked) whose name or
+        /// description holds the filter; a page size or page of -1 gives all.
         /// </summary>
-        public static List<SearchFieldExpressionType> GetAllSearchFieldExpressionTypes(bool onlyActive, int numberOfItems, int page, string filter)
+        public static List<SearchFieldExpressionType> GetAllSearchFieldExpressionTypes(bool includeDeleted, int numberOfItems, int page, string filter)
         {
-            var types = Matching(onlyActive, filter);
+            var types = Matching(!includeDeleted, filter);
             return (numberOfItems > 0 && page > 0 ? types.Skip(numberOfItems * (page - 1)).Take(numberOfItems) : types).ToList();
         }
 

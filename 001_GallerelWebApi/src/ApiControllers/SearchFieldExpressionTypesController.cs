@@ -56,7 +56,7 @@ namespace Gallerel.WebApi.ApiControllers
                 // else branch.
                 if (includeDeleted.HasValue && includeDeleted.Value)
                 {
-                    count = IBSS.Libraries.Core.SearchFieldManager.CountAllActiveSearchFieldExpressionTypes(filter);
+                    count = IBSS.Libraries.Core.SearchFieldManager.CountAllSearchFieldExpressionTypes(filter);
 
                     // When the requested page is outside the count, the empty list is still
                     // returned together with the count, rather than an error.
@@ -67,7 +67,7 @@ namespace Gallerel.WebApi.ApiControllers
                 }
                 else
                 {
-                    count = IBSS.Libraries.Core.SearchFieldManager.CountAllSearchFieldExpressionTypes(filter);
+                    count = IBSS.Libraries.Core.SearchFieldManager.CountAllActiveSearchFieldExpressionTypes(filter);
 
                     if (this.ValidPaginationGetAll(count, numberOfItems, page))
                     {
