@@ -109,21 +109,18 @@ namespace Gallerel.WebApi.Helper
                 // CodeBase is used instead of Location so the path names the original bin folder
                 // rather than a shadow-copy folder; unescaping turns "%20" back into spaces.
                 UriBuilder uri = new UriBuilder(Assembly.GetExecutingAssembly().CodeBase);
-                string path = Uri.UnescapeDataString(uri.Path);
+                // The directory part of the assembly path.
+                string path = Path.GetDirectoryName(Uri.UnescapeDataString(uri.Path));
 
                 using (WindowsIdentity.Impersonate(IntPtr.Zero))
                 {
-                    // The existence check runs on the assembly file path, not on a folder;
-                    // Directory.Exists is false for a file, so CreateDirectory is called on the
-                    // path of an existing file.
                     if (!Directory.Exists(path))
                     {
                         Directory.CreateDirectory(path);
                     }
                 }
 
-                // The directory part of the assembly path.
-                return Path.GetDirectoryName(path);
+                return path;
             }
         }
 
