@@ -104,12 +104,12 @@ public class WebClientTests
     }
 
     [Fact]
-    public async Task Without_an_answering_web_api_a_page_shows_no_user()
+    public async Task Without_an_answering_web_api_a_page_shows_the_web_api_error_page()
     {
         using var site = new WebClientSite($"http://127.0.0.1:{FreePort()}/");
 
         var (status, page) = await site.Open("Home");
 
-        Assert.Equal((HttpStatusCode.OK, false), (status, page.Contains("<nav>")));
+        Assert.Equal((HttpStatusCode.ServiceUnavailable, true), (status, page.Contains("An error occurred while communicating with the Web API")));
     }
 }

@@ -240,6 +240,11 @@ namespace Gallerel.WebClient.Controllers
                         return null;
                     }
                 }
+
+                // No response (the Web API is unreachable or timed out): the same error page, as 503.
+                requestContext.HttpContext.Response.Redirect(Url.Action("Index", "Error", new { UseLayout = true, StatusCode = (int)HttpStatusCode.ServiceUnavailable, ExceptionEncoded = Flurl.Url.Encode(exception.ToString(), false), Title = "An error occurred while communicating with the Web API", MessageEncoded = Flurl.Url.Encode(WebAPIError.Message, false) }));
+
+                return null;
             }
 
             try
@@ -252,8 +257,7 @@ namespace Gallerel.WebClient.Controllers
                 // requested URL.
                 requestContext.HttpContext.Response.Redirect(Url.Action("Index", "Error", new { UseLayout = true, StatusCode = 404, ExceptionEncoded = Flurl.Url.Encode(exception.ToString(), false), Title = "An error occurred executing the request please check the URL", MessageEncoded = Flurl.Url.Encode(string.Format("<div>An error occurred executing the request please update the entered URL</div> <a href=\"{0}\">{1}</a>", Request.Url, Request.Url), false) }));
 
-                // Executes the request a second time after the redirect has been set.
-                return base.BeginExecute(requestContext, callback, state);
+                return null;
             }
         }
     }
