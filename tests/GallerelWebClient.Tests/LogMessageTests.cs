@@ -118,6 +118,10 @@ public class LogMessageTests
         async Task<int> PrintedTimes(string extra) => (await site.Open(Search(new { From, GroupBy = new[] { new { Type = 3, Id = 1 } } }, extra + "&print=-1"))).Page
             .Split(new[] { "2025-12-30 08:00", "2025-12-31 09:00", "2026-03-0" }, StringSplitOptions.None).Length;
         Assert.Equal(await PrintedTimes(""), await PrintedTimes("&lazyLoading=true"));
+        // a log view that locks lazy groups prints them all, page after page
+        api.Host.Sql("UPDATE LogView SET LockGroupByFields = 1, GroupByLazyLoading = 1 WHERE LogViewId = 1");
+        var locked = (await site.Open(Search(new { From, Page = 2, NumberOfItems = 2, GroupBy = new[] { new { Type = 3, Id = 1 } } }, "&print=3"))).Page;
+        Assert.Equal(3, locked.Split(new[] { "OrderId: " }, StringSplitOptions.None).Length - 1);
 
         // CSV pages: all events in pages of 5,000, or the pages from the search's own to the one asked for
         async Task<int> CsvRows(int page, string pages) =>
@@ -184,6 +188,11 @@ public class LogMessageTests
             Assert.Equal((7, true), (names.Count, new[] { 0, 1, 2, 4 }.Select(n => $"event_{events[n].EventId}.json").Append("A1.xml").All(names.Contains)));
             Assert.Equal("C9", (string)JObject.Parse(new StreamReader(zip.GetEntry($"event_{events[4].EventId}.json").Open()).ReadToEnd())["LogText"]);
         }
+
+        // an event whose details can't be had is left out, and the others are still packed
+        events.Add((Guid.NewGuid(), Guid.NewGuid(), 1));
+        using (var withUnknown = new ZipArchive(await site.Client.GetStreamAsync(await Batch(1, 0, events.Count - 1))))
+            Assert.Equal(new[] { "A1.xml", $"event_{events[0].EventId}.json" }, withUnknown.Entries.Select(e => e.FullName).OrderBy(n => n));
 
         using (var exported = new ZipArchive(await site.Client.GetStreamAsync(await Batch(-1, 0, 2))))
             Assert.Equal(2, exported.Entries.Count(e => e.FullName.EndsWith(".json")));

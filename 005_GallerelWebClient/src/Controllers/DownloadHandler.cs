@@ -60,10 +60,10 @@ namespace Gallerel.WebClient.Controllers
 
             foreach (EventItem e in batch.Messages)
             {
-                Gallerel.Model.Api.v4.FlowEventDetails.FlowEventDetailsEvent flowEventDetailsEvent = GetData(string.Format("api/Search/FlowEvent?logViewId={0}&eventId={1}&logDatabaseId={2}", batch.LogView.LogViewId.Value, e.EventId, e.LogDatabaseId)).ToObject<Gallerel.Model.Api.v4.FlowEventDetails.FlowEventDetailsEvent>();
-
                 try
                 {
+                    Gallerel.Model.Api.v4.FlowEventDetails.FlowEventDetailsEvent flowEventDetailsEvent = GetData(string.Format("api/Search/FlowEvent?logViewId={0}&eventId={1}&logDatabaseId={2}", batch.LogView.LogViewId.Value, e.EventId, e.LogDatabaseId)).ToObject<Gallerel.Model.Api.v4.FlowEventDetails.FlowEventDetailsEvent>();
+
                     try
                     {
                         string contentType;

@@ -671,11 +671,16 @@ namespace Gallerel.WebClient.Controllers
 					FlowSearchResultViewModel resultModel = null;
 
 					// The first page becomes the result model and later pages are merged into it,
-					// keeping its group-by or flat shape.
+					// keeping its lazy group-by, group-by or flat shape.
 					var redirect = await this.PerformPrint(pf, (model) => {
 						if (resultModel == null)
 						{
 							resultModel = model;
+						}
+						else if (resultModel.IsSearchResultLazyGroupBy)
+						{
+							resultModel.SearchResultLazyGroupBy.AddRange(model.SearchResultLazyGroupBy);
+							resultModel.SearchResultLazyGroupBySearchJson.AddRange(model.SearchResultLazyGroupBySearchJson);
 						}
 						else if (resultModel.IsSearchResultGroupBy)
 						{
