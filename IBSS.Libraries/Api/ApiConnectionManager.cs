@@ -83,6 +83,11 @@ namespace IBSS.Libraries.Api
         public ApiResponse PostRequest(string path, string body) => Send("POST", path, body ?? string.Empty);
 
         /// <summary>
+        /// The response to a PUT of the text to the path (relative to the base address).
+        /// </summary>
+        public ApiResponse PutRequest(string path, string body) => Send("PUT", path, body ?? string.Empty);
+
+        /// <summary>
         /// The program's settings and their schema; a failed call throws its WebException.
         /// </summary>
         public RemoteConfiguration Configuration()

@@ -168,6 +168,10 @@ public sealed class ProductServicesTests : IDisposable
         Assert.Equal(HttpStatusCode.OK, response.StatusCode);
         Assert.Equal(("GET", "/Widget/orders", "?top=5"), ((string)echo["method"], (string)echo["path"], (string)echo["query"]));
 
+        // a PUT is passed on as a PUT, with its body
+        var put = JObject.Parse(await (await _host.SendJsonAsync(HttpMethod.Put, "api/Widgets/ExternalApi?url=" + Uri.EscapeDataString(Url("Widget/orders/7")), "{\"top\":5}")).Content.ReadAsStringAsync());
+        Assert.Equal(("PUT", "{\"top\":5}"), ((string)put["method"], (string)put["body"]));
+
         // an address that doesn't answer: 503 with the connection failure's message
         var refused = await _host.GetAsync("api/Widgets/ExternalApi?url=" + Uri.EscapeDataString($"http://127.0.0.1:{FreePort()}/"));
         Assert.Equal(HttpStatusCode.ServiceUnavailable, refused.StatusCode);

@@ -61,7 +61,7 @@ namespace Gallerel.WebApi.ApiControllers
         {
             var connectionManager = new ApiConnectionManager(new ApiConnection(url, "test"));
 
-            var result = connectionManager.PostRequest("", body);
+            var result = connectionManager.PutRequest("", body);
             return Response_Json(result.StatusCode, result.Body);
         }
     }
