@@ -26,6 +26,10 @@ public class ComparerTests
         List<ActiveDirectoryGroup> left = all.Except(linked, new ActiveDirectoryGroup_Id_Comparer()).ToList();
 
         Assert.Equal(1, Assert.Single(left).ActiveDirectoryGroupId);
+
+        // a data comparer of a subtype compares its own members too: links apart only in Order stay two
+        var links = new[] { new SearchFieldLink { Name = "Order id", Order = 1 }, new SearchFieldLink { Name = "Order id", Order = 2 } };
+        Assert.Equal(2, links.Distinct(new SearchFieldLink_Data_Comparer()).Count());
     }
 
     private static Contract NewContract(string transportName, params string[] customValues) => new()

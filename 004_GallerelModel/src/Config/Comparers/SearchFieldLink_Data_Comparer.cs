@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using Newtonsoft.Json;
 
 namespace Gallerel.Model.Config.Comparers
@@ -5,7 +6,7 @@ namespace Gallerel.Model.Config.Comparers
     /// <summary>
     /// Compare two SearchFieldLink class objects for equal/not equal
     /// </summary>
-    public class SearchFieldLink_Data_Comparer : Standard_Data_Comparer
+    public class SearchFieldLink_Data_Comparer : Standard_Data_Comparer, IEqualityComparer<SearchFieldLink>
     {
         /// <summary>
         /// The base data is compared first, and then the link order. Two links that differ only in
