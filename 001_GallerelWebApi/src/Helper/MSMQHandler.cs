@@ -511,9 +511,8 @@ namespace Gallerel.WebApi.Helper
     }
 
     /// <summary>
-    /// Writes obj.ToString() as raw bytes in the chosen encoding, but Read uses a StreamReader that
-    /// detects the encoding from a BOM and otherwise defaults to UTF-8, so non-UTF-8 encodings may
-    /// not round-trip.
+    /// Writes obj.ToString() as raw bytes in the chosen encoding, and Read decodes them in the same
+    /// encoding (a byte order mark, when there is one, still decides).
     /// </summary>
     public class ByteArrayMessageFormatter : IMessageFormatter
     {
@@ -563,7 +562,7 @@ namespace Gallerel.WebApi.Helper
         /// <returns></returns>
         public Object Read(Message msg)
         {
-            return new StreamReader(msg.BodyStream).ReadToEnd();
+            return new StreamReader(msg.BodyStream, standardEncoding).ReadToEnd();
         }
 
         /// <summary>
@@ -584,8 +583,7 @@ namespace Gallerel.WebApi.Helper
         /// <returns></returns>
         public object Clone()
         {
-            // The clone uses UTF-8 and loses any custom encoding given to the constructor.
-            return new ByteArrayMessageFormatter();
+            return new ByteArrayMessageFormatter(standardEncoding);
         }
     }
 
